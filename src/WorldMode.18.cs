@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using Unity.Netcode;
-using Unity.Services.Authentication;
 using SelvaNex;
 
 namespace SelvaNex

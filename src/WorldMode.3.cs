@@ -1,9 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
-using Unity.Netcode;
-using Unity.Services.Authentication;
-using Unity.Services.Multiplayer;
 
 namespace SelvaNex
 {
