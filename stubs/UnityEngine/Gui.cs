@@ -222,9 +222,9 @@ namespace UnityEngine
         static List<(string, Rect)> drawing = new List<(string, Rect)>();
 
         internal static void BeginFrame() { drawing = new List<(string, Rect)>(); }
+        internal static void BeginPass() { nextId = 0; }
         internal static void BeginCall()
         {
-            if (Event.current.type == EventType.Layout) nextId = 0;
             matrix = Matrix4x4.identity; color = Color.white; enabled = true;
             scroll.Clear(); offset = Vector2.zero;
         }

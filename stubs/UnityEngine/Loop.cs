@@ -188,6 +188,7 @@ namespace UnityEngine
             foreach (var ev in Event.Queue())
             {
                 Event.current = ev;
+                GUI.BeginPass();
                 foreach (var b in Live()) if (!b.destroyed) { GUI.BeginCall(); Send(b, "OnGUI"); }
             }
             GUI.EndFrame();
@@ -209,8 +210,9 @@ namespace UnityEngine
             if (o is GameObject go)
             {
                 foreach (var ch in go.transform.children.ToArray()) DestroyNow(ch.gameObject);
-                foreach (var c in go.components.ToArray()) DestroyNow(c);
+                foreach (var c in go.components.ToArray()) if (!(c is Transform)) DestroyNow(c);
                 go.transform.parent?.children.Remove(go.transform);
+                go.transform.OnDestroyed();
                 objects.Remove(go);
                 go.OnDestroyed();
             }

@@ -42,7 +42,7 @@ namespace UnityEngine
         static IEnumerable<FieldInfo> Fields(Type t)
         {
             foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                if (!f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), false))) yield return f;
+                if (!f.IsDefined(typeof(NonSerializedAttribute), false) && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), false))) yield return f;
         }
         static bool Serializable(Type t) => t.IsPrimitive || t == typeof(string) || t.IsEnum || t.IsArray || IsList(t)
             || t.IsDefined(typeof(SerializableAttribute), false) || t.Namespace == "UnityEngine";
