@@ -1,0 +1,11 @@
+using SelvaNex;
+using Xunit;
+
+public class MonsterTests
+{
+    [Fact]
+    public void CatalogueBuilds()
+    {
+        Assert.NotEmpty(MonsterDefs.All);
+    }
+}
