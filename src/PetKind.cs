@@ -1,0 +1,11 @@
+namespace SelvaNex
+{
+    // Which rig Companions.BuildPet draws for a pet.
+    public enum PetKind
+    {
+        Bird,
+        Cat,
+        Dog,
+        Capybara
+    }
+}
