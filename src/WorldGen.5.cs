@@ -222,6 +222,7 @@ namespace SelvaNex
         {
             Color steel = C("a8b0bc"), edge = C("eef3fa"), band = C("c8741f"), tip = C("e8dcc0"), guard = C("d4a72c"), guardD = C("9c5a14"), grip = C("63e6ff");
             float tan = Mathf.Tan(16f * 3.14159265f / 180f) * lean;
+            CgFrame(x, g, z, alongX, tan);
             float headW = 1f * s, headLen = 3.2f * s, tipLen = 0.9f * s;
             int n = Mathf.RoundToInt(24f);
             for (int i = 0; i < 7; i++)
@@ -254,6 +255,7 @@ namespace SelvaNex
         void GiantSkeleton(float x, float g, float z, float s, bool alongX, bool desert)
         {
             Color bone = C("efe6cf"), boneD = C("d4c8ab"), dark = C("2a2228");
+            CgFrame(x, g, z, alongX, 0f);
             int ribCount = 15; float spine = 2.3f * s;
             float startX = -ribCount * spine / 2f;
             for (int i = 0; i < ribCount; i++)

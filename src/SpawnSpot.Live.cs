@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace SelvaNex
+{
+    // The monsters a spot has out in the world (comes into the build with Fighter).
+    public partial class SpawnSpot
+    {
+        public readonly List<Fighter> alive = new List<Fighter>();
+    }
+}
