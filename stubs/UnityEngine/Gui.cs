@@ -89,8 +89,6 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode k) => up.Contains(k);
         public static bool GetMouseButton(int b) => now.Contains(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonDown(int b) => down.Contains(KeyCode.Mouse0 + b);
-        public static bool GetMouseButtonUp(int b) => up.Contains(KeyCode.Mouse0 + b);
-        public static bool anyKeyDown => down.Count > 0;
     }
 
     public class Event
@@ -126,7 +124,6 @@ namespace UnityEngine
     {
         public string text;
         public Texture image;
-        public string tooltip;
         public static GUIContent none => new GUIContent();
         public GUIContent() { text = ""; }
         public GUIContent(string text) { this.text = text; }
@@ -196,14 +193,11 @@ namespace UnityEngine
     public static class GUIUtility
     {
         public static int keyboardControl { get; set; }
-        public static int hotControl { get; set; }
         public static void RotateAroundPivot(float angle, Vector2 pivot)
         {
             Vector3 p = new Vector3(pivot.x, pivot.y, 0f);
             GUI.matrix = Matrix4x4.Translate(p) * Matrix4x4.TRS(Vector3.zero, Quaternion.Euler(0, 0, angle), Vector3.one) * Matrix4x4.Translate(-p) * GUI.matrix;
         }
-        public static Vector2 GUIToScreenPoint(Vector2 p) => GUI.ToScreen(p);
-        public static Vector2 ScreenToGUIPoint(Vector2 p) => GUI.ToLocal(p);
     }
 
     public static class GUI
@@ -211,7 +205,6 @@ namespace UnityEngine
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
         public static Color color { get; set; } = Color.white;
         public static Color backgroundColor { get; set; } = Color.white;
-        public static Color contentColor { get; set; } = Color.white;
         public static bool enabled { get; set; } = true;
         public static int depth { get; set; }
         public static GUISkin skin { get; set; } = new GUISkin();
@@ -293,7 +286,6 @@ namespace UnityEngine
         public static void DrawTexture(Rect r, Texture t) { }
         public static void DrawTexture(Rect r, Texture t, ScaleMode m) { }
         public static void DrawTexture(Rect r, Texture t, ScaleMode m, bool alphaBlend) { }
-        public static void DrawTextureWithTexCoords(Rect r, Texture t, Rect uv) { }
         public static Vector2 BeginScrollView(Rect pos, Vector2 scrollPos, Rect view)
         {
             var e = Event.current;
@@ -307,7 +299,5 @@ namespace UnityEngine
             return scrollPos;
         }
         public static void EndScrollView() { if (scroll.Count > 0) offset = scroll.Pop(); }
-        public static void BeginGroup(Rect r) { scroll.Push(offset); offset += r.position; }
-        public static void EndGroup() { if (scroll.Count > 0) offset = scroll.Pop(); }
     }
 }

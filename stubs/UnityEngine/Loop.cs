@@ -19,7 +19,6 @@ namespace UnityEngine
             c.Step(); // runs to its first yield now, as in the engine
             return c;
         }
-        public void StopCoroutine(Coroutine c) { if (c != null) { c.done = true; routines.Remove(c); } }
         public void StopAllCoroutines() { foreach (var c in routines) c.done = true; routines.Clear(); }
     }
 
@@ -83,7 +82,6 @@ namespace UnityEngine
     {
         public static event Func<bool> wantsToQuit;
         internal static bool quitting;
-        public static bool isPlaying => true;
         /// <summary>The data folder: SELVANEX_DATA, else a folder in the user's home.</summary>
         public static string persistentDataPath
         {
@@ -110,7 +108,6 @@ namespace UnityEngine
     {
         public static void Log(object m) => Console.Error.WriteLine(m);
         public static void LogWarning(object m) => Console.Error.WriteLine("warning: " + m);
-        public static void LogError(object m) => Console.Error.WriteLine("error: " + m);
         public static void LogException(Exception e) => Console.Error.WriteLine("exception: " + e);
     }
 

@@ -26,7 +26,6 @@ namespace UnityEngine
 
         /// <summary>Destroyed at the end of the frame (or after t seconds).</summary>
         public static void Destroy(Object o, float t = 0f) { if (!IsNull(o)) EngineLoop.ScheduleDestroy(o, t); }
-        public static void DestroyImmediate(Object o) { if (!IsNull(o)) EngineLoop.DestroyNow(o); }
         public static void DontDestroyOnLoad(Object o) { }
         internal virtual void OnDestroyed() { destroyed = true; }
     }
@@ -38,7 +37,6 @@ namespace UnityEngine
         public Transform transform { get; }
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool isStatic { get; set; }
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] types)
@@ -60,7 +58,6 @@ namespace UnityEngine
             active = value;
             if (was != activeInHierarchy) EngineLoop.ActiveChanged(this, !was);
         }
-        public bool CompareTag(string t) => tag == t;
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type t)
@@ -120,7 +117,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive = false) where T : class => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : class => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() where T : class => gameObject.GetComponentInParent<T>();
-        public bool CompareTag(string t) => gameObject.CompareTag(t);
     }
 
     public class Behaviour : Component
@@ -136,7 +132,6 @@ namespace UnityEngine
                 if (gameObject.activeInHierarchy) EngineLoop.EnabledChanged(this, value);
             }
         }
-        public bool isActiveAndEnabled => on && gameObject.activeInHierarchy;
     }
 
     public class Transform : Component, IEnumerable
@@ -148,8 +143,6 @@ namespace UnityEngine
 
         public Transform parent { get => par; set => SetParent(value); }
         public Transform root { get { var t = this; while (t.par != null) t = t.par; return t; } }
-        public int childCount => children.Count;
-        public Transform GetChild(int i) => children[i];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
@@ -169,9 +162,6 @@ namespace UnityEngine
             if (was != gameObject.activeInHierarchy) EngineLoop.ActiveChanged(gameObject, !was);
         }
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
-        public void SetAsLastSibling() { if (par != null) { par.children.Remove(this); par.children.Add(this); } }
-        public void SetSiblingIndex(int i) { if (par != null) { par.children.Remove(this); par.children.Insert(Math.Clamp(i, 0, par.children.Count), this); } }
-        public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
         public Transform Find(string n)
         {
             foreach (var c in children) if (c.name == n) return c;
@@ -210,12 +200,7 @@ namespace UnityEngine
             return new Vector3(Div(q.x, ls.x), Div(q.y, ls.y), Div(q.z, ls.z));
         }
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => localToWorldMatrix.MultiplyVector(v);
 
-        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-        public void SetLocalPositionAndRotation(Vector3 p, Quaternion r) { lp = p; localRotation = r; }
-        public void Translate(Vector3 d, Space s = Space.Self) { position += s == Space.Self ? rotation * d : d; }
         public void Rotate(Vector3 euler, Space s = Space.Self)
         {
             var q = Quaternion.Euler(euler);
@@ -229,28 +214,9 @@ namespace UnityEngine
             if (s == Space.Self) localRotation = lr * q;
             else rotation = q * rotation;
         }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            var q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
-        public void LookAt(Vector3 target) => LookAt(target, Vector3.up);
-        public void LookAt(Vector3 target, Vector3 up)
-        {
-            Vector3 d = target - position;
-            if (d.sqrMagnitude > 1e-12f) rotation = Quaternion.LookRotation(d, up);
-        }
-        public void LookAt(Transform target) => LookAt(target.position);
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string t) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float a, float b) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string h) { } }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public RequireComponent(Type t) { } }
     public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad, AfterAssembliesLoaded, BeforeSplashScreen, SubsystemRegistration }
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute

@@ -24,14 +24,10 @@ namespace UnityEngine
                 return data;
             }
         }
-        public static bool HasKey(string k) => Data.ContainsKey(k);
-        public static void DeleteKey(string k) => Data.Remove(k);
         public static string GetString(string k, string def = "") => Data.TryGetValue(k, out var v) ? v : def;
         public static void SetString(string k, string v) => Data[k] = v ?? "";
         public static int GetInt(string k, int def = 0) => Data.TryGetValue(k, out var v) && int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) ? i : def;
         public static void SetInt(string k, int v) => Data[k] = v.ToString(CultureInfo.InvariantCulture);
-        public static float GetFloat(string k, float def = 0f) => Data.TryGetValue(k, out var v) && float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : def;
-        public static void SetFloat(string k, float v) => Data[k] = v.ToString("R", CultureInfo.InvariantCulture);
         public static void Save() => File.WriteAllText(Path, JsonSerializer.Serialize(Data));
         /// <summary>Forgets what is loaded, so the next read comes from the file (a new run).</summary>
         public static void Reload() { data = null; }
@@ -82,7 +78,6 @@ namespace UnityEngine
             Fill(JsonNode.Parse(json) as JsonObject ?? throw new ArgumentException("JSON parse error"), o, t);
             return o;
         }
-        public static void FromJsonOverwrite(string json, object o) => Fill(JsonNode.Parse(json) as JsonObject, o, o.GetType());
 
         static void Fill(JsonObject j, object o, Type t)
         {

@@ -25,19 +25,12 @@ namespace UnityEngine
     {
         public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
-        public Texture mainTexture { get; set; }
         public int renderQueue { get; set; }
         readonly Dictionary<string, object> props = new Dictionary<string, object>();
         public Material(Shader s) { shader = s; name = s?.name ?? ""; }
-        public Material(Material m) { shader = m.shader; color = m.color; mainTexture = m.mainTexture; renderQueue = m.renderQueue; name = m.name; foreach (var p in m.props) props[p.Key] = p.Value; }
+        public Material(Material m) { shader = m.shader; color = m.color; renderQueue = m.renderQueue; name = m.name; foreach (var p in m.props) props[p.Key] = p.Value; }
         public void SetColor(string n, Color c) { props[n] = c; if (n == "_Color" || n == "_BaseColor") color = c; }
-        public Color GetColor(string n) => props.TryGetValue(n, out var v) && v is Color c ? c : color;
-        public void SetFloat(string n, float f) => props[n] = f;
-        public float GetFloat(string n) => props.TryGetValue(n, out var v) && v is float f ? f : 0f;
-        public void SetTexture(string n, Texture t) { props[n] = t; if (n == "_MainTex" || n == "_BaseMap") mainTexture = t; }
-        public bool HasProperty(string n) => true;
         public void EnableKeyword(string k) => props["#" + k] = true;
-        public void DisableKeyword(string k) => props.Remove("#" + k);
     }
 
     public class Mesh : Object
@@ -56,7 +49,6 @@ namespace UnityEngine
         public void SetNormals(List<Vector3> n) => normals = n.ToArray();
         public void SetColors(List<Color32> c) => colors32 = c.ToArray();
         public void SetColors(List<Color> c) => colors = c.ToArray();
-        public void SetUVs(int channel, List<Vector2> u) { if (channel == 0) uv = u.ToArray(); }
         public void SetTriangles(List<int> t, int submesh) => triangles = t.ToArray();
         public void SetTriangles(int[] t, int submesh) => triangles = t;
         public void RecalculateBounds()
@@ -78,7 +70,6 @@ namespace UnityEngine
             for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
             normals = n;
         }
-        public void UploadMeshData(bool markNoLongerReadable) { }
     }
 
     public enum TextureFormat { RGBA32, RGB24, ARGB32, Alpha8 }
@@ -100,23 +91,18 @@ namespace UnityEngine
         public TextureFormat format { get; }
         public Texture2D(int w, int h) : this(w, h, TextureFormat.RGBA32, true) { }
         public Texture2D(int w, int h, TextureFormat f, bool mipChain) { width = w; height = h; format = f; px = new Color32[w * h]; }
-        public static Texture2D whiteTexture { get { var t = new Texture2D(4, 4); var p = new Color32[16]; for (int i = 0; i < 16; i++) p[i] = new Color32(255, 255, 255, 255); t.SetPixels32(p); return t; } }
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) px[y * width + x] = c; }
         public Color GetPixel(int x, int y) => px[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
         public void SetPixels32(Color32[] p) { Array.Copy(p, px, Math.Min(p.Length, px.Length)); }
-        public void SetPixels(Color[] p) { for (int i = 0; i < Math.Min(p.Length, px.Length); i++) px[i] = p[i]; }
         public Color32[] GetPixels32() => (Color32[])px.Clone();
-        public Color[] GetPixels() => Array.ConvertAll(px, c => (Color)c);
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-        public bool Reinitialize(int w, int h) { width = w; height = h; px = new Color32[w * h]; return true; }
     }
 
     public class RenderTexture : Texture
     {
         public RenderTexture(int w, int h, int depth) { width = w; height = h; }
-        public void Release() { }
     }
 
     public class Sprite : Object
@@ -137,7 +123,6 @@ namespace UnityEngine
         public Material[] sharedMaterials { get => new[] { sharedMaterial }; set => sharedMaterial = value.Length > 0 ? value[0] : null; }
         public Material[] materials { get => sharedMaterials; set => sharedMaterials = value; }
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
         public int sortingOrder { get; set; }
         public Bounds bounds
         {
@@ -212,17 +197,9 @@ namespace UnityEngine
         }
     }
 
-    public enum FogMode { Linear = 1, Exponential, ExponentialSquared }
     public static class RenderSettings
     {
         public static bool fog { get; set; }
-        public static Color fogColor { get; set; }
-        public static float fogDensity { get; set; }
-        public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
-        public static float fogStartDistance { get; set; }
-        public static float fogEndDistance { get; set; } = 300f;
-        public static Color ambientLight { get; set; }
-        public static Material skybox { get; set; }
     }
     public static class QualitySettings
     {
@@ -232,7 +209,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
     }
     public class BoxCollider : Collider
     {
@@ -289,8 +265,6 @@ namespace UnityEngine
         float endAt;
         public bool isPlaying => playing && (loop || Time.unscaledTime < endAt);
         public void Play() { playing = clip != null; endAt = Time.unscaledTime + (clip?.length ?? 0f) / Mathf.Max(0.01f, Mathf.Abs(pitch)); }
-        public void PlayOneShot(AudioClip c, float v = 1f) { }
         public void Stop() { playing = false; }
-        public void Pause() { playing = false; }
     }
 }
