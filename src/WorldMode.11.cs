@@ -3,7 +3,6 @@ namespace SelvaNex
 {
     public partial class WorldMode : MonoBehaviour
     {
-        float boatSpeed;
 
         // ---------- o galeão (construído em código, voxels) --------------------
         void BuildGalleon()

@@ -93,27 +93,6 @@ namespace SelvaNex
             planetSprites.Add(sr);
         }
 
-        // ---- Fauna: vuelan y corren por todo el mundo continuo, sueltos o en enjambre ----
-        enum CritterKind { Bird, Rabbit, Deer, Butterfly }
-
-        class Critter
-        {
-            public CritterKind kind;
-            public Transform t, body;
-            public Transform[] parts;
-            public Vector3 vel, target;
-            public float timer, phase, speed;
-            public Vector3 offset;
-            public int flock = -1;
-            public int style;
-        }
-
-        class Flock
-        {
-            public Vector3 center, dir;
-            public float height, turn;
-        }
-
         class Glyph
         {
             public SpriteRenderer sr;
@@ -160,15 +139,6 @@ namespace SelvaNex
         {
             public Transform root, body, lid, inner, orbit;
             public Light light;
-        }
-
-        class SoldierSlot
-        {
-            public int faction;
-            public bool guard;
-            public Vector3[] route;
-            public Fighter f;
-            public float respawnAt;
         }
 
         class GuildMember
@@ -259,24 +229,6 @@ namespace SelvaNex
             public float flicker, cur;
             public float haloAlpha = 0.7f;
             public float poolAlpha = 0.55f;
-        }
-
-        class Swimmer
-        {
-            public Transform t;
-            public Vector3 center;
-            public float radius, speed, phase, depth;
-            public int kind;
-            public float timer;
-        }
-
-        class FloatTreasure
-        {
-            public Transform t;
-            public Vector3 pos;
-            public float until;
-            public Interactable it;
-            public bool rich;
         }
 
         [Serializable]

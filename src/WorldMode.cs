@@ -470,10 +470,11 @@ namespace SelvaNex
             public Transform t;        // root pivot, its origin sits on the ground
             public Transform body;     // bob/roll child
             public Transform[] parts;  // bird: wing pivots
-            public int flock;          // index into `flocks`, -1 = ground animal
+            public int flock = -1;     // index into `flocks`, -1 = ground animal
             public float phase;
             public Vector3 offset;     // bird: offset from the flock center
-            public Vector3 vel;
+            public Vector3 vel, target;
+            public float timer, speed;
             public int style;          // bird: 1 = gliding eagle
         }
 
