@@ -251,3 +251,9 @@ namespace UnityEngine
         }
     }
 }
+
+namespace UnityEngine.SceneManagement
+{
+    /// <summary>The game imports this namespace and calls nothing in it.</summary>
+    public static class SceneManager { }
+}
