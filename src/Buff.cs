@@ -1,0 +1,8 @@
+namespace SelvaNex
+{
+    public enum BuffKind { Xp }
+
+    public class Buff
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace SelvaNex
+{
+    public partial class KeyboardBrain : IFighterBrain
+    {
+        public FighterCommand Tick(Fighter f) => default;
+    }
+}
