@@ -28,6 +28,8 @@ namespace UnityEngine
         public static void SetString(string k, string v) => Data[k] = v ?? "";
         public static int GetInt(string k, int def = 0) => Data.TryGetValue(k, out var v) && int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) ? i : def;
         public static void SetInt(string k, int v) => Data[k] = v.ToString(CultureInfo.InvariantCulture);
+        public static float GetFloat(string k, float def = 0f) => Data.TryGetValue(k, out var v) && float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : def;
+        public static void SetFloat(string k, float v) => Data[k] = v.ToString("R", CultureInfo.InvariantCulture);
         public static void Save() => File.WriteAllText(Path, JsonSerializer.Serialize(Data));
         /// <summary>Forgets what is loaded, so the next read comes from the file (a new run).</summary>
         public static void Reload() { data = null; }
