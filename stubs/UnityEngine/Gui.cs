@@ -268,7 +268,9 @@ namespace UnityEngine
         public static string TextField(Rect r, string text) => TextField(r, text, -1, skin.textField);
         public static string TextField(Rect r, string text, GUIStyle s) => TextField(r, text, -1, s);
         public static string TextField(Rect r, string text, int maxLength) => TextField(r, text, maxLength, skin.textField);
-        public static string TextField(Rect r, string text, int maxLength, GUIStyle s)
+        public static string TextField(Rect r, string text, int maxLength, GUIStyle s) => Field(r, text, maxLength, '\0');
+        public static string PasswordField(Rect r, string text, char mask, int maxLength, GUIStyle s) => Field(r, text, maxLength, mask);
+        static string Field(Rect r, string text, int maxLength, char mask)
         {
             int id = ++nextId;
             text = text ?? "";
@@ -280,7 +282,7 @@ namespace UnityEngine
                 else if (e.character != '\n' && (maxLength < 0 || text.Length < maxLength)) text += e.character;
                 e.Use();
             }
-            Keep(r, text.Length > 0 ? text : (GUIUtility.keyboardControl == id ? "|" : ""));
+            Keep(r, text.Length > 0 ? (mask != '\0' ? new string(mask, text.Length) : text) : (GUIUtility.keyboardControl == id ? "|" : ""));
             return text;
         }
         public static void DrawTexture(Rect r, Texture t) { }
