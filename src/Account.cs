@@ -1,0 +1,7 @@
+namespace SelvaNex
+{
+    /// <summary>A conta do servidor de mundo com que o jogador entrou.</summary>
+    public static class Account
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelvaNex
+{
+    /// <summary>Sorteia equipamentos e runas.</summary>
+    public static class ItemGen
+    {
+    }
+}
