@@ -270,9 +270,15 @@ namespace UnityEngine
         public static string TextField(Rect r, string text, int maxLength) => TextField(r, text, maxLength, skin.textField);
         public static string TextField(Rect r, string text, int maxLength, GUIStyle s) => Field(r, text, maxLength, '\0');
         public static string PasswordField(Rect r, string text, char mask, int maxLength, GUIStyle s) => Field(r, text, maxLength, mask);
+        static string nextName, focusName;
+        /// <summary>Names the next text field, so that FocusControl can give it the keyboard.</summary>
+        public static void SetNextControlName(string name) { nextName = name; }
+        public static void FocusControl(string name) { focusName = name; }
         static string Field(Rect r, string text, int maxLength, char mask)
         {
             int id = ++nextId;
+            if (nextName != null && nextName == focusName) { GUIUtility.keyboardControl = id; focusName = null; }
+            nextName = null;
             text = text ?? "";
             var e = Event.current;
             if (e != null && e.type == EventType.MouseDown && r.Contains(e.mousePosition)) { GUIUtility.keyboardControl = id; e.Use(); }
