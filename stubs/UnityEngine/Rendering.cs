@@ -215,6 +215,23 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
     }
+    /// <summary>
+    /// Moves its object by the motion asked, whole, since no collider stops it; velocity is the
+    /// last motion over the frame's step. With no ground to touch it is never grounded.
+    /// </summary>
+    public class CharacterController : Collider
+    {
+        public float height { get; set; } = 2f;
+        public float radius { get; set; } = 0.5f;
+        public Vector3 center { get; set; }
+        public Vector3 velocity { get; private set; }
+        public bool isGrounded => false;
+        public void Move(Vector3 motion)
+        {
+            transform.position += motion;
+            velocity = Time.deltaTime > 0f ? motion / Time.deltaTime : Vector3.zero;
+        }
+    }
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
     public struct RaycastHit
     {
