@@ -266,6 +266,25 @@ namespace UnityEngine
         public bool SetData(float[] d, int offset) { Array.Copy(d, 0, data, offset, Math.Min(d.Length, data.Length - offset)); return true; }
         public bool GetData(float[] d, int offset) { Array.Copy(data, offset, d, 0, Math.Min(d.Length, data.Length - offset)); return true; }
     }
+    /// <summary>The microphone: one device that records a steady generated tone into a looping clip.</summary>
+    public static class Microphone
+    {
+        static AudioClip clip;
+        static float startAt;
+        public static string[] devices => new[] { "Microfone" };
+        public static AudioClip Start(string device, bool loop, int lengthSec, int frequency)
+        {
+            clip = AudioClip.Create("Microfone", lengthSec * frequency, 1, frequency, false);
+            var d = new float[clip.samples];
+            for (int i = 0; i < d.Length; i++) d[i] = 0.3f * Mathf.Sin(2f * Mathf.PI * 440f * i / frequency);
+            clip.SetData(d, 0);
+            startAt = Time.unscaledTime;
+            return clip;
+        }
+        public static void End(string device) { clip = null; }
+        public static bool IsRecording(string device) => clip != null;
+        public static int GetPosition(string device) => clip == null ? 0 : (int)((Time.unscaledTime - startAt) * clip.frequency) % clip.samples;
+    }
     public enum AudioRolloffMode { Logarithmic, Linear, Custom }
     public class AudioSource : Behaviour
     {
