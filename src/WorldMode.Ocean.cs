@@ -230,7 +230,7 @@ namespace SelvaNex
                 var rar = ItemGen.RollRarity(rng, lvl + 2, fb.rich, true);
                 // A rich chest always yields an item of at least Rare.
                 if (fb.rich && (int)rar < (int)Rarity.Rare) rar = Rarity.Rare;
-                InvItem it = rng.NextDouble() < 0.7 ? ItemGen.Equipment(rng, lvl, rar) : ItemGen.Rune(rng, lvl, rar);
+                Item it = rng.NextDouble() < 0.7 ? ItemGen.Equipment(rng, lvl, rar) : ItemGen.Rune(rng, lvl, rar);
                 DropItem(it, p);
             }
             Fx.Burst(p + Vector3.up * 0.5f, VoxelFactory.Hex("bfeaff"), 24, 6f, 0.14f, 0.7f, 6f, 0.6f);
