@@ -200,6 +200,8 @@ namespace UnityEngine
     public static class RenderSettings
     {
         public static bool fog { get; set; }
+        public static Color fogColor { get; set; } = Color.gray;
+        public static float fogDensity { get; set; } = 0.01f;
     }
     public static class QualitySettings
     {
