@@ -541,7 +541,7 @@ namespace SelvaNex
             // Both sides must be on faction teams, and on different ones. Same-faction players and
             // team 0 never fight here unless a duel or PK applies.
             if (a.team < 21 || b.team < 21 || a.team == b.team) return false;
-            var pa = a.transform.position, pb = b.transform.position;
+            Vector3 pa = a.transform.position, pb = b.transform.position;
             return gen.ZoneAt(pa.x, pa.z) != Zone.Sea && gen.ZoneAt(pb.x, pb.z) != Zone.Sea;
         }
 
