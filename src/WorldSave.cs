@@ -100,12 +100,12 @@ namespace SelvaNex
             return json;
         }
 
-        /// <summary>Lê um slot sem entrar nele; null se o slot está vazio ou não abre.</summary>
+        /// <summary>Lê um slot sem entrar nele; null se o slot nunca foi gravado ou não abre.</summary>
         public static WorldSave Peek(int s)
         {
-            if (s == slot && current != null) return current;
             string json = Stored(s);
             if (string.IsNullOrEmpty(json)) return null;
+            if (s == slot && current != null) return current;
             try { return Fix(JsonUtility.FromJson<WorldSave>(json)); }
             catch { return null; }
         }
@@ -121,9 +121,9 @@ namespace SelvaNex
         /// <summary>O slot em JSON (para o servidor guardar); null se está vazio.</summary>
         public static string ExportSlot(int s)
         {
-            if (s == slot && current != null) return JsonUtility.ToJson(current);
             string json = Stored(s);
-            return string.IsNullOrEmpty(json) ? null : json;
+            if (string.IsNullOrEmpty(json)) return null;
+            return s == slot && current != null ? JsonUtility.ToJson(current) : json;
         }
 
         /// <summary>Grava o JSON de um slot (vindo do servidor); o slot em jogo é recarregado.</summary>
