@@ -165,6 +165,7 @@ namespace SelvaNex
                 UpdateWaterGuard(pp);
                 UpdateDive(pp);
                 UpdateNight(pp);
+                UpdateComets();
                 UpdateDungeon();
                 UpdateOcean(pp);
                 UpdateSeaBosses(Time.deltaTime);
