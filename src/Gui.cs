@@ -118,9 +118,14 @@ namespace SelvaNex
         }
 
         /// <summary>A text; weight 2 and up draws it bold.</summary>
-        public static void Text(Rect r, string text, int size, Color? c = null, TextAnchor a = TextAnchor.UpperLeft, int weight = 1)
+        public static void Text(Rect r, string text, int size, Color c, TextAnchor a = TextAnchor.UpperLeft, int weight = 1)
         {
-            GUI.Label(r, text, Style(size, c ?? Color.white, a, weight >= 2 ? FontStyle.Bold : FontStyle.Normal));
+            GUI.Label(r, text, Style(size, c, a, weight >= 2 ? FontStyle.Bold : FontStyle.Normal));
+        }
+
+        public static void Text(Rect r, string text, int size)
+        {
+            Text(r, text, size, Color.white);
         }
 
         public static void Text(Rect r, string text, int size, Color c, TextAnchor a, FontStyle f)
