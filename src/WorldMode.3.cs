@@ -338,7 +338,7 @@ namespace SelvaNex
             }
         }
 
-        void Vitral(float u, float y0, float v, bool alongU, string[] art, float px, float wallT)
+        void Vitral(float u, float y0, float v, bool alongU, string[] art, float px = 0.45f, float wallT = 0.4f)
         {
             // along: se a fileira corre no eixo U, largura está em U e espessura em V
             void P(float lat, float y, float sl, float sy, float depth, Color o, bool glow)
@@ -369,7 +369,7 @@ namespace SelvaNex
         }
 
         // rosácea circular grande de mosaico (normalU: o plano da janela é u=const, no eixo V)
-        void RoseWindow(float u, float yc, float v, bool normalU, int R, float px, float wallT)
+        void RoseWindow(float u, float yc, float v, bool normalU, int R, float px = 0.45f, float wallT = 0.4f)
         {
             void P(float lat, float y, float sl, float sy, float depth, Color o, bool glow)
             {
