@@ -170,17 +170,17 @@ namespace SelvaNex
             return changed;
         }
 
-        /// <summary>A random look whose styles fit its gender and are not retired.</summary>
+        /// <summary>A random look whose styles are unlocked (Cosmetics), fit its gender and are not retired.</summary>
         public static CharacterLook Random()
         {
             var l = new CharacterLook();
             l.gender = UnityEngine.Random.Range(0, 2);
-            do l.hairStyle = UnityEngine.Random.Range(0, HairStyleNames.Length); while (!HairAllowed(l.hairStyle, l.gender));
-            do l.outfitStyle = UnityEngine.Random.Range(0, OutfitStyleNames.Length); while (!OutfitAllowed(l.outfitStyle, l.gender));
-            l.eyeStyle = UnityEngine.Random.Range(0, EyeStyleNames.Length);
-            l.mouthStyle = UnityEngine.Random.Range(0, MouthStyleNames.Length);
-            l.makeup = l.gender == 1 ? UnityEngine.Random.Range(0, MakeupNames.Length) : 0;
-            l.accessory = UnityEngine.Random.Range(0, AccessoryNames.Length);
+            l.hairStyle = Cosmetics.RandomUnlocked(CosmeticKind.Hair, l.gender);
+            l.outfitStyle = Cosmetics.RandomUnlocked(CosmeticKind.Outfit, l.gender);
+            l.eyeStyle = Cosmetics.RandomUnlocked(CosmeticKind.Eyes, l.gender);
+            l.mouthStyle = Cosmetics.RandomUnlocked(CosmeticKind.Mouth, l.gender);
+            l.makeup = l.gender == 1 ? Cosmetics.RandomUnlocked(CosmeticKind.Makeup, l.gender) : 0;
+            l.accessory = Cosmetics.RandomUnlocked(CosmeticKind.Accessory, l.gender);
             l.hairColor = UnityEngine.Random.Range(0, HairColors.Length);
             l.skin = UnityEngine.Random.Range(0, SkinColors.Length);
             l.eyeColor = UnityEngine.Random.Range(0, EyeColors.Length);
