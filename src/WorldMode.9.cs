@@ -36,7 +36,7 @@ namespace SelvaNex
             return false;
         }
 
-        void OnDied(Fighter victim, Fighter killer)
+        internal void OnDied(Fighter victim, Fighter killer)
         {
             if (!running || victim == null) return;
 
