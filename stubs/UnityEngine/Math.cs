@@ -514,6 +514,22 @@ namespace UnityEngine
         public void Encapsulate(Vector3 p) => SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p));
         public void Encapsulate(Bounds b) { Encapsulate(b.min); Encapsulate(b.max); }
         public bool Contains(Vector3 p) => p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z;
+        /// <summary>Slab test: distance along the ray to the box (0 from inside).</summary>
+        public bool IntersectRay(Ray ray, out float distance)
+        {
+            float t0 = 0f, t1 = float.MaxValue;
+            for (int i = 0; i < 3; i++)
+            {
+                float o = ray.origin[i], d = ray.direction[i], lo = min[i], hi = max[i];
+                if (Mathf.Abs(d) < 1e-8f) { if (o < lo || o > hi) { distance = 0f; return false; } continue; }
+                float a = (lo - o) / d, b = (hi - o) / d;
+                if (a > b) { float t = a; a = b; b = t; }
+                t0 = Mathf.Max(t0, a); t1 = Mathf.Min(t1, b);
+                if (t0 > t1) { distance = 0f; return false; }
+            }
+            distance = t0;
+            return true;
+        }
     }
 
     public struct Ray
