@@ -286,7 +286,7 @@ namespace SelvaNex
         static void ClearChildren(Transform t)
         {
             if (t == null) return;
-            for (int i = t.childCount - 1; i >= 0; i--) Destroy(t.GetChild(i).gameObject);
+            foreach (Transform c in t) Destroy(c.gameObject);
         }
     }
 }
