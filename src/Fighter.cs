@@ -258,13 +258,14 @@ namespace SelvaNex
             // The arena keeps bodies inside its walls; the world has its own ground only.
             if (!WorldMode.Active) pos = Combat.ClampToArena(from, pos, bodyRadius);
             var ground = GameBounds.GroundAt;
-            if (ground != null && !flying)
+            if (!flying)
             {
-                float g = ground(pos.x, pos.z);
+                // Without the world's ground the floor is the arena's, flat at 0.
+                float g = ground != null ? ground(pos.x, pos.z) : 0f;
                 if (pos.y <= g) { pos.y = g; if (vy < 0f) vy = 0f; }
                 grounded = pos.y - g < 0.05f;
             }
-            else grounded = !flying;
+            else grounded = false;
             if (sitting) pos.y = Mathf.Max(pos.y, sitHeight);
             transform.position = pos;
         }
