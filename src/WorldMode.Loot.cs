@@ -11,6 +11,8 @@ namespace SelvaNex
 
         const float LootPickR = 1.8f;
         const float LootLife = 180f;
+        const int BagSize = 60;
+        bool BagFull => Save.items.Count >= BagSize;
         readonly Dictionary<int, float> veinRegrowAt = new Dictionary<int, float>();
 
         /// <summary>Chance of an equipment or rune drop: bosses always, elites often, the rest rarely; dungeons double it.</summary>
@@ -36,8 +38,8 @@ namespace SelvaNex
             for (int i = 0; i < rolls; i++)
             {
                 if (rng.NextDouble() >= LootChance(isBoss || d.boss, d.elite, dungeon)) continue;
-                var rar = ItemGen.RollRarity(rng, level, isBoss || d.boss, true, dungeon);
-                Item it = rng.NextDouble() < 0.8 ? ItemGen.Equipment(rng, level, rar, d.set) : ItemGen.Rune(rng, level, rar);
+                var rar = ItemGen.RollRarity(rng, level, d.elite, true, isBoss || d.boss);
+                Item it = rng.NextDouble() < 0.8 ? ItemGen.Equipment(rng, level, rar, null) : ItemGen.Rune(rng, level, rar);
                 Vector2 o = Random.insideUnitCircle * 1.4f;
                 DropItem(it, pos + new Vector3(o.x, 0f, o.y));
             }
@@ -63,7 +65,8 @@ namespace SelvaNex
         void GiveItem(Item it, Vector3 p)
         {
             if (it == null) return;
-            if (!Save.AddItem(it)) { DropItem(it, p); return; }
+            if (BagFull) { DropItem(it, p); return; }
+            Save.AddItem(it);
             Fx.Text("+ " + it.name, p + Vector3.up * 2.6f, Gui.Accent, 1f, 1.4f);
             Sfx.Play(Snd.Loot, 0.7f, 1f);
         }
@@ -84,11 +87,12 @@ namespace SelvaNex
                 g.root.position = at;
                 if (g.gem != null) g.gem.localRotation = Quaternion.Euler(0f, Time.time * 90f, 45f);
                 if (g.remote || g.popT < 1f || Combat.Flat(g.pos - pp).magnitude > LootPickR || Mathf.Abs(g.pos.y - pp.y) > 3f) continue;
-                if (!Save.AddItem(g.item))
+                if (BagFull)
                 {
                     if (lootFullMsg <= 0f) { Toast("Mochila cheia", "libere espaço no inventário (I)", new Color(1f, 0.55f, 0.35f)); lootFullMsg = 4f; }
                     continue;
                 }
+                Save.AddItem(g.item);
                 Fx.Text("+ " + g.item.name, pp + Vector3.up * 2.6f, Gui.Accent, 1f, 1.4f);
                 Sfx.Play(Snd.Coin, 0.7f, 1.3f);
                 RemoveLoot(i);
