@@ -175,7 +175,7 @@ namespace SelvaNex
             {
                 statusTimer = 1f;
                 float hp = player.hp, max = player.maxHp;
-                int power = Save.level;
+                int power = GearPower();
                 bool pk = pkOn;
                 WorldNet.I.SendBroadcast(Payload(BStatus, w => { w.Write(hp); w.Write(max); w.Write(power); w.Write(pk); }));
             }
