@@ -113,7 +113,7 @@ namespace SelvaNex
                 pos = o,
                 radius = 5f,
                 prompt = "Descer para Drazyg",
-                use = () => gen.DescendToDungeon()
+                use = () => GoSky(false)
             });
         }
 
