@@ -131,7 +131,7 @@ namespace SelvaNex
                 Sfx.Play(Snd.Loot, 0.9f, 1f);
                 WorldSave.Save();
             };
-            VoxelFactory.Cube(dungeonRoot, p - dOrigin + new Vector3(0f, 0.3f, 0f), new Vector3(1.2f, 0.7f, 0.8f), Gui.Gold, true);
+            VoxelFactory.Cube(dungeonRoot, p - dOrigin + new Vector3(0f, 0.3f, 0f), new Vector3(1.2f, 0.7f, 0.8f), Gui.Accent, true);
             dungeonInteract.Add(chest); interactables.Add(chest);
         }
 

@@ -66,7 +66,7 @@ namespace SelvaNex
             Rect p = new Rect(Gui.W / 2f - 560, 80, 1120, Gui.H - 160);
             Gui.GlassPanel(p, 18);
             Gui.Text(new Rect(p.x + 26, p.y + 16, 500, 40), "INVENTÁRIO", 30, Color.white, TextAnchor.UpperLeft, 2);
-            Gui.Text(new Rect(p.x + 300, p.y + 24, 400, 30), Save.gold + " ouro  •  " + Save.potions + " poções  •  " + Save.items.Count + "/" + BagSize, 16, Gui.Gold, TextAnchor.UpperLeft, 1);
+            Gui.Text(new Rect(p.x + 300, p.y + 24, 400, 30), Save.gold + " ouro  •  " + Save.potions + " poções  •  " + Save.items.Count + "/" + BagSize, 16, Gui.Accent, TextAnchor.UpperLeft, 1);
             if (Gui.Button(new Rect(p.xMax - 170, p.y + 16, 150, 44), "FECHAR", Gui.PanelLight, 18)) { showInv = false; socketTarget = -1; return; }
             string[] tabs = { "Materiais", "Equipamentos", "Runas" };
             for (int t = 0; t < 3; t++)
