@@ -36,6 +36,7 @@ namespace SelvaNex
             {
                 d.Add("Habilidade de Ascensão: " + WeaponRegistry.Names[w] + "  (" + AscWeaponGold + " ouro)", () => AscendWeapon(w));
             }
+            if (!Save.swordArt) d.Add("Arte da Espada Voadora  (" + SwordArtGold + " ouro)", BuySwordArt);
             d.Add("O que é a Ascensão?", () =>
             {
                 Dialog info = new Dialog { title = "Ascensão", color = AscCol };
@@ -367,7 +368,7 @@ namespace SelvaNex
                 for (int yy = 0; yy < 9; yy++)
                     for (int xx = 0; xx < 7; xx++)
                     {
-                        bool on = xx > 0 && xx < 6 && yy > 0 && yy < 8 && RuneArt[i][7 - (yy - 1)][xx - 1] == '#';
+                        bool on = xx > 0 && xx < 6 && yy > 0 && yy < 8 && RuneArt[i][6 - (yy - 1)][xx - 1] == '#';
                         t.SetPixel(xx, yy, new Color(1, 1, 1, on ? 1f : 0));
                     }
                 t.Apply();
