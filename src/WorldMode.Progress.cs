@@ -73,6 +73,14 @@ namespace SelvaNex
             Sfx.Play(Snd.Rune, 0.6f, 1.2f);
         }
 
+        /// <summary>The elder teaches the flying sword for SwordArtGold.</summary>
+        void BuySwordArt()
+        {
+            if (Save.gold < SwordArtGold) { Toast("Ouro insuficiente", "precisa de " + SwordArtGold + " de ouro", C("ff8a5c")); return; }
+            if (Save.level >= 50) Save.gold -= SwordArtGold;
+            LearnSwordArt();
+        }
+
         // Patentes de Valhar pela honra acumulada.
         static readonly int[] RankHonor = { 0, 100, 300, 700, 1500, 3000, 6000, 12000 };
         static readonly string[] RankNames = { "Recruta", "Soldado", "Cabo", "Sargento", "Tenente", "Capitão", "Comandante", "General" };
