@@ -76,8 +76,11 @@ namespace SelvaNex
         /// <summary>The elder teaches the flying sword for SwordArtGold.</summary>
         void BuySwordArt()
         {
-            if (Save.gold < SwordArtGold) { Toast("Ouro insuficiente", "precisa de " + SwordArtGold + " de ouro", C("ff8a5c")); return; }
-            if (Save.level >= 50) Save.gold -= SwordArtGold;
+            if (Save.level >= 50)
+            {
+                if (Save.gold < SwordArtGold) { Toast("Ouro insuficiente", "precisa de " + SwordArtGold + " de ouro", C("ff8a5c")); return; }
+                Save.gold -= SwordArtGold;
+            }
             LearnSwordArt();
         }
 
