@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using SelvaNex;
+using UnityEngine;
+using Xunit;
+
+[Collection("Saves")]
+public class ProgressTests
+{
+    const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+
+    static ProgressTests()
+    {
+        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SELVANEX_DATA")))
+            Environment.SetEnvironmentVariable("SELVANEX_DATA", Path.Combine(Path.GetTempPath(), "selvanex-tests-" + Guid.NewGuid().ToString("N")));
+    }
+
+    static void Call(WorldMode w, string name, params object[] args) => typeof(WorldMode).GetMethod(name, Any).Invoke(w, args);
+
+    static (WorldMode, WorldSave) Fresh()
+    {
+        WorldSave.Unload();
+        var s = WorldSave.Current;
+        s.level = 1; s.xp = 0; s.ascLevel = 0; s.ascXp = 0; s.ascPoints = 0; s.ascSpent = new int[6];
+        s.weapon = 2; s.weaponLv = new int[18]; s.weaponXp = new int[18];
+        return (new GameObject("wm").AddComponent<WorldMode>(), s);
+    }
+
+    // Kill XP: one gain crosses several levels keeping the rest, the XP buff scales it, and
+    // at level 50 it all goes to ascension, one celestial point per level, up to 30.
+    [Fact]
+    public void XpLevelsUpThenFillsAscension()
+    {
+        var (w, s) = Fresh();
+        Call(w, "GainXp", WorldSave.XpToNext(1) + WorldSave.XpToNext(2) + 5);
+        Assert.Equal(3, s.level);
+        Assert.Equal(5, s.xp);
+
+        w.buffs.Add(new Buff { kind = BuffKind.Xp, value = 0.5f, until = Time.time + 60f });
+        s.level = 50; s.xp = 0;
+        Call(w, "GainXp", WorldMode.AscXpNeed(0));     // x1.5 with the buff
+        Assert.Equal(0, s.xp);
+        Assert.Equal(1, s.ascLevel);
+        Assert.Equal(1, s.ascPoints);
+        Assert.Equal(WorldMode.AscXpNeed(0) / 2, s.ascXp);
+
+        s.ascLevel = 29; s.ascPoints = 0; s.ascSpent = new int[] { 10, 10, 9, 0, 0, 0 };
+        Call(w, "GainAscXp", 10_000_000);
+        Assert.Equal(30, s.ascLevel);
+        Assert.Equal(0, s.ascXp);
+        Assert.Equal(1, s.ascPoints);               // 30 levels - 29 spent
+    }
+
+    // Weapon mastery: the weapon in hand levels and ascends at 30, then stops.
+    [Fact]
+    public void WeaponMasteryAscendsAtThirty()
+    {
+        var (w, s) = Fresh();
+        Call(w, "GainWeaponXp", WorldMode.WeaponXpNeed(0) + WorldMode.WeaponXpNeed(1));
+        Assert.Equal(2, s.weaponLv[2]);
+        Assert.Equal(0, s.weaponLv[0]);
+        s.weaponLv[2] = 29;
+        Call(w, "GainWeaponXp", int.MaxValue / 2);
+        Assert.True(s.IsAscended(2));
+        Assert.Equal(0, s.weaponXp[2]);
+    }
+
+    static int Find(Func<PNode, bool> f) => WorldMode.Tree.FindIndex(n => f(n));
+
+    // A node needs a free point, an owned neighbour (the start and weapon roots are owned),
+    // and on a weapon branch the weapon's level.
+    [Theory]
+    [InlineData("firstMinor", 1, 0, true)]
+    [InlineData("firstMinor", 0, 0, false)]
+    [InlineData("secondMinor", 5, 0, false)]
+    [InlineData("start", 5, 0, false)]
+    [InlineData("weaponSkill", 5, 4, false)]
+    [InlineData("weaponSkill", 5, 5, true)]
+    public void TreePointRules(string node, int points, int weaponLv, bool can)
+    {
+        int first = Find(n => n.kind == PNodeKind.Minor && n.links.Contains(0));
+        int id = node switch
+        {
+            "firstMinor" => first,
+            "secondMinor" => Find(n => n.kind == PNodeKind.Minor && n.weapon < 0 && n.links.Contains(first) && n.id != 0),
+            "start" => 0,
+            _ => Find(n => n.kind == PNodeKind.Skill && n.weapon == 3 && n.reqWeaponLevel == 5),
+        };
+        var lv = new int[18]; lv[3] = weaponLv;
+        Assert.Equal(can, WorldMode.CanTake(id, new List<int>(), points, lv));
+        if (node == "secondMinor") Assert.True(WorldMode.CanTake(id, new List<int> { first }, points, lv));
+    }
+
+    [Theory]
+    [InlineData(true, false, false, 1f)]
+    [InlineData(false, true, false, 0.45f)]
+    [InlineData(false, true, true, 0.9f)]
+    [InlineData(false, false, false, 0.07f)]
+    [InlineData(true, false, true, 1f)]
+    public void LootChanceByKind(bool boss, bool elite, bool dungeon, float chance)
+    {
+        Assert.Equal(chance, WorldMode.LootChance(boss, elite, dungeon), 4);
+    }
+
+    [Theory]
+    [InlineData(0, "Recruta")]
+    [InlineData(99, "Recruta")]
+    [InlineData(100, "Soldado")]
+    [InlineData(50000, "General")]
+    public void RankFollowsHonor(int honor, string rank) => Assert.Equal(rank, WorldMode.RankOf(honor));
+
+    // Every quest names a monster that exists (a renamed monster would break the quest line).
+    [Fact]
+    public void QuestsTargetRealMonsters()
+    {
+        foreach (var q in Quests.List)
+        {
+            Assert.InRange(q.target, 0, MonsterDefs.All.Count - 1);
+            Assert.True(q.count > 0);
+        }
+    }
+
+    [Fact]
+    public void ForgedGridSurvivesSerialize()
+    {
+        var g = new int[3, 4];
+        for (int x = 0; x < 3; x++) for (int y = 0; y < 4; y++) g[x, y] = (x + y) % 3 == 0 ? -1 : x * 4 + y;
+        Assert.Equal(g, ForgedWeapon.Parse(ForgedWeapon.Serialize(g)));
+    }
+}
