@@ -126,6 +126,15 @@ namespace UnityEngine
         public override string ToString() => $"({x:F2}, {y:F2})";
     }
 
+    public struct Vector2Int : IEquatable<Vector2Int>
+    {
+        public int x, y;
+        public Vector2Int(int x, int y) { this.x = x; this.y = y; }
+        public bool Equals(Vector2Int o) => x == o.x && y == o.y;
+        public override bool Equals(object o) => o is Vector2Int v && Equals(v);
+        public override int GetHashCode() => HashCode.Combine(x, y);
+    }
+
     public struct Vector3 : IEquatable<Vector3>
     {
         public float x, y, z;
