@@ -321,7 +321,7 @@ namespace SelvaNex
 
         // uma fileira de vitrais de mosaico: bordas de chumbo, panos coloridos e emissivos.
         // alongU: a fileira corre em U a partir de (u,v); senão em V.
-        static Color GlassCol(char ch, int r, int c)
+        static Color GlassCol(char ch, int r = 0, int c = 0)
         {
             switch (ch)
             {
