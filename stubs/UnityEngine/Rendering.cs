@@ -151,8 +151,10 @@ namespace UnityEngine
 
     public enum LightType { Spot, Directional, Point }
     public enum LightShadows { None, Hard, Soft }
+    public enum LightRenderMode { Auto, ForcePixel, ForceVertex }
     public class Light : Behaviour
     {
+        public LightRenderMode renderMode { get; set; }
         public LightType type { get; set; } = LightType.Point;
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
@@ -298,6 +300,7 @@ namespace UnityEngine
         public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
         public AudioRolloffMode rolloffMode { get; set; }
+        public float dopplerLevel { get; set; } = 1f;
         public bool playOnAwake { get; set; } = true;
         bool playing;
         float endAt;
