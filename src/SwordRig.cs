@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace SelvaNex
+{
+    public class SwordRig : MonoBehaviour
+    {
+    }
+}
