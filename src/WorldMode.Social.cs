@@ -272,6 +272,7 @@ namespace SelvaNex
                     }
                     case BFx: OnFxBroadcast(from, r); break;
                     case BMobs: OnMobsBroadcast(from, r); break;
+                    case BSpotTimer: OnSpotTimer(r); break;
                 }
                 return;
             }
@@ -365,6 +366,10 @@ namespace SelvaNex
                     if (partyIds.Contains(from)) AddChat("[Grupo] " + name, text, PartyCol);
                     break;
                 }
+                case SMobHit:
+                case SMobKill:
+                    OnMobMessage(from, kind, r);
+                    break;
                 default:
                     OnPlayerMessage(from, kind, r);
                     break;
