@@ -93,6 +93,7 @@ namespace SelvaNex
                     Cube(new Vector3(x, hill / 2f - 0.25f, z), new Vector3(4f, hill + 0.5f, 4f), Vary(Color.Lerp(grass, C("557f30"), Mathf.PerlinNoise(x * 0.07f, z * 0.07f)), 0.1f), false, false);
                 }
             Yggdrasil(new Vector3(-4f, 1.85f, 104f), 0.7f);
+            MotherTree(new Vector3(-10f, 0f, 24f));
             var lit = Resources.Load<Shader>("RennemexVertexLit");
             var glow = Resources.Load<Shader>("RennemexVertexGlow");
             var mLit = lit != null ? new Material(lit) : new Material(VoxelFactory.Lit(Color.white));
