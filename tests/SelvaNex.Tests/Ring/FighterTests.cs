@@ -2,6 +2,7 @@ using SelvaNex;
 using UnityEngine;
 using Xunit;
 
+[Collection("World")]
 public class FighterTests
 {
     // A brain that asks the same command every frame.
