@@ -268,11 +268,14 @@ namespace SelvaNex
                         var st = remoteStatus.TryGetValue(from, out var s) ? s : (remoteStatus[from] = new RemoteStatus());
                         st.hp = r.ReadSingle(); st.maxHp = r.ReadSingle(); st.power = r.ReadInt32(); st.time = Time.unscaledTime;
                         remotePvp[from] = r.ReadBoolean();
+                        if (st.hp > 0f) DropTomb(from);
                         break;
                     }
                     case BFx: OnFxBroadcast(from, r); break;
                     case BMobs: OnMobsBroadcast(from, r); break;
                     case BSpotTimer: OnSpotTimer(r); break;
+                    case BVein: OnVeinTaken(r); break;
+                    case BTomb: OnTomb(from, r); break;
                 }
                 return;
             }
@@ -366,6 +369,8 @@ namespace SelvaNex
                     if (partyIds.Contains(from)) AddChat("[Grupo] " + name, text, PartyCol);
                     break;
                 }
+                case SRevive: OnRevived(from); break;
+                case SSupport: OnSupport(from, r); break;
                 case SMobHit:
                 case SMobKill:
                     OnMobMessage(from, kind, r);
