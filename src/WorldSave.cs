@@ -59,6 +59,10 @@ namespace SelvaNex
         public int shipType;
         public float boatX, boatZ, boatYaw;
         public int mount = -1;
+        // Mascote: o escolhido (-1 nenhum), acessório, nome dado e os comprados.
+        public int pet = -1, petAcc;
+        public string petName = "";
+        public List<int> pets = new List<int>();
 
         // Espada voadora.
         public bool swordArt;
