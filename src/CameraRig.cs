@@ -34,11 +34,11 @@ namespace SelvaNex
 
         void OnDestroy() { if (I == this) I = null; }
 
-        /// <summary>Jumps straight to looking at target from distance d, without easing.</summary>
+        /// <summary>Jumps straight to looking at target from distance d (which it keeps), without easing.</summary>
         public void SnapTo(Vector3 target, float d)
         {
             focus = target;
-            dist = d;
+            dist = followDist = d;
             Place();
         }
 
