@@ -67,7 +67,7 @@ namespace SelvaNex
             if (!showTrade)
                 acts.Add(new CardAction { icon = "coin", label = "Propor troca", color = Gui.Accent, run = () => { WorldNet.I.SendRelay(id, Payload(STradeInvite, w => w.Write(MyName))); AddChat("Troca", "Pedido de troca enviado para " + rm.name + ".", Gui.Accent); } });
             if (duelWith == 0)
-                acts.Add(new CardAction { icon = "sword", label = "Desafiar para duelo", color = PkCol, run = () => { WorldNet.I.SendRelay(id, Payload(SDuelInvite, w => w.Write(MyName))); AddChat("Duelo", "Desafio enviado para " + rm.name + ".", PkCol); } });
+                acts.Add(new CardAction { icon = "sword", label = "Desafiar para duelo", color = PkCol, run = () => { WorldNet.I.SendRelay(id, Payload(SDuelInvite, w => w.Write(MyName))); duelInviteUntil = Time.time + 20f; AddChat("Duelo", "Desafio enviado para " + rm.name + ".", PkCol); } });
 
             float h = 150f + acts.Count * 50f;
             Rect r = cardAtMouse ? new Rect(Mathf.Min(cardMouse.x, Gui.W - 380), Mathf.Min(cardMouse.y, Gui.H - h - 20), 360, h) : new Rect(Gui.W - 400, 220, 360, h);
@@ -212,6 +212,7 @@ namespace SelvaNex
                 {
                     string name = r.ReadString();
                     if (duelWith != 0) { net.SendRelay(from, Payload(SDuelDecline, w => w.Write(MyName))); break; }
+                    duelInviteUntil = Time.time + 20f;
                     dialog = new Dialog { title = "Desafio de duelo", color = PkCol, text = name + " desafiou você para um duelo. Quem cair primeiro perde (ninguém morre)." };
                     dialog.Add("Aceitar", () => { dialog = null; net.SendRelay(from, Payload(SDuelAccept, w => w.Write(MyName))); BeginDuel(from); });
                     dialog.Add("Recusar", () => { dialog = null; net.SendRelay(from, Payload(SDuelDecline, w => w.Write(MyName))); });
@@ -222,6 +223,7 @@ namespace SelvaNex
                     if (duelWith == 0) BeginDuel(from);
                     break;
                 case SDuelDecline:
+                    duelInviteUntil = 0f;
                     AddChat("Duelo", r.ReadString() + " recusou o duelo.", PkCol);
                     break;
                 case SDuelEnd:
