@@ -181,6 +181,9 @@ namespace UnityEngine
         public float farClipPlane { get; set; } = 1000f;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; }
+        public RenderTexture targetTexture { get; set; }
+        /// <summary>Nothing is drawn.</summary>
+        public void Render() { }
         public float aspect => (float)Screen.width / Screen.height;
         /// <summary>Screen pixels (y up) and the depth along the view axis.</summary>
         public Vector3 WorldToScreenPoint(Vector3 p)
