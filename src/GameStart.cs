@@ -67,7 +67,7 @@ namespace SelvaNex
         {
             float x = p.x + 60, w = p.width - 120, y = p.y + 60;
             if (Gui.Button(new Rect(x, y, w, 60), "Jogar", Gui.Accent * 0.8f, 24)) { status = ""; stage = Stage.Slots; }
-            if (Gui.Button(new Rect(x, y + 76, w, 60), "Jogar online", Gui.PanelLight, 22)) { status = ""; stage = Stage.Login; }
+            if (Gui.Button(new Rect(x, y + 76, w, 60), "Jogar online", Gui.PanelLight, 22)) { status = ""; stage = Stage.Login; GUI.FocusControl("User"); }
             if (Gui.Button(new Rect(x, y + 152, w, 60), "Sair", Gui.PanelLight, 22)) Application.Quit();
         }
 
@@ -77,6 +77,7 @@ namespace SelvaNex
             Gui.Text(new Rect(x, y, w, 24), "Servidor", 16, Gui.GlassSub);
             server = Gui.Field(new Rect(x, y + 26, w, 44), server, 64, false, "Server");
             Gui.Text(new Rect(x, y + 82, w, 24), "Usuário", 16, Gui.GlassSub);
+            GUI.SetNextControlName("User");
             user = Gui.Field(new Rect(x, y + 108, w, 44), user, 20, false, "User");
             Gui.Text(new Rect(x, y + 164, w, 24), "Senha", 16, Gui.GlassSub);
             pass = Gui.Field(new Rect(x, y + 190, w, 44), pass, 32, true, "Pass");
@@ -109,7 +110,7 @@ namespace SelvaNex
                 string label = s != null ? s.charName + "  -  Nível " + s.level : "Novo personagem (espaço " + (i + 1) + ")";
                 if (!Gui.Button(new Rect(x, y + 46 + i * 70, w, 60), label, s != null ? Gui.PanelLight : new Color(0.15f, 0.3f, 0.2f, 0.95f), 20)) continue;
                 if (s != null) Play(i);
-                else { newSlot = i; newName = ""; status = ""; stage = Stage.NewChar; }
+                else { newSlot = i; newName = ""; status = ""; stage = Stage.NewChar; GUI.FocusControl("CharName"); }
             }
             if (Gui.Button(new Rect(x, y + 46 + Slots * 70 + 10, w, 48), "Voltar", Gui.PanelLight, 18)) { status = ""; stage = Stage.Title; }
         }
@@ -119,6 +120,7 @@ namespace SelvaNex
             float x = p.x + 40, w = p.width - 80, y = p.y + 40;
             Gui.Text(new Rect(x, y, w, 30), "Novo personagem", 22, Color.white, TextAnchor.MiddleCenter, 2);
             Gui.Text(new Rect(x, y + 50, w, 24), "Nome", 16, Gui.GlassSub);
+            GUI.SetNextControlName("CharName");
             newName = Gui.Field(new Rect(x, y + 76, w, 44), newName, 16, false, "CharName");
             if (Gui.Button(new Rect(x, y + 140, w, 56), "Criar", Gui.Accent * 0.8f, 22))
             {
