@@ -55,7 +55,8 @@ namespace SelvaNex
 
         public void Step(float dt)
         {
-            if (target == null) return;
+            // Its owner is gone (a player who left): the pet goes too.
+            if (target == null) { Destroy(gameObject); return; }
             Vector3 pos = transform.position;
             Vector3 goal = FollowSpot();
             Vector3 to = goal - pos; to.y = 0f;
