@@ -2,12 +2,15 @@ using UnityEngine;
 
 namespace SelvaNex
 {
-    /// <summary>The small icons of the maps and cards: a glyph centred in its rect.</summary>
+    /// <summary>
+    /// The small named icons of the maps and cards ("sword", "heart", "shrine"...). The art is
+    /// missing: each one is drawn as a plain placeholder mark in its colour.
+    /// </summary>
     public static class MapIcons
     {
         public static void Glyph(Rect r, string icon, Color c)
         {
-            Gui.Text(r, icon, Mathf.Max(8, Mathf.RoundToInt(r.height)), c, TextAnchor.MiddleCenter, 2);
+            Gui.RoundRect(r, c, r.height / 2f);
         }
     }
 }

@@ -228,18 +228,18 @@ namespace SelvaNex
                 gen.RequestDetail(view);
                 if (gen.detailMap != null) GUI.DrawTexture(m, gen.detailMap, ScaleMode.ScaleToFit);
                 for (int i = 0; i < gen.shrines.Length; i++)
-                    if (Save.shrines[gen.ShrineBase + i]) MapMark(m, view, gen.shrines[i], "S", Gui.Electric);
-                foreach (Dock dk in gen.docks) MapMark(m, view, dk.land, "⚓", Color.white);
+                    if (Save.shrines[gen.ShrineBase + i]) MapMark(m, view, gen.shrines[i], "shrine", Gui.Electric);
+                foreach (Dock dk in gen.docks) MapMark(m, view, dk.land, "anchor", Color.white);
             }
-            MapMark(m, view, pp, "●", Gui.Accent);
-            Gui.Text(new Rect(p.x + 24, p.yMax - 30, 800, 22), "Role o mouse para aproximar  •  S santuários descobertos  •  ⚓ cais", 14, Gui.GlassSub, TextAnchor.UpperLeft, 1);
+            MapMark(m, view, pp, "player", Gui.Accent);
+            Gui.Text(new Rect(p.x + 24, p.yMax - 30, 800, 22), "Role o mouse para aproximar  •  azul: santuários descobertos  •  branco: cais", 14, Gui.GlassSub, TextAnchor.UpperLeft, 1);
         }
 
-        void MapMark(Rect m, Rect view, Vector3 w, string glyph, Color c)
+        void MapMark(Rect m, Rect view, Vector3 w, string icon, Color c)
         {
             float u = (w.x - view.x) / view.width, v = 1f - (w.z - view.y) / view.height;
             if (u < 0f || u > 1f || v < 0f || v > 1f) return;
-            MapIcons.Glyph(new Rect(m.x + u * m.width - 8, m.y + v * m.height - 8, 16, 16), glyph, c);
+            MapIcons.Glyph(new Rect(m.x + u * m.width - 8, m.y + v * m.height - 8, 16, 16), icon, c);
         }
 
         // The pause menu.
