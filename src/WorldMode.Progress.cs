@@ -100,8 +100,8 @@ namespace SelvaNex
         static readonly string[] SoldierNames = { "Bjorn", "Astrid", "Eirik", "Sigrid", "Halvar", "Ingrid", "Leif", "Freya", "Ragnar", "Solveig", "Torvald", "Yrsa", "Gunnar", "Runa", "Ulf", "Hilda" };
 
         // Escolha inicial: papel (ícone/nome de RoleIcons/RoleNames) e dificuldade de 1 a 3 por arma.
-        static readonly int[] StarterRole = { 0, 1, 2, 3, 0, 4, 4, 0, 1, 2, 3, 1, 2, 3, 0, 1, 3, 2 };
-        static readonly int[] StarterDiff = { 1, 2, 2, 3, 1, 2, 1, 2, 3, 2, 3, 2, 3, 2, 1, 3, 3, 2 };
+        static readonly int[] StarterRole = { 0, 0, 1, 0, 0, 0, 1, 3, 3, 0, 3, 0, 0, 2, 0, 2, 3, 3 };
+        static readonly int[] StarterDiff = { 1, 2, 1, 2, 3, 3, 2, 3, 2, 2, 1, 3, 2, 2, 3, 1, 3, 2 };
         static float starterMinHp = -1f;
 
         /// <summary>Puts weapon w in the player's hands and restats.</summary>
