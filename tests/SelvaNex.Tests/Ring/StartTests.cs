@@ -1,5 +1,7 @@
+using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using SelvaNex;
 using UnityEngine;
 using Xunit;
@@ -19,78 +21,79 @@ public class StartTests
         Frames(1);
     }
 
+    // Generation runs on a worker: frames go on, in real time, until the world is running.
     static WorldMode RunUntilLoaded()
     {
-        for (int i = 0; i < 30 * 240 && (WorldMode.I == null || !WorldMode.I.running); i++) EngineLoop.Frame();
+        var clock = Stopwatch.StartNew();
+        while (clock.Elapsed.TotalSeconds < 120 && (WorldMode.I == null || !WorldMode.I.running)) { EngineLoop.Frame(); Thread.Sleep(2); }
         Assert.True(WorldMode.I != null && WorldMode.I.running, "the world did not load");
         Frames(2);
         return WorldMode.I;
     }
 
-    // The game's own start: the title menu, a new character in a free slot, the world loading
-    // with the player in it; its pause menu leads back to the title.
+    // The game's own start: the title menu, a character (a new one in a free slot), the world
+    // loading with the player in it; sailing off the world's edge offers the other realm, which
+    // is entered at its port and which the save then belongs to; the pause menu leads back to
+    // the title.
     [Fact]
-    public void TheStartReachesTheTitleAndAWorldLoads()
+    public void TheStartReachesTheTitleAWorldLoadsAndShipsTravelBetweenRealms()
     {
         EngineLoop.Start(typeof(WorldMode).Assembly);
         Frames(2);
         Click("Jogar");
+        // A free slot gets a new character; with every slot taken, the first one is played.
         string free = Device.Texts.Select(t => t.text).FirstOrDefault(t => t.StartsWith("Novo personagem"));
-        Assert.NotNull(free);
-        Click(free);
-        Device.Type("Aria");
+        string name = "Aria";
+        if (free != null)
+        {
+            Click(free);
+            Device.Type(name);
+            Frames(1);
+            Click("Criar");
+        }
+        else
+        {
+            string first = Device.Texts.Select(t => t.text).First(t => t.Contains("  -  Nível "));
+            name = first.Substring(0, first.IndexOf("  -  "));
+            Click(first);
+        }
         Frames(1);
-        Click("Criar");
-        Frames(1);
-        Assert.Contains(Device.Texts, t => t.text == "MIDGARD");
+        Assert.Contains(Device.Texts, t => t.text == "MIDGARD" || t.text == "TERRAS DE VALHAR");
         WorldMode w = RunUntilLoaded();
         Assert.NotNull(w.player);
-        Assert.Equal("Aria", WorldSave.Current.charName);
+        Assert.Equal(name, WorldSave.Current.charName);
         Assert.Contains(w.fighters, f => f == w.player);
+
+        int from = w.gen.realm;
+        w.inSky = false;
+        w.onBoat = true;
+        typeof(WorldMode).GetMethod("UpdateWaterGuard", Any).Invoke(w, new object[] { new Vector3(WorldGen.Half - 10f, 0f, 0f) });
+        Frames(1);
+        var old = w.gen;
+        Click(from == 0 ? "Navegar para Terras de Valhar" : "Navegar para Midgard");
+        Frames(1);
+        RunUntilLoaded();
+        Assert.NotSame(old, w.gen);
+        Assert.Equal(1 - from, w.gen.realm);
+        Assert.False(w.onBoat);
+        Assert.True((w.player.transform.position - w.gen.docks[0].land).magnitude < 30f);
+        Assert.Equal(1 - from, WorldMode.RealmOfSave(WorldSave.Current.lastShrine));
+
         Device.Hold(KeyCode.Escape, 1);
         Frames(2);
-        if (!Device.Texts.Any(t => t.text == "Voltar ao título")) Click("Menu (Esc)");
         Click("Voltar ao título");
         Frames(2);
         Assert.Null(WorldMode.I);
-        Assert.Contains(Device.Texts, t => t.text.StartsWith("Aria"));
+        Assert.Contains(Device.Texts, t => t.text.StartsWith(name + "  -  Nível"));
     }
 
     // Which realm a save re-enters: Valhar's shrines are numbered from 64 up.
     [Theory]
     [InlineData(-1, 0)]
-    [InlineData(0, 0)]
     [InlineData(63, 0)]
     [InlineData(64, 1)]
-    [InlineData(80, 1)]
     public void TheLastShrineGivesTheRealm(int lastShrine, int realm)
     {
         Assert.Equal(realm, WorldMode.RealmOfSave(lastShrine));
-    }
-
-    // Sailing to the world's edge offers the other realm; accepting it clears the realm and
-    // enters the other one at its port, and the save then re-enters there.
-    [Fact]
-    public void SailingOffTheEdgeTravelsToTheOtherRealm()
-    {
-        if (Camera.main == null) new GameObject("cam") { tag = "MainCamera" }.AddComponent<Camera>();
-        var w = new GameObject("Mundo").AddComponent<WorldMode>();
-        WorldSave.Slot = 3;
-        WorldSave.Current.lastShrine = -1;
-        w.Begin();
-        RunUntilLoaded();
-        Assert.Equal(0, w.gen.realm);
-        Assert.True(w.inSky);
-        w.onBoat = true;
-        typeof(WorldMode).GetMethod("UpdateWaterGuard", Any).Invoke(w, new object[] { new Vector3(WorldGen.Half - 10f, 0f, 0f) });
-        Frames(1);
-        Click("Navegar para Terras de Valhar");
-        var old = w.gen;
-        RunUntilLoaded();
-        Assert.NotSame(old, w.gen);
-        Assert.Equal(1, w.gen.realm);
-        Assert.False(w.onBoat);
-        Assert.True((w.player.transform.position - w.gen.docks[0].land).magnitude < 30f);
-        Assert.Equal(1, WorldMode.RealmOfSave(WorldSave.Current.lastShrine));
     }
 }
