@@ -79,6 +79,12 @@ public class StartTests
         Assert.True((w.player.transform.position - w.gen.docks[0].land).magnitude < 30f);
         Assert.Equal(1 - from, WorldMode.RealmOfSave(WorldSave.Current.lastShrine));
 
+        // A new character picks its starting weapon first (the pick plays for 1.5 s).
+        if (Device.Texts.Any(t => t.text == "ESCOLHA SUA ARMA INICIAL"))
+        {
+            Click("Escolher");
+            Frames(60);
+        }
         Device.Hold(KeyCode.Escape, 1);
         Frames(2);
         Click("Voltar ao título");
