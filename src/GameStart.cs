@@ -3,7 +3,7 @@ using UnityEngine;
 namespace SelvaNex
 {
     /// <summary>
-    /// The game's start: builds what the first scene holds (camera and its rig, sun, sky, effects)
+    /// The game's start: builds what the first scene holds (camera and its rig, sky, effects)
     /// and opens the title menu over the login scenery.
     /// </summary>
     public static class GameStart
@@ -15,9 +15,6 @@ namespace SelvaNex
             camGo.tag = "MainCamera";
             camGo.AddComponent<Camera>();
             camGo.AddComponent<CameraRig>();
-            var sun = new GameObject("Sun").AddComponent<Light>();
-            sun.type = LightType.Directional;
-            sun.transform.rotation = Quaternion.Euler(50f, -30f, 0f);
             new GameObject("Background").AddComponent<Background>();
             new GameObject("Fx").AddComponent<Fx>();
             new GameObject("Title").AddComponent<TitleMenu>();

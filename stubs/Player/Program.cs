@@ -10,9 +10,19 @@ static class Player
 {
     static int Frames(string s) => Math.Max(1, (int)Math.Round(double.Parse(s, CultureInfo.InvariantCulture) / EngineLoop.Step));
 
+    static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+    static double nextAt;
+
+    // Frames keep real time, as a player's do, so the game's threads and the network keep pace.
     static void Run(int frames)
     {
-        for (int i = 0; i < frames && !EngineLoop.QuitRequested; i++) EngineLoop.Frame();
+        for (int i = 0; i < frames && !EngineLoop.QuitRequested; i++)
+        {
+            double wait = nextAt - clock.Elapsed.TotalSeconds;
+            if (wait > 0) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(wait));
+            nextAt = Math.Max(nextAt, clock.Elapsed.TotalSeconds - EngineLoop.Step) + EngineLoop.Step;
+            EngineLoop.Frame();
+        }
     }
 
     static int Main()
