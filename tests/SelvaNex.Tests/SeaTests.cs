@@ -10,11 +10,6 @@ public class SeaTests
 {
     const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance;
 
-    static SeaTests()
-    {
-        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SELVANEX_DATA")))
-            Environment.SetEnvironmentVariable("SELVANEX_DATA", Path.Combine(Path.GetTempPath(), "selvanex-tests-" + Guid.NewGuid().ToString("N")));
-    }
 
     static object Call(object self, string name, params object[] args) =>
         typeof(WorldMode).GetMethod(name, Any).Invoke(self, args);

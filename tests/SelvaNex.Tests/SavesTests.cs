@@ -7,11 +7,6 @@ using Xunit;
 [Collection("Saves")]
 public class SavesTests
 {
-    static SavesTests()
-    {
-        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SELVANEX_DATA")))
-            Environment.SetEnvironmentVariable("SELVANEX_DATA", Path.Combine(Path.GetTempPath(), "selvanex-tests-" + Guid.NewGuid().ToString("N")));
-    }
 
     [Fact]
     public void SlotIsSavedAndLoadedBackInANewRun()

@@ -11,11 +11,6 @@ public class ProgressTests
 {
     const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
 
-    static ProgressTests()
-    {
-        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SELVANEX_DATA")))
-            Environment.SetEnvironmentVariable("SELVANEX_DATA", Path.Combine(Path.GetTempPath(), "selvanex-tests-" + Guid.NewGuid().ToString("N")));
-    }
 
     static void Call(WorldMode w, string name, params object[] args) => typeof(WorldMode).GetMethod(name, Any).Invoke(w, args);
 

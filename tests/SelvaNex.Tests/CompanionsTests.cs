@@ -10,11 +10,6 @@ public class CompanionsTests
 {
     const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
 
-    static CompanionsTests()
-    {
-        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SELVANEX_DATA")))
-            Environment.SetEnvironmentVariable("SELVANEX_DATA", Path.Combine(Path.GetTempPath(), "selvanex-tests-" + Guid.NewGuid().ToString("N")));
-    }
 
     static object Call(WorldMode w, string name, params object[] args) => typeof(WorldMode).GetMethod(name, Any).Invoke(w, args);
     static void Set(WorldMode w, string name, object v) => typeof(WorldMode).GetField(name, Any).SetValue(w, v);

@@ -13,12 +13,6 @@ public class OnlineTests
 {
     const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance;
 
-    public OnlineTests()
-    {
-        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SELVANEX_DATA")))
-            Environment.SetEnvironmentVariable("SELVANEX_DATA", Path.Combine(Path.GetTempPath(), "selvanex-tests-" + Guid.NewGuid().ToString("N")));
-    }
-
     static object Call(object self, string name, params object[] args) => typeof(WorldMode).GetMethod(name, Any).Invoke(self, args);
     static object Get(object self, string name) =>
         (object)typeof(WorldMode).GetField(name, Any)?.GetValue(self) ?? typeof(WorldMode).GetProperty(name, Any).GetValue(self);
