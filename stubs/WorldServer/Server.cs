@@ -423,7 +423,6 @@ namespace SelvaNexServer
                     string name = r.ReadString().Trim(), tag = r.ReadString().Trim().ToUpperInvariant();
                     int a = r.ReadInt32(), b = r.ReadInt32(), em = r.ReadByte();
                     if (g != null) { GuildError(c, "Você já está numa guilda."); break; }
-                    if (name.Length < 3 || name.Length > 20 || tag.Length < 2 || tag.Length > 4) { GuildError(c, "Nome ou sigla inválidos."); break; }
                     if (store.GuildNamed(name) != null) { GuildError(c, "Já existe uma guilda com esse nome."); break; }
                     if (store.Guilds.Exists(x => x.Tag == tag)) { GuildError(c, "Essa sigla já está em uso."); break; }
                     g = new GuildRec { Name = name, Tag = tag, ColA = a, ColB = b, Emblem = em };

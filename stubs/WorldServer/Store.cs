@@ -75,8 +75,6 @@ namespace SelvaNexServer
             Accounts.TryGetValue(key, out AccountRec a);
             if (register)
             {
-                if (key.Length < 3 || key.Length > 20) { err = "O usuário precisa ter de 3 a 20 letras."; return null; }
-                if (pass.Length < 4 || pass.Length > 32) { err = "A senha precisa ter de 4 a 32 letras."; return null; }
                 if (a != null) { err = "Esse usuário já existe."; return null; }
                 string salt = Convert.ToBase64String(RandomNumberGenerator.GetBytes(16));
                 a = new AccountRec { Name = user.Trim(), Salt = salt, Hash = HashOf(pass, salt) };
