@@ -63,21 +63,16 @@ namespace UnityEngine
 
     public static class Input
     {
-        static readonly HashSet<KeyCode> down = new HashSet<KeyCode>(), now = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
-        public static string inputString { get; private set; } = "";
+        static readonly HashSet<KeyCode> down = new HashSet<KeyCode>(), now = new HashSet<KeyCode>();
         public static Vector3 mousePosition => new Vector3(Device.mouse.x, Screen.height - Device.mouse.y, 0f);
         public static Vector2 mouseScrollDelta => Vector2.zero;
         internal static void BeginFrame()
         {
-            down.Clear(); up.Clear();
+            down.Clear();
             var was = new HashSet<KeyCode>(now);
             now.Clear();
             foreach (var k in Device.held.Keys) now.Add(k);
             foreach (var k in now) if (!was.Contains(k)) down.Add(k);
-            foreach (var k in was) if (!now.Contains(k)) up.Add(k);
-            var s = "";
-            foreach (var e in Device.pending) if (e.type == EventType.KeyDown && e.character != '\0') s += e.character;
-            inputString = s;
         }
         internal static void EndFrame()
         {
@@ -86,7 +81,6 @@ namespace UnityEngine
         }
         public static bool GetKey(KeyCode k) => now.Contains(k);
         public static bool GetKeyDown(KeyCode k) => down.Contains(k);
-        public static bool GetKeyUp(KeyCode k) => up.Contains(k);
         public static bool GetMouseButton(int b) => now.Contains(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonDown(int b) => down.Contains(KeyCode.Mouse0 + b);
     }
@@ -174,13 +168,6 @@ namespace UnityEngine
             foreach (var l in (c?.text ?? "").Split('\n')) { w = Mathf.Max(w, l.Length * Size * 0.5f); }
             lines = (c?.text ?? "").Split('\n').Length;
             return new Vector2(w + padding.left + padding.right, lines * Size * 1.25f + padding.top + padding.bottom);
-        }
-        public float CalcHeight(GUIContent c, float width)
-        {
-            float perLine = Mathf.Max(1f, Mathf.Floor((width - padding.left - padding.right) / (Size * 0.5f)));
-            int lines = 0;
-            foreach (var l in (c?.text ?? "").Split('\n')) lines += wordWrap ? Math.Max(1, (int)Math.Ceiling(l.Length / perLine)) : 1;
-            return lines * Size * 1.25f + padding.top + padding.bottom;
         }
     }
 

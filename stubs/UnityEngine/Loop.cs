@@ -122,8 +122,6 @@ namespace UnityEngine
         static readonly List<(Object o, float at)> doomed = new List<(Object, float)>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         public static bool QuitRequested => Application.quitting;
-        /// <summary>Exceptions thrown by the game's messages and coroutines since start.</summary>
-        public static int Errors { get; private set; }
 
         static MethodInfo Method(Type t, string name)
         {
@@ -141,7 +139,7 @@ namespace UnityEngine
                 object r = m.Invoke(b, null);
                 if (r is IEnumerator e) b.StartCoroutine(e);
             }
-            catch (TargetInvocationException e) { Errors++; Debug.LogException(e.InnerException); }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
         }
 
         /// <summary>Calls every [RuntimeInitializeOnLoadMethod] of the assembly, in load order.</summary>

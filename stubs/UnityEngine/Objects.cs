@@ -7,7 +7,6 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     [Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-    public enum Space { World, Self }
 
     public class Object
     {
@@ -200,20 +199,6 @@ namespace UnityEngine
             return new Vector3(Div(q.x, ls.x), Div(q.y, ls.y), Div(q.z, ls.z));
         }
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-
-        public void Rotate(Vector3 euler, Space s = Space.Self)
-        {
-            var q = Quaternion.Euler(euler);
-            if (s == Space.Self) localRotation = lr * q;
-            else rotation = q * rotation;
-        }
-        public void Rotate(float x, float y, float z, Space s = Space.Self) => Rotate(new Vector3(x, y, z), s);
-        public void Rotate(Vector3 axis, float angle, Space s = Space.Self)
-        {
-            var q = Quaternion.AngleAxis(angle, axis);
-            if (s == Space.Self) localRotation = lr * q;
-            else rotation = q * rotation;
-        }
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }

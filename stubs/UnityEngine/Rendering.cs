@@ -1,6 +1,6 @@
 // The engine's stand-in: holders with no output for meshes, materials, shaders, textures,
-// sprites, renderers, lights, cameras (real projection math), colliders, audio and render
-// settings. Physics queries find nothing.
+// sprites, renderers, lights, cameras (real projection math), colliders, audio, a microphone
+// that records a generated tone, and render settings. Physics queries find nothing.
 using System;
 using System.Collections.Generic;
 
@@ -278,7 +278,6 @@ namespace UnityEngine
     {
         static AudioClip clip;
         static float startAt;
-        public static string[] devices => new[] { "Microfone" };
         public static AudioClip Start(string device, bool loop, int lengthSec, int frequency)
         {
             clip = AudioClip.Create("Microfone", lengthSec * frequency, 1, frequency, false);
@@ -289,7 +288,6 @@ namespace UnityEngine
             return clip;
         }
         public static void End(string device) { clip = null; }
-        public static bool IsRecording(string device) => clip != null;
         public static int GetPosition(string device) => clip == null ? 0 : (int)((Time.unscaledTime - startAt) * clip.frequency) % clip.samples;
     }
     public enum AudioRolloffMode { Logarithmic, Linear, Custom }
