@@ -105,7 +105,8 @@ namespace SelvaNex
             {
                 var s = WorldSave.Peek(i);
                 string label = s != null ? s.charName + "  -  Nível " + s.level : "Novo personagem (espaço " + (i + 1) + ")";
-                if (!Gui.Button(new Rect(x, y + 46 + i * 70, w, 60), label, s != null ? Gui.PanelLight : new Color(0.15f, 0.3f, 0.2f, 0.95f), 20)) continue;
+                if (s != null && Gui.Button(new Rect(x + w - 110, y + 46 + i * 70, 110, 60), "Apagar", Gui.Danger * 0.8f, 18)) { WorldSave.Delete(i); continue; }
+                if (!Gui.Button(new Rect(x, y + 46 + i * 70, s != null ? w - 120 : w, 60), label, s != null ? Gui.PanelLight : new Color(0.15f, 0.3f, 0.2f, 0.95f), 20)) continue;
                 if (s != null) Play(i);
                 else { newSlot = i; newName = ""; status = ""; stage = Stage.NewChar; GUI.FocusControl("CharName"); }
             }
@@ -122,7 +123,7 @@ namespace SelvaNex
             if (Gui.Button(new Rect(x, y + 140, w, 56), "Criar", Gui.Accent * 0.8f, 22))
             {
                 string n = newName.Trim();
-                if (n.Length < 2) { status = "O nome precisa de pelo menos 2 letras."; return; }
+                if (n.Length == 0) { status = "Digite um nome."; return; }
                 CreateCharacter(newSlot, n);
                 Play(newSlot);
             }
@@ -149,6 +150,7 @@ namespace SelvaNex
             var world = new GameObject("Mundo").AddComponent<WorldMode>();
             world.onExit = arena =>
             {
+                if (arena) { ArenaMenu.Open(() => { stage = Stage.Slots; ShowScenery(true); }); return; }
                 stage = Stage.Slots;
                 ShowScenery(true);
             };

@@ -1,0 +1,52 @@
+using System.Linq;
+using SelvaNex;
+using UnityEngine;
+using Xunit;
+
+[Collection("World")]
+public class ArenaTests
+{
+    static void Click(string text)
+    {
+        var hit = Device.Texts.LastOrDefault(t => t.text == text);
+        Assert.True(hit.text != null, "nothing drawn with: " + text);
+        Device.Click(hit.rect.center);
+        EngineLoop.Frame();
+    }
+
+    // The portal's menu starts a 2x2 against bots; rounds go on until a team has won two, the
+    // player's result is awarded to the profile and shown, and "Voltar" ends the match.
+    [Fact]
+    public void ABotMatchRunsToItsEndAndAwardsThePlayer()
+    {
+        // The arena runs with no world (the portal leaves it first); other tests leave theirs.
+        if (WorldMode.I != null) { Object.Destroy(WorldMode.I.gameObject); WorldMode.I = null; }
+        var prof = Profile.Current;
+        int played = prof.wins + prof.losses;
+        bool back = false;
+        ArenaMenu.Open(() => back = true);
+        EngineLoop.Frame();
+        Click("2x2 contra bots");
+        Click("Lutar");
+        var mm = MatchManager.I;
+        Assert.Equal(4, mm.fighters.Count);
+        Assert.Equal(2, mm.fighters.Count(f => f.team == 1));
+        for (int i = 0; i < 60 * 600 && mm.reward == null; i++) EngineLoop.Frame();
+
+        Assert.NotNull(mm.reward);
+        Assert.Contains(2, mm.score);
+        Assert.True(mm.round >= 2);
+        var me = mm.results[0];
+        Assert.Equal(mm.score[0] == 2, mm.reward.won);
+        Assert.Equal((mm.reward.won ? 100 : 40) + Mathf.RoundToInt(me.damage * 0.4f) + me.kills * 25, mm.reward.xp);
+        Assert.Equal(played + 1, prof.wins + prof.losses);
+        Assert.True(mm.results.Where(r => r.team == (mm.reward.won ? 1 : 2)).Sum(r => r.kills) >= 4);
+        EngineLoop.Frame();
+        Assert.Contains(Device.Texts, t => t.text == "+" + mm.reward.xp + " XP");
+        Click("Voltar");
+        EngineLoop.Frame();
+        Assert.True(back);
+        Assert.Null(MatchManager.I);
+        Assert.False(NetSync.Online);
+    }
+}
