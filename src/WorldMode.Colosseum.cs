@@ -76,7 +76,7 @@ namespace SelvaNex
 
         void StartColoShow(int team, int bet)
         {
-            if (Save.gold < bet) { Toast("Ouro insuficiente", "a aposta é de " + bet + " ouro", C("")); return; }
+            if (Save.gold < bet) { Toast("Ouro insuficiente", "a aposta é de " + bet + " ouro", Gui.Danger); return; }
             dialog = null;
             Save.gold -= bet;
             coloMode = ColoShow; betTeam = team; betAmount = bet; coloEndTimer = -1f;
@@ -118,7 +118,7 @@ namespace SelvaNex
                     Sfx.Play(Snd.Coin, 0.9f);
                     Fx.Banner("APOSTA GANHA!", "+" + betAmount * 2 + " ouro", Gui.Accent, 2.6f);
                 }
-                else Fx.Banner("APOSTA PERDIDA", "o campeão " + (winner == 0 ? "Vermelho" : "Azul") + " venceu", C(""), 2.4f);
+                else Fx.Banner("APOSTA PERDIDA", "o campeão " + (winner == 0 ? "Vermelho" : "Azul") + " venceu", Gui.Danger, 2.4f);
             }
             WorldSave.Save();
             return true;
@@ -132,7 +132,7 @@ namespace SelvaNex
                 && (Combat.Flat(player.transform.position - ColoCenter).magnitude > ColoArena + 1f || !inSky))
             {
                 coloEndTimer = 0.5f;
-                Fx.Banner("DUELO ABANDONADO", "você saiu da arena", C(""), 2f);
+                Fx.Banner("DUELO ABANDONADO", "você saiu da arena", Gui.Danger, 2f);
             }
             crowdTimer -= Time.deltaTime;
             if (crowdTimer <= 0f)

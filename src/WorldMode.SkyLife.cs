@@ -131,7 +131,7 @@ namespace SelvaNex
 
         void TavernBuy(TavernInfo info, int price, BuffKind kind, float value, float dur)
         {
-            if (Save.gold < price) { Toast("Ouro insuficiente", "custa " + price + " ouro", C("")); return; }
+            if (Save.gold < price) { Toast("Ouro insuficiente", "custa " + price + " ouro", Gui.Danger); return; }
             Save.gold -= price;
             if (player != null) player.hp = player.maxHp;
             AddBuff(kind, value, dur);
@@ -146,7 +146,7 @@ namespace SelvaNex
             d.text = "Uma moeda para o bardo, e a taverna inteira canta!";
             d.Add("Pedir uma música (10 ouro)", () =>
             {
-                if (Save.gold < 10) { Toast("Ouro insuficiente", "a música custa 10 ouro", C("")); return; }
+                if (Save.gold < 10) { Toast("Ouro insuficiente", "a música custa 10 ouro", Gui.Danger); return; }
                 Save.gold -= 10;
                 Sfx.Play(Snd.Cheer, 0.7f, 1.1f, 0.05f);
                 if (player != null) Fx.Text("♪", player.transform.position + Vector3.up * 2.4f, C("ffe680"), 1.2f, 1.6f);
@@ -170,7 +170,7 @@ namespace SelvaNex
             d.text = "A água brilha com a luz do cristal. Dizem que uma moeda lançada aqui renova o corpo e apressa os passos.";
             d.Add("Jogar uma moeda (10 ouro)", () =>
             {
-                if (Save.gold < 10) { Toast("Ouro insuficiente", "jogue 10 ouro na fonte", C("")); return; }
+                if (Save.gold < 10) { Toast("Ouro insuficiente", "jogue 10 ouro na fonte", Gui.Danger); return; }
                 Save.gold -= 10;
                 if (player != null) player.hp = player.maxHp;
                 AddBuff(BuffKind.Move, 0.15f, 120f);
@@ -210,7 +210,7 @@ namespace SelvaNex
 
         void AlchemyBuy(int price, BuffKind kind, float value)
         {
-            if (Save.gold < price) { Toast("Ouro insuficiente", "o elixir custa " + price + " ouro", C("")); return; }
+            if (Save.gold < price) { Toast("Ouro insuficiente", "o elixir custa " + price + " ouro", Gui.Danger); return; }
             Save.gold -= price;
             AddBuff(kind, value, 600f);
             Sfx.Play(Snd.Coin, 0.8f);
@@ -228,7 +228,7 @@ namespace SelvaNex
                 int next = cur + 1, price = PickaxePrices[next];
                 d.Add(PickaxeName(next) + " (" + price.ToString("N0") + " ouro)", () =>
                 {
-                    if (Save.gold < price) { Toast("Ouro insuficiente", PickaxeName(next) + " custa " + price.ToString("N0"), C("")); return; }
+                    if (Save.gold < price) { Toast("Ouro insuficiente", PickaxeName(next) + " custa " + price.ToString("N0"), Gui.Danger); return; }
                     Save.gold -= price;
                     Save.pickaxe = next;
                     Sfx.Play(Snd.Anvil, 0.9f);

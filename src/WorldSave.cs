@@ -122,6 +122,16 @@ namespace SelvaNex
             WorldNet.MarkDirty();
         }
 
+        /// <summary>Apaga o personagem do slot (e, online, da conta no servidor).</summary>
+        public static void Delete(int s)
+        {
+            PlayerPrefs.SetString(Key + s + Account.Suffix, "");
+            if (Account.LoggedIn && Account.ClaimLegacy()) PlayerPrefs.SetString(Key + s, "");
+            PlayerPrefs.Save();
+            if (s == slot) current = null;
+            if (WorldNet.I != null) WorldNet.I.SendDelete(s);
+        }
+
         /// <summary>O slot em JSON (para o servidor guardar); null se está vazio.</summary>
         public static string ExportSlot(int s)
         {
