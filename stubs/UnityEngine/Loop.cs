@@ -192,6 +192,13 @@ namespace UnityEngine
                 if (doomed[i].at <= Time.time) { var o = doomed[i].o; doomed.RemoveAt(i); DestroyNow(o); }
         }
 
+        /// <summary>Destroys every object now, as loading an empty scene does (for a test's fresh start).</summary>
+        public static void Clear()
+        {
+            foreach (var go in objects.ToArray()) if (!go.destroyed && go.transform.parent == null) DestroyNow(go);
+            doomed.Clear();
+        }
+
         /// <summary>OnApplicationQuit for every live behaviour.</summary>
         public static void Quit()
         {

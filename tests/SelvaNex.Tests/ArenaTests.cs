@@ -20,7 +20,7 @@ public class ArenaTests
     public void ABotMatchRunsToItsEndAndAwardsThePlayer()
     {
         // The arena runs with no world (the portal leaves it first); other tests leave theirs.
-        if (WorldMode.I != null) { Object.Destroy(WorldMode.I.gameObject); WorldMode.I = null; }
+        EngineLoop.Clear();
         var prof = Profile.Current;
         int played = prof.wins + prof.losses;
         bool back = false;
@@ -31,7 +31,7 @@ public class ArenaTests
         var mm = MatchManager.I;
         Assert.Equal(4, mm.fighters.Count);
         Assert.Equal(2, mm.fighters.Count(f => f.team == 1));
-        for (int i = 0; i < 60 * 600 && mm.reward == null; i++) EngineLoop.Frame();
+        for (int i = 0; i < 30 * 300 && mm.reward == null; i++) EngineLoop.Frame();
 
         Assert.NotNull(mm.reward);
         Assert.Contains(2, mm.score);

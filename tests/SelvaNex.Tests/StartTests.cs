@@ -38,6 +38,7 @@ public class StartTests
     [Fact]
     public void TheStartReachesTheTitleAWorldLoadsAndShipsTravelBetweenRealms()
     {
+        EngineLoop.Clear();
         EngineLoop.Start(typeof(WorldMode).Assembly);
         Frames(2);
         Click("Jogar");

@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using Xunit;
+
+// The engine's loop and objects are one for the whole process, as in the engine itself.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 static class TestData
 {
