@@ -110,11 +110,14 @@ namespace SelvaNex
             Rect(new Rect(r.x, r.y, r.width * Mathf.Clamp01(frac), r.height), fill);
         }
 
+        // One label style, set afresh for each text: every caller draws with it at once.
+        static GUIStyle style;
         static GUIStyle Style(int size, Color c, TextAnchor a, FontStyle f, bool wrap = false)
         {
-            var s = new GUIStyle(GUI.skin.label) { fontSize = size, alignment = a, fontStyle = f, wordWrap = wrap, richText = true };
-            s.normal.textColor = c;
-            return s;
+            if (style == null) style = new GUIStyle(GUI.skin.label) { richText = true };
+            style.fontSize = size; style.alignment = a; style.fontStyle = f; style.wordWrap = wrap;
+            style.normal.textColor = c;
+            return style;
         }
 
         /// <summary>A text; weight 2 and up draws it bold.</summary>
