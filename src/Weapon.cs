@@ -3,7 +3,7 @@ using UnityEngine;
 namespace SelvaNex
 {
     /// <summary>
-    /// A fighter's weapon: its kit of skills (basic, skill 1, skill 2, ultimate), their cooldowns,
+    /// A fighter's weapon: its kit of skills (basic, skill 1, skill 2, ultimate, ascension), their cooldowns,
     /// the ultimate's charge and the weapon's base stats.
     /// </summary>
     public class Weapon
@@ -26,7 +26,7 @@ namespace SelvaNex
                 return n;
             }
         }
-        /// <summary>Name and text of the skill in slot 0 (skill 1) or 1 (skill 2).</summary>
+        /// <summary>Name and text of the skill in slot 0 (skill 1), 1 (skill 2), 2 (ultimate) or 3 (ascension).</summary>
         public string PoolName(int slot) => skills[slot + 1]?.name ?? "";
         public string PoolDesc(int slot) => skills[slot + 1]?.desc ?? "";
         public string UltDesc => skills[3]?.desc ?? "";

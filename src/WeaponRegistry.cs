@@ -37,7 +37,7 @@ namespace SelvaNex
             return new Weapon
             {
                 id = i, Name = Names[i], FxColor = VoxelFactory.Hex(Colors[i]), MaxHp = Hp[i],
-                PreferredRange = pref, MoveSpeed = Speed[i], skills = new[] { k[0], k[1], k[2], k[3] }
+                PreferredRange = pref, MoveSpeed = Speed[i], skills = new[] { k[0], k[1], k[2], k[3], k[4] }
             };
         }
 

@@ -308,6 +308,7 @@ namespace SelvaNex
                 for (int i = 0; i < Save.ranks.Length; i++) Save.ranks[i] = 0;
                 Save.passives.Clear();
                 ApplyStats(false);
+                RefreshEquipment();
                 WorldSave.Save();
                 Sfx.Play(Snd.Blink, 0.7f, 0.8f, 0.06f);
                 OpenSageDialog();

@@ -135,6 +135,7 @@ namespace SelvaNex
             if (player == null) return;
             int w = Mathf.Clamp(Save.weapon, 0, 17);
             if (player.weaponId != w) player.SwitchWeapon(w);
+            SetChosenSkills(w);
         }
     }
 }

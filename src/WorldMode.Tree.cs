@@ -114,15 +114,39 @@ namespace SelvaNex
             return v;
         }
 
+        // A weapon branch's "Habilidade 4": pool slot 3, the weapon's ascension skill.
+        const int AscSlot = 3;
+
+        /// <summary>Where weapon w's ascension skill goes (1 Q, 2 E, 0 nowhere): it needs the elder's ascension and its node taken.</summary>
+        int AscKey(int w)
+        {
+            bool ok = (Save.ascWeapons & (1 << w)) != 0 && Tree.Exists(n => n.weapon == w && n.skill == AscSlot && Save.passives.Contains(n.id));
+            return ok ? Save.ascKeys[w] : 0;
+        }
+
+        /// <summary>Q and E of weapon w in hand: its own skills, or its ascension skill on the key chosen in K.</summary>
+        void SetChosenSkills(int w)
+        {
+            var s = player.weapon.skills;
+            var kit = WeaponKit.Kits[w];
+            int key = AscKey(w);
+            s[1] = key == 1 ? kit[4] : kit[1];
+            s[2] = key == 2 ? kit[4] : kit[2];
+        }
+
         void TakeNode(PNode n)
         {
-            if (!CanTake(n.id, Save.passives, Save.PointsFree, Save.weaponLv))
+            // The ascension skill's node on an ascended weapon: taken, it puts the skill on Q; each click after moves it to E, off, Q.
+            bool asc = n.skill == AscSlot && (Save.ascWeapons & (1 << n.weapon)) != 0, again = asc && Owned(n, Save.passives);
+            if (!again && !CanTake(n.id, Save.passives, Save.PointsFree, Save.weaponLv))
             {
                 Sfx.Play(Snd.Beep, 0.5f, 0.7f);
                 return;
             }
-            Save.passives.Add(n.id);
+            if (!again) Save.passives.Add(n.id);
+            if (asc) Save.ascKeys[n.weapon] = again ? (Save.ascKeys[n.weapon] + 1) % 3 : 1;
             ApplyStats(false);
+            RefreshEquipment();
             Sfx.Play(Snd.Rune, 0.6f, 1.3f);
             WorldSave.Save();
         }
@@ -135,6 +159,8 @@ namespace SelvaNex
             for (int i = 0; i < n.stats.Count; i++) s += "\n+" + Mathf.RoundToInt(n.vals[i] * 1000f) / 10f + "% " + PStatNames[(int)n.stats[i]];
             if (n.buff >= 0) s += "\n" + n.desc;
             if (n.reqWeaponLevel > 0) s += "\nPede " + WeaponRegistry.Names[n.weapon] + " nível " + n.reqWeaponLevel;
+            if (n.skill == AscSlot)
+                s += (Save.ascWeapons & (1 << n.weapon)) == 0 ? "\nPede a Ascensão da arma (Ancião Elarion)" : "\nTecla: " + new[] { "nenhuma", "Q", "E" }[AscKey(n.weapon)] + "  (clique para trocar)";
             return s;
         }
 

@@ -42,6 +42,7 @@ namespace SelvaNex
         public int ascLevel, ascXp, ascPoints;
         public int[] ascSpent = new int[6];
         public int ascWeapons;              // bit por arma com a habilidade de Ascensão aprendida
+        public int[] ascKeys = new int[18]; // por arma, a tecla escolhida em K para ela: 0 nenhuma, 1 Q, 2 E
 
         // Mundo: santuários (índice com ShrineBase), baús abertos, missão do Mestre Raiko.
         public bool[] shrines = new bool[128];
@@ -166,6 +167,7 @@ namespace SelvaNex
             w.mats = Pad(w.mats, Materials.Names.Length);
             w.ranks = Pad(w.ranks, 18);
             w.ascSpent = Pad(w.ascSpent, 6);
+            w.ascKeys = Pad(w.ascKeys, 18);
             w.houseProjects = Pad(w.houseProjects, 3);
             if (w.shrines == null || w.shrines.Length < 128)
             {

@@ -88,6 +88,34 @@ public class ProgressTests
         if (node == "secondMinor") Assert.True(WorldMode.CanTake(id, new List<int> { first }, points, lv));
     }
 
+    // The sword's ascension skill: its node ("Habilidade 4") names it in K; the node taken does
+    // nothing to Q and E until the elder's ascension, then a click puts the skill on Q, where it
+    // is used with its own cooldown, and the next click moves it to E.
+    [Fact]
+    public void AscensionSkillChosenInTreeGoesOnItsKey()
+    {
+        var (w, s) = Fresh();
+        s.weapon = 0; s.level = 50; s.weaponLv[0] = 30; s.ascWeapons = 0; s.passives.Clear();
+        var f = new GameObject("p").AddComponent<Fighter>();
+        f.Init("p", 0, Color.white, CharacterLook.Random(), 0, null, false, true);
+        typeof(WorldMode).GetField("player", Any).SetValue(w, f);
+        var branch = WorldMode.Tree.FindAll(n => n.weapon == 0 && !n.weaponRoot);
+        var asc = WeaponKit.Ascension(0);
+        Assert.Contains(asc.name, (string)typeof(WorldMode).GetMethod("NodeText", Any).Invoke(w, new object[] { branch[2] }));
+        for (int i = 0; i < 3; i++) Call(w, "TakeNode", branch[i]);
+        Assert.Equal(3, s.passives.Count);
+        Assert.False(f.weapon.skills[1] == asc || f.weapon.skills[2] == asc);
+
+        s.ascWeapons = 1;
+        Call(w, "TakeNode", branch[2]);
+        Assert.Same(asc, f.weapon.skills[1]);
+        typeof(Fighter).GetMethod("Use", Any).Invoke(f, new object[] { 1 });
+        Assert.Equal(asc.cd, f.weapon.cooldown[0]);
+        Call(w, "TakeNode", branch[2]);
+        Assert.Same(asc, f.weapon.skills[2]);
+        Assert.Same(WeaponRegistry.Sample(0).skills[1], f.weapon.skills[1]);
+    }
+
     [Theory]
     [InlineData(true, false, false, 1f)]
     [InlineData(false, true, false, 0.45f)]
