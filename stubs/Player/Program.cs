@@ -1,6 +1,6 @@
 // The engine player's stand-in: loads the game, calls its start methods and runs frames at a
 // fixed 1/30 s, fed by console commands read one a line from standard input:
-//   wait S | press KEY | hold KEY S | type TEXT | click TEXT | click X Y | screen | quit
+//   wait S | press KEY | hold KEY S | type TEXT | click TEXT | click X Y | drag X1 Y1 X2 Y2 | screen | quit
 using System;
 using System.Globalization;
 using System.Reflection;
@@ -48,6 +48,9 @@ static class Player
                         Device.Hold(Enum.Parse<KeyCode>(parts[0], true), n); Run(n); break;
                     case "type": Device.Type(arg); Run(1); break;
                     case "click": Click(arg); break;
+                    case "drag":
+                        var d = Array.ConvertAll(arg.Split(' ', StringSplitOptions.RemoveEmptyEntries), v => float.Parse(v, CultureInfo.InvariantCulture));
+                        Device.Drag(new Vector2(d[0], d[1]), new Vector2(d[2], d[3])); Run(1); break;
                     case "screen": Screen(); break;
                     case "quit": Application.Quit(); break;
                     default: Console.WriteLine($"? unknown command: {cmd}"); break;

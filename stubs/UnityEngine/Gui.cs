@@ -50,6 +50,14 @@ namespace UnityEngine
             pending.Add(new Event { type = EventType.MouseDown, screenPos = p });
             pending.Add(new Event { type = EventType.MouseUp, screenPos = p });
         }
+        /// <summary>The left button pressed at a, dragged to b and let go there, in one frame.</summary>
+        public static void Drag(Vector2 a, Vector2 b)
+        {
+            mouse = b;
+            pending.Add(new Event { type = EventType.MouseDown, screenPos = a });
+            pending.Add(new Event { type = EventType.MouseDrag, screenPos = b, delta = b - a });
+            pending.Add(new Event { type = EventType.MouseUp, screenPos = b });
+        }
         static char KeyChar(KeyCode k)
         {
             if (k == KeyCode.Space) return ' ';
