@@ -33,14 +33,14 @@ namespace SelvaNex
             return mouseDelta;
         }
 
-        /// <summary>WASD as a direction: x right, y forward, at most length 1.</summary>
-        public static Vector2 WASD()
+        /// <summary>WASD (or the arrows) as a direction: x right, y forward, at most length 1.</summary>
+        public static Vector2 WASD(bool arrows = false)
         {
             Vector2 v = Vector2.zero;
-            if (Input.GetKey(KeyCode.W)) v.y += 1f;
-            if (Input.GetKey(KeyCode.S)) v.y -= 1f;
-            if (Input.GetKey(KeyCode.D)) v.x += 1f;
-            if (Input.GetKey(KeyCode.A)) v.x -= 1f;
+            if (Input.GetKey(arrows ? KeyCode.UpArrow : KeyCode.W)) v.y += 1f;
+            if (Input.GetKey(arrows ? KeyCode.DownArrow : KeyCode.S)) v.y -= 1f;
+            if (Input.GetKey(arrows ? KeyCode.RightArrow : KeyCode.D)) v.x += 1f;
+            if (Input.GetKey(arrows ? KeyCode.LeftArrow : KeyCode.A)) v.x -= 1f;
             return v.sqrMagnitude > 1f ? v.normalized : v;
         }
     }

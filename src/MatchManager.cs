@@ -62,8 +62,8 @@ namespace SelvaNex
 
         /// <summary>
         /// Teams 1 and 2 of TeamSize each, facing across the floor. The player leads team 1 with
-        /// the keyboard; a second local player leads team 2 with p2Weapon but, as KeyboardBrain
-        /// reads only the one keyboard and mouse, is played by a bot.
+        /// the keyboard; a second local player leads team 2 with p2Weapon and the keyboard's second
+        /// set of keys.
         /// </summary>
         void Spawn()
         {
@@ -73,8 +73,8 @@ namespace SelvaNex
                 {
                     bool p1 = t == 0 && s == 0, p2 = t == 1 && s == 0 && config.HasP2;
                     int weapon = p1 ? config.p1Weapon : p2 ? config.p2Weapon : Random.Range(0, WeaponRegistry.Names.Length);
-                    string name = p1 ? prof.playerName : p2 ? "Jogador 2" : "Bot " + (fighters.Count + 1);
-                    IFighterBrain brain = p1 ? new KeyboardBrain() : new BotBrain(config.botDifficulty);
+                    string name = p1 ? WorldMode.MyName : p2 ? "Jogador 2" : "Bot " + (fighters.Count + 1);
+                    IFighterBrain brain = p1 || p2 ? new KeyboardBrain { second = p2 } : new BotBrain(config.botDifficulty);
                     var go = new GameObject(name);
                     go.transform.SetParent(transform, false);
                     var f = go.AddComponent<Fighter>();

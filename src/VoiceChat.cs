@@ -4,7 +4,7 @@ using UnityEngine;
 namespace SelvaNex
 {
     /// <summary>
-    /// Voz por proximidade: segurando B, grava o microfone e manda trechos de 100 ms em IMA ADPCM
+    /// Voz por proximidade: segurando T, grava o microfone e manda trechos de 100 ms em IMA ADPCM
     /// para até 8 jogadores perto; os trechos que chegam tocam num AudioSource por quem fala.
     /// </summary>
     public class VoiceChat : MonoBehaviour
@@ -37,7 +37,7 @@ namespace SelvaNex
         void Update()
         {
             var wm = WorldMode.I;
-            bool want = WorldNet.Online && WorldMode.Active && wm.player != null && !wm.chatOpen && Input.GetKey(KeyCode.B);
+            bool want = WorldNet.Online && WorldMode.Active && wm.player != null && !wm.chatOpen && Input.GetKey(KeyCode.T);
             if (want && !talking)
             {
                 mic = Microphone.Start(null, true, 1, Rate);

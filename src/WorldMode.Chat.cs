@@ -32,7 +32,8 @@ namespace SelvaNex
             GUIUtility.keyboardControl = 0;
         }
 
-        string MyName => string.IsNullOrEmpty(Save.charName) ? Profile.Current.playerName : Save.charName;
+        /// <summary>The character's name (the profile's where the save has none); the arena uses it too.</summary>
+        public static string MyName => string.IsNullOrEmpty(WorldSave.Current.charName) ? Profile.Current.playerName : WorldSave.Current.charName;
 
         static byte[] Payload(byte kind, Action<BinaryWriter> write)
         {

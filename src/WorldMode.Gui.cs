@@ -332,7 +332,8 @@ namespace SelvaNex
             if (showStorage) DrawStorage();
             if (showShipyard) DrawShipyard();
             DrawBuildBar();
-            if (menuOpen) DrawMenu();
+            // Under the options or the controls the menu is shown but takes no clicks.
+            if (menuOpen) { GUI.enabled = !Options.Open && !showControls; DrawMenu(); GUI.enabled = true; }
             if (showControls) DrawControlsBox();
             if (dead) DrawDeath();
             Options.Draw();

@@ -257,24 +257,29 @@ namespace SelvaNex
             if (Gui.Button(new Rect(p.x + 40, y + 248, p.width - 80, 52), "Sair do jogo", Gui.Danger, 20)) { WorldSave.Save(); Application.Quit(); }
         }
 
+        // Every key the game reads, once each.
         static readonly string[] ControlKeys =
         {
-            "WASD", "andar", "Espaço", "pular", "Mouse", "atacar e mirar", "Tab", "trocar de arma", "H", "poção",
-            "F", "interagir", "I", "inventário", "K", "habilidades", "M", "mapa", "N", "montaria",
+            "WASD", "andar", "Espaço", "pular (no voo: subir)", "Mouse", "atacar e mirar", "Q / E", "habilidades da arma",
+            "R", "habilidade suprema", "Shift", "esquiva", "1-4", "habilidades de suporte", "Tab", "trocar de arma", "H", "poção",
+            "B", "Cristal Memento", "F", "interagir", "I", "inventário", "K", "habilidades", "M", "mapa", "N", "montaria",
+            "P", "companheiros", "- / X", "voar na espada / impulso", "Ctrl", "descer no voo", "G", "modo construção",
+            "F1 / F2", "invocar veleiro / galeão", "PgUp / PgDn", "trocar de assento no navio",
             "V", "visão 3D / isométrica", "Z / C", "girar a câmera", "=", "corrida automática", "5-8", "emotes",
-            "Enter", "chat", "Esc", "menu",
+            "T", "falar (voz, online)", "Enter", "chat", "Esc", "menu",
         };
 
         void DrawControlsBox()
         {
-            Rect p = new Rect(Gui.W / 2f - 300, Gui.H / 2f - 330, 600, 660);
+            int rows = (ControlKeys.Length / 2 + 1) / 2;
+            Rect p = new Rect(Gui.W / 2f - 500, Gui.H / 2f - 300, 1000, 136 + rows * 32);
             Gui.GlassPanel(p, 18);
             Gui.Text(new Rect(p.x, p.y + 16, p.width, 36), "CONTROLES", 26, Color.white, TextAnchor.MiddleCenter, 3);
             for (int i = 0; i < ControlKeys.Length / 2; i++)
             {
-                float y = p.y + 66 + i * 32;
-                Gui.Text(new Rect(p.x + 40, y, 160, 28), ControlKeys[i * 2], 17, Gui.Accent, TextAnchor.MiddleLeft, 2);
-                Gui.Text(new Rect(p.x + 210, y, 350, 28), ControlKeys[i * 2 + 1], 17, Color.white, TextAnchor.MiddleLeft, 1);
+                float x = p.x + 40 + i / rows * 480, y = p.y + 66 + i % rows * 32;
+                Gui.Text(new Rect(x, y, 150, 28), ControlKeys[i * 2], 17, Gui.Accent, TextAnchor.MiddleLeft, 2);
+                Gui.TextFit(new Rect(x + 160, y, 290, 28), ControlKeys[i * 2 + 1], 17, Color.white, TextAnchor.MiddleLeft, 1);
             }
             if (Gui.Button(new Rect(p.x + p.width / 2f - 100, p.yMax - 62, 200, 46), "Fechar", Gui.PanelLight, 18)) showControls = false;
         }

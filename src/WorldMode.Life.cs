@@ -271,7 +271,7 @@ namespace SelvaNex
         }
 
         /// <summary>Input goes to an open layer (menu, chat, dialog, panel) rather than the world.</summary>
-        bool InputLocked => menuOpen || chatOpen || dead || dialog != null || BigPanel || showTree || showMap
+        internal bool InputLocked => menuOpen || chatOpen || dead || dialog != null || BigPanel || showTree || showMap
                             || showStarter || showControls || inspect != null || Options.Open;
 
         /// <summary>A panel that takes the whole screen is open.</summary>

@@ -49,4 +49,55 @@ public class ArenaTests
         Assert.Null(MatchManager.I);
         Assert.False(NetSync.Online);
     }
+
+    // "Duelo 1x1 local": player 2 picks its weapon in the menu and wins on its own keys while
+    // player 1 stands idle; the results credit both humans.
+    [Fact]
+    public void PlayerTwoWinsALocalDuelOnItsOwnKeys()
+    {
+        EngineLoop.Clear();
+        ArenaMenu.Open(null);
+        EngineLoop.Frame();
+        Click("Duelo 1x1 local");
+        Click(">");
+        Click("Lutar");
+        var mm = MatchManager.I;
+        Fighter p1 = mm.fighters[0], p2 = mm.fighters[1];
+        Assert.Equal(2, p2.weaponId);
+        // Untouched, its keys leave player 2 where it stands (a bot would walk up).
+        var spawn = p2.transform.position;
+        for (int i = 0; i < 15; i++) EngineLoop.Frame();
+        Assert.Equal(spawn, p2.transform.position);
+        for (int i = 0; i < 30 * 120 && mm.reward == null; i++)
+        {
+            bool near = (p1.transform.position - p2.transform.position).magnitude < 2f;
+            Device.Hold(near ? KeyCode.RightControl : KeyCode.LeftArrow, 1);
+            EngineLoop.Frame();
+        }
+        Assert.NotNull(mm.reward);
+        Assert.Equal(2, mm.score[1]);
+        Assert.Equal(new[] { (true, 0), (true, 1) }, mm.results.Select(r => (r.human, r.humanIndex)));
+        UnityEngine.Object.Destroy(mm.gameObject);
+    }
+
+    // The arena opens again with the weapon the player fought with last, under the character's name.
+    [Fact]
+    public void TheArenaRemembersTheWeaponAndNamesTheCharacter()
+    {
+        EngineLoop.Clear();
+        WorldSave.Unload();
+        WorldSave.Current.charName = "Aria";
+        ArenaMenu.Open(null);
+        EngineLoop.Frame();
+        Click("<");
+        Click("Lutar");
+        var p1 = MatchManager.I.fighters[0];
+        Assert.Equal("Aria", p1.displayName);
+        UnityEngine.Object.Destroy(MatchManager.I.gameObject);
+        Profile.Unload();
+        ArenaMenu.Open(null);
+        EngineLoop.Frame();
+        Assert.Contains(Device.Texts, t => t.text == "Aria");
+        Assert.Contains(Device.Texts, t => t.text.StartsWith(WeaponRegistry.Names[p1.weaponId] + "  (maestria"));
+    }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
@@ -172,5 +173,34 @@ public class OnlineTests
         float err = 0f;
         for (int i = 64; i < pcm.Length; i++)   // after the step size has adapted err = Mathf.Max(err, Mathf.Abs(back[i] - pcm[i]));
         Assert.True(err < 0.05f, "max error " + err);
+    }
+
+    // Online, holding the push-to-talk key opens the microphone and leaves the Cristal Memento
+    // (which B starts) alone.
+    [Fact]
+    public void PushToTalkLeavesTheMementoAlone()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var net = WorldNet.Ensure();
+        var tc = new TcpClient();
+        tc.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+        typeof(WorldNet).GetField("peer", Any).SetValue(net, new TcpPeer(tc, new ConcurrentQueue<NetPacket>()));
+        typeof(WorldNet).GetField("loggedIn", Any).SetValue(net, true);
+        var wm = new GameObject("w").AddComponent<WorldMode>();
+        wm.player = new GameObject("p").AddComponent<Fighter>();
+        wm.player.Init("p", 0, Color.white, CharacterLook.Random(), 0, null, false, true);
+        WorldMode.I = wm;
+        wm.running = wm.loading = true;
+        var vc = VoiceChat.Ensure();
+        Device.Hold(KeyCode.T, 2);
+        EngineLoop.Frame();
+        Call(wm, "UpdateMemento", 0.1f);
+        Assert.True((bool)typeof(VoiceChat).GetField("talking", Any).GetValue(vc));
+        Assert.True((float)Get(wm, "mementoT") < 0f);
+        net.Disconnect(null);
+        WorldMode.I = null;
+        listener.Stop();
+        UnityEngine.Object.Destroy(wm.gameObject);
     }
 }
