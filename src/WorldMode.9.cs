@@ -110,7 +110,7 @@ namespace SelvaNex
             if (d.boss) TryDropBossHat(d, level, pos);
             TryDropKoeraiSet(d, level, pos);
 
-            if (d.boss && !d.giant)
+            if (d.boss && !d.giant && !d.raid)
             {
                 Save.bossKills++;
                 Fx.Banner("RAIJORN FOI DERROTADO!", "conjunto do Dragão do Trovão  •  +1 ponto de habilidade", Gui.Accent, 4f);

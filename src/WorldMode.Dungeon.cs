@@ -18,7 +18,8 @@ namespace SelvaNex
         {
             if (!inDungeon) { PlaceDungeonDoors(); return; }
             dungeonMonsters.RemoveAll(f => f == null || !f.IsAlive);
-            if (dungeonBoss == null && !dungeonCleared && dungeonMonsters.Count == 0) SpawnDungeonBoss();
+            if (inRaid) UpdateRaid();
+            else if (dungeonBoss == null && !dungeonCleared && dungeonMonsters.Count == 0) SpawnDungeonBoss();
             if (dungeonBoss != null && !dungeonBoss.IsAlive && !dungeonCleared) ClearDungeon();
         }
 
@@ -37,26 +38,21 @@ namespace SelvaNex
                     dungeonDoors.Add(it);
                     interactables.Add(it);
                 }
+                if (gen.hasRaid)
+                {
+                    var rp = new Interactable { pos = gen.raidEntrance, radius = 5f, prompt = "Entrar na raid  -  Cripta de Morthak", use = EnterRaid };
+                    dungeonDoors.Add(rp); interactables.Add(rp);
+                }
             }
         }
 
         void EnterDungeon(int i)
         {
             if (player == null || inDungeon) return;
-            dialog = null;
             dungeonIndex = i;
-            dungeonZone = gen.dungeonZones[i];
-            dungeonExitReturn = player.transform.position;
             Vector3 e = gen.dungeonEntrances[i];
-            dOrigin = new Vector3(e.x, DungeonY, e.z);
-            dungeonFloorY = DungeonY;
-            dungeonCleared = false; dungeonChestOpen = false; dungeonBoss = null; bossAnnounced = false;
-            dungeonBossLvl = Zones.Max(dungeonZone) + 2;
-            DespawnAllMonsters();
+            OpenInstance(gen.dungeonZones[i], new Vector3(e.x, DungeonY, e.z), Zones.Max(gen.dungeonZones[i]) + 2);
             // o salão: piso e quatro paredes
-            dungeonRoot = new GameObject("Dungeon").transform;
-            dungeonRoot.SetParent(root, false);
-            dungeonRoot.position = dOrigin;
             Color floor = Color.Lerp(Zones.Fog[(int)dungeonZone], Color.black, 0.6f), wall = Color.Lerp(floor, Color.black, 0.4f);
             VoxelFactory.Cube(dungeonRoot, new Vector3(0f, -0.5f, 0f), new Vector3(DungeonHalf * 2f, 1f, DungeonHalf * 2f), floor, false);
             for (int k = 0; k < 4; k++)
@@ -65,13 +61,8 @@ namespace SelvaNex
                 Vector3 s = k < 2 ? new Vector3(1f, RockH, DungeonHalf * 2f) : new Vector3(DungeonHalf * 2f, RockH, 1f);
                 VoxelFactory.Cube(dungeonRoot, o, s, wall, false);
             }
-            dungeonStart = dOrigin + new Vector3(0f, 0.2f, -DungeonHalf + 4f);
-            var exit = new Interactable { pos = dungeonStart, radius = 2.5f, prompt = "Sair da masmorra", use = () => LeaveDungeon(true) };
-            dungeonInteract.Add(exit); interactables.Add(exit);
-            inDungeon = true;
-            WarpOut(player.transform.position, Gui.Electric);
-            player.Teleport(dungeonStart);
-            CameraRig.I?.SnapTo(dungeonStart + Vector3.up, CameraRig.I.followDist);
+            ArriveInstance(dOrigin + new Vector3(0f, 0.2f, -DungeonHalf + 4f), "Sair da masmorra",
+                "MASMORRA  -  " + Zones.Name(dungeonZone).ToUpperInvariant(), "derrote os guardiões para despertar o chefe");
             // três grupos, cada um com um elite
             var pool = MonsterDefs.ForZone(dungeonZone);
             int lv = Zones.Max(dungeonZone);
@@ -85,8 +76,36 @@ namespace SelvaNex
                     SpawnDungeonMob(d, lv, c + new Vector3(k % 2 * 2.5f, 0f, k / 2 * 2.5f));
                 }
             }
+        }
+
+        /// <summary>An instance below the world (dungeon or raid): its zone, floor, boss level and root, the surface left behind.</summary>
+        void OpenInstance(Zone zone, Vector3 origin, int bossLvl)
+        {
+            dialog = null;
+            dungeonZone = zone;
+            dungeonExitReturn = player.transform.position;
+            dOrigin = origin;
+            dungeonFloorY = origin.y;
+            dungeonCleared = false; dungeonChestOpen = false; dungeonBoss = null; bossAnnounced = false;
+            dungeonBossLvl = bossLvl;
+            DespawnAllMonsters();
+            dungeonRoot = new GameObject("Dungeon").transform;
+            dungeonRoot.SetParent(root, false);
+            dungeonRoot.position = origin;
+        }
+
+        /// <summary>Takes the player down to start, where the way out stands.</summary>
+        void ArriveInstance(Vector3 start, string leave, string title, string sub)
+        {
+            dungeonStart = start;
+            var exit = new Interactable { pos = dungeonStart, radius = 2.5f, prompt = leave, use = () => LeaveDungeon(true) };
+            dungeonInteract.Add(exit); interactables.Add(exit);
+            inDungeon = true;
+            WarpOut(player.transform.position, Gui.Electric);
+            player.Teleport(dungeonStart);
+            CameraRig.I?.SnapTo(dungeonStart + Vector3.up, CameraRig.I.followDist);
             curZone = (Zone)255;
-            Fx.Banner("MASMORRA  -  " + Zones.Name(dungeonZone).ToUpperInvariant(), "derrote os guardiões para despertar o chefe", Gui.Accent, 3f);
+            Fx.Banner(title, sub, Gui.Accent, 3f);
             RefreshMusic();
         }
 
@@ -102,22 +121,25 @@ namespace SelvaNex
         {
             int id = MonsterDefs.DungeonBoss(dungeonZone);
             if (id < 0) { ClearDungeon(); return; }
-            Vector3 p = dOrigin + new Vector3(0f, 0.15f, DungeonHalf - 8f);
-            dungeonBossRoom = p;
-            dungeonBoss = SpawnDungeonMob(MonsterDefs.Get(id), dungeonBossLvl, p);
-            dungeonMonsters.Remove(dungeonBoss);
-            Fx.Banner(dungeonBoss.monsterDef.name.ToUpperInvariant(), "o chefe da masmorra despertou!", dungeonBoss.monsterDef.fx, 3f);
+            WakeBoss(SpawnDungeonMob(MonsterDefs.Get(id), dungeonBossLvl, dOrigin + new Vector3(0f, 0.15f, DungeonHalf - 8f)), "o chefe da masmorra despertou!", true);
+        }
+
+        /// <summary>Announces a boss that rose; the chief's fall clears the instance.</summary>
+        void WakeBoss(Fighter f, string sub, bool chief)
+        {
+            if (chief) { dungeonBoss = f; dungeonBossRoom = f.transform.position; dungeonMonsters.Remove(f); bossAnnounced = true; }
+            Fx.Banner(f.monsterDef.name.ToUpperInvariant(), sub, f.monsterDef.fx, 3f);
             Fx.Shake(0.8f, 0.5f);
             Sfx.Play(Snd.Gong, 1f, 0.7f);
-            bossAnnounced = true;
         }
 
         void ClearDungeon()
         {
             dungeonCleared = true;
             Vector3 p = dungeonBossRoom == Vector3.zero ? dOrigin : dungeonBossRoom;
-            Fx.Banner("MASMORRA CONCLUÍDA", "abra o baú do chefe", Gui.Accent, 3f);
+            Fx.Banner(inRaid ? "RAID CONCLUÍDA" : "MASMORRA CONCLUÍDA", "abra o baú do chefe", Gui.Accent, 3f);
             Sfx.Play(Snd.Victory, 0.9f, 1f);
+            MonsterDef d = dungeonBoss != null ? dungeonBoss.monsterDef : MonsterDefs.ForZone(dungeonZone)[0];
             var chest = new Interactable { pos = p, radius = 2.6f, prompt = "Abrir baú da masmorra", available = () => !dungeonChestOpen };
             chest.use = () =>
             {
@@ -126,7 +148,6 @@ namespace SelvaNex
                 int g = 100 + dungeonBossLvl * 20;
                 Save.gold += g;
                 Fx.Text("+" + g + " ouro", p + Vector3.up * 2.2f, Gui.Accent, 1f, 1.4f);
-                var d = MonsterDefs.DungeonBoss(dungeonZone) >= 0 ? MonsterDefs.Get(MonsterDefs.DungeonBoss(dungeonZone)) : MonsterDefs.ForZone(dungeonZone)[0];
                 DropLoot(d, dungeonBossLvl, true, p, true);
                 Sfx.Play(Snd.Loot, 0.9f, 1f);
                 WorldSave.Save();
@@ -139,7 +160,7 @@ namespace SelvaNex
         void LeaveDungeon(bool warp)
         {
             if (!inDungeon) return;
-            inDungeon = false;
+            inDungeon = inRaid = false;
             foreach (var f in dungeonMonsters) if (f != null) { fighters.Remove(f); Destroy(f.gameObject); }
             dungeonMonsters.Clear();
             if (dungeonBoss != null) { fighters.Remove(dungeonBoss); Destroy(dungeonBoss.gameObject); }
