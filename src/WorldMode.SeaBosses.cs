@@ -21,7 +21,8 @@ namespace SelvaNex
                 seaSpotOk[i] = false;
                 float a = SeaSpotAngle[i] * Mathf.Deg2Rad;
                 var dir = new Vector3(Mathf.Cos(a), 0f, Mathf.Sin(a));
-                for (float r = 1150f; r < 2400f && !seaSpotOk[i]; r += 20f)
+                // layout radii, placed through the warp like the rest of the layout
+                for (float r = WorldGen.WorldRadius(1150f); r < WorldGen.WorldRadius(2400f) && !seaSpotOk[i]; r += 20f)
                 {
                     Vector3 p = dir * r;
                     bool open = gen.IsDeep(p.x, p.z);

@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using SelvaNex;
+using UnityEngine;
+using Xunit;
+
+// Places of Midgard the player reaches: the sea bosses, Porto do Sol's ship, the ship keys and
+// the hat seller, each through the game's own calls on the generated world.
+[Collection("World")]
+public class PlacesTests
+{
+    const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+    readonly WorldFixture fx;
+    public PlacesTests(WorldFixture fx) { this.fx = fx; }
+
+    static object Call(WorldMode w, string name, params object[] args) => typeof(WorldMode).GetMethod(name, Any).Invoke(w, args);
+    static object Get(WorldMode w, string name) => typeof(WorldMode).GetField(name, Any).GetValue(w);
+
+    // A Midgard world with the player at p; the save owns the ships asked for.
+    WorldMode At(Vector3 p, bool boat, bool galleon)
+    {
+        WorldSave.Unload();
+        var s = WorldSave.Current;
+        s.hasBoat = boat; s.hasGalleon = galleon; s.shipType = galleon ? 1 : 0; s.gold = 150;
+        var w = new GameObject("wm").AddComponent<WorldMode>();
+        w.gen = fx.Use(0);
+        w.player = new GameObject("p").AddComponent<Fighter>();
+        w.player.Init("p", 0, Color.white, CharacterLook.Random(), 0, null, false, true);
+        w.player.transform.position = p;
+        w.player.frozen = true;     // frames outside a running world would move it into the arena
+        return w;
+    }
+
+    static Interactable Nearest(WorldMode w, Vector3 p) { Call(w, "UpdateInteract", p); return (Interactable)Get(w, "nearest"); }
+
+    // Aboard the galleon at the Kraken's spot, out in the deep water Midgard has, the
+    // "Desafiar" prompt is near and raises the boss.
+    [Fact]
+    public void AGalleonAtTheKrakensSpotChallengesIt()
+    {
+        var w = At(Vector3.zero, true, true);
+        Call(w, "UpdateSeaBosses", 0f);
+        Vector3 spot = ((Vector3[])Get(w, "seaSpot"))[0];
+        Assert.True(w.gen.IsDeep(spot.x, spot.z));
+        w.onBoat = true;
+        w.player.transform.position = spot;
+        Call(w, "UpdateSeaBosses", 0f);
+        var it = Nearest(w, spot);
+        Assert.Equal("Desafiar " + MonsterDefs.Get(MonsterDefs.KrakenId).name, it.prompt);
+        it.use();
+        Assert.Contains(w.fighters, f => f.monsterDef != null && f.monsterDef.id == MonsterDefs.KrakenId);
+    }
+}
