@@ -10,7 +10,7 @@ namespace SelvaNex
             Vector2 last = from, a = from;
             for (int i = 0; i < 6000; i++)
             {
-                if (IsDeep(a.x, a.y)) break;
+                if (IsDeep(a.x, a.y) || port && IsWater(a.x, a.y)) break;   // a port's pier ends where the sea begins
                 if (Ground(a.x, a.y) >= 1.5f && !IsWater(a.x, a.y)) last = a;
                 a += dir;
             }

@@ -35,6 +35,14 @@ public class PlacesTests
 
     static Interactable Nearest(WorldMode w, Vector3 p) { Call(w, "UpdateInteract", p); return (Interactable)Get(w, "nearest"); }
 
+    // Picks the open dialog's button with that label.
+    static void Choose(WorldMode w, string label)
+    {
+        var dialog = Get(w, "dialog");
+        var buttons = (List<KeyValuePair<string, Action>>)dialog.GetType().GetField("buttons").GetValue(dialog);
+        buttons.First(b => b.Key == label).Value();
+    }
+
     // Aboard the galleon at the Kraken's spot, out in the deep water Midgard has, the
     // "Desafiar" prompt is near and raises the boss.
     [Fact]
@@ -51,5 +59,22 @@ public class PlacesTests
         Assert.Equal("Desafiar " + MonsterDefs.Get(MonsterDefs.KrakenId).name, it.prompt);
         it.use();
         Assert.Contains(w.fighters, f => f.monsterDef != null && f.monsterDef.id == MonsterDefs.KrakenId);
+    }
+
+    // A sailboat bought from Capitã Mara waits at Porto do Sol's pier, a short walk from the
+    // land end, on the water.
+    [Fact]
+    public void TheShipBoughtAtPortoDoSolWaitsAtItsPier()
+    {
+        var w = At(Vector3.zero, false, false);
+        Dock port = w.gen.docks[0];
+        w.player.transform.position = port.land;
+        Call(w, "BuildLowerRealmLife");
+        ((List<Interactable>)Get(w, "interactables")).First(i => i.prompt.StartsWith("Falar com Capitã Mara")).use();
+        Choose(w, "Comprar veleiro (150)");
+        var boat = (Transform)Get(w, "boat");
+        Assert.True(WorldSave.Current.hasBoat && boat.gameObject.activeSelf);
+        Assert.True(w.gen.IsWater(boat.position.x, boat.position.z));
+        Assert.InRange(Combat.Flat(boat.position - port.land).magnitude, 0f, 100f);
     }
 }

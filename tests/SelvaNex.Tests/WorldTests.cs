@@ -61,7 +61,7 @@ public class WorldTests
         }
         foreach (Dock d in g.docks)
         {
-            Assert.True(g.IsDeep(d.boat.x, d.boat.z));
+            Assert.True(d == g.docks[0] ? g.IsWater(d.boat.x, d.boat.z) : g.IsDeep(d.boat.x, d.boat.z));   // the port's ship waits by its pier
             Assert.False(g.IsWater(d.land.x, d.land.z));
         }
         Assert.Contains(g.spawns, s => s.dragon && s.def == MonsterDefs.BossId);
