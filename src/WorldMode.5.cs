@@ -238,7 +238,7 @@ namespace SelvaNex
         void BuildHatShopNpc()
         {
             // Mimi stands inside the glass chapeleria; her big round hat says "milliner" at a glance.
-            MakeNpc("Chapeleira Mimi", "Chapéus", new Vector3(46f, 0.4f, -11.6f),
+            MakeNpc("Chapeleira Mimi", "Chapéus", new Vector3(46f, SkyY + 0.4f, -11.6f),
                 new CharacterLook { gender = 1, hairStyle = 6, eyeStyle = 3, outfitStyle = 5,
                     hairO = C("60424a"), skinO = C("ffe0c7"), eyeO = C("3fa9ff"), outfitO = C("8f6a9e"), accentO = C("ffb347"), accessory = 25 },
                 OpenHatDialog);

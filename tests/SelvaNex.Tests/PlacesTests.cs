@@ -77,4 +77,18 @@ public class PlacesTests
         Assert.True(w.gen.IsWater(boat.position.x, boat.position.z));
         Assert.InRange(Combat.Flat(boat.position - port.land).magnitude, 0f, 100f);
     }
+
+    // Chapeleira Mimi stands in her shop in the sky city: by the hat stand her prompt is the
+    // nearest, and talking to her opens the hat shop.
+    [Fact]
+    public void MimiIsReachedInHerSkyShop()
+    {
+        var p = new Vector3(47f, WorldGen.SkyY, -10.5f);
+        var w = At(p, false, false);
+        w.inSky = true;
+        Call(w, "BuildHatShopNpc");
+        Nearest(w, p).use();
+        Choose(w, "Ver os chapéus");
+        Assert.True((bool)Get(w, "hatShop"));
+    }
 }
