@@ -194,6 +194,24 @@ namespace SelvaNex
             Fx.Burst(boat.position + Vector3.up, VoxelFactory.Hex("bfeaff"), RaidLevel, 6f, 0.14f, RollTime, 3f, .6f); Sfx.Play(Snd.Splash, 0.8f, 0.9f, 0.06f);
             dialog = null;
         }
+        /// <summary>F1 / F2 near the sea: the sailboat or the galleon comes to the water beside the player.</summary>
+        void SummonShip(int type)
+        {
+            if (player == null || inSky || inDungeon || inRaid || !(type == 0 ? Save.hasBoat : Save.hasGalleon)) return;
+            Vector3 pp = player.transform.position, spot = pp;
+            bool sea = false;
+            // the first water on two rings, 25 and 50 m around the player
+            for (int k = 0; k < 16 && !sea; k++)
+            {
+                spot = pp + new Vector3(Mathf.Cos(k * Mathf.PI / 4f), 0f, Mathf.Sin(k * Mathf.PI / 4f)) * (k < 8 ? 25f : 50f);
+                sea = gen.IsWater(spot.x, spot.z);
+            }
+            if (!sea) return;
+            if (CurShipType != type) { Save.shipType = type; BuildBoat(); }
+            Vector3 off = Combat.Flat(spot - pp);
+            CallBoat(new Dock { land = pp, boat = spot, yaw = Mathf.Atan2(off.x, off.z) * Mathf.Rad2Deg });
+            WorldSave.Save();
+        }
         Vector3 HelmPos { get { return SeatWorld(boat, CurShipType, mySeat, boatYaw); } }
         void Board()
         {

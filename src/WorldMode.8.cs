@@ -311,6 +311,8 @@ namespace SelvaNex
                 return;
             }
 
+            if (InputUtil.KeyDown(AVKey.F1)) SummonShip(0);
+            if (InputUtil.KeyDown(AVKey.F2)) SummonShip(1);
             if (InputUtil.KeyDown(AVKey.F) && nearest != null) nearest.use?.Invoke();
         }
 

@@ -78,6 +78,41 @@ public class PlacesTests
         Assert.InRange(Combat.Flat(boat.position - port.land).magnitude, 0f, 100f);
     }
 
+    // On the shore, F1 calls the sailboat and F2 the galleon to the water beside the player;
+    // inland neither comes.
+    [Fact]
+    public void F1AndF2CallTheShipsNearTheSea()
+    {
+        var w = At(new Vector3(0f, 2f, -200f), true, true);
+        WorldSave.Current.shipType = 1;
+        Call(w, "BuildBoat");
+        Vector3 before = ((Transform)Get(w, "boat")).position;
+        Press(w, KeyCode.F1);
+        Assert.Equal("Galeao", ((Transform)Get(w, "boat")).name);
+        Assert.Equal(before, ((Transform)Get(w, "boat")).position);
+
+        Dock port = w.gen.docks[0];
+        Vector3 shore = port.land + (port.boat - port.land).normalized * 60f;
+        Assert.False(w.gen.IsWater(shore.x, shore.z));
+        w.player.transform.position = shore;
+        foreach (var (key, name) in new[] { (KeyCode.F1, "Veleiro"), (KeyCode.F2, "Galeao") })
+        {
+            Press(w, key);
+            var boat = (Transform)Get(w, "boat");
+            Assert.Equal(name, boat.name);
+            Assert.True(w.gen.IsWater(boat.position.x, boat.position.z));
+            Assert.InRange(Combat.Flat(boat.position - shore).magnitude, 0f, 60f);
+        }
+    }
+
+    static void Press(WorldMode w, KeyCode k)
+    {
+        EngineLoop.Frame();     // a key goes down only after a frame without it
+        Device.Hold(k, 1);
+        EngineLoop.Frame();
+        Call(w, "HandleInput");
+    }
+
     // Chapeleira Mimi stands in her shop in the sky city: by the hat stand her prompt is the
     // nearest, and talking to her opens the hat shop.
     [Fact]
