@@ -29,7 +29,7 @@ namespace SelvaNex
 
         public static readonly MountDef[] Mounts = new MountDef[]{
             new MountDef{name="Cavalo",desc="Rápido e confiável. +85% de velocidade.",body=C("8a5a2f"),body2=C("5c3a1e"),detail=C("f2ece0"),speed=1.85f,seat=0.62f,variant=0},
-            new MountDef{name="Tartaruga Gigante",desc="Lenta, mas resistente: +45% de velocidade e -15% de dano recebido.",body=C("8ab060"),body2=C("5a7c28"),detail=C("d9c27a"),speed=1.45f,seat=0.6f,variant=1},
+            new MountDef{name="Tartaruga Gigante",desc="Lenta, mas resistente: +45% de velocidade e -15% de dano recebido.",body=C("8ab060"),body2=C("5a7c28"),detail=C("d9c27a"),speed=1.45f,taken=0.85f,seat=0.6f,variant=1},
             new MountDef{name="Leopardo",desc="O mais veloz. +110% de velocidade.",body=C("e8b84a"),body2=C("1a1420"),detail=C("c08a20"),speed=2.1f,seat=0.42f,variant=2},
             new MountDef{name="Grifo Imperial",desc="Montaria voadora da guarda imperial: águia e leão de armadura dourada. Voa em Himmelstor.",body=C("c8a060"),body2=C("2a2430"),detail=C("e8b84a"),wing=C("f8f0e0"),glow=C("ffe9b0"),speed=2f,seat=2.05f,variant=3,fly=true,price=60000},
             new MountDef{name="Dragão Escarlate",desc="Escamas de rubi e asas de fogo. Voa em Himmelstor.",body=C("c8202a"),body2=C("e8b84a"),detail=C("e8b84a"),wing=C("8a1020"),glow=C("ffb060"),speed=2.05f,seat=2.3f,variant=4,fly=true,price=90000},

@@ -36,7 +36,7 @@ namespace SelvaNex
 
         HitInfo HitOf(WeaponKit.Skill s, bool ult)
         {
-            float dmg = s.dmg * damageMult * (1f + Stat(BuffStat.Damage) + (ult ? Stat(BuffStat.Skill) : 0f));
+            float dmg = (s.dmg + weaponPower) * damageMult * (1f + Stat(BuffStat.Damage) + (ult ? Stat(BuffStat.Skill) : 0f));
             return Combat.Hit(dmg, s.stun, weapon.FxColor, s.heavy ? 4f : 0f, s.heavy, ult);
         }
 

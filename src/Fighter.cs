@@ -22,6 +22,10 @@ namespace SelvaNex
         public MonsterDef monsterDef;
 
         public float hp = 100f, maxHp = 100f, damageMult = 1f, damageTakenMult = 1f, knockResist;
+        /// <summary>Damage added to each hit of the weapon (the equipped item's power).</summary>
+        public float weaponPower;
+        /// <summary>Lasting stats (tree, ascension, equipment, the world's buffs) under the timed buffs.</summary>
+        public readonly float[] baseStat = new float[System.Enum.GetValues(typeof(BuffStat)).Length];
         public Fighter lastAttacker;
         public float lastHurtTime = -99f, stunTimer;
 
@@ -35,6 +39,7 @@ namespace SelvaNex
         public bool lockFacing, frozen;
         // States set by the world: seats, water, flight, the sword board and mounts.
         public bool sitting, swimming, diving, flying, surfing, mounted;
+        public MountDef mount;       // the ridden mount; null on the flying sword
         public float sitHeight, diveInput;
         public Quaternion flyTilt = Quaternion.identity;
         public bool hasPose;
@@ -239,7 +244,7 @@ namespace SelvaNex
         void Locomote(float dt)
         {
             float speed = (isMonster ? monsterDef.speed : weapon != null ? weapon.MoveSpeed : 6.5f) * (1f + Stat(BuffStat.Move));
-            if (mounted) speed *= 1.6f;
+            if (mounted) speed *= mount != null ? mount.speed : 1.6f;
             if (swimming) speed *= 0.6f;
             if (pending != null || busyTimer > 0f) speed *= 0.3f;
             var v = Vector3.ClampMagnitude(Combat.Flat(cmd.move), 1f) * speed;
@@ -443,10 +448,10 @@ namespace SelvaNex
 
         // ---- buffs --------------------------------------------------------------------
 
-        /// <summary>Sum of the live buffs on a stat (0.3 = +30%).</summary>
+        /// <summary>The lasting stat plus the live buffs on it (0.3 = +30%).</summary>
         public float Stat(BuffStat s)
         {
-            float v = 0f;
+            float v = baseStat[(int)s];
             foreach (var b in buffs) if (b.stat == s && Time.time < b.until) v += b.value;
             return v;
         }

@@ -52,6 +52,8 @@ namespace SelvaNex
             if (!CanMount(out string why)) { Fx.Text(why, player.transform.position + Vector3.up * 2.6f, new Color(1f, 0.7f, 0.6f), 0.9f, 1.2f); return; }
             myMount = MountRig.Preview(player.transform, Save.mount);
             player.mounted = true;
+            player.mount = myMount.def;
+            player.damageTakenMult = myMount.def.taken;
             // Flying mounts fly only in Himmelstor.
             player.flying = myMount.def.fly && inSky;
             SeatRider(player, myMount.def.seat);
@@ -64,6 +66,8 @@ namespace SelvaNex
             if (myMount != null) Destroy(myMount.gameObject);
             myMount = null;
             if (player == null) return;
+            player.mount = null;
+            player.damageTakenMult = 1f;
             if (mySword == null) { player.mounted = false; player.flying = false; player.flyTilt = Quaternion.identity; }
             SeatRider(player, 0f);
             Sfx.Play(Snd.Click, 0.5f, 0.8f);

@@ -139,18 +139,35 @@ namespace SelvaNex
         }
 
         /// <summary>
-        /// Level and permanent stats of the save on the player: hp grows 4% a level and 5% per
-        /// celestial point spent on the first ascension stat; heal fills the bar, else the fraction
-        /// of hp is kept.
+        /// Level and permanent stats of the save on the player: damage grows 10% a level (as a
+        /// monster's) and hp 4%; the tree, the celestial points, the equipped item's bonus and
+        /// runes add to hp and to the fighter's lasting stats, with the world's timed buffs; heal
+        /// fills the bar, else the fraction of hp is kept.
         /// </summary>
         void ApplyStats(bool heal)
         {
             if (player == null) return;
             float frac = player.maxHp > 0f ? player.hp / player.maxHp : 1f;
             player.level = Save.level;
+            player.damageMult = 1f + 0.1f * (Save.level - 1);
+            Item eq = EquippedItem;
+            float Bonus(PStat s)
+            {
+                float v = TreeStat(s, Save.passives, Save.weapon);
+                int a = System.Array.IndexOf(BranchStat, s);
+                if (a >= 0 && Save.ascSpent != null && a < Save.ascSpent.Length) v += AscStatVal[a] * Save.ascSpent[a];
+                if (eq == null) return v;
+                if (eq.stat == s) v += eq.value;
+                foreach (Item r in eq.runes) if (r.stat == s) v += r.value;
+                return v;
+            }
+            // Each fighter stat takes the bonus of the same name and the world's buff of that name
+            // (the Xp buff is GainXp's).
+            foreach (Fighter.BuffStat b in System.Enum.GetValues(typeof(Fighter.BuffStat)))
+                player.baseStat[(int)b] = Bonus((PStat)System.Enum.Parse(typeof(PStat), b.ToString()))
+                    + (System.Enum.TryParse(b.ToString(), out BuffKind k) ? BuffVal(k) : 0f);
             float baseHp = player.weapon != null ? player.weapon.MaxHp : 100f;
-            int ascHp = Save.ascSpent != null && Save.ascSpent.Length > 0 ? Save.ascSpent[0] : 0;
-            player.maxHp = baseHp * (1f + 0.04f * (Save.level - 1) + 0.05f * ascHp);
+            player.maxHp = baseHp * (1f + 0.04f * (Save.level - 1) + Bonus(PStat.Hp));
             player.hp = heal ? player.maxHp : Mathf.Clamp(frac, 0f, 1f) * player.maxHp;
         }
 

@@ -11,6 +11,8 @@ namespace SelvaNex
         static readonly Color AscCol = new Color(1f, 0.84f, 0.42f);
         static readonly string[] AscStatNames = { "Dano", "Vida", "Crítico", "Vel. de ataque", "Recarga", "Defesa" };
         static readonly string[] AscStatDesc = { "+2% de dano", "+3% de vida", "+1% de chance de crítico", "+1,5% de velocidade de ataque", "-1,5% de recarga", "+2% de defesa" };
+        // Per point, as AscStatDesc tells; the stats are the tree's BranchStat, in the same order.
+        static readonly float[] AscStatVal = { 0.02f, 0.03f, 0.01f, 0.015f, 0.015f, 0.02f };
 
         /// <summary>XP needed to climb from ascension level <paramref name="ascLevel"/> to the next.</summary>
         public static int AscXpNeed(int ascLevel) { return 20000 + 4000 * ascLevel; }
@@ -110,8 +112,8 @@ namespace SelvaNex
             w = Mathf.Clamp(w, 0, 17);
             Save.weapon = w;
             if (player == null) return;
-            ApplyStats(false);
             RefreshEquipment();
+            ApplyStats(false);
         }
 
         /// <summary>Tab: next weapon that has an equipped item (the starter or a forged one).</summary>
@@ -129,12 +131,20 @@ namespace SelvaNex
             }
         }
 
-        /// <summary>After a model rebuild or a weapon change: the hands hold the saved weapon again.</summary>
+        /// <summary>The item equipped on the weapon in hand, or null.</summary>
+        Item EquippedItem => Save.items.Find(it => it.uid == Save.weaponEquip[Mathf.Clamp(Save.weapon, 0, 17)]);
+
+        /// <summary>
+        /// After a model rebuild or a weapon change: the hands hold the saved weapon again, with
+        /// its equipped item's power added to each hit.
+        /// </summary>
         void RefreshEquipment()
         {
             if (player == null) return;
             int w = Mathf.Clamp(Save.weapon, 0, 17);
             if (player.weaponId != w) player.SwitchWeapon(w);
+            Item it = EquippedItem;
+            player.weaponPower = it != null ? it.power : 0f;
         }
     }
 }

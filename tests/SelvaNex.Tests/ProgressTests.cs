@@ -62,6 +62,31 @@ public class ProgressTests
         Assert.Equal(0, s.weaponXp[2]);
     }
 
+    // What the save holds reaches the player's fighter as a weapon change joins it
+    // (RefreshEquipment, then ApplyStats): the level, the new weapon's item (power, bonus, rune),
+    // a tree node, a celestial point and a bought buff raise its hit; its life is the new weapon's.
+    [Fact]
+    public void SaveReachesTheFighter()
+    {
+        var (w, s) = Fresh();
+        var f = new GameObject("p").AddComponent<Fighter>();
+        f.Init("p", 0, Color.white, CharacterLook.Random(), 2, null, false, true);
+        typeof(WorldMode).GetField("player", Any).SetValue(w, f);
+        s.level = 11; s.ascSpent[0] = 5; s.ascSpent[1] = 2;
+        s.passives = new List<int> { Find(n => n.kind == PNodeKind.Minor && n.links.Contains(0) && n.stats[0] == PStat.Damage) };
+        var it = ItemGen.Starter(8);
+        it.power = 20; it.stat = PStat.Damage; it.value = 0.1f;
+        it.runes.Add(new Item { rune = true, stat = PStat.Crit, value = 0.05f });
+        s.AddItem(it); s.weaponEquip[8] = it.uid;
+        Call(w, "AddBuff", BuffKind.Damage, 0.2f, 12f);
+        Call(w, "SwitchToWeapon", 8);
+        Assert.Equal(95f * (1f + 0.04f * 10 + 0.03f * 2), f.maxHp, 2);
+        Assert.Equal(f.maxHp, f.hp, 2);
+        Assert.Equal(0.05f, f.Stat(Fighter.BuffStat.Crit), 4);
+        var hit = (HitInfo)typeof(Fighter).GetMethod("HitOf", Any).Invoke(f, new object[] { f.weapon.skills[0], false });
+        Assert.Equal((10f + 20f) * 2f * (1f + 0.1f + 0.03f + 0.1f + 0.2f), hit.damage, 2);
+    }
+
     static int Find(Func<PNode, bool> f) => WorldMode.Tree.FindIndex(n => f(n));
 
     // A node needs a free point, an owned neighbour (the start and weapon roots are owned),
