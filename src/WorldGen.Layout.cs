@@ -45,8 +45,8 @@ namespace SelvaNex
         public static readonly Color[] FactionColors = { VoxelFactory.Hex("e8b84a"), VoxelFactory.Hex("d8453c"), VoxelFactory.Hex("4a8ae8") };
         /// <summary>Valhar's port on the west coast, reached by the road from capital 1.</summary>
         public static readonly Vector2 ValharPort = new Vector2(-1660f, 0f);
-        /// <summary>Midgard's Porto do Sol, on the east coast (layout 900).</summary>
-        public static Vector2 PortPos { get { return ToWorld(new Vector2(200f * S, 0f)); } }
+        /// <summary>Midgard's Porto do Sol, on the east coast where the land meets the sea (layout 990, between coastIn and coastOut).</summary>
+        public static Vector2 PortPos { get { return ToWorld(new Vector2(220f * S, 0f)); } }
         /// <summary>The rune circle inside the Mother Tree's trunk, its doorway and its guard.</summary>
         public static readonly Vector3 TreeCircle = new Vector3(0.5f, 2f, 0.5f);
         public static readonly Vector3 TreeDoor = new Vector3(0.5f, 2f, -15f);

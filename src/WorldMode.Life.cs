@@ -149,6 +149,7 @@ namespace SelvaNex
             if (player == null) return;
             float frac = player.maxHp > 0f ? player.hp / player.maxHp : 1f;
             player.level = Save.level;
+            // Damage and life grow with the level as a monster's do (Fighter.InitMonster).
             player.damageMult = 1f + 0.1f * (Save.level - 1);
             Item eq = EquippedItem;
             float Bonus(PStat s)
@@ -167,7 +168,7 @@ namespace SelvaNex
                 player.baseStat[(int)b] = Bonus((PStat)System.Enum.Parse(typeof(PStat), b.ToString()))
                     + (System.Enum.TryParse(b.ToString(), out BuffKind k) ? BuffVal(k) : 0f);
             float baseHp = player.weapon != null ? player.weapon.MaxHp : 100f;
-            player.maxHp = baseHp * (1f + 0.04f * (Save.level - 1) + Bonus(PStat.Hp));
+            player.maxHp = baseHp * (1f + 0.15f * (Save.level - 1) + Bonus(PStat.Hp));
             player.hp = heal ? player.maxHp : Mathf.Clamp(frac, 0f, 1f) * player.maxHp;
         }
 

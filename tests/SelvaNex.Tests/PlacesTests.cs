@@ -68,6 +68,7 @@ public class PlacesTests
     {
         var w = At(Vector3.zero, false, false);
         Dock port = w.gen.docks[0];
+        Assert.InRange((new Vector2(port.land.x, port.land.z) - WorldGen.PortPos).magnitude, 0f, 20f);   // the port stands on the coast
         w.player.transform.position = port.land;
         Call(w, "BuildLowerRealmLife");
         ((List<Interactable>)Get(w, "interactables")).First(i => i.prompt.StartsWith("Falar com Capitã Mara")).use();

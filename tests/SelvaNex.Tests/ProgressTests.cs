@@ -80,7 +80,7 @@ public class ProgressTests
         s.AddItem(it); s.weaponEquip[8] = it.uid;
         Call(w, "AddBuff", BuffKind.Damage, 0.2f, 12f);
         Call(w, "SwitchToWeapon", 8);
-        Assert.Equal(95f * (1f + 0.04f * 10 + 0.03f * 2), f.maxHp, 2);
+        Assert.Equal(95f * (1f + 0.15f * 10 + 0.03f * 2), f.maxHp, 2);
         Assert.Equal(f.maxHp, f.hp, 2);
         Assert.Equal(0.05f, f.Stat(Fighter.BuffStat.Crit), 4);
         var hit = (HitInfo)typeof(Fighter).GetMethod("HitOf", Any).Invoke(f, new object[] { f.weapon.skills[0], false });
