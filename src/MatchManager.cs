@@ -177,10 +177,14 @@ namespace SelvaNex
             }
             if (pause > 0f)
             {
-                string msg = roundWinner < 0 ? "Empate!" : roundWinner == player.team - 1 ? "Sua equipe venceu a rodada!" : "Sua equipe perdeu a rodada!";
+                // two humans on the keyboard: the winning side's leader is named
+                string msg = roundWinner < 0 ? "Empate!" : config.HasP2 ? Winner + " venceu a rodada!"
+                    : roundWinner == player.team - 1 ? "Sua equipe venceu a rodada!" : "Sua equipe perdeu a rodada!";
                 Gui.Text(new Rect(0, Gui.H / 2f - 40, Gui.W, 80), msg, 44, Color.white, TextAnchor.MiddleCenter, 3);
             }
         }
+
+        string Winner => fighters.Find(f => f.team - 1 == roundWinner).displayName;
 
         void DrawResults()
         {
@@ -189,7 +193,7 @@ namespace SelvaNex
             var p = new Rect(Gui.W / 2f - 280, Gui.H / 2f - 270, 560, 540);
             Gui.GlassPanel(p, 18);
             float x = p.x + 40, w = p.width - 80, y = p.y + 30;
-            Gui.Text(new Rect(x, y, w, 60), reward.won ? "VITÓRIA" : "DERROTA", 48, reward.won ? Gui.Accent : Gui.Danger, TextAnchor.MiddleCenter, 3);
+            Gui.Text(new Rect(x, y, w, 60), config.HasP2 ? Winner.ToUpperInvariant() + " VENCEU" : reward.won ? "VITÓRIA" : "DERROTA", 48, reward.won || config.HasP2 ? Gui.Accent : Gui.Danger, TextAnchor.MiddleCenter, 3);
             Gui.Text(new Rect(x, y + 70, w, 30), "Placar " + score[0] + " x " + score[1] + "   Dano " + Mathf.RoundToInt(me.damage) + "   Abates " + me.kills, 18, Color.white, TextAnchor.MiddleCenter);
             Gui.Text(new Rect(x, y + 120, w, 36), "+" + reward.xp + " XP", 30, Gui.Electric, TextAnchor.MiddleCenter, 2);
             string lvl = "Nível " + reward.newLevel + (reward.newLevel > reward.oldLevel ? "  -  Subiu de nível!" : "");
