@@ -96,8 +96,8 @@ public class ProgressTests
     [InlineData("firstMinor", 0, 0, false)]
     [InlineData("secondMinor", 5, 0, false)]
     [InlineData("start", 5, 0, false)]
-    [InlineData("weaponSkill", 5, 4, false)]
-    [InlineData("weaponSkill", 5, 5, true)]
+    [InlineData("weaponNode", 5, 4, false)]
+    [InlineData("weaponNode", 5, 5, true)]
     public void TreePointRules(string node, int points, int weaponLv, bool can)
     {
         int first = Find(n => n.kind == PNodeKind.Minor && n.links.Contains(0));
@@ -106,7 +106,7 @@ public class ProgressTests
             "firstMinor" => first,
             "secondMinor" => Find(n => n.kind == PNodeKind.Minor && n.weapon < 0 && n.links.Contains(first) && n.id != 0),
             "start" => 0,
-            _ => Find(n => n.kind == PNodeKind.Skill && n.weapon == 3 && n.reqWeaponLevel == 5),
+            _ => Find(n => n.weapon == 3 && n.reqWeaponLevel == 5),
         };
         var lv = new int[18]; lv[3] = weaponLv;
         Assert.Equal(can, WorldMode.CanTake(id, new List<int>(), points, lv));
