@@ -139,8 +139,8 @@ namespace SelvaNex
         }
 
         /// <summary>
-        /// Level and permanent stats of the save on the player: damage grows 10% a level (as a
-        /// monster's) and hp 4%; the tree, the celestial points, the equipped item's bonus and
+        /// Level and permanent stats of the save on the player: damage grows 10% a level and hp
+        /// 15% (as a monster's); the tree, the celestial points, the equipped item's bonus and
         /// runes add to hp and to the fighter's lasting stats, with the world's timed buffs; heal
         /// fills the bar, else the fraction of hp is kept.
         /// </summary>

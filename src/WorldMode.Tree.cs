@@ -69,9 +69,9 @@ namespace SelvaNex
                 for (int k = 0; k < 4; k++)
                 {
                     bool skill = k == 2;   // Q, E and R come with the weapon: its one skill node is the ascension's
-                    var n = AddNode(l, skill ? PNodeKind.Skill : PNodeKind.Minor, skill ? "Habilidade " + (k / 2 + 3) : "Maestria", o + new Vector2(0f, 90f * (k + 1)), prev);
+                    var n = AddNode(l, skill ? PNodeKind.Skill : PNodeKind.Minor, skill ? "Habilidade 4" : "Maestria", o + new Vector2(0f, 90f * (k + 1)), prev);
                     n.weapon = w; n.group = 6 + w; n.reqWeaponLevel = req[k];
-                    if (skill) n.skill = 2 + k / 2;
+                    if (skill) n.skill = AscSlot;
                     else { n.stats.Add(PStat.Damage); n.vals.Add(0.05f); }
                     prev = n.id;
                 }
