@@ -16,6 +16,8 @@ namespace SelvaNex
         static readonly string[] Elements = { "", "Fogo", "Gelo", "Raio", "Sombra" };
         // Metal pelo nível do item: de 10 em 10 níveis, Cobre, Ferro, Prata, Mitril, Adamantita.
         static readonly int[] TierMetal = { 12, 13, 14, 15, 16 };
+        // The bonuses that act on the fighter (ApplyStats): life, and each fighter stat that a rule reads.
+        static readonly PStat[] RolledStats = { PStat.Hp, PStat.Damage, PStat.Defense, PStat.Crit, PStat.Haste, PStat.Move, PStat.Lifesteal, PStat.Cdr, PStat.Skill, PStat.Exp };
 
         /// <summary>
         /// Raridade de um drop. Nível alto e elite melhoram as chances; sem canLegendary o teto é
@@ -72,7 +74,7 @@ namespace SelvaNex
 
         static void RollStat(System.Random rng, Item it, float mult)
         {
-            it.stat = (PStat)rng.Next(System.Enum.GetValues(typeof(PStat)).Length);
+            it.stat = RolledStats[rng.Next(RolledStats.Length)];
             // Ex.: nível 10 Raro: 0.02 * 1.5 * 1.35 = 0.0405 (4%).
             float v = 0.02f * (1f + it.level * 0.05f) * RarityMult[(int)it.rarity] * mult;
             it.value = Mathf.Round(v * 1000f) / 1000f;

@@ -112,7 +112,7 @@ namespace SelvaNex
                     S("Mina Rúnica", Kind.Rune, 26, 6, 3, 2.5f, "Planta uma runa que explode.", 0.6f),
                     S("Selo", Kind.Spin, 16, 7, 3.6f, 0, "Um selo que prende os inimigos.", 1.2f),
                     S("Círculo Rúnico", Kind.Strikes, 55, 0, 12, 2.6f, "Runas explodem sobre os inimigos.", 0.6f, 6),
-                    S("Runa da Sorte", Kind.Buff, 0.3f, 14, 8, 0, "Aumenta a sorte do grupo.", 0, 1, Fighter.BuffStat.Luck) },
+                    S("Runa da Sorte", Kind.Buff, 0.3f, 14, 8, 0, "Aumenta o crítico do grupo.", 0, 1, Fighter.BuffStat.Crit) },
             new[] { S("Orbe", Kind.Shot, 11, 0.6f, 14, 0.45f, "Projétil do vazio."),
                     S("Fenda", Kind.Blink, 14, 6, 8, 0, "Atravessa o vazio."),
                     S("Esfera Sombria", Kind.Volley, 12, 6, 12, 0.4f, "Três orbes em leque.", 0, 3),

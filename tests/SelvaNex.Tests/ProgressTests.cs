@@ -87,6 +87,41 @@ public class ProgressTests
         Assert.Equal((10f + 20f) * 2f * (1f + 0.1f + 0.03f + 0.1f + 0.2f), hit.damage, 2);
     }
 
+    // Rolled bonuses act (ItemGen, then ApplyStats as a weapon change joins them): each rare
+    // item and rune raises its holder's life or a fighter stat that a rule reads (none reads
+    // Luck), and the rune wand's buff skill, cast, raises one too.
+    [Fact]
+    public void RolledBonusesAct()
+    {
+        var (w, s) = Fresh();
+        var f = new GameObject("p").AddComponent<Fighter>();
+        f.Init("p", 0, Color.white, CharacterLook.Random(), 16, null, false, true);
+        typeof(WorldMode).GetField("player", Any).SetValue(w, f);
+        s.passives.Clear(); s.weaponEquip[16] = 0;
+        float Acting()
+        {
+            float v = f.maxHp;
+            foreach (Fighter.BuffStat b in Enum.GetValues(typeof(Fighter.BuffStat))) if (b != Fighter.BuffStat.Luck) v += f.Stat(b);
+            return v;
+        }
+        Call(w, "SwitchToWeapon", 16);
+        float bare = Acting();
+        var rng = new System.Random(5);
+        for (int i = 0; i < 40; i++)
+        {
+            var it = i % 2 == 0 ? ItemGen.Equipment(rng, 20, Rarity.Rare, 16) : ItemGen.Starter(16);
+            if (i % 2 == 1) it.runes.Add(ItemGen.Rune(rng, 20, Rarity.Rare));
+            s.AddItem(it); s.weaponEquip[16] = it.uid;
+            Call(w, "SwitchToWeapon", 16);
+            Assert.True(Acting() > bare, (it.runes.Count > 0 ? it.runes[0] : it).stat.ToString());
+        }
+        s.weaponEquip[16] = 0;
+        Call(w, "SwitchToWeapon", 16);
+        f.weapon.skills[1] = WeaponKit.Ascension(16);
+        typeof(Fighter).GetMethod("Use", Any).Invoke(f, new object[] { 1 });
+        Assert.True(Acting() > bare);
+    }
+
     static int Find(Func<PNode, bool> f) => WorldMode.Tree.FindIndex(n => f(n));
 
     // A node needs a free point, an owned neighbour (the start and weapon roots are owned),
