@@ -16,7 +16,7 @@ namespace SelvaNex
         static readonly string[] Elements = { "", "Fogo", "Gelo", "Raio", "Sombra" };
         // Metal pelo nível do item: de 10 em 10 níveis, Cobre, Ferro, Prata, Mitril, Adamantita.
         static readonly int[] TierMetal = { 12, 13, 14, 15, 16 };
-        // The bonuses that act on the fighter (ApplyStats): life, and each fighter stat that a rule reads.
+        // Bônus que agem no lutador (ApplyStats): a vida e cada atributo do lutador que uma regra lê.
         static readonly PStat[] RolledStats = { PStat.Hp, PStat.Damage, PStat.Defense, PStat.Crit, PStat.Haste, PStat.Move, PStat.Lifesteal, PStat.Cdr, PStat.Skill, PStat.Exp };
 
         /// <summary>
