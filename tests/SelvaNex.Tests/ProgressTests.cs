@@ -23,6 +23,15 @@ public class ProgressTests
         return (new GameObject("wm").AddComponent<WorldMode>(), s);
     }
 
+    // The player's fighter with weapon w, as the world holds it.
+    static Fighter PlayerOf(WorldMode w, int weapon)
+    {
+        var f = new GameObject("p").AddComponent<Fighter>();
+        f.Init("p", 0, Color.white, CharacterLook.Random(), weapon, null, false, true);
+        typeof(WorldMode).GetField("player", Any).SetValue(w, f);
+        return f;
+    }
+
     // Kill XP: one gain crosses several levels keeping the rest, the XP buff scales it, and
     // at level 50 it all goes to ascension, one celestial point per level, up to 30.
     [Fact]
@@ -69,9 +78,7 @@ public class ProgressTests
     public void SaveReachesTheFighter()
     {
         var (w, s) = Fresh();
-        var f = new GameObject("p").AddComponent<Fighter>();
-        f.Init("p", 0, Color.white, CharacterLook.Random(), 2, null, false, true);
-        typeof(WorldMode).GetField("player", Any).SetValue(w, f);
+        var f = PlayerOf(w, 2);
         s.level = 11; s.ascSpent[0] = 5; s.ascSpent[1] = 2;
         s.passives = new List<int> { Find(n => n.kind == PNodeKind.Minor && n.links.Contains(0) && n.stats[0] == PStat.Damage) };
         var it = ItemGen.Starter(8);
@@ -94,9 +101,7 @@ public class ProgressTests
     public void RolledBonusesAct()
     {
         var (w, s) = Fresh();
-        var f = new GameObject("p").AddComponent<Fighter>();
-        f.Init("p", 0, Color.white, CharacterLook.Random(), 16, null, false, true);
-        typeof(WorldMode).GetField("player", Any).SetValue(w, f);
+        var f = PlayerOf(w, 16);
         s.passives.Clear(); s.weaponEquip[16] = 0;
         float Acting()
         {
@@ -156,9 +161,7 @@ public class ProgressTests
     {
         var (w, s) = Fresh();
         s.weapon = 0; s.level = 50; s.weaponLv[0] = 30; s.ascWeapons = 0; s.passives.Clear();
-        var f = new GameObject("p").AddComponent<Fighter>();
-        f.Init("p", 0, Color.white, CharacterLook.Random(), 0, null, false, true);
-        typeof(WorldMode).GetField("player", Any).SetValue(w, f);
+        var f = PlayerOf(w, 0);
         var branch = WorldMode.Tree.FindAll(n => n.weapon == 0 && !n.weaponRoot);
         var asc = WeaponKit.Ascension(0);
         Assert.Contains(asc.name, (string)typeof(WorldMode).GetMethod("NodeText", Any).Invoke(w, new object[] { branch[2] }));
