@@ -14,7 +14,7 @@ namespace SelvaNex
         {
             bool island = realm == 0;
             int limit = Half - 8, grid = 26;
-            int rows = 2 * limit / grid;
+            int rows = -2 * FloorDiv(-limit, grid); // as many rows as the column loop has cells
             var rowSpots = new List<SpawnSpot>[rows];
             int done = 0;
             Parallel.For(0, rows, row =>

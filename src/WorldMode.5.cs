@@ -328,7 +328,8 @@ namespace SelvaNex
             foreach (float r in zoneR)
             {
                 float start = r > SerpentR ? 3f : r > 200f && r < 250f ? 14f : 8f;
-                for (float a = start; a < 360f && skyLots.Count < (r < 200f || r == 300f ? 12 : 32); a += r < 200f ? 24f : r > SerpentR ? 12f : r < 250f ? 18f : 15f)
+                int first = skyLots.Count;
+                for (float a = start; a < 360f && skyLots.Count - first < (r < 200f || r == 300f ? 12 : 32); a += r < 200f ? 24f : r > SerpentR ? 12f : r < 250f ? 18f : 15f)
                 {
                     float x = Mathf.Cos(a * Mathf.Deg2Rad) * r, z = Mathf.Sin(a * Mathf.Deg2Rad) * r;
                     if (!IsReserved(x, z, 15f))

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using SelvaNex;
 using UnityEngine;
@@ -37,6 +38,19 @@ public class SkyTests
         if (type == 0) return;
         Assert.True(size[type].x * size[type].y > size[type - 1].x * size[type - 1].y);
         Assert.True(price[type] > price[type - 1]);
+    }
+
+    // The sky lots (ReserveSkyLots) stand on each of the four rings; each ring's limit counts its
+    // own lots, so the 300 m ring gets its twelve after the inner ring has its own.
+    [Fact]
+    public void SkyLotsStandOnEveryRing()
+    {
+        var w = new GameObject("w").AddComponent<WorldMode>();
+        typeof(WorldMode).GetMethod("ReserveSkyLots", Any).Invoke(w, null);
+        var rings = ((List<Vector3>)Get(w, "skyLots")).GroupBy(p => Mathf.RoundToInt(new Vector2(p.x, p.z).magnitude)).ToDictionary(g => g.Key, g => g.Count());
+        Assert.Equal(new[] { 165, 222, 300, 340 }, rings.Keys.OrderBy(r => r));
+        Assert.Equal(12, rings[165]);
+        Assert.Equal(12, rings[300]);
     }
 
     // A walking citizen on the sky city's path graph (BuildSkyNav) only ever steps from a node
