@@ -158,7 +158,7 @@ namespace SelvaNex
             }
             for (int i = 0; i < 36; i++)
             {
-                Vector2 p = Dir(i * LotHalf + 5f) * 163.5f;
+                Vector2 p = Dir(i * 10f + 5f) * 163.5f;
                 if (!NearAxis(p, 6f)) Lamp(p.x, h0, p.y);
             }
 

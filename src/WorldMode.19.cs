@@ -233,7 +233,7 @@ public partial class WorldMode : MonoBehaviour {
         if(itx!=null)GUI.DrawTexture(new Rect(dst.center.x-ic/2,dst.y+24+bob,ic,ic),itx,ScaleMode.ScaleToFit);
         Gui.TextFit(new Rect(dst.x+12,dst.y+34+ic,dst.width-24,40),w.Name.ToUpperInvariant(),Mathf.RoundToInt(Mathf.Lerp(20,30,ease)),Color.Lerp(fx,Color.white,0.4f),TextAnchor.UpperCenter,2);
         Gui.TextFit(new Rect(dst.x+12,dst.y+72+ic,dst.width-24,26),WeaponRegistry.ClassNames[i],18,Color.white,TextAnchor.UpperCenter,1);
-        if(t>0.4f && t-Time.unscaledDeltaTime<=0.4f)Sfx.Play(Snd.Victory,0.5f,1.35f);
+        if(Event.current.type==EventType.Repaint && t>0.4f && t-Time.unscaledDeltaTime<=0.4f)Sfx.Play(Snd.Victory,0.5f,1.35f);
         if(t>=1.5f){
             starterPick=-1;
             ChooseStarter(i);

@@ -317,12 +317,13 @@ namespace SelvaNex
                 }
                 if (d.house >= 0 && InsideHouse(d, world - buildLot.c, 0f))
                 {
+                    var lot = buildLot;
                     var c = new Dialog { title = "Remover a casa?", color = C(""), text = "O projeto de " + HouseNames[d.house] + " volta para você e dá para construir de novo." };
                     c.Add("Remover", () =>
                     {
                         dialog = null;
                         Save.houseProjects[d.house]++; d.house = -1;
-                        RebuildLotContent(buildLot); WorldSave.Save();
+                        RebuildLotContent(lot); WorldSave.Save();
                     });
                     c.Add("Cancelar", Close);
                     dialog = c;

@@ -126,9 +126,9 @@ namespace SelvaNex
             loginDone = done;
             var t = new Thread(() =>
             {
+                var tc = new TcpClient();
                 try
                 {
-                    var tc = new TcpClient();
                     if (!tc.ConnectAsync(host, port).Wait(7000) || !tc.Connected)
                         throw new Exception("o servidor não respondeu");
                     main.Enqueue(() =>
@@ -143,6 +143,7 @@ namespace SelvaNex
                 }
                 catch (Exception e)
                 {
+                    tc.Close();
                     string msg = e is AggregateException a && a.InnerException != null ? a.InnerException.Message : e.Message;
                     main.Enqueue(() => FinishLogin($"Não foi possível conectar em {host}:{port} ({msg})"));
                 }
