@@ -45,11 +45,11 @@ namespace SelvaNex
             cmd.aim = ThirdPerson || cam == null ? fwd : MouseAim(cam, f);
             bool mouseFree = Time.unscaledTime >= MouseBlockUntil;
             cmd.basic = mouseFree && InputUtil.MouseHeld(0);
-            cmd.skill1 = InputUtil.KeyDown(AVKey.Q);
-            cmd.skill2 = InputUtil.KeyDown(AVKey.E);
+            cmd.skill1 = InputUtil.KeyDown(KeyCode.Q);
+            cmd.skill2 = InputUtil.KeyDown(KeyCode.E);
             cmd.ult = InputUtil.KeyDown(KeyCode.R);
             cmd.dodge = InputUtil.KeyDown(KeyCode.LeftShift);
-            cmd.jump = InputUtil.KeyDown(AVKey.Space);
+            cmd.jump = InputUtil.KeyDown(KeyCode.Space);
             return cmd;
         }
 

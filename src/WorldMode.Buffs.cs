@@ -49,8 +49,8 @@ namespace SelvaNex
             if (player == null || !player.IsAlive || dead || InputLocked || chatOpen) return;
             for (int i = 0; i < BuffSkills.Length; i++)
             {
-                bool key = i == 0 ? InputUtil.KeyDown(AVKey.Alpha1) : i == 1 ? InputUtil.KeyDown(AVKey.Alpha2)
-                    : i == 2 ? InputUtil.KeyDown(AVKey.Alpha3) : InputUtil.KeyDown(AVKey.Alpha4);
+                bool key = i == 0 ? InputUtil.KeyDown(KeyCode.Alpha1) : i == 1 ? InputUtil.KeyDown(KeyCode.Alpha2)
+                    : i == 2 ? InputUtil.KeyDown(KeyCode.Alpha3) : InputUtil.KeyDown(KeyCode.Alpha4);
                 if (key) CastBuffSkill(i);
             }
         }

@@ -138,7 +138,7 @@ namespace SelvaNex
             }
 
             // G para entrar no modo construção (ou comprar/avisar na placa)
-            if (buildLot == null && !InputLocked && InputUtil.KeyDown(AVKey.G))
+            if (buildLot == null && !InputLocked && InputUtil.KeyDown(KeyCode.G))
             {
                 var lv = LotAt(pp, 1f);
                 if (lv != null)
@@ -206,10 +206,10 @@ namespace SelvaNex
             if (d == null || !CanEditPlot(d) || player == null || !player.IsAlive || LotAt(pp, 8f) != buildLot) { ExitBuild(); return; }
             KeyboardBrain.MouseBlockUntil = Time.unscaledTime + 0.15f;            // o mouse não mexe o cubo local
             if (dialog != null || menuOpen || chatOpen) return;
-            if (InputUtil.KeyDown(AVKey.G) && Time.frameCount != buildEnterFrame) { ExitBuild(); return; }
+            if (InputUtil.KeyDown(KeyCode.G) && Time.frameCount != buildEnterFrame) { ExitBuild(); return; }
             // Q/E: girar 90° (casa) ou 45° (enfeite)
-            if (InputUtil.KeyDown(AVKey.Q)) buildRot -= buildCat == 0 ? 90f : 45f;
-            if (InputUtil.KeyDown(AVKey.E)) buildRot += buildCat == 0 ? 90f : 45f;
+            if (InputUtil.KeyDown(KeyCode.Q)) buildRot -= buildCat == 0 ? 90f : 45f;
+            if (InputUtil.KeyDown(KeyCode.E)) buildRot += buildCat == 0 ? 90f : 45f;
             // mouse no plano do chão do lote → posição na grade
             var cam = Camera.main; if (cam == null) return;
             Vector2 m = InputUtil.MousePos();

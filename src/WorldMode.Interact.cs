@@ -487,7 +487,7 @@ namespace SelvaNex
         void UpdateMountCast(float dt)
         {
             if (player == null) return;
-            if (!InputLocked && !chatOpen && InputUtil.KeyDown(AVKey.N)) StartMountCast();
+            if (!InputLocked && !chatOpen && InputUtil.KeyDown(KeyCode.N)) StartMountCast();
             if (mountCastT < 0f) return;
             // Cancela: morreu, abriu menu, se moveu, tomou dano ou já montou.
             if (!player.IsAlive || dead || onBoat || Riding) { mountCastT = -1f; return; }

@@ -225,9 +225,9 @@ namespace SelvaNex
         void HandleInput()
         {
             // An open chat takes every key; only Escape is handled.
-            if (chatOpen) { if (InputUtil.KeyDown(AVKey.Escape)) CloseChat(); return; }
+            if (chatOpen) { if (InputUtil.KeyDown(KeyCode.Escape)) CloseChat(); return; }
 
-            if (InputUtil.KeyDown(AVKey.Escape))
+            if (InputUtil.KeyDown(KeyCode.Escape))
             {
                 if (Options.Open) { Options.Open = false; Sfx.SaveVolumes(); return; }
                 if (showStarter) return;
@@ -254,8 +254,8 @@ namespace SelvaNex
             if (dead || menuOpen) return;
 
             bool bigPanelOpen = showForge || showWardrobe || showRuneTable || showTrade || showCompanions;
-            if (InputUtil.KeyDown(AVKey.K) && dialog == null && !bigPanelOpen) { showTree = !showTree; showMap = false; showInv = false; }
-            if (InputUtil.KeyDown(AVKey.M) && dialog == null && !bigPanelOpen)
+            if (InputUtil.KeyDown(KeyCode.K) && dialog == null && !bigPanelOpen) { showTree = !showTree; showMap = false; showInv = false; }
+            if (InputUtil.KeyDown(KeyCode.M) && dialog == null && !bigPanelOpen)
             {
                 // The M key cycles big map, then compact map, then off; in the sky, closing the
                 // big map leaves no compact map.
@@ -264,8 +264,8 @@ namespace SelvaNex
                 else OpenBigMap();
                 showTree = false; showInv = false;
             }
-            if (InputUtil.KeyDown(AVKey.I) && dialog == null && !bigPanelOpen) { showInv = !showInv; showTree = false; showMap = false; }
-            if (InputUtil.KeyDown(AVKey.Equals) && !chatOpen && dialog == null && !bigPanelOpen)
+            if (InputUtil.KeyDown(KeyCode.I) && dialog == null && !bigPanelOpen) { showInv = !showInv; showTree = false; showMap = false; }
+            if (InputUtil.KeyDown(KeyCode.Equals) && !chatOpen && dialog == null && !bigPanelOpen)
             {
                 KeyboardBrain.AutoRun = !KeyboardBrain.AutoRun;
                 Sfx.Play(Snd.Click, 0.5f, KeyboardBrain.AutoRun ? 1.3f : 0.9f);
@@ -276,25 +276,25 @@ namespace SelvaNex
             if (InputLocked) return;
 
             // The 0.3 s gap stops the Enter that sent a message from reopening chat at once.
-            if (InputUtil.KeyDown(AVKey.Enter) && Time.unscaledTime - chatClosedAt > 0.3f)
+            if (InputUtil.KeyDown(KeyCode.Return) && Time.unscaledTime - chatClosedAt > 0.3f)
             { OpenChat(); return; }
-            if (InputUtil.KeyDown(AVKey.Tab) && !BigPanel && dialog == null) CycleWeapon();
-            if (InputUtil.KeyDown(AVKey.H)) UsePotion();
-            if (InputUtil.KeyDown(AVKey.Alpha5)) StartEmote(0);
-            if (InputUtil.KeyDown(AVKey.Alpha6)) StartEmote(1);
-            if (InputUtil.KeyDown(AVKey.Alpha7)) StartEmote(2);
-            if (InputUtil.KeyDown(AVKey.Alpha8)) StartEmote(3);
+            if (InputUtil.KeyDown(KeyCode.Tab) && !BigPanel && dialog == null) CycleWeapon();
+            if (InputUtil.KeyDown(KeyCode.H)) UsePotion();
+            if (InputUtil.KeyDown(KeyCode.Alpha5)) StartEmote(0);
+            if (InputUtil.KeyDown(KeyCode.Alpha6)) StartEmote(1);
+            if (InputUtil.KeyDown(KeyCode.Alpha7)) StartEmote(2);
+            if (InputUtil.KeyDown(KeyCode.Alpha8)) StartEmote(3);
 
             // While riding, boating or sitting, F is taken by that state and no other interaction
             // runs.
             if (Riding)
             {
-                if (InputUtil.KeyDown(AVKey.F)) LeaveRide(false);
+                if (InputUtil.KeyDown(KeyCode.F)) LeaveRide(false);
                 return;
             }
             if (onBoat)
             {
-                if (InputUtil.KeyDown(AVKey.F))
+                if (InputUtil.KeyDown(KeyCode.F))
                 {
                     if (nearest != null && nearest.boatUse) { nearest.use?.Invoke(); return; }
                     TryDisembark();
@@ -305,15 +305,15 @@ namespace SelvaNex
             {
                 // The sitFrame check stops the F that sat the player down from also standing them
                 // up on the same frame.
-                bool pressF = InputUtil.KeyDown(AVKey.F) && Time.frameCount != sitFrame;
-                if (pressF || InputUtil.WASD().sqrMagnitude > 0.05f || InputUtil.KeyDown(AVKey.Space))
+                bool pressF = InputUtil.KeyDown(KeyCode.F) && Time.frameCount != sitFrame;
+                if (pressF || InputUtil.WASD().sqrMagnitude > 0.05f || InputUtil.KeyDown(KeyCode.Space))
                     StandUp(true);
                 return;
             }
 
-            if (InputUtil.KeyDown(AVKey.F1)) SummonShip(0);
-            if (InputUtil.KeyDown(AVKey.F2)) SummonShip(1);
-            if (InputUtil.KeyDown(AVKey.F) && nearest != null) nearest.use?.Invoke();
+            if (InputUtil.KeyDown(KeyCode.F1)) SummonShip(0);
+            if (InputUtil.KeyDown(KeyCode.F2)) SummonShip(1);
+            if (InputUtil.KeyDown(KeyCode.F) && nearest != null) nearest.use?.Invoke();
         }
 
         static bool ThirdPerson { get { return KeyboardBrain.ThirdPerson; } }
@@ -369,7 +369,7 @@ namespace SelvaNex
         {
             CameraRig rig = CameraRig.I;
             if (rig == null) return;
-            if (!chatOpen && !InputLocked && InputUtil.KeyDown(AVKey.V) && dialog == null) ToggleCamMode();
+            if (!chatOpen && !InputLocked && InputUtil.KeyDown(KeyCode.V) && dialog == null) ToggleCamMode();
 
             bool tavern = curTavern != null && !curTavern.normalCam;
             bool third = ThirdPerson && !tavern && !inDungeon;
@@ -393,8 +393,8 @@ namespace SelvaNex
             }
             if (!chatOpen)
             {
-                if (InputUtil.KeyHeld(AVKey.Z)) rig.followYaw += 90f * dt;
-                if (InputUtil.KeyHeld(AVKey.C)) rig.followYaw -= 90f * dt;
+                if (InputUtil.KeyHeld(KeyCode.Z)) rig.followYaw += 90f * dt;
+                if (InputUtil.KeyHeld(KeyCode.C)) rig.followYaw -= 90f * dt;
             }
 
             if (onBoat && boat != null)

@@ -183,7 +183,7 @@ namespace SelvaNex
                 float surf = WorldGen.WaterLevel - 1.1f;
                 bool water = !onBoat && !OnSomeDeck(pp) && gen.IsWater(pp.x, pp.z)
                     && gen.Ground(pp.x, pp.z) < surf - 0.1f && pp.y <= surf + 0.3f;
-                bool hold = water && !InputLocked && InputUtil.KeyHeld(AVKey.Space);
+                bool hold = water && !InputLocked && InputUtil.KeyHeld(KeyCode.Space);
                 player.swimming = water;
                 player.diveInput = hold ? Mathf.MoveTowards(player.diveInput, 1f, Time.deltaTime * 2f) : 0f;
                 player.diving = water && (hold || pp.y < surf - 0.2f);

@@ -200,8 +200,8 @@ namespace SelvaNex
                 else boatSpeed = Mathf.MoveTowards(boatSpeed, 0f, BoatMax * 0.05f * dt);
                 if (IsGalleon)
                 {
-                    if (InputUtil.KeyDown(AVKey.Q)) FireCannons(-1);
-                    if (InputUtil.KeyDown(AVKey.E)) FireCannons(1);
+                    if (InputUtil.KeyDown(KeyCode.Q)) FireCannons(-1);
+                    if (InputUtil.KeyDown(KeyCode.E)) FireCannons(1);
                 }
             }
             else boatSpeed = Mathf.MoveTowards(boatSpeed, 0f, BoatMax * 0.4f * dt);
@@ -284,8 +284,8 @@ namespace SelvaNex
             if (!InputLocked)
             {
                 int before = mySeat;
-                if (InputUtil.KeyDown(AVKey.PageUp)) mySeat = (mySeat + 1) % ShipSlots;
-                if (InputUtil.KeyDown(AVKey.PageDown)) mySeat = (mySeat + ShipSlots - 1) % ShipSlots;
+                if (InputUtil.KeyDown(KeyCode.PageUp)) mySeat = (mySeat + 1) % ShipSlots;
+                if (InputUtil.KeyDown(KeyCode.PageDown)) mySeat = (mySeat + ShipSlots - 1) % ShipSlots;
                 if (mySeat != before)
                     Fx.Text(mySeat == 0 ? "No leme" : "Assento " + (mySeat + 1), player.transform.position + Vector3.up * 2.6f, VoxelFactory.Hex("63b0ff"), 0.8f, 1.2f);
             }

@@ -290,7 +290,7 @@ namespace SelvaNex
             if (InputUtil.MouseDown(0)) wardrobeDrag = mx > 736f;
             if (!InputUtil.MouseHeld(0)) wardrobeDrag = false;
             if (wardrobeDrag) wardrobeYaw -= InputUtil.MouseDelta().x * 0.45f;
-            if (UnityEngine.GUIUtility.keyboardControl == 0) { if (InputUtil.KeyHeld(AVKey.Q)) wardrobeYaw += 120f * Time.unscaledDeltaTime; if (InputUtil.KeyHeld(AVKey.E)) wardrobeYaw -= 120f * Time.unscaledDeltaTime; }
+            if (UnityEngine.GUIUtility.keyboardControl == 0) { if (InputUtil.KeyHeld(KeyCode.Q)) wardrobeYaw += 120f * Time.unscaledDeltaTime; if (InputUtil.KeyHeld(KeyCode.E)) wardrobeYaw -= 120f * Time.unscaledDeltaTime; }
             if (wardrobeFacing.sqrMagnitude > 0.01f) player.facing = wardrobeFacing;
             player.modelYawOffset = wardrobeYaw;
         }

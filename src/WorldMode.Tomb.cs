@@ -67,7 +67,7 @@ namespace SelvaNex
             uint near = 0;
             foreach (var kv in tombs)
                 if (kv.Value.go != null && Combat.Flat(kv.Value.pos - player.transform.position).magnitude < 2.5f) { near = kv.Key; break; }
-            if (near == 0 || !InputUtil.KeyHeld(AVKey.F)) { reviveT = 0f; revivingId = 0; return; }
+            if (near == 0 || !InputUtil.KeyHeld(KeyCode.F)) { reviveT = 0f; revivingId = 0; return; }
             if (revivingId != near) { revivingId = near; reviveT = 0f; }
             reviveT += Time.deltaTime;
             if (reviveT < ReviveHold) return;
@@ -86,7 +86,7 @@ namespace SelvaNex
             if (player == null || !player.IsAlive) { mementoT = -1f; return; }
             if (mementoT < 0f)
             {
-                if (InputLocked || chatOpen || !InputUtil.KeyDown(AVKey.B)) return;
+                if (InputLocked || chatOpen || !InputUtil.KeyDown(KeyCode.B)) return;
                 if (inDungeon || inRaid || duelWith != 0) { Toast("Cristal Memento", "não funciona aqui", C("ff8a5c")); return; }
                 if (Time.time < mementoReadyAt) { Toast("Cristal Memento", "recarregando: " + Mathf.CeilToInt(mementoReadyAt - Time.time) + " s", C("ff8a5c")); return; }
                 mementoT = 0f; mementoHp = player.hp; mementoFx = 0f;
