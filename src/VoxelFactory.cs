@@ -614,9 +614,7 @@ namespace SelvaNex
                         Cube(head, new Vector3(side * 0.26f, -0.75f, 0.14f), new Vector3(0.07f, 0.12f, 0.08f), hair);
                     }
                     Cube(head, new Vector3(0f, -0.45f, -0.30f), new Vector3(0.66f, 1.60f, 0.11f), hair);
-                    // The sash band's height is HeadScale, so it changes whenever that constant
-                    // changes.
-                    Cube(head, new Vector3(0f, -0.20f, -0.355f), new Vector3(0.50f, HeadScale, 0.04f), shine);    // sash band through the nape
+                    Cube(head, new Vector3(0f, -0.20f, -0.355f), new Vector3(0.50f, 1.1f, 0.04f), shine);    // sash band through the nape
                     for (int i = 0; i < 5; i++)
                         Cube(head, new Vector3(-0.26f + i * 0.13f, -1.28f - (i % 2) * 0.06f, -0.30f), new Vector3(0.11f, 0.12f, 0.10f), i % 2 == 0 ? hair : shadow);
                     Color paper = Hex("dfe3ea");

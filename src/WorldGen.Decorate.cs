@@ -42,9 +42,9 @@ namespace SelvaNex
                         C("f2ece0"), C("7cc8f0"),
                         new Vector2(0f, -Mathf.Sign(off)));
                 // altar del amarre
-                Cube(from.x - dir.x * LotHalf, 2f, from.y - 4f, 1.2f, 1.2f, 1.2f,
+                Cube(from.x - dir.x * 10f, 2f, from.y - 4f, 1.2f, 1.2f, 1.2f,
                     C("a87a50"), true);
-                Cube(from.x - dir.x * LotHalf, 3.2f, from.y - 4f, 1f, 1f, 1f,
+                Cube(from.x - dir.x * 10f, 3.2f, from.y - 4f, 1f, 1f, 1f,
                     C("8a6040"), true);
                 Cube(from.x - dir.x * 11.6f, 2f, from.y - 4.3f, 1f, 1.3f, 1f,
                     C("cfc9c4"), true);

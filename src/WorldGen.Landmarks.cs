@@ -48,7 +48,7 @@ namespace SelvaNex
             string[] cols = { "ffffff", "ffd84a", "ff9ab8", "c8a0ff" };
             for (int p = 0; p < 28; p++)
             {
-                float a = p / 28f * Mathf.PI * 2f; float rd = LotHalf + R01() * 2f;
+                float a = p / 28f * Mathf.PI * 2f; float rd = 10f + R01() * 2f;
                 Cube(cx + Mathf.Cos(a)*rd, g, cz + Mathf.Sin(a)*rd, 0.22f, 0.3f, 0.22f, C(cols[p % cols.Length]));
             }
             // Posts with glowing caps
@@ -89,7 +89,7 @@ namespace SelvaNex
                 yPtz += hh; k++;
             }
             // 26-light spiral climbing the blade
-            for (int i = 0; i < SpotGrid; i++)
+            for (int i = 0; i < 26; i++)
             {
                 float t = i / 26f;
                 float yy = g + t * 12f;

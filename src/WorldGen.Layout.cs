@@ -77,7 +77,7 @@ namespace SelvaNex
         {
             // The statics follow the realm being built.
             Zones.LevelOffset = realm == 0 ? 0 : 14; Zones.Realm = realm;
-            WarpK = realm == 0 ? LotHalf : 1f;
+            WarpK = realm == 0 ? 10f : 1f;
             Half = realm == 0 ? 20480 : 2304;
             this.parent = parent != null ? parent : new GameObject(realm == 0 ? "Midgard" : "Valhar").transform;
             litMat = new Material(Shader.Find("RennemexVertexLit"));

@@ -102,7 +102,7 @@ namespace SelvaNex
                 Cube(x + 3f * s, lcY + 5.4f * s, z - 2f * s, 8f * s, 1.8f * s, 8f * s, a2);
                 for (int i = 0; i < 10; i++) // hanging strands under the plateau
                 {
-                    float th = i / (float)LotHalf * Mathf.PI * 2f, rr = (6f + (i % 3) * 2.5f) * s, len = (4f + (i % 4) * 2f) * s;
+                    float th = i / 10f * Mathf.PI * 2f, rr = (6f + (i % 3) * 2.5f) * s, len = (4f + (i % 4) * 2f) * s;
                     Cube(x + Mathf.Cos(th) * rr, lcY - len, z + Mathf.Sin(th) * rr, 0.25f, len, 0.25f, C("a86f3c"));
                 }
                 return;
@@ -111,15 +111,15 @@ namespace SelvaNex
             {
                 float th = i / 14f * Mathf.PI * 2f + s * 3f, rr = (i % 2 == 0 ? 6f : 3.5f) * s, hh = (7f + (i % 3) * 2f) * s;
                 Color cl = i % 3 == 0 ? a2 : i % 2 == 0 ? o : i2;
-                Cube(x + Mathf.Cos(th) * rr, lcY - 1.5f * s + (i % 4) * 1.4f * s, z + Mathf.Sin(th) * rr, hh, hh * 0.6f, hh, Sw(cl, SeaFloorY), false, kind == 4 && i % 5 == 0);
+                Cube(x + Mathf.Cos(th) * rr, lcY - 1.5f * s + (i % 4) * 1.4f * s, z + Mathf.Sin(th) * rr, hh, hh * 0.6f, hh, Sw(cl, 0.35f), false, kind == 4 && i % 5 == 0);
             }
             // a flat wide slab near the top of the canopy
-            Cube(x, lcY + 3.5f * s, z, LotHalf * s, 4f * s, LotHalf * s, Sw(i2, 0.3f));
+            Cube(x, lcY + 3.5f * s, z, 10f * s, 4f * s, 10f * s, Sw(i2, 0.3f));
             if (kind == 7) // hanging strands with emissive droplets + deadfall sticks
             {
                 for (int i = 0; i < 10; i++) // 阴影 overhang strands
                 {
-                    float th = i / (float)LotHalf * Mathf.PI * 2f + 0.3f, rr = (4f + (i % 3) * 2f) * s, len = (1.2f + (i % 4) * 0.8f) * s;
+                    float th = i / 10f * Mathf.PI * 2f + 0.3f, rr = (4f + (i % 3) * 2f) * s, len = (1.2f + (i % 4) * 0.8f) * s;
                     Cube(x + Mathf.Cos(th) * rr, lcY - 1.5f * s - len, z + Mathf.Sin(th) * rr, 0.12f, len, 0.12f, Sw(o, 0.7f));
                     Cube(x + Mathf.Cos(th) * rr, lcY - 1.5f * s - len - 0.6f * s, z + Mathf.Sin(th) * rr, 0.6f * s, 0.6f * s, 0.6f * s, a2, false, true); // emissive droplet
                 }
@@ -140,7 +140,7 @@ namespace SelvaNex
         // Palm — crown pads + block trunk with ridge ribs
         private void JungleTree(float x, float g, float z, float s)
         {
-            float th = S + s * 2.5f;
+            float th = 4.5f + s * 2.5f;
             Cube(x, g, z, 0.6f, th, 0.6f, C("86d0c4"), true);          // trunk column
             Cube(x, g + th, z, 4.6f * s, 0.9f, 4.6f * s, Sw(C("5fae96"), 0.45f)); // crown pad under burst
             Cube(x + 0.4f, g + th + 0.9f, z - 0.3f, 3.2f * s, 0.8f, 3.2f * s, Sw(C("3fa84a"), 0.55f));
@@ -154,7 +154,7 @@ namespace SelvaNex
             {
                 float th = i * 90f * Mathf.Deg2Rad + s;
                 Cube(x + Mathf.Cos(th) * 0.45f, g, z + Mathf.Sin(th) * 0.45f,
-                    Mathf.Abs(Mathf.Cos(th)) * 0.8f + 0.25f, SeaFloorY + s * 0.2f, Mathf.Abs(Mathf.Sin(th)) * 0.8f + 0.25f,
+                    Mathf.Abs(Mathf.Cos(th)) * 0.8f + 0.25f, 0.35f + s * 0.2f, Mathf.Abs(Mathf.Sin(th)) * 0.8f + 0.25f,
                     Sw(i % 2 == 0 ? C("4f9d51") : C("4fb058"), 0.3f));
             }
         }
@@ -217,7 +217,7 @@ namespace SelvaNex
         private void TallOak(float x, float g, float z, float s, Color leaf, Color leaf2)
         {
             // single trunk + tiered lobes around it:
-            float TrH = 0.6f + SeaFloorY * s, LoH = Mathf.Max(3.2f, 2.6f * s); var trY = C("2fb4e8");
+            float TrH = 0.6f + 0.35f * s, LoH = Mathf.Max(3.2f, 2.6f * s); var trY = C("2fb4e8");
             Cube(x, g, z, TrH, LoH, TrH, trY, true);                  // trunk column
             Cube(x, g, z, TrH + 0.5f, 0.5f, TrH + 0.5f, C("089cca")); // base root flare
             Cube(x, g + LoH - 0.4f, z, 3.8f * s, 1.6f * s, 3.8f * s, Sw(leaf, 0.45f)); // lobe 1 (lower tier)
@@ -231,7 +231,7 @@ namespace SelvaNex
         private void Saguaro(float x, float g, float z, float s)
         {
             var green = C("4fb058"); var leaf = C("5fa04a");
-            float H = S * s;
+            float H = 4.5f * s;
             Cube(x, g, z, 0.9f * s, H, 0.9f * s, green, true);        // main trunk
             Cube(x, g + H, z, 0.7f * s, 0.30f, 0.7f * s, leaf);          // crown tip
             Cube(x + 0.75f * s, g + 1.6f * s, z, 0.70f * s, 0.5f * s, 0.6f * s, green); // right arm base
@@ -240,7 +240,7 @@ namespace SelvaNex
             Cube(x - 1.05f * s, g + 2.4f * s, z, 0.60f * s, 1.4f * s, 0.6f * s, green); // left arm vertical
             // 40% of the time: a tiny prickle on top
             if (H01(Mathf.FloorToInt(x), Mathf.FloorToInt(z), 41) < 0.4f)
-                Cube(x, g + H + 0.30f, z, SeaFloorY, 0.25f, SeaFloorY, C(""), false, false);
+                Cube(x, g + H + 0.30f, z, 0.35f, 0.25f, 0.35f, C(""), false, false);
         }
 
         void PlaceLandmarks(Tile t)

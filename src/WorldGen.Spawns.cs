@@ -48,7 +48,7 @@ namespace SelvaNex
                         float border = LayoutRadius(Mathf.Sqrt((float)(x * x + z * z))) / S;
                         float borderLvl = Mathf.Clamp01(Mathf.InverseLerp(56f, 200f, border));
                         float waterLevel = 1f + Mathf.Pow(borderLvl, 1.15f) * 29f + ((ls >> 12) % 3);
-                        float waterBlend = Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(SeaFloorY, 0.85f, borderLvl));
+                        float waterBlend = Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(0.35f, 0.85f, borderLvl));
                         level = Mathf.Max(1, Mathf.RoundToInt(Mathf.Lerp(waterLevel, level, waterBlend)) + (d.elite ? 2 : 0));
                     }
 
@@ -193,7 +193,7 @@ namespace SelvaNex
                 raidEntrance = new Vector3(x + 0.5f, hy, z + 0.5f);
                 hasRaid = true;
                 BuildRaidPortal(raidEntrance);
-                BuildRaidEntrance(raidEntrance + new Vector3(0, 0, LotHalf));
+                BuildRaidEntrance(raidEntrance + new Vector3(0, 0, 10f));
                 return; // 첫 유효 좌표에서 확정
             }
         }
@@ -218,7 +218,7 @@ namespace SelvaNex
             {
                 Cube(p.x + s, b2 + 0.5f, p.z - 0.4f, 1.2f, 0.4f, 1.2f, mc, solid: true);
                 Cube(p.x + s, b2 + 0.9f, p.z - 0.4f, 0.8f, 5.4f, 0.8f, deep, solid: true);
-                Cube(p.x + s, b2 + 6.3f, p.z - 0.4f, 1.15f, SeaFloorY, 1.15f, mc);
+                Cube(p.x + s, b2 + 6.3f, p.z - 0.4f, 1.15f, 0.35f, 1.15f, mc);
             }
             Cube(p.x, b2 + 6.65f, p.z + 0.6f, 11.6f, 0.8f, 3.4f, mc);
             for (int i = 0; i < 4; i++) Cube(p.x, b2 + 7.45f + i * 0.5f, p.z + 0.6f, 11f - i * 2.7f, 0.5f, 3.2f, (i % 2 == 0 ? deep : mc));
@@ -282,7 +282,7 @@ namespace SelvaNex
             Cube(p.x, b2 + 5.4f + R + 0.3f, p.z + 0.2f, 1.8f, 1.6f, 1.8f, mc, solid: true);
             Cube(p.x, b2 + 5.4f + R + 0.6f, p.z - 0.72f, 1.0f, 0.9f, 0.1f, lampgly); Cube(p.x - 0.25f, b2 + 5.4f + R + 0.95f, p.z - 0.78f, 0.26f, 0.24f, 0.04f, C(""), solid: false); Cube(p.x + 0.25f, b2 + 5.4f + R + 0.95f, p.z - 0.78f, 0.26f, 0.24f, 0.04f, C(""), solid: false); Cube(p.x - 0.25f, b2 + 5.4f + R + 1f, p.z - 0.8f, 0.1f, 0.1f, 0.02f, neg, lit: true); Cube(p.x + 0.25f, b2 + 5.4f + R + 1f, p.z - 0.8f, 0.1f, 0.1f, 0.02f, neg, lit: true);
             foreach (float s in new[] { -1f, 1f }) { Cube(p.x + s * 1.1f, b2 + 5.4f + R + 1.4f, p.z + 0.2f, 0.3f, 1.2f, 0.3f, lampgly); float tm = p.x + s * 6.3f; Cube(tm, b2 + 0.3f, p.z + 0.2f, 1.6f, 0.6f, 1.6f, mc, solid: true); Cube(tm, b2 + 0.9f, p.z + 0.2f, 1.1f, 4.6f, 1.1f, deep, solid: true); Cube(tm, b2 + 5.5f, p.z + 0.2f, 1.5f, 0.4f, 1.5f, mc); Cube(tm, b2 + 5.9f, p.z + 0.2f, 0.7f, 0.6f, 0.7f, lampgly); Cube(tm, b2 + 6.5f, p.z + 0.2f, 0.5f, 0.7f, 0.5f, neg, lit: true); for (int i = 0; i < 3; i++) Cube(tm, b2 + 1.6f + i * 1.2f, p.z - 0.37f, 0.5f, 0.12f, 0.04f, neg, solid: false, lit: true); for (int i = 0; i < 5; i++) Cube(tm - s * (0.8f + i * 0.42f), b2 + 5.2f - i * 0.18f - i * i * 0.04f, p.z - 0.4f, 0.16f, 0.16f, 0.16f, C(""), solid: false); }
-            for (int i = 0; i < 10; i++) { float a2 = i / LotHalf * Mathf.PI; Cube(p.x + Mathf.Cos(a2) * 3.2f, b2 + 0.61f, p.z - 0.4f - Mathf.Sin(a2) * 1.4f, 0.3f, 0.03f, 0.3f, neg, solid: false, lit: true); }
+            for (int i = 0; i < 10; i++) { float a2 = i / 10f * Mathf.PI; Cube(p.x + Mathf.Cos(a2) * 3.2f, b2 + 0.61f, p.z - 0.4f - Mathf.Sin(a2) * 1.4f, 0.3f, 0.03f, 0.3f, neg, solid: false, lit: true); }
         }
 
         private bool FlatAround(int x, int z, int r)
@@ -365,7 +365,7 @@ namespace SelvaNex
                 Cube(p.x + s, b + 0.85f, p.z - 1.4f, 0.28f, 1.3f, 0.28f, C("3a3440"), solid: true);
                 Cube(p.x + s, b + 2.15f, p.z - 1.4f, 0.85f, 0.3f, 0.85f, C("3a3440"), solid: false);
                 Cube(p.x + s, b + 2.45f, p.z - 1.4f, 0.55f, 0.45f, 0.55f, glow, solid: false, lit: true);
-                Cube(p.x + s, b + 2.9f, p.z - 1.4f, 0.28f, SeaFloorY, 0.28f, Color.Lerp(glow, Color.white, 0.5f), solid: false, lit: true);
+                Cube(p.x + s, b + 2.9f, p.z - 1.4f, 0.28f, 0.35f, 0.28f, Color.Lerp(glow, Color.white, 0.5f), solid: false, lit: true);
             }
             foreach (float s in new[] { -3.6f, 3.6f })
             {

@@ -61,7 +61,7 @@ namespace SelvaNex
                 }
             }
             string[] tri = { "5fae52", "4f9a45", "7cc45f", "6ab858" };
-            for (int i = 0; i < ChestGrid; i++)                                // canopy blocks scattered across the crown
+            for (int i = 0; i < 150; i++)                                // canopy blocks scattered across the crown
             {
                 float th = (float)rng.NextDouble() * Mathf.PI * 2f;
                 float rad = Mathf.Sqrt((float)rng.NextDouble()) * 58f;          // area-uniform
@@ -88,7 +88,7 @@ namespace SelvaNex
                 Cube(rx, h0 + 3f, rz, 0.6f, 0.6f, 0.6f, C("ffe080"), false, true);
             }
             // Chests on a ring around the tree.
-            for (int i = 0; i < ChestGrid; i++)
+            for (int i = 0; i < 150; i++)
             {
                 float dir = i / 150f * Mathf.PI * 2f;
                 float x = Mathf.Cos(dir) * 54f, z = Mathf.Sin(dir) * 54f;
@@ -407,7 +407,7 @@ namespace SelvaNex
                 Cube(px + 0.6f, y + 3.2f, pz + 0.2f, 2.4f, 0.5f, 0.6f, C("efe6d2"), false);
             }
             // A ruined shrine with a glowing rune-lamp.
-            Cube(bossPos.x - 25.3f, y, bossPos.z, 7f, 1.6f, LotHalf, C("3a3450"), true);
+            Cube(bossPos.x - 25.3f, y, bossPos.z, 7f, 1.6f, 10f, C("3a3450"), true);
             Cube(bossPos.x - 25.3f, y + 1.6f, bossPos.z, 2f, 6f, 2f, C("63e6ff"), false, true);
             // A gateway arch on the port side of the lair.
             Cube(bossPos.x + LairR + 4f, y, bossPos.z - 6f, 2.4f, 13f, 2.4f, rock, true);
@@ -442,7 +442,7 @@ namespace SelvaNex
 
         void BuildDocks()
         {
-            if (realm == 1) { MakeDock("Porto de Valhar", ValharPort + new Vector2(LotHalf, 0), new Vector2(-1, 0), true); return; }
+            if (realm == 1) { MakeDock("Porto de Valhar", ValharPort + new Vector2(10f, 0), new Vector2(-1, 0), true); return; }
             MakeDock("Porto do Sol", PortPos, new Vector2(1, 0), true);
             foreach (var isl in isles)
                 if (isl.big)

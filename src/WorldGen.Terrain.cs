@@ -9,7 +9,7 @@ namespace SelvaNex
     {
         // World half-size in cells and the layout warp; both set per realm by the constructor.
         public static int Half = 20480;
-        public static float WarpK = LotHalf;
+        public static float WarpK = 10f;
 
         /// <summary>Deterministic 2D gradient noise in 0..1, like the engine's PerlinNoise.</summary>
         static class WorldNoise

@@ -155,7 +155,7 @@ namespace SelvaNex
             return new Vector2(Mathf.Cos(deg * Mathf.Deg2Rad) * r * S, Mathf.Sin(deg * Mathf.Deg2Rad) * r * S);
         }
 
-        public int ShrineBase { get { return realm == 0 ? 0 : SG; } }
+        public int ShrineBase { get { return realm == 0 ? 0 : 64; } }
         public int ChestBase { get { return realm == 0 ? 100000 : 1000; } }
         public int VeinBase { get { return realm == 0 ? 500000 : 10000; } }
 
@@ -220,9 +220,9 @@ namespace SelvaNex
             // Zones.LevelOffset and Zones.Realm are static, so the most recently built realm
             // decides them for every caller.
             Zones.LevelOffset = realm == 0 ? 0 : 14; Zones.Realm = realm;
-            // Midgard stretches the outer layout by LotHalf (10); Valhar keeps world equal to
+            // Midgard stretches the outer layout by 10; Valhar keeps world equal to
             // layout. WarpK must be set before ToWorld3 on the next lines reads it.
-            WarpK = realm == 0 ? LotHalf : 1f;
+            WarpK = realm == 0 ? 10f : 1f;
             // Half sets the world bounds used by InWorld, Size and Chunks. It is static, so
             // building a second WorldGen switches these values for every instance.
             Half = realm == 0 ? 20480 : 2304;

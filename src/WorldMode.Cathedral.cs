@@ -24,7 +24,7 @@ namespace SelvaNex
             float skyY = SelvaNex.WorldMode.SkyY;
             K(0, 0, 0, 80f, 0.05f, 41.2f, off, true); // base de pedra
             // Lajes do térreo (xadrez)
-            for (float x = -39f; x < LairRSafe; x += 2f)
+            for (float x = -39f; x < 38f; x += 2f)
                 for (float z = -12.6f; z < 13.6f; z += 2f)
                     if ((Mathf.FloorToInt(x / 2) + Mathf.FloorToInt(z / 2)) % 2 == 0) K(x, 0.05f, z, 2f, 0.02f, 2f, C("c9c0ad"));
             for (int step = 0; step < 3; step++) // 3 degraus
@@ -142,7 +142,7 @@ namespace SelvaNex
                 K(10, 24 + lvl * 1.2f, 0, 14.4f - lvl * 1.6f, 1.2f, 53.6f, band);
             }
             K(-1, 33.6f, 0, 79.6f, 0.3f, 0.6f, gold); // cumeeira dourada
-            for (float rib = -38f; rib < LairRSafe; rib += 6f) K(rib, 22.8f, 0, 0.6f, 0.6f, 27.2f, stone); // nervuras
+            for (float rib = -38f; rib < 38f; rib += 6f) K(rib, 22.8f, 0, 0.6f, 0.6f, 27.2f, stone); // nervuras
             canopyTarget = null;
 
             // Agulha central sobre o cruzeiro
@@ -163,8 +163,8 @@ namespace SelvaNex
             K(spireX, 58.2f, 0, 1.4f, 0.3f, 0.3f, gold);
 
             // Tapete da nave
-            K(-1, 0.08f, 0, CathGarden, 0.04f, 3.2f, carpet);
-            K(-1, 0.09f, 0, CathGarden, 0.04f, 2.6f, C("c8403a")); // rota central
+            K(-1, 0.08f, 0, 58f, 0.04f, 3.2f, carpet);
+            K(-1, 0.09f, 0, 58f, 0.04f, 2.6f, C("c8403a")); // rota central
             // Bancos da nave
             for (float bx = -33; bx <= 0; bx += 2.8f)
                 foreach (int s in new[] { -1, 1 })
@@ -284,7 +284,7 @@ namespace SelvaNex
                 placed++;
             }
             // Canteiros de flores
-            for (int i = 0; i < RSlot; i++)
+            for (int i = 0; i < 40; i++)
             {
                 float ang = SkyH(i, 601) * Mathf.PI * 2f;
                 float rad = 31f + SkyH(i, 602) * 16f;

@@ -128,7 +128,7 @@ namespace SelvaNex
             look.accentO = fc;
             var weaponId = rnd.Next(18);
             int arch = s.guard ? 2 : 1;
-            int lvl = Mathf.Clamp(16 + rnd.Next(0, AscStatCap) + (s.guard ? 4 : 0), 1, 40);
+            int lvl = Mathf.Clamp(16 + rnd.Next(0, 10) + (s.guard ? 4 : 0), 1, 40);
             string nm = SoldierNames[rnd.Next(SoldierNames.Length)] + " " + (s.faction == 0 ? "do Sol" : s.faction == 1 ? "Rubro" : "da Lua");
             f.Init(nm, 21 + s.faction, fc, look, weaponId, new PatrolBrain(new BotBrain(arch), s.route, s.guard ? 13f : 16f, s.guard ? 20f : 34f),
                    s.guard, false);
@@ -156,7 +156,7 @@ namespace SelvaNex
             {
                 Vector3 sp = victim.transform.position;
                 int gainHonor = 8 + victim.level / 2;
-                int gainGold = 12 + victim.level * 2 + rng.Next(AscStatCap);
+                int gainGold = 12 + victim.level * 2 + rng.Next(10);
                 int xp = 30 + victim.level * 6;
                 Save.honor += gainHonor; Save.pvpKills++; Save.gold += gainGold;
                 Fx.Text("+" + gainHonor + " honra", sp + Vector3.up * 3.4f, WorldGen.FactionColors[Mathf.Clamp(Save.faction - 1, 0, 2)], 1.1f, 1.5f);
@@ -241,7 +241,7 @@ namespace SelvaNex
             int lv = Mathf.Max(1, Save.level);
             d.Add("Equipamento raro (150 honra)", () => BuyHonor(150, lv, Rarity.Rare));
             d.Add("Equipamento épico (400 honra)", () => BuyHonor(400, lv + 2, Rarity.Epic));
-            d.Add("Equipamento lendário (" + GuildCost + " honra)", () => BuyHonor(GuildCost, lv + 4, Rarity.Legendary));
+            d.Add("Equipamento lendário (" + 1000 + " honra)", () => BuyHonor(1000, lv + 4, Rarity.Legendary));
             d.Add("Descansar (cura)", () => { if (player != null) player.hp = player.maxHp; Sfx.Play(Snd.Blink, 0.7f, 1.2f, 0.06f); Close(); });
             d.Add("Fechar", Close);
             dialog = d;

@@ -50,7 +50,7 @@ namespace SelvaNex
             VoxelFactory.Cube(boat, new Vector3(0, 2.7f, -6.4f), new Vector3(6.2f, 1.3f, 3.8f), hull, false, true, true, "v");
             VoxelFactory.Cube(boat, new Vector3(0, 3.36f, -6.4f), new Vector3(6.4f, .12f, 4f), wood, false, true, true, "v");
             VoxelFactory.Cube(boat, new Vector3(0, 2.5f, -8.32f), new Vector3(5.6f, 1f, .06f), gold, false, false, false, "v");
-            for (int i = 0; i < 4; i++) VoxelFactory.Cube(boat, new Vector3(-2.1f + i * 1.4f, 2.5f, -8.36f), new Vector3(.9f, RollTime, 0.04f), metal, true, false, false, "v");
+            for (int i = 0; i < 4; i++) VoxelFactory.Cube(boat, new Vector3(-2.1f + i * 1.4f, 2.5f, -8.36f), new Vector3(.9f, 0.7f, 0.04f), metal, true, false, false, "v");
             VoxelFactory.Cube(boat, new Vector3(0, 1.5f, -8.36f), new Vector3(5.2f, .18f, .08f), trim, false, false, false, "v");
 
             VoxelFactory.Cube(boat, new Vector3(0, 0.6f, -8.5f), new Vector3(.3f, 1.6f, .9f), deep, false, false, true, "v");
@@ -79,7 +79,7 @@ namespace SelvaNex
             for (int mast = 0; mast < 3; mast++)
             {
                 VoxelFactory.Cube(boat, new Vector3(0, 2 + mh[mast] / 2, mx[mast]), new Vector3(.45f, mh[mast], .45f), deep, false, false, true, "v");
-                for (int yard = 0; yard < 2; yard++) { float ty = 2 + mh[mast] * (.45f + yard * .35f); VoxelFactory.Cube(boat, new Vector3(0, ty + 1.3f, mx[mast]), new Vector3(6.4f - yard * MountCast, .2f, .2f), deep, false, false, true, "v"); }
+                for (int yard = 0; yard < 2; yard++) { float ty = 2 + mh[mast] * (.45f + yard * .35f); VoxelFactory.Cube(boat, new Vector3(0, ty + 1.3f, mx[mast]), new Vector3(6.4f - yard * 1.6f, .2f, .2f), deep, false, false, true, "v"); }
                 Transform ys = VoxelFactory.Pivot(boat, new Vector3(0, 2 + mh[mast] * .6f, mx[mast] + .25f), "Sail" + mast);
                 SailCloth(ys, 6f, mh[mast] * .5f, .15f, sail, lk[4], trim, 5);
                 extraSails[mast] = ys;
@@ -89,44 +89,44 @@ namespace SelvaNex
                 float gav = 2 + mh[mast] * .82f;
                 for (int side = -1; side <= 1; side += 2)
                 {
-                    for (int ri = -1; ri <= 1; ri++) Rope(boat, new Vector3(0, gav, mx[mast] + ri * .2f), new Vector3(side * 3.25f, 2.85f, mx[mast] + ri * RollTime), .05f, skin);
+                    for (int ri = -1; ri <= 1; ri++) Rope(boat, new Vector3(0, gav, mx[mast] + ri * .2f), new Vector3(side * 3.25f, 2.85f, mx[mast] + ri * 0.7f), .05f, skin);
                     for (int t = 1; t < 6; t++)
                     {
                         float f = t / 6f;
-                        Vector3 p = Vector3.Lerp(new Vector3(0, gav, mx[mast] - .2f), new Vector3(side * 3.25f, 2.85f, mx[mast] - RollTime), f);
-                        Vector3 q = Vector3.Lerp(new Vector3(0, gav, mx[mast] + .2f), new Vector3(side * 3.25f, 2.85f, mx[mast] + RollTime), f);
+                        Vector3 p = Vector3.Lerp(new Vector3(0, gav, mx[mast] - .2f), new Vector3(side * 3.25f, 2.85f, mx[mast] - 0.7f), f);
+                        Vector3 q = Vector3.Lerp(new Vector3(0, gav, mx[mast] + .2f), new Vector3(side * 3.25f, 2.85f, mx[mast] + 0.7f), f);
                         Rope(boat, p, q, .035f, skin);
                     }
                 }
-                if (mast < 2) Rope(boat, new Vector3(0, 2 + mh[mast] * .95f, mx[mast]), new Vector3(0, 2 + mh[mast + 1] * RollTime, mx[mast + 1]), .04f, skin);
+                if (mast < 2) Rope(boat, new Vector3(0, 2 + mh[mast] * .95f, mx[mast]), new Vector3(0, 2 + mh[mast + 1] * 0.7f, mx[mast + 1]), .04f, skin);
                 VoxelFactory.Cube(boat, new Vector3(0, 2 + mh[mast] * .3f, mx[mast] + .3f), new Vector3(.25f, .35f, .25f), metal, true, false, true, "v");
             }
             boatSail = extraSails[1];
             float top = 2 + mh[1] * .93f;
-            VoxelFactory.Cube(boat, new Vector3(0, top, mx[1]), new Vector3(MountCast, .15f, MountCast), deep, false, false, true, "v");
+            VoxelFactory.Cube(boat, new Vector3(0, top, mx[1]), new Vector3(1.6f, .15f, 1.6f), deep, false, false, true, "v");
             for (int side = -1; side <= 1; side += 2)
             {
-                VoxelFactory.Cube(boat, new Vector3(side * .75f, top + .35f, mx[1]), new Vector3(.1f, .6f, MountCast), hull, false, false, true, "v");
-                VoxelFactory.Cube(boat, new Vector3(0, top + .35f, mx[1] + side * .75f), new Vector3(MountCast, .6f, .1f), hull, false, false, true, "v");
+                VoxelFactory.Cube(boat, new Vector3(side * .75f, top + .35f, mx[1]), new Vector3(.1f, .6f, 1.6f), hull, false, false, true, "v");
+                VoxelFactory.Cube(boat, new Vector3(0, top + .35f, mx[1] + side * .75f), new Vector3(1.6f, .6f, .1f), hull, false, false, true, "v");
             }
             Rope(boat, new Vector3(0, 2.1f, 12.7f), new Vector3(0, 2 + mh[0] * .9f, mx[0]), .05f, skin);
             Transform jib = VoxelFactory.Pivot(boat, new Vector3(0, 6.6f, 9f), "SailJib");
             jib.localRotation = Quaternion.Euler(-28, 0, 0);
-            for (int f = 0; f < 4; f++) VoxelFactory.Cube(VoxelFactory.Pivot(jib, new Vector3(0, MountCast - f * 0.9f, -f * .15f), "Strip"), new Vector3(0, -.45f, 0), new Vector3(.12f, .92f, .6f + f * .75f), sail, false, false, true, "v");
+            for (int f = 0; f < 4; f++) VoxelFactory.Cube(VoxelFactory.Pivot(jib, new Vector3(0, 1.6f - f * 0.9f, -f * .15f), "Strip"), new Vector3(0, -.45f, 0), new Vector3(.12f, .92f, .6f + f * .75f), sail, false, false, true, "v");
 
             // canhões com rodas
             for (int side = -1; side <= 1; side += 2)
-                for (int i = 0; i < 3; i++) { float cz = -2.6f + i * BoostTime; VoxelFactory.Cube(boat, new Vector3(side * 3.35f, 1.55f, cz), new Vector3(.5f, .5f, RollTime), rope, false, false, true, "v"); VoxelFactory.Cube(boat, new Vector3(side * 3.75f, 1.55f, cz), new Vector3(.5f, .32f, .32f), C(""), false, false, true, "v"); VoxelFactory.Cube(boat, new Vector3(side * 3.27f, 1.55f, cz), new Vector3(.06f, RollTime, .9f), trim, false, false, false, "v"); VoxelFactory.Cube(boat, new Vector3(side * 2.6f, 2.35f, cz), new Vector3(.9f, .5f, .6f), C(""), false, false, true, "v"); }
+                for (int i = 0; i < 3; i++) { float cz = -2.6f + i * 3.2f; VoxelFactory.Cube(boat, new Vector3(side * 3.35f, 1.55f, cz), new Vector3(.5f, .5f, 0.7f), rope, false, false, true, "v"); VoxelFactory.Cube(boat, new Vector3(side * 3.75f, 1.55f, cz), new Vector3(.5f, .32f, .32f), C(""), false, false, true, "v"); VoxelFactory.Cube(boat, new Vector3(side * 3.27f, 1.55f, cz), new Vector3(.06f, 0.7f, .9f), trim, false, false, false, "v"); VoxelFactory.Cube(boat, new Vector3(side * 2.6f, 2.35f, cz), new Vector3(.9f, .5f, .6f), C(""), false, false, true, "v"); }
             // âncoras
             foreach (float xs in new[] { -1f, 1f })
             { VoxelFactory.Cube(boat, new Vector3(xs * 2.35f, 1.4f, 8.3f), new Vector3(.12f, 1.4f, .12f), rope, false, false, true, "v"); VoxelFactory.Cube(boat, new Vector3(xs * 2.35f, .75f, 8.3f), new Vector3(.12f, .12f, .9f), rope, false, false, true, "v"); VoxelFactory.Cube(boat, new Vector3(xs * 2.35f, .85f, 8.75f), new Vector3(.12f, .3f, .1f), rope, false, false, true, "v"); VoxelFactory.Cube(boat, new Vector3(xs * 2.35f, .85f, 7.85f), new Vector3(.12f, .3f, .1f), rope, false, false, true, "v"); }
             // carga no convés
-            VoxelFactory.Cube(boat, new Vector3(-2.2f, 2.5f, 2.2f), new Vector3(RollTime, .85f, RollTime), C(""), false, false, true, "v"); VoxelFactory.Cube(boat, new Vector3(-2.2f, 2.62f, 2.2f), new Vector3(.75f, .06f, .75f), rope, false, false, true, "v");
-            VoxelFactory.Cube(boat, new Vector3(-2.2f, 2.5f, 3.1f), new Vector3(RollTime, .85f, RollTime), C(""), false, false, true, "v");
-            VoxelFactory.Cube(boat, new Vector3(2.1f, 2.45f, 6.4f), new Vector3(1f, .75f, 1f), C("a87a50"), false, false, true, "v"); VoxelFactory.Cube(boat, new Vector3(2.1f, 3f, 6.4f), new Vector3(RollTime, .4f, RollTime), C("8a6040"), false, false, true, "v");
+            VoxelFactory.Cube(boat, new Vector3(-2.2f, 2.5f, 2.2f), new Vector3(0.7f, .85f, 0.7f), C(""), false, false, true, "v"); VoxelFactory.Cube(boat, new Vector3(-2.2f, 2.62f, 2.2f), new Vector3(.75f, .06f, .75f), rope, false, false, true, "v");
+            VoxelFactory.Cube(boat, new Vector3(-2.2f, 2.5f, 3.1f), new Vector3(0.7f, .85f, 0.7f), C(""), false, false, true, "v");
+            VoxelFactory.Cube(boat, new Vector3(2.1f, 2.45f, 6.4f), new Vector3(1f, .75f, 1f), C("a87a50"), false, false, true, "v"); VoxelFactory.Cube(boat, new Vector3(2.1f, 3f, 6.4f), new Vector3(0.7f, .4f, 0.7f), C("8a6040"), false, false, true, "v");
             for (int i = 0; i < 3; i++) VoxelFactory.Cube(boat, new Vector3(-2.3f + i * .28f, 2.25f, -2), Vector3.one * .26f, rope, false, false, true, "v");
             VoxelFactory.Cube(boat, new Vector3(-2.02f, 2.48f, -2), Vector3.one * .26f, rope, false, false, true, "v");
-            VoxelFactory.Cube(boat, new Vector3(1, 2.17f, MountCast), new Vector3(.9f, .14f, .9f), skin, false, false, true, "v");
+            VoxelFactory.Cube(boat, new Vector3(1, 2.17f, 1.6f), new Vector3(.9f, .14f, .9f), skin, false, false, true, "v");
             // ferragem na proa + figura de proa
             VoxelFactory.Cube(boat, new Vector3(0, 3.2f, 9.6f), new Vector3(.45f, .5f, .45f), metal, true, false, true, "v");
             Figurehead(boat, lk[5], gold, hull);
@@ -138,7 +138,7 @@ namespace SelvaNex
             Vector3 dir0 = boat.right * side;
             for (int i = 0; i < 3; i++)
             {
-                Vector3 muzzle = boat.TransformPoint(new Vector3(side * 4.1f, 1.55f, -2.6f + i * BoostTime));
+                Vector3 muzzle = boat.TransformPoint(new Vector3(side * 4.1f, 1.55f, -2.6f + i * 3.2f));
                 Vector3 v = (dir0 + boat.forward * UnityEngine.Random.Range(-.08f, .08f)).normalized; v.y = 0f;
                 var proj = Projectile.Spawn(player, muzzle, v * 30f, .45f,
                     Combat.Hit(18f + Save.level, .5f, VoxelFactory.Hex("ffb060"), 3f, true, false),
@@ -146,11 +146,11 @@ namespace SelvaNex
                 proj.onExplode = e =>
                 {
                     Combat.Radial(player, e, 3f, Combat.Hit(10f + Save.level * .5f, .4f, VoxelFactory.Hex("ffb060"), 4f, true, false), 12f, null);
-                    if (!gen.IsWater(e.x, e.z) || e.y >= 2.8f) { Fx.Burst(e, VoxelFactory.Hex("ff9a40"), 26, 9f, 0.16f, RollTime, 2f, .6f); Sfx.Play(Snd.Explosion, RollTime, 0.9f, 0.06f); }
+                    if (!gen.IsWater(e.x, e.z) || e.y >= 2.8f) { Fx.Burst(e, VoxelFactory.Hex("ff9a40"), 26, 9f, 0.16f, 0.7f, 2f, .6f); Sfx.Play(Snd.Explosion, 0.7f, 0.9f, 0.06f); }
                 };
                 Fx.Burst(muzzle, VoxelFactory.Hex("8a8478"), 14, 5f, 0.25f, 0.9f, -1f, .6f); Fx.Sparks(muzzle, v, VoxelFactory.Hex("ffd37a"), 8, 12f);
             }
-            Sfx.Play(Snd.Explosion, 0.9f, RollTime); Sfx.Play(Snd.Shot, 1f, 0.4f, 0.06f); Fx.Shake(0.4f, 0.25f);
+            Sfx.Play(Snd.Explosion, 0.9f, 0.7f); Sfx.Play(Snd.Shot, 1f, 0.4f, 0.06f); Fx.Shake(0.4f, 0.25f);
         }
         void OpenSentinelDialog()
         {
@@ -191,7 +191,7 @@ namespace SelvaNex
             boat.position = new Vector3(spot.x, 1f - shipSink, spot.z);
             boatYaw = d.yaw; boat.rotation = Quaternion.Euler(0f, boatYaw, 0f); boatSpeed = 0f;
             Save.boatX = spot.x; Save.boatZ = spot.z; Save.boatYaw = boatYaw;
-            Fx.Burst(boat.position + Vector3.up, VoxelFactory.Hex("bfeaff"), RaidLevel, 6f, 0.14f, RollTime, 3f, .6f); Sfx.Play(Snd.Splash, 0.8f, 0.9f, 0.06f);
+            Fx.Burst(boat.position + Vector3.up, VoxelFactory.Hex("bfeaff"), 20, 6f, 0.14f, 0.7f, 3f, .6f); Sfx.Play(Snd.Splash, 0.8f, 0.9f, 0.06f);
             dialog = null;
         }
         /// <summary>F1 / F2 near the sea: the sailboat or the galleon comes to the water beside the player.</summary>

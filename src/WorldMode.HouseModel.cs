@@ -21,7 +21,7 @@ namespace SelvaNex
             float t = .35f; // espessura das paredes
             HC(p, new Vector3(0, .15f, 0), new Vector3(hs.x + .6f, .3f, hs.y + .6f), C("9a9284"), false, true); // PÁTIO
             HC(p, new Vector3(0, .32f, 0), new Vector3(hs.x - .2f, .04f, hs.y - .2f), deck, false, false);
-            float arch = type == 2 ? 2.6f : StageH; // vão central; no tipo 2, mais largo
+            float arch = type == 2 ? 2.6f : 1.8f; // vão central; no tipo 2, mais largo
             HC(p, new Vector3(0, hh / 2 + .3f, hz - t / 2), new Vector3(hs.x, hh, t), wall, false, true); // fundos
             HC(p, new Vector3(-hx + t / 2, hh / 2 + .3f, 0), new Vector3(t, hh, hs.y), wall, false, true); // esq
             HC(p, new Vector3(hx - t / 2, hh / 2 + .3f, 0), new Vector3(t, hh, hs.y), wall, false, true);  // dir
@@ -59,7 +59,7 @@ namespace SelvaNex
                     HC(p, new Vector3(wx, wy, -hz - .06f), new Vector3(1.2f, .08f, .06f), pil, false, false);
                     if (f == 0) // ANDAR TÉRREO: floreira embaixo + flores
                     {
-                        HC(p, new Vector3(wx, wy - RollTime, -hz - .22f), new Vector3(1.3f, .25f, .3f), C("d9b75a"), false, false);
+                        HC(p, new Vector3(wx, wy - 0.7f, -hz - .22f), new Vector3(1.3f, .25f, .3f), C("d9b75a"), false, false);
                         for (int fl = 0; fl < 4; fl++)
                             HC(p, new Vector3(wx - .45f + fl * .3f, wy - .5f, -hz - .22f), new Vector3(.18f, .18f, .18f),
                                 C(fl % 2 == 0 ? "ff7ab0" : "ffd34d"), false, false);
@@ -70,9 +70,9 @@ namespace SelvaNex
             }
             if (type == 1) // VARANDA na frente, com guarda-corpo
             {
-                HC(p, new Vector3(0, 3f, -hz - .9f), new Vector3(hs.x * .6f, .2f, StageH), C("8a6040"), false, true);
+                HC(p, new Vector3(0, 3f, -hz - .9f), new Vector3(hs.x * .6f, .2f, 1.8f), C("8a6040"), false, true);
                 for (int bl = 0; bl < 7; bl++) // balaústres
-                    HC(p, new Vector3(-hs.x * .3f + bl * hs.x * .1f, 3.45f, -hz - 1.75f), new Vector3(.1f, RollTime, .1f), C(""), false, false);
+                    HC(p, new Vector3(-hs.x * .3f + bl * hs.x * .1f, 3.45f, -hz - 1.75f), new Vector3(.1f, 0.7f, .1f), C(""), false, false);
                 HC(p, new Vector3(0, 3.8f, -hz - 1.75f), new Vector3(hs.x * .6f, .1f, .12f), C(""), false, false); // corrimão
             }
             if (type == 2) // PÓRTICO com colunas e frontão
@@ -80,12 +80,12 @@ namespace SelvaNex
                 for (int col = -2; col <= 2; col++)
                 {
                     if (col == 0) continue;
-                    HC(p, new Vector3(col * MountCast, 2.7f, -hz - MountCast), new Vector3(.6f, 5f, .6f), C(""), false, true);
-                    HC(p, new Vector3(col * MountCast, 5.25f, -hz - MountCast), new Vector3(.8f, .2f, .8f), C("d9b75a"), false, false); // capitel
+                    HC(p, new Vector3(col * 1.6f, 2.7f, -hz - 1.6f), new Vector3(.6f, 5f, .6f), C(""), false, true);
+                    HC(p, new Vector3(col * 1.6f, 5.25f, -hz - 1.6f), new Vector3(.8f, .2f, .8f), C("d9b75a"), false, false); // capitel
                 }
                 HC(p, new Vector3(0, 5.5f, -hz - 1.4f), new Vector3(7.6f, .4f, 2.8f), C(""), false, false);
                 HC(p, new Vector3(0, 5.95f, -hz - 1.4f), new Vector3(3f, .5f, 2.6f), C("d9b75a"), false, false);
-                HC(p, new Vector3(0, .15f, -hz - MountCast), new Vector3(8.4f, .3f, BoostTime), C(""), false, true); // piso do pórtico
+                HC(p, new Vector3(0, .15f, -hz - 1.6f), new Vector3(8.4f, .3f, 3.2f), C(""), false, true); // piso do pórtico
             }
             HC(p, new Vector3(0, hh - .2f, 0), new Vector3(.08f, .4f, .08f), pil, false, false); // LUSTRE central (pendente do teto)
             HC(p, new Vector3(0, hh - .5f, 0), new Vector3(1.4f, .12f, 1.4f), pil, false, false);

@@ -53,7 +53,7 @@ namespace SelvaNex
                     RebuildLotContent(lv);
                     Sfx.Play(Snd.Coin, 0.9f);
                     Fx.Banner("TERRENO COMPRADO", "aperte G dentro do terreno para construir", C(""), 2.6f);
-                    using (NetSync.Local()) Fx.Ring(lv.c + Vector3.up * 0.1f, 2f, C(""), RSlot, 12f);
+                    using (NetSync.Local()) Fx.Ring(lv.c + Vector3.up * 0.1f, 2f, C(""), 40, 12f);
                     WorldSave.Save();
                 });
                 dialog.Add("Fechar", Close);
@@ -77,7 +77,7 @@ namespace SelvaNex
                             Save.plots.Remove(d);
                             Save.gold += price / 2;
                             RebuildLotContent(lv);
-                            Sfx.Play(Snd.Coin, RollTime, 0.8f);
+                            Sfx.Play(Snd.Coin, 0.7f, 0.8f);
                             WorldSave.Save();
                         });
                         c.Add("Cancelar", Close);
@@ -272,7 +272,7 @@ namespace SelvaNex
             {
                 if (!ghostOk)
                 {
-                    Sfx.Play(Snd.Beep, 0.5f, RollTime);
+                    Sfx.Play(Snd.Beep, 0.5f, 0.7f);
                     if (kind >= 0 && IsInterior(kind) && Save.gold >= BuildItems[kind].price) Toast("Só dentro da casa", "móveis e decoração de interior vão dentro da sua casa", C(""));
                     else if (kind < 0) Toast(d.house >= 0 ? "O terreno já tem uma casa" : "Sem projeto de " + HouseNames[-1 - kind], d.house >= 0 ? "remova a casa atual (botão direito) para trocar" : "compre com a Arquiteta Celina em Himmelstor", C(""));
                     return;

@@ -60,7 +60,7 @@ namespace SelvaNex
                 OnSeaBossDied(victim);
                 return;
             }
-            StartCoroutine(RemoveLater(victim, MountCast));
+            StartCoroutine(RemoveLater(victim, 1.6f));
             OnSharedMobDied(victim); // host: matou um monstro da rede (morte contada)
             if (player == null || !player.IsAlive) return;
             if ((victim.transform.position - player.transform.position).magnitude > 45f) return;
@@ -118,7 +118,7 @@ namespace SelvaNex
                 Save.gold += 500;
             }
             else if (d.dungeonElite) Save.gold += 8;
-            else if (d.elite) { Toast($"{d.name} derrotado!", "monstro épico  •  loot raro garantido", VoxelFactory.Hex("ffd34d")); Fx.Ring(pos, 0.5f, VoxelFactory.Hex("ffd34d"), RSlot, 7f, 0.25f, 0.25f, 0.6f); Sfx.Play(Snd.Victory, 0.7f, 1.2f); Save.gold += 60; }
+            else if (d.elite) { Toast($"{d.name} derrotado!", "monstro épico  •  loot raro garantido", VoxelFactory.Hex("ffd34d")); Fx.Ring(pos, 0.5f, VoxelFactory.Hex("ffd34d"), 40, 7f, 0.25f, 0.25f, 0.6f); Sfx.Play(Snd.Victory, 0.7f, 1.2f); Save.gold += 60; }
             else if (d.giant)
             {
                 Save.giantKills++;
@@ -180,7 +180,7 @@ namespace SelvaNex
                 int idx = i;
                 Vector3 s = gen.shrines[i];
                 bool on = Save.shrines[gen.ShrineBase + i];
-                var crystal = VoxelFactory.Cube(root, s + new Vector3(0, StageH, 0),
+                var crystal = VoxelFactory.Cube(root, s + new Vector3(0, 1.8f, 0),
                     new Vector3(0.9f, 2.8f, 0.9f), on ? Gui.Electric : C(""), on);
                 crystal.transform.rotation = Quaternion.Euler(0, 45, 0);
                 crystal.AddComponent<Spinner>().speed = new Vector3(0, 30f, 0);
@@ -360,7 +360,7 @@ namespace SelvaNex
                 Sfx.Play(Snd.UltCharge, 0.8f, 1.2f);
                 Fx.Banner("SANTUÁRIO DESCOBERTO", Zones.Name(z) + "  -  ponto de renascimento e viagem rápida", Gui.Electric, 3f);
                 if (player != null) player.hp = player.maxHp;
-                GainXp(50 + RSlot * Zones.Min(z));
+                GainXp(50 + 40 * Zones.Min(z));
                 WorldSave.Save();
                 return;
             }
@@ -438,10 +438,10 @@ namespace SelvaNex
             int g = 15 * Mathf.Max(1, Zones.Min(z)) + rng.Next(5, 30);
             Save.gold += g;
             var pos = gen.chests[i] + Vector3.up;
-            Fx.Burst(pos, Gui.Accent, BedN, 6f, 0.12f, 0.8f, 10f, 1.2f);
+            Fx.Burst(pos, Gui.Accent, 24, 6f, 0.12f, 0.8f, 10f, 1.2f);
             Fx.Text("+" + g + " ouro", pos + Vector3.up, Gui.Accent, 0.6f, 1.2f);
             if (rng.NextDouble() < 0.6) { Save.potions++; Fx.Text("+1 poção", pos + Vector3.up * 1.4f, new Color(0.4f, 1f, 0.5f), 0.55f, 1.2f); }
-            GainXp(RaidLevel + AscStatCap * Zones.Min(z));
+            GainXp(20 + 10 * Zones.Min(z));
             Sfx.Play(Snd.Victory, 0.6f, 1.3f);
             WorldSave.Save();
         }

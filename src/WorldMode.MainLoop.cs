@@ -68,9 +68,9 @@ namespace SelvaNex
             }
             else
             {
-                // Death penalty: gold is integer-divided by AscStatCap, so a balance below
-                // AscStatCap loses nothing and the banner shows no loss line.
-                loss = Save.gold / AscStatCap; Save.gold -= loss;
+                // Death penalty: gold is integer-divided by 10, so a balance below
+                // 10 loses nothing and the banner shows no loss line.
+                loss = Save.gold / 10; Save.gold -= loss;
                 // lastShrine is stored offset by ShrineBase; an index outside the shrine array
                 // falls back to the sky spawn.
                 int sp = Save.lastShrine - gen.ShrineBase;
@@ -347,7 +347,7 @@ namespace SelvaNex
             if (ThirdPerson)
             {
                 rig.followDist = 8.5f;
-                rig.followHeight = StageH;
+                rig.followHeight = 1.8f;
                 rig.followPitch = pitch3D;
                 if (player != null && player.facing.sqrMagnitude > 0.01f)
                     rig.followYaw = Mathf.Atan2(player.facing.x, player.facing.z) * Mathf.Rad2Deg;
@@ -427,7 +427,7 @@ namespace SelvaNex
 
             if (third)
             {
-                rig.followHeight = StageH;
+                rig.followHeight = 1.8f;
                 rig.followPitch = pitch3D + Mathf.InverseLerp(3.5f, 18f, rig.followDist) * 8f;
                 if (player != null && !InputUtil.MouseHeld(2) && !InputUtil.MouseHeld(1))
                 {
@@ -640,7 +640,7 @@ namespace SelvaNex
             Vector3 home = s.pos;
             if (s.dragon)
             {
-                Fx.Banner("RAIJORN DESCE DOS CÉUS", "o Dragão do Trovão despertou  •  junte um grupo!", def.fx, RippleSpeed);
+                Fx.Banner("RAIJORN DESCE DOS CÉUS", "o Dragão do Trovão despertou  •  junte um grupo!", def.fx, 3.6f);
                 for (int i = 0; i < 8; i++)
                 {
                     Vector3 q = home + new Vector3(UnityEngine.Random.Range(-38f, 38f), 0f, UnityEngine.Random.Range(-38f, 38f)) * 0.6f;

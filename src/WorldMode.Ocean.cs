@@ -35,7 +35,7 @@ namespace SelvaNex
             else if (kind == 2)
             {
                 var bk = VoxelFactory.Hex("3a4a6a");
-                VoxelFactory.Cube(t, Vector3.zero, new Vector3(2.4f, StageH, 7f), bk, false, false, true, "v");
+                VoxelFactory.Cube(t, Vector3.zero, new Vector3(2.4f, 1.8f, 7f), bk, false, false, true, "v");
                 VoxelFactory.Cube(t, new Vector3(0f, -0.6f, 0.5f), new Vector3(2.2f, 0.6f, 5.5f), VoxelFactory.Hex("c8d0dc"), false, false, true, "v");
                 VoxelFactory.Cube(t, new Vector3(0f, 0.2f, -4.2f), new Vector3(3.6f, 0.3f, 1.2f), bk, false, false, true, "v");
                 VoxelFactory.Cube(t, new Vector3(1.4f, -0.4f, 1.5f), new Vector3(1.2f, 0.2f, 0.6f), bk, false, false, true, "v");
@@ -216,14 +216,14 @@ namespace SelvaNex
             int lvl = Mathf.Max(Save.level, 5);
             // For example, a rich chest at level 5 gives 120 + 5*12 = 180 gold. Level is never
             // counted below 5.
-            int g = (fb.rich ? 120 : RSlot) + lvl * (fb.rich ? 12 : 5);
+            int g = (fb.rich ? 120 : 40) + lvl * (fb.rich ? 12 : 5);
             Save.gold += g;
-            Fx.Text("+" + g + " ouro", p + Vector3.up * 2.2f, Gui.Accent, 1.0f, StageH);
-            int[] OceanMats = { 11, 9, AscStatCap, 14, 15, 5, 6 };
+            Fx.Text("+" + g + " ouro", p + Vector3.up * 2.2f, Gui.Accent, 1.0f, 1.8f);
+            int[] OceanMats = { 11, 9, 10, 14, 15, 5, 6 };
             int mat = OceanMats[rng.Next(OceanMats.Length)];
             int mn = 2 + rng.Next(fb.rich ? 5 : 3);
             Save.mats[mat] += mn;
-            Fx.Text("+" + mn + " " + Materials.Names[mat], p + Vector3.up * 2.9f, Materials.Colors[mat], 0.9f, StageH);
+            Fx.Text("+" + mn + " " + Materials.Names[mat], p + Vector3.up * 2.9f, Materials.Colors[mat], 0.9f, 1.8f);
             // Equipamento/runa de coleção, boa o bastante para não virar "lixão".
             if (fb.rich || rng.NextDouble() < 0.35)
             {
@@ -575,8 +575,7 @@ namespace SelvaNex
         /// <summary>Crédito por derrotar outro jogador: honra, XP e aviso.</summary>
         public void PvpKillCredit(string victim)
         {
-            // Honor is RaidLevel, but never less than 20.
-            int honor = Mathf.Max(20, RaidLevel);
+            int honor = 20;
             Save.honor += honor;
             Save.pvpKills++;
             GainXp(60);

@@ -87,7 +87,7 @@ namespace SelvaNex
 
         void BuildSailboat()
         {
-            BoatMax = 46f; shipHalfLen = 4.4f; shipHalfW = StageH; shipSink = 0.55f; shipTurn = 28f;
+            BoatMax = 46f; shipHalfLen = 4.4f; shipHalfW = 1.8f; shipSink = 0.55f; shipTurn = 28f;
             helmLocal = new Vector3(0f, 1.32f, -1f);
             boat = new GameObject("Veleiro").transform;
             boat.SetParent(root, false);
@@ -111,12 +111,12 @@ namespace SelvaNex
                 VoxelFactory.Cube(boat, new Vector3(0, 1.33f, -3f + i * 1.2f), new Vector3(2.9f, 0.02f, 0.04f),
                     Color.Lerp(wood, Color.black, 0.2f), false, false, false, "v");
             // AMURADAS (paredes)
-            VoxelFactory.Cube(boat, new Vector3(MountCast, 1.55f, 0), new Vector3(0.2f, 0.5f, 7.4f), hd, false, true, true, "v");
+            VoxelFactory.Cube(boat, new Vector3(1.6f, 1.55f, 0), new Vector3(0.2f, 0.5f, 7.4f), hd, false, true, true, "v");
             VoxelFactory.Cube(boat, new Vector3(-1.6f, 1.55f, 0), new Vector3(0.2f, 0.5f, 7.4f), hd, false, true, true, "v");
             VoxelFactory.Cube(boat, new Vector3(0, 1.55f, -3.7f), new Vector3(3.4f, 0.5f, 0.2f), hd, false, true, true, "v");
             // amurada do nível superior + luzes nos costados
-            VoxelFactory.Cube(boat, new Vector3(MountCast, 1.82f, 0), new Vector3(0.26f, 0.06f, RWallH), brass, false, false, false, "v");
-            VoxelFactory.Cube(boat, new Vector3(-1.6f, 1.82f, 0), new Vector3(0.26f, 0.06f, RWallH), brass, false, false, false, "v");
+            VoxelFactory.Cube(boat, new Vector3(1.6f, 1.82f, 0), new Vector3(0.26f, 0.06f, 7.5f), brass, false, false, false, "v");
+            VoxelFactory.Cube(boat, new Vector3(-1.6f, 1.82f, 0), new Vector3(0.26f, 0.06f, 7.5f), brass, false, false, false, "v");
             for (int side = -1; side <= 1; side += 2)
             {
                 for (int hi = 0; hi < 3; hi++)
@@ -126,7 +126,7 @@ namespace SelvaNex
                 }
             }
             // SOBRADO do timão (castelo de popa elevado)
-            VoxelFactory.Cube(boat, new Vector3(0, StageH, -2.6f), new Vector3(2.4f, 1.0f, 1.6f), C("f2ece0"), false, true, true, "v");
+            VoxelFactory.Cube(boat, new Vector3(0, 1.8f, -2.6f), new Vector3(2.4f, 1.0f, 1.6f), C("f2ece0"), false, true, true, "v");
             VoxelFactory.Cube(boat, new Vector3(0, 2.35f, -2.6f), new Vector3(2.8f, 0.2f, 2f), e[2] > 0 ? brass : C(""), false, false, true, "v"); // toldinho
             foreach (float s in new[] { -0.6f, 0.6f }) // escotilhas de ré
                 VoxelFactory.Cube(boat, new Vector3(s, 1.85f, -1.79f), new Vector3(0.4f, 0.35f, 0.04f), C(""), true, false, false, "v");
@@ -143,8 +143,8 @@ namespace SelvaNex
             SailCloth(boatSail, 4f, 3.8f, 0.12f, sail, e[4], e[4] > 0 ? brass : C("d9b75a"), 4);
             Rope(boat, new Vector3(0, 8.3f, 0.8f), new Vector3(0, 1.4f, 4.9f), 0.05f, rope);   // estai proa-topo
             Rope(boat, new Vector3(0, 8.3f, 0.8f), new Vector3(0, 2.3f, -3.6f), 0.05f, rope); // brandal
-            Rope(boat, new Vector3(0, 7.6f, 0.8f), new Vector3(1.55f, StageH, 0.8f), 0.04f, rope);
-            Rope(boat, new Vector3(0, 7.6f, 0.8f), new Vector3(-1.55f, StageH, 0.8f), 0.04f, rope);
+            Rope(boat, new Vector3(0, 7.6f, 0.8f), new Vector3(1.55f, 1.8f, 0.8f), 0.04f, rope);
+            Rope(boat, new Vector3(0, 7.6f, 0.8f), new Vector3(-1.55f, 1.8f, 0.8f), 0.04f, rope);
             MastFlag(boat, new Vector3(0, 8.7f, 0.8f), 1.1f, 0.6f, pennon, Color.Lerp(pennon, Color.white, 0.4f));
             // lanterna de proa
             VoxelFactory.Cube(boat, new Vector3(0, 1.9f, 4.6f), new Vector3(0.35f, 0.4f, 0.35f), C(""), true, false, true, "v");

@@ -238,7 +238,7 @@ namespace SelvaNex
             foreach (var s in seaBosses) if (s.f == victim) sb = s;
             var d = victim.monsterDef;
             Vector3 pos = victim.transform.position;
-            StartCoroutine(RemoveLater(victim, MountCast));
+            StartCoroutine(RemoveLater(victim, 1.6f));
             if (sb != null)
             {
                 sb.awake = false; sb.f = null; sb.respawnAt = Time.time + 600f;

@@ -8,8 +8,8 @@ namespace SelvaNex
     {
         // Inner ring (r < 55): plaza, colosseum to the north, descent circle, warehouse.
         static readonly Vector3 ColoCenter = new Vector3(0f, SkyY, 84f);
-        // the colosseum's gate, facing the plaza (BuildColosseum: gate at 270°, wallR + MountCast)
-        static readonly Vector3 ColoGate = new Vector3(0f, SkyY, 84f - 30.3f - MountCast);
+        // the colosseum's gate, facing the plaza (BuildColosseum: gate at 270°, wallR + 1.6)
+        static readonly Vector3 ColoGate = new Vector3(0f, SkyY, 84f - 30.3f - 1.6f);
         static readonly Vector3 SkyDescend = new Vector3(30f, SkyY, 32f);
         static readonly Vector3 WarehousePos = new Vector3(-38f, SkyY, -18f);
         // Middle ring (124 < r < 241), off the cardinal roads and the gazebos on the diagonals.

@@ -46,7 +46,7 @@ namespace SelvaNex {
 
     bool WRow(ref float y, Rect p, string label, string val, ref int v, int n) {
       bool c = false;
-      Gui.Text(new Rect(p.x + 24, y + 8, 220, 30), label, RaidLevel);
+      Gui.Text(new Rect(p.x + 24, y + 8, 220, 30), label, 20);
       if (Gui.Button(new Rect(p.x + 250, y, 54, 46), "<", Gui.PanelLight, 26)) { v = CharacterLook.Mod(v - 1, n); c = true; }
       Gui.Text(new Rect(p.x + 310, y, 300, 46), val, 19, Gui.Accent, TextAnchor.MiddleCenter);
       if (Gui.Button(new Rect(p.x + 616, y, 54, 46), ">", Gui.PanelLight, 26)) { v = CharacterLook.Mod(v + 1, n); c = true; }
@@ -54,7 +54,7 @@ namespace SelvaNex {
     }
     bool WColor(ref float y, Rect p, string label, ref int v, Color[] cols) {
       bool c = false;
-      Gui.Text(new Rect(p.x + 24, y + 8, 220, 30), label, RaidLevel);
+      Gui.Text(new Rect(p.x + 24, y + 8, 220, 30), label, 20);
       if (Gui.Button(new Rect(p.x + 250, y, 54, 46), "<", Gui.PanelLight, 26)) { v = CharacterLook.Mod(v - 1, cols.Length); c = true; }
       Rect sw = new Rect(p.x + 320, y + 4, 280, 38); Gui.Rect(new Rect(sw.x - 3, sw.y - 3, sw.width + 6, sw.height + 6), Color.black); Gui.Rect(sw, cols[CharacterLook.Mod(v, cols.Length)]);
       if (Gui.Button(new Rect(p.x + 616, y, 54, 46), ">", Gui.PanelLight, 26)) { v = CharacterLook.Mod(v + 1, cols.Length); c = true; }
@@ -62,7 +62,7 @@ namespace SelvaNex {
     }
     bool WStyle(ref float y, Rect p, CosmeticKind k, ref int v, int gender = -1) {
       bool c = false;
-      Gui.Text(new Rect(p.x + 24, y + 2, 220, 30), Cosmetics.KindName(k), RaidLevel);
+      Gui.Text(new Rect(p.x + 24, y + 2, 220, 30), Cosmetics.KindName(k), 20);
       Gui.Text(new Rect(p.x + 24, y + 26, 220, 22), Cosmetics.UnlockedCount(k, gender) + "/" + Cosmetics.CountFor(k, gender) + " liberados", 14, new Color(1, 1, 1, 0.5f));
       if (Gui.Button(new Rect(p.x + 250, y, 54, 46), "<", Gui.PanelLight, 26)) { v = Cosmetics.Step(k, v, -1, gender); c = true; }
       Gui.Text(new Rect(p.x + 310, y, 300, 46), Cosmetics.Name(k, v), 19, Gui.Accent, TextAnchor.MiddleCenter);
@@ -78,15 +78,15 @@ namespace SelvaNex {
         CosmeticEntry e = list[i]; Rect r = new Rect(0, i * rowH, view.width - 24, rowH - 8);
         bool owned = Cosmetics.IsUnlocked(e.kind, e.index); bool drop = Cosmetics.IsBossDrop(e);
         Gui.Box(r, owned ? new Color(.12f, .2f, .14f, .9f) : Gui.Panel, owned ? new Color(.4f, 1, .6f) : drop ? VoxelFactory.Hex("ffd34d") : (hatShop ? HatColor : VoxelFactory.Hex("ff8fc0")));
-        Gui.Text(new Rect(r.x + 14, r.y + 6, 380, 28), Cosmetics.Name(e.kind, e.index), RaidLevel);
+        Gui.Text(new Rect(r.x + 14, r.y + 6, 380, 28), Cosmetics.Name(e.kind, e.index), 20);
         Gui.Text(new Rect(r.x + 14, r.y + 36, 400, 24), Cosmetics.KindName(e.kind) + (e.price <= 0 ? "  ·  " + e.requirement : ""), 15, new Color(1, 1, 1, .6f));
-        Rect b = new Rect(r.xMax - 180, r.y + 10, 168, BedSize);
+        Rect b = new Rect(r.xMax - 180, r.y + 10, 168, 48);
         if (owned) { if (Gui.Button(b, "Usar", Gui.PanelLight, 18)) { Wear(e.kind, e.index); wardrobeTab = 0; } }
         else if (e.price > 0) {
           bool can = Save.gold >= e.price;
           if (Gui.Button(b, e.price + " ouro", can ? Color.Lerp(Gui.Accent, Color.black, .45f) : new Color(.22f, .2f, .24f, .9f), 19) && can) {
             Save.gold -= e.price; Cosmetics.Unlock(e.kind, e.index); Wear(e.kind, e.index);
-            Sfx.Play(Snd.Coin, .8f, 1, .06f); Sfx.Play(Snd.Cheer, .3f, 1.3f, .06f); if (player != null) Fx.Burst(player.transform.position + Vector3.up, VoxelFactory.Hex("ff8fc0"), BedN, 5f, .1f, RollTime, -1f, .6f); WorldSave.Save();
+            Sfx.Play(Snd.Coin, .8f, 1, .06f); Sfx.Play(Snd.Cheer, .3f, 1.3f, .06f); if (player != null) Fx.Burst(player.transform.position + Vector3.up, VoxelFactory.Hex("ff8fc0"), 24, 5f, .1f, 0.7f, -1f, .6f); WorldSave.Save();
           }
         } else if (drop) { Gui.Text(b, "Drop de chefe", 17, new Color(1, .83f, .3f, .8f), TextAnchor.MiddleCenter); }
         else { Gui.Text(b, "Conquista", 17, new Color(1, 1, 1, .45f), TextAnchor.MiddleCenter); }
@@ -156,7 +156,7 @@ namespace SelvaNex {
     }
     void SB(float cx, float y0, float cz, float sx, float sy, float sz, Color col, bool collide = true, bool glow = false) { var list = collide ? skyBoxes : (canopyTarget ?? skyDeco); list.Add(new WorldGen.Box { min = new Vector3(cx - sx / 2, SkyY + y0, cz - sz / 2), max = new Vector3(cx + sx / 2, SkyY + y0 + sy, cz + sz / 2), col = col, collide = collide, glow = glow }); }
     void SBList(List<WorldGen.Box> list, float cx, float y0, float cz, float sx, float sy, float sz, Color col, bool glow = false, bool collide = true) { list.Add(new WorldGen.Box { min = new Vector3(cx - sx / 2, SkyY + y0, cz - sz / 2), max = new Vector3(cx + sx / 2, SkyY + y0 + sy, cz + sz / 2), col = col, collide = collide, glow = glow }); }
-    void RingBoxes(float cx, float cz, float r, int segs, float size, float y0, float h, Color col, bool collide, bool glow = false, float skipAng = -999, float skipHalf = 0, Color? alt = null) { for (int i = 0; i < segs; i++) { float a = i * 360f / segs; if (skipAng > -900 && Mathf.Abs(Mathf.DeltaAngle(a, skipAng)) < skipHalf) continue; float rad = a * Mathf.Deg2Rad; Color c = alt != null && i % 2 == 1 ? alt.Value : col; float jr = i % 4 * 0.006f; float je = i * 0.0015f; SB(cx + Mathf.Cos(rad) * r, y0, cz + Mathf.Sin(rad) * r, size + je, h + jr, size + je * RollTime, c, collide, glow); } }
+    void RingBoxes(float cx, float cz, float r, int segs, float size, float y0, float h, Color col, bool collide, bool glow = false, float skipAng = -999, float skipHalf = 0, Color? alt = null) { for (int i = 0; i < segs; i++) { float a = i * 360f / segs; if (skipAng > -900 && Mathf.Abs(Mathf.DeltaAngle(a, skipAng)) < skipHalf) continue; float rad = a * Mathf.Deg2Rad; Color c = alt != null && i % 2 == 1 ? alt.Value : col; float jr = i % 4 * 0.006f; float je = i * 0.0015f; SB(cx + Mathf.Cos(rad) * r, y0, cz + Mathf.Sin(rad) * r, size + je, h + jr, size + je * 0.7f, c, collide, glow); } }
     Color SkyFloorColor(float x, float z) {
       Color? cath = CathedralFloor(x, z);
       if (cath != null) return cath.Value;
@@ -267,7 +267,7 @@ namespace SelvaNex {
       for (int i = 0; i < 14; i++) {
         float a = i / 14f * Mathf.PI * 2f;
         for (float rr = 74f; rr < 120f; rr += 8f)
-          SBAbs(Mathf.Cos(a) * 7 + .5f, rr, Mathf.Sin(a) * 7 + .5f, RippleSpeed, 8.2f, RippleSpeed, (i & 1) == 0 ? C("f97316") : C("7a5640"));
+          SBAbs(Mathf.Cos(a) * 7 + .5f, rr, Mathf.Sin(a) * 7 + .5f, 3.6f, 8.2f, 3.6f, (i & 1) == 0 ? C("f97316") : C("7a5640"));
       }
       // Seis raios de luz descendo da borda.
       for (int i = 0; i < 6; i++) {
@@ -285,7 +285,7 @@ namespace SelvaNex {
       RingBoxes(0, 0, SkyRadius - .6f, RailSegs, 2.3f, 0, 1.2f, C("f6f1e8"), true, false, -999, 0, C("ece6d8"));
       RingBoxes(0, 0, SkyRadius - .6f, RailSegs, 2.5f, 1.2f, .18f, C("d9b75a"), false);
       int bumps = Mathf.RoundToInt(36f * SkyRadius / 118f);
-      for (int i = 0; i < bumps; i++) { float a = ((i + .5f) / bumps) * Mathf.PI * 2; float x = Mathf.Cos(a) * (SkyRadius - .6f), z = Mathf.Sin(a) * (SkyRadius - .6f); SB(x, 0, z, 1, BoostTime, 1, C("f8f4ec"), true); SB(x, BoostTime, z, 1.3f, 0.3f, 1.3f, C("d9b75a"), false); SB(x, 3.5f, z, 0.6f, 0.6f, 0.6f, C("ffe8a0"), false, true); }
+      for (int i = 0; i < bumps; i++) { float a = ((i + .5f) / bumps) * Mathf.PI * 2; float x = Mathf.Cos(a) * (SkyRadius - .6f), z = Mathf.Sin(a) * (SkyRadius - .6f); SB(x, 0, z, 1, 3.2f, 1, C("f8f4ec"), true); SB(x, 3.2f, z, 1.3f, 0.3f, 1.3f, C("d9b75a"), false); SB(x, 3.5f, z, 0.6f, 0.6f, 0.6f, C("ffe8a0"), false, true); }
     }
   }
 }

@@ -28,9 +28,9 @@ namespace SelvaNex
                 if (d < 5.3f) SB(o.x + x, 0.25f, o.z + z, 1.5f, 0.25f, 1.5f, C(dark ? "5e6ca8" : "f4eee2"));
             }
             RingBoxes(o.x, o.z, 7.9f, 48, 0.9f, 0f, 0.32f, C("d9b75a"), false, false);
-            RingBoxes(o.x, o.z, 5.5f, 36, RollTime, 0.25f, 0.32f, C("d9b75a"), false, false);
-            for (float z = -4.2f; z <= 4.2f; z += RollTime)
-            for (float x = -4.2f; x <= 4.2f; x += RollTime)
+            RingBoxes(o.x, o.z, 5.5f, 36, 0.7f, 0.25f, 0.32f, C("d9b75a"), false, false);
+            for (float z = -4.2f; z <= 4.2f; z += 0.7f)
+            for (float x = -4.2f; x <= 4.2f; x += 0.7f)
             {
                 float d = Mathf.Sqrt(z * z + x * x);
                 if (d > 4.3f) continue;
@@ -95,13 +95,13 @@ namespace SelvaNex
             for (int i = 0; i < 28; i++)
             {
                 float an = i / 28f * Mathf.PI * 2f;
-                VoxelFactory.Cube(halo, new Vector3(Mathf.Cos(an) * RippleSpeed, 0f, Mathf.Sin(an) * RippleSpeed),
+                VoxelFactory.Cube(halo, new Vector3(Mathf.Cos(an) * 3.6f, 0f, Mathf.Sin(an) * 3.6f),
                     new Vector3(0.12f, 0.06f, 0.12f), C(i % 2 == 0 ? "bff6ff" : "d9b75a"), true, false, false, "v");
             }
             var hsp = halo.gameObject.AddComponent<Spinner>();
             hsp.speed = new Vector3(0f, -30f, 0f);
             hsp.bobAmount = 0.4f;
-            hsp.bobSpeed = RollTime;
+            hsp.bobSpeed = 0.7f;
             // Descent pillar: a beam of cast light descends to the disk
             ShrineBeam.Create(skyRoot, o + new Vector3(0f, 0.3f, 0f), true, 40f, C("63c8ee"), 0.4f);
             var pl = new GameObject("PortalLight");
@@ -133,7 +133,7 @@ namespace SelvaNex
                 {
                     Vector2 c = UnityEngine.Random.insideUnitCircle * 0.7f;
                     Fx.Mote(SkyDescend + new Vector3(c.x, 0.8f, c.y), Vector3.up * (3f + UnityEngine.Random.value * 3f),
-                        Color.white, C("8cdcff"), 0.1f, MountCast, -0.5f);
+                        Color.white, C("8cdcff"), 0.1f, 1.6f, -0.5f);
                 }
             }
         }
@@ -166,7 +166,7 @@ namespace SelvaNex
         {
             float tx = -44f, tz = 50f;
             // dummies in a ring
-            for (int i = 0; i < BedN; i++)
+            for (int i = 0; i < 24; i++)
             {
                 float an = i / 24f * Mathf.PI * 2f;
                 if (Mathf.Abs(Mathf.DeltaAngle(i * 15f, 0f)) < 16f) continue;
@@ -185,7 +185,7 @@ namespace SelvaNex
             Vector3 c = ColoCenter;
             float gateAng = 270f;
             // tiered arena
-            RingBoxes(c.x, c.z, 15.1f, 56, StageH, 0f, 1.4f, C("f8f4ec"), true, false, -999f, 0f, C("ece6d8"));
+            RingBoxes(c.x, c.z, 15.1f, 56, 1.8f, 0f, 1.4f, C("f8f4ec"), true, false, -999f, 0f, C("ece6d8"));
             RingBoxes(c.x, c.z, 15.1f, 56, 2.0f, 1.4f, 0.16f, C("d9b75a"), false);
             for (int k = 0; k < 6; k++)
             {
@@ -194,7 +194,7 @@ namespace SelvaNex
                 RingBoxes(c.x, c.z, rad, n, 2.5f, 0f, 0.5f * (k + 1), k % 2 == 0 ? C("f8f4ec") : C("efe9dc"), true, false, gateAng, 9f, null);
                 if (k % 2 == 1)
                 {
-                    for (int i = 0; i < AscStatCap; i++)
+                    for (int i = 0; i < 10; i++)
                     {
                         float an = i * 36f + 18f;
                         if (Mathf.Abs(Mathf.DeltaAngle(an, gateAng)) < 22f) continue;
@@ -232,15 +232,15 @@ namespace SelvaNex
                 }
             }
             float gr = gateAng * Mathf.Deg2Rad;
-            Vector2 booth = new Vector2(c.x + Mathf.Cos(gr) * (wallR + MountCast), c.z + Mathf.Sin(gr) * (wallR + MountCast));
+            Vector2 booth = new Vector2(c.x + Mathf.Cos(gr) * (wallR + 1.6f), c.z + Mathf.Sin(gr) * (wallR + 1.6f));
             // gate pillars and lintel
             for (int side = -1; side <= 1; side += 2)
             {
-                SB(booth.x + side * RippleSpeed, 0f, booth.y, MountCast, 11f, MountCast, C("f8f4ec"));
-                SB(booth.x + side * RippleSpeed, 11f, booth.y, 2f, 0.5f, 2f, C("d9b75a"), false, false);
-                SB(booth.x + side * RippleSpeed, 11.5f, booth.y, 0.7f, 0.7f, 0.7f, C("63e6ff"), false, true);
+                SB(booth.x + side * 3.6f, 0f, booth.y, 1.6f, 11f, 1.6f, C("f8f4ec"));
+                SB(booth.x + side * 3.6f, 11f, booth.y, 2f, 0.5f, 2f, C("d9b75a"), false, false);
+                SB(booth.x + side * 3.6f, 11.5f, booth.y, 0.7f, 0.7f, 0.7f, C("63e6ff"), false, true);
             }
-            SB(booth.x, 9f, booth.y, 8.8f, 1.2f, MountCast, C("f8f4ec"), false, false);
+            SB(booth.x, 9f, booth.y, 8.8f, 1.2f, 1.6f, C("f8f4ec"), false, false);
             SB(booth.x, 10.2f, booth.y, 5f, 0.9f, 0.4f, C("d9b75a"), false, true);
             float crownR = 28.5f;
             SB(c.x, 3f, c.z + crownR, 8f, 0.4f, 2.4f, C("d9b75a"), false);

@@ -141,7 +141,7 @@ for(int k=0;k<instances.Count;k++){var p=instances[k];float r=(1.4f+SkyH(seed,30
  AddNightGlow(lp,lc,4f,0,false,1.4f,0f,null,0,0.85f,0.55f);
  lanterns++;lsum+=lc;}}
 canopyTarget=null;
-if(lanterns>0){var col=lsum/lanterns;AddNightGlow(new Vector3(x,SkyY+trunkH*0.8f,z),col,8f*Mathf.Max(0.8f,s),0.75f,true,0,RWallH*s,new Vector3(x,SkyY,z),0,0,0.42f);}
+if(lanterns>0){var col=lsum/lanterns;AddNightGlow(new Vector3(x,SkyY+trunkH*0.8f,z),col,8f*Mathf.Max(0.8f,s),0.75f,true,0,7.5f*s,new Vector3(x,SkyY,z),0,0,0.42f);}
 }
 private void ElvenHouse(float x,float z,float s,Color roof)
 {

@@ -116,7 +116,7 @@ namespace SelvaNex
         public static StageArtist CurrentArtist => Koerai;
         void BuildOuterDistricts()
         {
-            int slots = RSlot;
+            int slots = 40;
             for (int i = 0; i < slots; i++)
             {
                 float ang = (i + 0.5f) / slots * Mathf.PI * 2f;
@@ -143,7 +143,7 @@ namespace SelvaNex
                     }
                     bool alongX = d.x != 0;
                     SB(road.x, 6.5f, road.y, alongX ? 1.2f : 11.6f, 1f, alongX ? 11.6f : 1.2f, C("f8f4ec"), false, false);
-                    SB(road.x, RWallH, road.y, RollTime, RollTime, RollTime, C(""), false, true);
+                    SB(road.x, 7.5f, road.y, 0.7f, 0.7f, 0.7f, C(""), false, true);
                 }
                 for (float off = 132f; off < 363f; off += 24f)
                     for (int side = -1; side <= 1; side += 2)
@@ -151,13 +151,13 @@ namespace SelvaNex
                         Vector2 p = d * off + perp * (halfRoad - 0.6f) * side;
                         if ((p - new Vector2(StageCenter.x, StageCenter.z + 16f)).magnitude < 50f) continue; // não vaza pelo palco
                         if (off > 238f && off < 254f) continue;
-                            SB(p.x, 0f, p.y, 0.35f, BoostTime, 0.35f, C("d9b75a"), true, false);
+                            SB(p.x, 0f, p.y, 0.35f, 3.2f, 0.35f, C("d9b75a"), true, false);
                             SB(p.x, 3.35f, p.y, 0.55f, 0.55f, 0.55f, C("ffe8a0"), false, true);
                             AddNightLight(new Vector3(p.x, SkyY + 3.6f, p.y), C("ffe0a0"), 10f, 1.2f);
                             Vector2 pp = d * (off + 12f) + perp * 8f * side;
                             if ((pp - new Vector2(StageCenter.x, StageCenter.z + 16f)).magnitude > 52f && pp.magnitude < 365f)
                             {
-                                SB(pp.x, 0f, pp.y, MountCast, 0.4f, MountCast, C(""), true, false);
+                                SB(pp.x, 0f, pp.y, 1.6f, 0.4f, 1.6f, C(""), true, false);
                                 float th = 0.8f;
                                 ElvenTree(pp.x, pp.y, th, (int)off + side, false);
                             }
@@ -166,11 +166,11 @@ namespace SelvaNex
             // anel de postes entre os braços
             for (int lp = 0; lp < 48; lp++)
             {
-                float la = (lp + 0.5f) / BedSize * Mathf.PI * 2f;
+                float la = (lp + 0.5f) / 48f * Mathf.PI * 2f;
                 float lx = Mathf.Cos(la) * 241.5f, lz = Mathf.Sin(la) * 241.5f;
                 if (Mathf.Abs(lx) < 7f || Mathf.Abs(lz) < 7f) continue;
                 if ((new Vector2(lx, lz) - new Vector2(StageCenter.x, StageCenter.z + 16f)).magnitude < 50f) continue;
-                SB(lx, 0f, lz, 0.35f, BoostTime, 0.35f, C("d9b75a"), true, false);
+                SB(lx, 0f, lz, 0.35f, 3.2f, 0.35f, C("d9b75a"), true, false);
                 SB(lx, 3.35f, lz, 0.55f, 0.55f, 0.55f, C("ffe8a0"), false, true);
                 AddNightLight(new Vector3(lx, SkyY + 3.6f, lz), C("ffe0a0"), 10f, 1.2f);
             }
@@ -190,11 +190,11 @@ namespace SelvaNex
                 if (IsReserved(hx, hz, 7f)) continue;
                 float hs = 0.95f + (float)srng.NextDouble() * 0.45f;
                 ElvenHouse(hx, hz, hs, C(hC[h % hC.Length]));
-                Reserve(hx, hz, RWallH * hs); h++;
+                Reserve(hx, hz, 7.5f * hs); h++;
             }
             // ---- parques e jardins: até 300 árvores soltas ----
             int planted = 0;
-            for (int tries = 0; tries < SkyLotPrice && planted < 300; tries++)
+            for (int tries = 0; tries < 9000 && planted < 300; tries++)
             {
                 float a2 = (float)srng.NextDouble() * Mathf.PI * 2f, rr2 = 126f + (float)srng.NextDouble() * 239f;
                 float tx = Mathf.Cos(a2) * rr2, tz = Mathf.Sin(a2) * rr2;
@@ -204,12 +204,12 @@ namespace SelvaNex
                 if (Mathf.PerlinNoise(tx * 0.035f + 70f, tz * 0.035f + 70f) < 0.42f && srng.NextDouble() < 0.7) continue;
                 float th2 = 0.9f + (float)srng.NextDouble() * 0.9f;
                 ElvenTree(tx, tz, th2, planted, false);
-                Reserve(tx, tz, BoostTime * th2); planted++;
+                Reserve(tx, tz, 3.2f * th2); planted++;
             }
             // canteiros com flores de várias cores
             {
                 string[] wave = { "ff8fc0", "ffd23f", "ffffff", "b88aff", "ff5a6a" };
-                for (int i = 0, tries = 0; i < WaveN && tries < 3000; tries++)
+                for (int i = 0, tries = 0; i < 90 && tries < 3000; tries++)
                 {
                     float ang = (float)srng.NextDouble() * Mathf.PI * 2f, rr = 128f + (float)srng.NextDouble() * 235f;
                     float qx = Mathf.Cos(ang) * rr, qz = Mathf.Sin(ang) * rr;
@@ -239,7 +239,7 @@ namespace SelvaNex
             // bancos sentáveis nas quatro faces
             foreach (Vector2 f in new[] { new Vector2(1f, 0f), new Vector2(-1f, 0f), new Vector2(0f, 1f), new Vector2(0f, -1f) })
             {
-                Vector2 bp = new Vector2(x, z) + f * BoostTime;
+                Vector2 bp = new Vector2(x, z) + f * 3.2f;
                 bool alongX = f.x != 0f;
                 SB(bp.x, 0.3f, bp.y, alongX ? 0.9f : 2.6f, 0.45f, alongX ? 2.6f : 0.9f, C("d9b75a"), false, false);
                 float face = alongX ? (f.x > 0f ? -90f : 90f) : (f.y > 0f ? 180f : 0f);
@@ -269,7 +269,7 @@ namespace SelvaNex
             // rampas laterais
             foreach (float sdx in new[] {-1f, 1f})
                 for (int r = 0; r < 4; r++)
-                    SB(origin.x + sdx * (w / 2f + MountCast), 0f, faceZ - 3f - r * 0.9f, 3f, StageH * (r + 1) / 4f, 0.9f, rim, true, false);
+                    SB(origin.x + sdx * (w / 2f + 1.6f), 0f, faceZ - 3f - r * 0.9f, 3f, StageH * (r + 1) / 4f, 0.9f, rim, true, false);
             // costas do palco
             SB(origin.x, StageH, origin.z - d / 2f + 0.6f, w + 2f, 13.5f, 1f, stone, true, false);
             // laterais: torres com LEDs, cabine do DJ
@@ -287,7 +287,7 @@ namespace SelvaNex
                     SB(origin.x + sgn * (w / 2f + 4.6f), 1.1f + s * 2f, faceZ - 0f, 1.6f, 1.6f, 0.1f, C("2c2834"), false, false);
             }
             // treliça acima do palco
-            SB(origin.x, 16.5f, faceZ - 1f, w + StageH, 0.9f, 0.9f, C(""), false, false);
+            SB(origin.x, 16.5f, faceZ - 1f, w + 1.8f, 0.9f, 0.9f, C(""), false, false);
             // guard-rail de frente
             for (float gx = -13f; gx <= 13f; gx += 2f)
                 if (Mathf.Abs(gx) > 3f) SB(origin.x + gx, 0f, faceZ + 2.6f, 2.05f, 1.1f, 0.3f, C("c9ced8"), true, false);
@@ -358,7 +358,7 @@ namespace SelvaNex
             stageIdol.custom = IdolDance;
             // a interação respeita o palco inteiro
             var idolBond = interactables[interactables.Count - 1];
-            idolBond.pos = new Vector3(origin.x, origin.y, faceZ + RippleSpeed);
+            idolBond.pos = new Vector3(origin.x, origin.y, faceZ + 3.6f);
             idolBond.radius = 6f;
             // a música sai do meio do palco
             var sgo = new GameObject("StageSong");

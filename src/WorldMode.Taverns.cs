@@ -41,9 +41,9 @@ namespace SelvaNex
             // glowing lamps on the walls
             for (int s = -1; s <= 1; s += 2)
             {
-                TB(o, side, -w / 2, StageH, s * d / 4, 1f, 1.3f, MountCast, C("8a8478"), false, true);
-                TB(o, side, w / 2, StageH, s * d / 4, 1f, 1.3f, MountCast, C("8a8478"), false, true);
-                TB(o, side, s * w / 4 + s * 1.2f, StageH, d / 2, MountCast, 1.3f, 1f, C("8a8478"), false, true);
+                TB(o, side, -w / 2, 1.8f, s * d / 4, 1f, 1.3f, 1.6f, C("8a8478"), false, true);
+                TB(o, side, w / 2, 1.8f, s * d / 4, 1f, 1.3f, 1.6f, C("8a8478"), false, true);
+                TB(o, side, s * w / 4 + s * 1.2f, 1.8f, d / 2, 1.6f, 1.3f, 1f, C("8a8478"), false, true);
             }
             // sign over the door and lanterns either side of the doorway
             float hy = Mathf.Min(lintel + 0.35f, h - 1.05f);

@@ -44,7 +44,7 @@ namespace SelvaNex
             float mx = x + t / 2, mz = z + t / 2;
             if (mx * mx + mz * mz > a.R2) return;
             Color col = SkyFloorColor(mx, mz);
-            float cell = Mathf.Sqrt(mx * mx + mz * mz) < 130 ? 24f : BedSize;
+            float cell = Mathf.Sqrt(mx * mx + mz * mz) < 130 ? 24f : 48f;
             int u = Mathf.FloorToInt(mx / cell), v = Mathf.FloorToInt(mz / cell);
             long key = ((long)u << 32) ^ (uint)v ^ (cell > 30f ? 1L << 30 : 0);
             if (!a.parts.TryGetValue(key, out WorldGen.MB m)) a.parts[key] = m = new WorldGen.MB();
@@ -272,7 +272,7 @@ namespace SelvaNex
                     using (NetSync.Local())
                     {
                         Fx.Mote(angel.position + UnityEngine.Random.insideUnitSphere * 0.5f, Vector3.down * 0.3f, Color.white,
-                            new Color(1f, 0.95f, WorldMode.RollTime), 0.06f, 1.2f, 0f);
+                            new Color(1f, 0.95f, 0.7f), 0.06f, 1.2f, 0f);
                     }
                 }
             }
