@@ -59,22 +59,22 @@ namespace SelvaNex
         void Decorate(Tile t)
         {
             int z0 = t.Z0 - FloorMod(t.Z0, 3), x0 = t.X0 - FloorMod(t.X0, 3);
-            for (int z = z0; z < t.Z0 + 256; z += 3)
-                for (int x = x0; x < t.X0 + 256; x += 3)
+            for (int z = z0; z < t.Z0 + TileSize; z += 3)
+                for (int x = x0; x < t.X0 + TileSize; x += 3)
                 {
                     int wx = x + (int)(Hash(x, z, 1) % 3), wz = z + (int)(Hash(x, z, 2) % 3);
                     if (!t.Contains(wx, wz)) continue;
                     int li = t.Local(wx, wz);
                     byte f = t.fl[li];
-                    if ((f & 32) != 0) continue;
+                    if ((f & FDeep) != 0) continue;
                     Zone z0b = t.zn[li];
-                    if ((f & 2) != 0)                                  // agua: hoja flotante en el pantano
+                    if ((f & FWater) != 0)                                  // agua: hoja flotante en el pantano
                     {
                         if (z0b == Zone.Swamp && H01(wx, wz, 3) < .15f)
                             Cube(wx + .5f, 1f, wz + .5f, .9f, .06f, .9f, C(""), false);
                         continue;
                     }
-                    if ((f & 13) != 0) continue;
+                    if ((f & (FRoad | FBlocked | FPlaza)) != 0) continue;
                     // la laguna del huevo (y el hub fuera del reino 0) no lleva decoracion
                     if (z0b == Zone.Hub && (realm != 0 ||
                         (wx + .5f) * (wx + .5f) + (wz + .5f) * (wz + .5f) < 172f * 172f)) continue;
@@ -263,7 +263,7 @@ namespace SelvaNex
                 for (int dx = -rad; dx <= rad; dx += 2)
                 {
                     int wx = x + dx, wz = z + dz;
-                    if (InWorld(wx, wz) && (FlagsAt(wx, wz) & 2) != 0) return true;
+                    if (InWorld(wx, wz) && (FlagsAt(wx, wz) & FWater) != 0) return true;
                 }
             return false;
         }
@@ -301,13 +301,13 @@ namespace SelvaNex
         // posición para no repetirse al entrar nuevos chunks.
         void PlaceGiantTrees(Tile t)
         {
-            for (int gz = t.Z0 - FloorMod(t.Z0, 40); gz < t.Z0 + 256; gz += 40)
-                for (int gx = t.X0 - FloorMod(t.X0, 40); gx < t.X0 + 256; gx += 40)
+            for (int gz = t.Z0 - FloorMod(t.Z0, 40); gz < t.Z0 + TileSize; gz += 40)
+                for (int gx = t.X0 - FloorMod(t.X0, 40); gx < t.X0 + TileSize; gx += 40)
                 {
                     int wx = gx + 6 + (int)(Hash(gx, gz, 31) % 28), wz = gz + 6 + (int)(Hash(gx, gz, 32) % 28);
                     if (!t.Contains(wx, wz)) continue;
                     int li = t.Local(wx, wz);
-                    if ((t.fl[li] & 47) != 0) continue;
+                    if ((t.fl[li] & (FRoad | FWater | FBlocked | FPlaza | FDeep)) != 0) continue;
                     Zone z = t.zn[li];
                     float[] h = t.h;
                     float chance; int vr;
@@ -362,13 +362,13 @@ namespace SelvaNex
         // con la altura.
         void PlaceBiomeTrees(Tile t)
         {
-            for (int gz = t.Z0 - FloorMod(t.Z0, 22); gz < t.Z0 + 256; gz += 22)
-                for (int gx = t.X0 - FloorMod(t.X0, 22); gx < t.X0 + 256; gx += 22)
+            for (int gz = t.Z0 - FloorMod(t.Z0, 22); gz < t.Z0 + TileSize; gz += 22)
+                for (int gx = t.X0 - FloorMod(t.X0, 22); gx < t.X0 + TileSize; gx += 22)
                 {
                     int wx = gx + 6 + (int)(Hash(gx, gz, 131) % 10), wz = gz + 6 + (int)(Hash(gx, gz, 132) % 10);
                     if (!t.Contains(wx, wz)) continue;
                     int li = t.Local(wx, wz);
-                    if ((t.fl[li] & 47) != 0) continue;
+                    if ((t.fl[li] & (FRoad | FWater | FBlocked | FPlaza | FDeep)) != 0) continue;
                     Zone z = t.zn[li];
                     if (z != Zone.Forest && z != Zone.Ice) continue;
                     float x0 = wx + .5f, z0 = wz + .5f;

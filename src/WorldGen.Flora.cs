@@ -488,8 +488,8 @@ namespace SelvaNex
         private static void AddBucket(Dictionary<long, List<int>> b,
                                       Vector3 p, int idx)
         {
-            long k = Key2(FloorDiv(Mathf.FloorToInt(p.x), 256),
-                          FloorDiv(Mathf.FloorToInt(p.z), 256));
+            long k = Key2(FloorDiv(Mathf.FloorToInt(p.x), Bucket),
+                          FloorDiv(Mathf.FloorToInt(p.z), Bucket));
             if (!b.TryGetValue(k, out var l))
                 b[k] = l = new List<int>();
             l.Add(idx);
@@ -498,10 +498,10 @@ namespace SelvaNex
         private static void Near(Dictionary<long, List<int>> b, Vector3 p, float radius, List<int> into)
         {
             into.Clear();
-            int x0 = FloorDiv(Mathf.FloorToInt(p.x - radius), 256);
-            int x1 = FloorDiv(Mathf.FloorToInt(p.x + radius), 256);
-            int z0 = FloorDiv(Mathf.FloorToInt(p.z - radius), 256);
-            int z1 = FloorDiv(Mathf.FloorToInt(p.z + radius), 256);
+            int x0 = FloorDiv(Mathf.FloorToInt(p.x - radius), Bucket);
+            int x1 = FloorDiv(Mathf.FloorToInt(p.x + radius), Bucket);
+            int z0 = FloorDiv(Mathf.FloorToInt(p.z - radius), Bucket);
+            int z1 = FloorDiv(Mathf.FloorToInt(p.z + radius), Bucket);
             for (int z = z0; z <= z1; z++)
                 for (int x = x0; x <= x1; x++)
                     if (b.TryGetValue(Key2(x, z), out var l))
@@ -522,7 +522,7 @@ namespace SelvaNex
         {
             CellBase(x, z, out h, out zn, out byte w);
             if (zn == Zone.Volcano || zn == Zone.Sky) return false;
-            if ((w & 0x23) != 0) return false;
+            if ((w & (FRoad | FWater | FDeep)) != 0) return false;
             float fx = x + 0.5f, fz = z + 0.5f;
             if (realm == 0 && fx * fx + fz * fz < 264f * 264f)
                 return false;
@@ -536,7 +536,7 @@ namespace SelvaNex
             {
                 CellBase(x + (i == 0 ? 1 : i == 1 ? -1 : 0),
                          z + (i == 2 ? 1 : i == 3 ? -1 : 0), out float nh, out Zone nz, out byte nw);
-                if ((nw & 0x22) != 0 || Mathf.Abs(nh - h) > 0.5f)
+                if ((nw & (FWater | FDeep)) != 0 || Mathf.Abs(nh - h) > 0.5f)
                     return false;
             }
             return !NearSpecial(x, z);

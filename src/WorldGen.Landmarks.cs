@@ -221,7 +221,7 @@ namespace SelvaNex
         void GiantSword(float x, float g, float z, float s, bool alongX, float lean)
         {
             Color steel = C("a8b0bc"), edge = C("eef3fa"), band = C("c8741f"), tip = C("e8dcc0"), guard = C("d4a72c"), guardD = C("9c5a14"), grip = C("63e6ff");
-            float tan = Mathf.Tan(16f * 3.14159265f / 180f) * lean;
+            float tan = Mathf.Tan(16f * Mathf.Deg2Rad) * lean;
             CgFrame(x, g, z, alongX, tan);
             float headW = 1f * s, headLen = 3.2f * s, tipLen = 0.9f * s;
             int n = Mathf.RoundToInt(24f);
@@ -394,7 +394,7 @@ namespace SelvaNex
             Cube(topX, topY - 0.1f, topZ, 1f * s*0.8f, 0.5f, 1f * s*0.8f, Sw(cText, 0.5f));
             for (int f = 0; f < 8; f++)
             {
-                float a = f * 45f * 0.017453292f + phase;
+                float a = f * 45f * Mathf.Deg2Rad + phase;
                 float fcd = Mathf.Cos(a), fsd = Mathf.Sin(a);
                 for (int i = 0; i < 6; i++)
                 {

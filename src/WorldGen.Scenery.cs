@@ -245,11 +245,11 @@ namespace SelvaNex
 
         void PlaceLandmarks(Tile t)
         {
-            for (int rz = t.Z0 - FloorMod(t.Z0, 190); rz < t.Z0 + 256; rz += 190) for (int rx = t.X0 - FloorMod(t.X0, 190); rx < t.X0 + 256; rx += 190)
+            for (int rz = t.Z0 - FloorMod(t.Z0, 190); rz < t.Z0 + TileSize; rz += 190) for (int rx = t.X0 - FloorMod(t.X0, 190); rx < t.X0 + TileSize; rx += 190)
                 {
                     int lx = rx + 30 + (int)(Hash(rx, rz, 51) % 130), lz = rz + 30 + (int)(Hash(rx, rz, 52) % 130);
                     if (!t.Contains(lx, lz)) continue;
-                    int idx = t.Local(lx, lz); if ((t.fl[idx] & 47) != 0) continue;
+                    int idx = t.Local(lx, lz); if ((t.fl[idx] & (FRoad | FWater | FBlocked | FPlaza | FDeep)) != 0) continue;
                     var zn = t.zn[idx];
                     float[] h = t.h;
                     float t_sword, t_skel; // biome-weighted landmark shares

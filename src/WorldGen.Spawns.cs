@@ -13,7 +13,7 @@ namespace SelvaNex
         private void PlaceSpotsChestsVeins()
         {
             bool island = realm == 0;
-            int limit = Half - 8, grid = 26;
+            int limit = Half - 8, grid = SpotGrid;
             int rows = -2 * FloorDiv(-limit, grid); // as many rows as the column loop has cells
             var rowSpots = new List<SpawnSpot>[rows];
             int done = 0;
@@ -67,11 +67,11 @@ namespace SelvaNex
             foreach (var wb in worldBosses) spawns.Add(new SpawnSpot { pos = wb.pos, zone = wb.zone, def = wb.def, level = wb.level, count = 1, boss = true });
             for (int i = 0; i < spawns.Count; i++) AddBucket(spotBuckets, spawns[i].pos, i);
 
-            for (int j = FloorDiv(-limit, 150); j * 150 < limit; j++)
-                for (int i = FloorDiv(-limit, 150); i * 150 < limit; i++)
+            for (int j = FloorDiv(-limit, ChestGrid); j * ChestGrid < limit; j++)
+                for (int i = FloorDiv(-limit, ChestGrid); i * ChestGrid < limit; i++)
                 {
-                    int x = i * 150 + 10 + (int)(Mix(i, j, 11) % 130);
-                    int z = j * 150 + 10 + (int)(Mix(i, j, 12) % 130);
+                    int x = i * ChestGrid + 10 + (int)(Mix(i, j, 11) % 130);
+                    int z = j * ChestGrid + 10 + (int)(Mix(i, j, 12) % 130);
                     if (!InWorld(x, z)) continue;
                     if (island && OpenSea(x + 0.5f, z + 0.5f)) continue;
                     if ((Mix(i, j, 13) & 0xFFFFu) / 65536f > 0.5f) continue;
@@ -83,11 +83,11 @@ namespace SelvaNex
                 }
             spotProgress = 0.85f;
 
-            for (int j = FloorDiv(-limit, 56); j * 56 < limit; j++)
-                for (int i = FloorDiv(-limit, 56); i * 56 < limit; i++)
+            for (int j = FloorDiv(-limit, VeinGrid); j * VeinGrid < limit; j++)
+                for (int i = FloorDiv(-limit, VeinGrid); i * VeinGrid < limit; i++)
                 {
-                    int x = i * 56 + 6 + (int)(Mix(i, j, 21) % 44);
-                    int z = j * 56 + 6 + (int)(Mix(i, j, 22) % 44);
+                    int x = i * VeinGrid + 6 + (int)(Mix(i, j, 21) % 44);
+                    int z = j * VeinGrid + 6 + (int)(Mix(i, j, 22) % 44);
                     if (!InWorld(x, z)) continue;
                     if (island && OpenSea(x + 0.5f, z + 0.5f)) continue;
                     if ((Mix(i, j, 23) & 0xFFFFu) / 65536f > 0.55f) continue;
@@ -292,7 +292,7 @@ namespace SelvaNex
             {
                 if (!InWorld(x + dx, z + dz)) return false;
                 Cell(x + dx, z + dz, out float hh, out _, out byte fl);
-                if ((fl & (4 | 32 | 2)) != 0) return false;
+                if ((fl & (FBlocked | FDeep | FWater)) != 0) return false;
                 if (Mathf.Abs(hh - h) > 0.6f) return false;
             }
             return true;

@@ -328,11 +328,8 @@ namespace SelvaNex
         public float Height(int x, int z) { float h; Zone zn; byte f; Cell(x, z, out h, out zn, out f); return h; }
         public float Ground(float wx, float wz) { return Height(Mathf.FloorToInt(wx), Mathf.FloorToInt(wz)); }
 
-        /// <summary>
-        /// The masks 2 and 32 are FWater and FDeep, so this is the opposite of IsWater for cells
-        /// inside the world.
-        /// </summary>
-        public bool DryLand(float wx, float wz) { byte f = FlagsAt(Mathf.FloorToInt(wx), Mathf.FloorToInt(wz)); return (f & (2|32)) == 0; }
+        /// <summary>The opposite of IsWater for cells inside the world.</summary>
+        public bool DryLand(float wx, float wz) { byte f = FlagsAt(Mathf.FloorToInt(wx), Mathf.FloorToInt(wz)); return (f & (FWater | FDeep)) == 0; }
 
         public Zone ZoneAt(float wx, float wz)
         {

@@ -33,7 +33,7 @@ namespace SelvaNex
             }
             K(0f, 5.6f, 11.6f, 6f, 1.2f, 0.2f, gold, false, false);                  // placa do Tobias
             K(0f, 5.9f, 11.5f, 4.6f, 0.6f, 0.1f, C("3a2418"), false, false);
-            foreach (int s in new[] { -1, 1 }) { K(s * 6f, 0f, -20.5f, 0.35f, 3.4f, 0.35f, gold, true, false); K(s * 6f, 3.4f, -20.5f, 0.6f, 0.6f, 0.6f, C("ffe8a0"), false, true); AddNightLight(new Vector3(StablePos.x + s * 6f, 173.6f, StablePos.z - 20.5f), C("ffe0a0"), 10f, 1.1f); }
+            foreach (int s in new[] { -1, 1 }) { K(s * 6f, 0f, -20.5f, 0.35f, 3.4f, 0.35f, gold, true, false); K(s * 6f, 3.4f, -20.5f, 0.6f, 0.6f, 0.6f, C("ffe8a0"), false, true); AddNightLight(new Vector3(StablePos.x + s * 6f, SkyY + 3.6f, StablePos.z - 20.5f), C("ffe0a0"), 10f, 1.1f); }
             stableRoot = VoxelFactory.Pivot(skyRoot, StablePos, "Estabulo");
             // montarias A VENDA (sempre visíveis)
             float[] px = { -11f, 0f, 11f };
@@ -52,14 +52,14 @@ namespace SelvaNex
         void OpenStableDialog()
         {
             var d = new Dialog { title = "Mestre de Estábulo Tobias  -  Himmelstor", color = C("e8b84a"),
-                text = "Cavalos, tartarugas e leopardos prontos para a estrada (nível " + AscMax + ").\nO grifo e os dragões ali no piquete? São da guarda imperial: ainda não estão à venda.\nQuer voar? Dizem que o Ancião da Torre Celestial ensina a Arte da Espada Voadora a quem ascende uma arma." };
+                text = "Cavalos, tartarugas e leopardos prontos para a estrada (nível " + Companions.MountLevel + ").\nO grifo e os dragões ali no piquete? São da guarda imperial: ainda não estão à venda.\nQuer voar? Dizem que o Ancião da Torre Celestial ensina a Arte da Espada Voadora a quem ascende uma arma." };
             for (int i = 0; i < Companions.Mounts.Length; i++)
             {
                 if (Companions.IsFlying(i)) continue;
                 var md = Companions.Mount(i); int id = i;
                 d.Add(md.name + (Save.mount == i ? "  (equipada)" : "  •  equipar"), delegate
                 {
-                    if (Save.level < AscMax) { Toast("Ainda não", "montarias liberam no nível " + AscMax, new Color(1f, .55f, .5f)); return; }
+                    if (Save.level < Companions.MountLevel) { Toast("Ainda não", "montarias liberam no nível " + Companions.MountLevel, new Color(1f, .55f, .5f)); return; }
                     if (player != null && player.mounted && mySword == null) Dismount();
                     Save.mount = id; WorldSave.Save(); Toast(md.name + " equipada", "aperte N para invocar", md.detail); dialog = null;
                 });

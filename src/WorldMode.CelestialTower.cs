@@ -242,7 +242,7 @@ namespace SelvaNex
                 Vector2 p = fwd * 20f + side * 7f * s;
                 K(p.x, 0, p.y, 0.4f, 4, 0.4f, gold, true, false);
                 K(p.x, 4, p.y, 0.7f, 0.7f, 0.7f, C(""), false, true);
-                AddNightLight(new Vector3(tx + p.x, 174.2f, tz + p.y), C(""), 11, 1.1f);
+                AddNightLight(new Vector3(tx + p.x, SkyY + 4.2f, tz + p.y), C(""), 11, 1.1f);
             }
 
             // -------- upper storeys, belfry and roof (collected as canopy) --------

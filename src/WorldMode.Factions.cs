@@ -46,9 +46,9 @@ namespace SelvaNex
                 }
                 // patrulheiros: uma perna saindo da capital até a fronteira e voltando
                 var frontierGate = capC + outward * 66f;          // logo atrás da porta principal
-                Vector2 outer = capC.normalized * 180f * 4.5f;
+                Vector2 outer = capC.normalized * 180f * WorldGen.S;
                 Vector2 far = WorldGen.Capitals[(f + 1) % 3];
-                Vector2 outerFar = far.normalized * 180f * 4.5f;
+                Vector2 outerFar = far.normalized * 180f * WorldGen.S;
                 for (int lane = 0; lane < 2; lane++)
                 {
                     Vector2 off = new Vector2(-outward.y, outward.x) * (lane == 0 ? -2f : 2f);
@@ -58,7 +58,7 @@ namespace SelvaNex
                         route.Add(V3(frontierGate + off));                                       // dentro da porta
                         route.Add(V3(Vector2.Lerp(frontierGate, outer, 0.5f) + off));            // meio da perna
                         route.Add(V3(outer + off));                                              // território da própria facção
-                        route.Add(V3((outer + outerFar).normalized * 185f * 4.5f));              // cruza até a fronteira com a facção vizinha
+                        route.Add(V3((outer + outerFar).normalized * 185f * WorldGen.S));              // cruza até a fronteira com a facção vizinha
                         route.Add(V3(outer + off));                                              // volta pra casa
                     }
                     else
@@ -422,7 +422,7 @@ namespace SelvaNex
                 SB(x, 0.45f, z, 0.62f, 0.12f, L, wood, false, false);
                 SB(x - axis.x * 0.28f, 0.57f, z, 0.1f, 0.6f, L, wood, false, false);
             }
-            seats.Add(new Seat { pos = new Vector3(x + axis.x * 0.05f, 170f + 0.12f, z + axis.y * 0.05f), yaw = yaw, label = "Sentar no banco" });
+            seats.Add(new Seat { pos = new Vector3(x + axis.x * 0.05f, SkyY + 0.12f, z + axis.y * 0.05f), yaw = yaw, label = "Sentar no banco" });
         }
 
         // fonte de mármore com bacia, coluna e água luminosa
@@ -445,8 +445,8 @@ namespace SelvaNex
             SB(x, 2.7f, z, 0.6f, 1.4f, 0.6f, white, false, false);
             SB(x, 4.1f, z, 1.2f, 0.2f, 1.2f, gold, false, false);
             SB(x, 4.3f, z, 0.4f, 0.4f, 0.4f, C("74b664"), false, true);
-            cathFountains.Add(new Vector3(x, 170f + 4.4f, z));
-            AddNightLight(new Vector3(x, 170f + 2f, z), C("74b664"), 10f, 1f);
+            cathFountains.Add(new Vector3(x, SkyY + 4.4f, z));
+            AddNightLight(new Vector3(x, SkyY + 2f, z), C("74b664"), 10f, 1f);
         }
     }
 }

@@ -91,7 +91,7 @@ namespace SelvaNex
         LotView LotAt(Vector3 p, float pad = 0f)
         {
             foreach (var lv in lotViews)
-                if (Mathf.Abs(p.x - lv.c.x) < 10f + pad && Mathf.Abs(p.z - lv.c.z) < 10f + pad && Mathf.Abs(p.y - lv.c.y) < 8f) return lv;
+                if (Mathf.Abs(p.x - lv.c.x) < WorldGen.LotHalf + pad && Mathf.Abs(p.z - lv.c.z) < WorldGen.LotHalf + pad && Mathf.Abs(p.y - lv.c.y) < 8f) return lv;
             return null;
         }
 
@@ -222,7 +222,7 @@ namespace SelvaNex
             Vector2 half = kind < 0 ? HouseSize[-1 - kind] * 0.5f : Vector2.one * BuildItems[kind].radius;
             bool rotN = Mathf.Abs(Mathf.DeltaAngle(buildRot, 90f)) < 1f || Mathf.Abs(Mathf.DeltaAngle(buildRot, 270f)) < 1f;
             if (kind < 0 && rotN) half = new Vector2(half.y, half.x);              // casa girada a 90°
-            float area = 10f - 0.3f;
+            float area = WorldGen.LotHalf - 0.3f;
             local.x = Mathf.Clamp(Mathf.Round(local.x * 2f) / 2f, -area + half.x, area - half.x);
             local.z = Mathf.Clamp(Mathf.Round(local.z * 2f) / 2f, -area + half.y, area - half.y);
             local.y = 0;

@@ -630,7 +630,7 @@ namespace SelvaNex
                 Fx.Banner(m.name.ToUpperInvariant(), m.model == MModel.Dragon
                     ? "o Dragão do Trovão  •  chame seus amigos!"
                     : "chefe da região  •  chame seus amigos!", m.fx, 3f);
-                if (m.model == MModel.Dragon) Background.I?.SetMood(Zones.Fog[6], Zones.Sky[6], 1f);
+                if (m.model == MModel.Dragon) Background.I?.SetMood(Zones.Fog[(int)Zone.Ruins], Zones.Sky[(int)Zone.Ruins], 1f);
             }
         }
 

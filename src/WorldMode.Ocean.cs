@@ -73,7 +73,7 @@ namespace SelvaNex
                 // face the direction of travel.
                 Vector3 fwd = new Vector3(-Mathf.Sin(s.phase), 0f, Mathf.Cos(s.phase)) * Mathf.Sign(s.speed);
                 Vector3 p = s.center + dir * s.radius;
-                var SwimWaveH = 1f + WaveH(p.x, p.z, t);
+                var SwimWaveH = WorldGen.WaterLevel + WaveH(p.x, p.z, t);
                 if (s.kind == 0)
                 {
                     // nada logo abaixo da superfície, na profundidade dele
@@ -199,7 +199,7 @@ namespace SelvaNex
             foreach (var fb in treasures)
             {
                 if (fb.t == null) continue;
-                float wh = 1f + WaveH(fb.pos.x, fb.pos.z, t) - 0.25f;
+                float wh = WorldGen.WaterLevel + WaveH(fb.pos.x, fb.pos.z, t) - 0.25f;
                 fb.t.position = new Vector3(fb.pos.x, wh, fb.pos.z);
                 fb.t.rotation = Quaternion.Euler(Mathf.Sin(t * 1.3f + fb.pos.x) * 8f, t * 10f, Mathf.Cos(t * 1.1f + fb.pos.z) * 8f);
                 if (fb.it != null)

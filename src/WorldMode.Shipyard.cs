@@ -138,7 +138,7 @@ namespace SelvaNex
             // rodape: custo por mudanca + pintar aplica, salva e reconstroi o navio (a bordo, fica
             // pra proxima vez que voce chamar o navio)
             var cur = ShipLook(yardType);
-            int diffs = 0; for (int t = 0; t < 6; t++) if (cur[t] != yardPending[t]) diffs++;
+            int diffs = 0; for (int t = 0; t < ShipLookN; t++) if (cur[t] != yardPending[t]) diffs++;
             int cost = diffs * ShipyardPrice(yardType);
             Rect bar = new Rect(p.x + 30, p.yMax - 150, p.width - 60, 120);
             Gui.RoundRect(bar, new Color(1, 1, 1, 0.04f), 12);

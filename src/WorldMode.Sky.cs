@@ -79,7 +79,7 @@ namespace SelvaNex
                 foreach (var ti in taverns)
                     if (ti.area.Contains(new Vector2(sp.pos.x, sp.pos.z)))
                         inTavern = true;
-                if (sp.pos.y > 172f) continue;
+                if (sp.pos.y > SkyY + 2f) continue;
                 double chance = inTavern ? 0.4 : (sp.label.Contains("arquibancada") ? 0.3 : 0.18);
                 if (srng.NextDouble() > chance) continue;
                 if (sitted > 26) continue;
@@ -132,12 +132,11 @@ namespace SelvaNex
         }
         private void BuildSkyMinimap()
         {
-            const int SMapSize = 768;
-            const int Half = 384;
-            skyMinimap = new Texture2D(SMapSize, SMapSize, TextureFormat.RGBA32, false)
+            const int Half = SkyMapSize / 2;
+            skyMinimap = new Texture2D(SkyMapSize, SkyMapSize, TextureFormat.RGBA32, false)
             { filterMode = FilterMode.Bilinear, wrapMode = TextureWrapMode.Clamp,
               hideFlags = HideFlags.HideAndDontSave };
-            var px = new Color32[SMapSize * SMapSize];
+            var px = new Color32[SkyMapSize * SkyMapSize];
             void Paint(List<WorldGen.Box> list)
             {
                 foreach (var b in list)
@@ -148,17 +147,17 @@ namespace SelvaNex
                         for (int x = Mathf.FloorToInt(b.min.x); x < Mathf.CeilToInt(b.max.x); x++)
                         {
                             int px0 = x + Half, pz0 = z + Half;
-                            if (px0 < 0 || pz0 < 0 || px0 >= SMapSize || pz0 >= SMapSize) continue;
-                            px[pz0 * SMapSize + px0] = col32;
+                            if (px0 < 0 || pz0 < 0 || px0 >= SkyMapSize || pz0 >= SkyMapSize) continue;
+                            px[pz0 * SkyMapSize + px0] = col32;
                         }
                 }
             }
             var bg = new Color32(150, 180, 230, 255);
-            for (int pz = 0; pz < SMapSize; pz++)
-                for (int pxx = 0; pxx < SMapSize; pxx++)
+            for (int pz = 0; pz < SkyMapSize; pz++)
+                for (int pxx = 0; pxx < SkyMapSize; pxx++)
                 {
                     float lx = pxx - Half + 0.5f, lz = pz - Half + 0.5f;
-                    px[pz * SMapSize + pxx] = lx * lx + lz * lz < SkyRadius * SkyRadius
+                    px[pz * SkyMapSize + pxx] = lx * lx + lz * lz < SkyRadius * SkyRadius
                         ? (Color32)SkyFloorColor(lx, lz) : bg;
                 }
             Paint(skyBoxes);
@@ -302,7 +301,7 @@ namespace SelvaNex
                 Fx.Mote(fountainTop,
                     new Vector3(Mathf.Cos(fa) * 1.5f, 5.5f + Random.value * 2f, Mathf.Sin(fa) * 1.5f), Color.white,
                     C("63c8ee"), 0.16f, 1.3f, 9f);
-                var sp2 = FountainFx.SplashPoint(new Vector3(0f, SkyY, 0f), Random.Range(0, 8));
+                var sp2 = FountainFx.SplashPoint(new Vector3(0f, SkyY, 0f), Random.Range(0, FountainFx.Jets));
                 var j = Random.insideUnitCircle * 0.3f;
                 Fx.Mote(sp2 + new Vector3(j.x, 0f, j.y), new Vector3(j.x * 4f, 2.2f + Random.value * 1.5f, j.y * 4f),
                     Color.white, C("8adcf6"), 0.1f, 0.45f, 9f);

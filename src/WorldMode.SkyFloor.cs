@@ -232,7 +232,7 @@ namespace SelvaNex {
         r.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
       }
       WorldGen.MakeObject(skyRoot, "SkyEdge", sides, new WorldGen.MB(), gen.LitMat, gen.GlowMat);
-      for (float w = -373f; w < SkyRadius; w += 8f) {
+      for (float w = -SkyRadius; w < SkyRadius; w += 8f) {
         float z0 = w + 4;
         float hw = Mathf.Sqrt(Mathf.Max(0, R2 - Mathf.Min(z0 * z0, w * w, (w + 8) * (w + 8))));
         if (hw < 1f) continue;

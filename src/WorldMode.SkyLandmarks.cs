@@ -251,7 +251,7 @@ namespace SelvaNex
                 float sx = c.x + Mathf.Cos(an) * 15.1f, sz = c.z + Mathf.Sin(an) * 15.1f;
                 SB(sx, 1.56f, sz, 0.4f, 1.6f, 0.4f, C("d9b75a"), false);
                 SB(sx, 3.16f, sz, 0.6f, 0.6f, 0.6f, C("ffd070"), false, true);
-                if (i % 2 == 0) AddNightLight(new Vector3(sx, 173.6f, sz), C("ffc070"), 14f, 1.4f);
+                if (i % 2 == 0) AddNightLight(new Vector3(sx, SkyY + 3.6f, sz), C("ffc070"), 14f, 1.4f);
             }
             BuildColosseumLife();
         }

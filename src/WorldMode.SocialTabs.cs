@@ -92,7 +92,7 @@ namespace SelvaNex
                 Gui.Text(new Rect(b.x, b.yMax - 30, b.width, 26), guildMsg, 17, new Color(1f, 0.65f, 0.55f), TextAnchor.UpperLeft);
             if (myGuild == null)
             {
-                bool atTower = inSky && player != null && (player.transform.position - new Vector3(-17, SkyY, -37)).magnitude < 9f;
+                bool atTower = inSky && player != null && (player.transform.position - GuildPos).magnitude < 9f;
                 Gui.Text(new Rect(b.x, y, b.width, 30), "FUNDAR UMA GUILDA", 24, Color.white, TextAnchor.UpperLeft, 2);
                 Gui.Para(new Rect(b.x, y + 32, b.width - 20, 24), "Custa " + GuildCost + " de ouro. Fale com a Lyra, Guardiã das Guildas, em Himmelstor (perto da Torre de Oru).", 16, new Color(1, 1, 1, 0.72f));
                 y += 72;
@@ -156,7 +156,7 @@ namespace SelvaNex
                 if (Gui.Button(new Rect(b.x + 442, y, 200, 44), "Enviar convite", Gui.PanelLight, 16))
                 {
                     string target = guildInviteText.Trim();
-                    WorldNet.I.SendSocial(0x0D, w => w.Write(target));
+                    WorldNet.I.SendSocial(WorldProto.SoGuildInvite, w => w.Write(target));
                     AddChat("Guilda", "Convite enviado para " + target + ".", GuildCol);
                     guildInviteText = "";
                     GUIUtility.keyboardControl = 0;
@@ -177,9 +177,9 @@ namespace SelvaNex
                 {
                     string nm = g.name;
                     if (Gui.Button(new Rect(row.xMax - 300, row.y + 4, 140, 36), g.role == 1 ? "Rebaixar" : "Promover", Gui.PanelLight, 14))
-                        WorldNet.I.SendSocial(0x11, w => w.Write(nm));
+                        WorldNet.I.SendSocial(WorldProto.SoGuildPromote, w => w.Write(nm));
                     if (Gui.Button(new Rect(row.xMax - 150, row.y + 4, 140, 36), "Expulsar", new Color(0.3f, 0.12f, 0.12f, 0.95f), 14))
-                        WorldNet.I.SendSocial(0x10, w => w.Write(nm));
+                        WorldNet.I.SendSocial(WorldProto.SoGuildKick, w => w.Write(nm));
                 }
                 y += 48;
             }
@@ -375,7 +375,7 @@ namespace SelvaNex
 
         void BuildLotFrame(LotView lv)
         {
-            float h = 10f;
+            float h = WorldGen.LotHalf;
             Color stoneC = C("9a9284");
             // Four corner posts and a cobbled border: this is where YOUR tiles go.
             for (int sx = -1; sx <= 1; sx += 2)

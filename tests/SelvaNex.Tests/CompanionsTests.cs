@@ -65,10 +65,10 @@ public class CompanionsTests
         var owner = new GameObject("dono").transform;
         var pet = PetFollower.Spawn(null, 3, 0, owner);
         owner.position = new Vector3(away, 0f, 0f);
-        for (int i = 0; i < frames; i++) pet.Step(1f / 30f);
+        for (int i = 0; i < frames; i++) pet.Step(EngineLoop.Step);
         Vector3 d = pet.FollowSpot() - pet.transform.position; d.y = 0f;
         Assert.True(d.magnitude <= PetFollower.Near, "distância " + d.magnitude);
-        pet.Step(1f / 30f);
+        pet.Step(EngineLoop.Step);
         Assert.False(pet.moving);
     }
 }
