@@ -67,16 +67,16 @@ namespace SelvaNex
                     int li = t.Local(wx, wz);
                     byte f = t.fl[li];
                     if ((f & FDeep) != 0) continue;
-                    Zone z0b = t.zn[li];
+                    Zone zn = t.zn[li];
                     if ((f & FWater) != 0)                                  // agua: hoja flotante en el pantano
                     {
-                        if (z0b == Zone.Swamp && H01(wx, wz, 3) < .15f)
+                        if (zn == Zone.Swamp && H01(wx, wz, 3) < .15f)
                             Cube(wx + .5f, 1f, wz + .5f, .9f, .06f, .9f, C(""), false);
                         continue;
                     }
                     if ((f & (FRoad | FBlocked | FPlaza)) != 0) continue;
                     // la laguna del huevo (y el hub fuera del reino 0) no lleva decoracion
-                    if (z0b == Zone.Hub && (realm != 0 ||
+                    if (zn == Zone.Hub && (realm != 0 ||
                         (wx + .5f) * (wx + .5f) + (wz + .5f) * (wz + .5f) < 172f * 172f)) continue;
                     if (NearSpecial(wx, wz) || !Walkable(wx, wz)) continue;
 
@@ -89,18 +89,18 @@ namespace SelvaNex
                     float reM = Mathf.Sqrt(bx * bx + bz * bz);
                     bool openIsle = h <= 1.5f &&
                         (realm == 0 ? LayoutRadius(reM) : reM) > coastIn - 12f;
-                    if (z0b == Zone.Ocean && !openIsle && h > 2.2f)
+                    if (zn == Zone.Ocean && !openIsle && h > 2.2f)
                     {
                         IslandJungle(wx, wz, bx, bz, h, r, s);
                         continue;
                     }
-                    if (openIsle || z0b == Zone.Ocean)
+                    if (openIsle || zn == Zone.Ocean)
                     {
                         BeachDecor(wx, wz, bx, bz, h, r, s);
                         continue;
                     }
 
-                    switch (z0b)
+                    switch (zn)
                     {
                         case Zone.Hub:
                             if (r < .020f) TallOak(bx, h, bz, tv * (1.2f + H01(wx, wz, 14) * 1.3f), C("2d8c4e"), C("1f6b3e"));

@@ -370,7 +370,7 @@ namespace SelvaNex
                 float pz = z + 0.15f + H01(x, z, 342 + i) * 0.7f;
                 float h = 0.3f + H01(x, z, 352 + i) * 0.5f;
                 Color m = H01(x, z, 362 + i) < 0.5f ? C("9a7050") : C("4fae60");
-                Cube(px, g, pz, 0.08f, h, 0.08f, m, false, true && (i % 2 == 0));
+                Cube(px, g, pz, 0.08f, h, 0.08f, m, false, i % 2 == 0);
             }
         }
 
@@ -462,7 +462,7 @@ namespace SelvaNex
             }
         }
 
-        // M6: reeds in a swamp cell (local 0.15-0.85 per blade).
+        // Reeds in a swamp cell (local 0.15-0.85 per blade).
         private void Reeds(int x, int z, float g)
         {
             for (int i = 0; i < 4; i++)
@@ -520,9 +520,9 @@ namespace SelvaNex
         // four neighbours.
         private bool GoodSpot(int x, int z, out float h, out Zone zn)
         {
-            CellBase(x, z, out h, out zn, out byte w);
+            CellBase(x, z, out h, out zn, out byte f);
             if (zn == Zone.Volcano || zn == Zone.Sky) return false;
-            if ((w & (FRoad | FWater | FDeep)) != 0) return false;
+            if ((f & (FRoad | FWater | FDeep)) != 0) return false;
             float fx = x + 0.5f, fz = z + 0.5f;
             if (realm == 0 && fx * fx + fz * fz < 264f * 264f)
                 return false;
@@ -535,8 +535,8 @@ namespace SelvaNex
             for (int i = 0; i < 4; i++)
             {
                 CellBase(x + (i == 0 ? 1 : i == 1 ? -1 : 0),
-                         z + (i == 2 ? 1 : i == 3 ? -1 : 0), out float nh, out Zone nz, out byte nw);
-                if ((nw & (FWater | FDeep)) != 0 || Mathf.Abs(nh - h) > 0.5f)
+                         z + (i == 2 ? 1 : i == 3 ? -1 : 0), out float nh, out Zone nz, out byte nf);
+                if ((nf & (FWater | FDeep)) != 0 || Mathf.Abs(nh - h) > 0.5f)
                     return false;
             }
             return !NearSpecial(x, z);

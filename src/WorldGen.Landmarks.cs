@@ -13,25 +13,25 @@ namespace SelvaNex
             heroC = new Vector3(cx, g, cz); heroK = 1.85f;
 
             // Palette
-            Color coral = C("ff6b5c"), apex = C("ff8a7c"), shadoww = C("e84a3c");
+            Color coral = C("ff6b5c"), apex = C("ff8a7c"), shadow = C("e84a3c");
             Color rock = C("7c879c"), gold = C("d9a92e"), goldD = C("a87a1c");
-            Color barnWood = C("c4895a"), barnRed = C("6b4430");
+            Color gripWood = C("c4895a"), gripDark = C("6b4430");
             Color water = C("63e6ff");
             Color kelp = C("1e7a5e"), kelp2 = C("3fb594");
             Color rockD = C("5a6274"), railC = C("8a8478");
-            Color distroo = C("6e685e");
+            Color stoneDark = C("6e685e");
 
             // === STANDING STONES — ring around the blade ===
-            System.Random rng = new System.Random(911);
-            Func<float> R01 = () => (float)rng.NextDouble();
+            System.Random heroRng = new System.Random(911);
+            Func<float> R01 = () => (float)heroRng.NextDouble();
             for (int r = 0; r < 22; r++)
             {
                 float a = r / 22f * Mathf.PI * 2f + R01() * 0.15f;
                 float rd = 6.5f + R01() * 2.2f;
                 float sh = 0.6f + R01() * 1.6f;
-                Cube(cx + Mathf.Cos(a)*rd, g - 0.3f, cz + Mathf.Sin(a)*rd, 1.2f + R01()*1.2f, sh, 1.1f + R01()*1.1f, r%3==0?distroo:railC, true);
+                Cube(cx + Mathf.Cos(a)*rd, g - 0.3f, cz + Mathf.Sin(a)*rd, 1.2f + R01()*1.2f, sh, 1.1f + R01()*1.1f, r%3==0?stoneDark:railC, true);
                 if (r % 4 == 0)
-                    Cube(cx + Mathf.Cos(a)*(rd + 1.2f), g, cz + Mathf.Sin(a)*(rd + 1.2f), 0.6f, 0.35f, 0.6f, distroo);
+                    Cube(cx + Mathf.Cos(a)*(rd + 1.2f), g, cz + Mathf.Sin(a)*(rd + 1.2f), 0.6f, 0.35f, 0.6f, stoneDark);
             }
             // Glowing spokes
             for (int r = 0; r < 8; r++)
@@ -62,31 +62,31 @@ namespace SelvaNex
 
             // === BLADE — standing upright ===
             float bx = cx, bz = cz;
-            float tTop = 4.4f;
-            float bw = 1.1f;
+            float bladeW = 4.4f;
+            float bladeD = 1.1f;
             float yBase = g + 22f;
-            float yPtz = g - 1.0f;
+            float segY = g - 1.0f;
             int k = 0;
-            while (yPtz < yBase)
+            while (segY < yBase)
             {
-                float hh = Mathf.Min(1f, yBase - yPtz);
-                float w = tTop * (0.92f + 0.08f * Mathf.InverseLerp(g, yBase, yPtz));
-                Cube(bx, yPtz, bz, w, hh, bw, k % 2 == 0 ? coral : apex, true);
-                Cube(bx - w/2f + 0.15f, yPtz, bz, 0.3f, hh, bw*0.55f, shadoww);
-                Cube(bx + w/2f - 0.15f, yPtz, bz, 0.3f, hh, bw*0.55f, shadoww);
-                Cube(bx, yPtz, bz, 0.55f, hh, bw+0.06f, rock);
+                float hh = Mathf.Min(1f, yBase - segY);
+                float w = bladeW * (0.92f + 0.08f * Mathf.InverseLerp(g, yBase, segY));
+                Cube(bx, segY, bz, w, hh, bladeD, k % 2 == 0 ? coral : apex, true);
+                Cube(bx - w/2f + 0.15f, segY, bz, 0.3f, hh, bladeD*0.55f, shadow);
+                Cube(bx + w/2f - 0.15f, segY, bz, 0.3f, hh, bladeD*0.55f, shadow);
+                Cube(bx, segY, bz, 0.55f, hh, bladeD+0.06f, rock);
                 if (k >= 3 && k % 3 == 0)
                 {
-                    Cube(bx, yPtz + 0.3f, bz, 0.32f, 0.4f, bw + 0.16f, water, false, true); // dye vein
-                    Cube(bx + (k % 2 == 0 ? 0.9f : -0.9f), yPtz + 0.5f, bz, 0.25f, 0.25f, bw + 0.12f, water, false, true);
+                    Cube(bx, segY + 0.3f, bz, 0.32f, 0.4f, bladeD + 0.16f, water, false, true); // dye vein
+                    Cube(bx + (k % 2 == 0 ? 0.9f : -0.9f), segY + 0.5f, bz, 0.25f, 0.25f, bladeD + 0.12f, water, false, true);
                 }
-                if (yPtz < g + 3.5f)
+                if (segY < g + 3.5f)
                 {
                     float xo = (k % 2 == 0 ? -1f : 1f) * (0.6f + R01());
-                    Cube(bx + xo, yPtz, bz + bw/2f + 0.02f, 0.9f + R01(), hh*0.8f, 0.12f, k%2==0?kelp:kelp2);
-                    Cube(bx - xo*0.7f, yPtz, bz - bw/2f - 0.02f, 0.8f, hh*0.7f, 0.12f, C("16694c"));
+                    Cube(bx + xo, segY, bz + bladeD/2f + 0.02f, 0.9f + R01(), hh*0.8f, 0.12f, k%2==0?kelp:kelp2);
+                    Cube(bx - xo*0.7f, segY, bz - bladeD/2f - 0.02f, 0.8f, hh*0.7f, 0.12f, C("16694c"));
                 }
-                yPtz += hh; k++;
+                segY += hh; k++;
             }
             // 26-light spiral climbing the blade
             for (int i = 0; i < 26; i++)
@@ -94,7 +94,7 @@ namespace SelvaNex
                 float t = i / 26f;
                 float yy = g + t * 12f;
                 float a = t * Mathf.PI * 3f;
-                float wBlade = tTop / 2f + 0.15f, dBlade = bw / 2f + 0.15f;
+                float wBlade = bladeW / 2f + 0.15f, dBlade = bladeD / 2f + 0.15f;
                 float xo = Mathf.Cos(a) * wBlade, zo = Mathf.Sin(a) * dBlade;
                 Cube(bx + xo, yy, bz + zo, 0.32f, 0.55f, 0.32f, rockD);
                 if (i % 4 == 1)
@@ -141,8 +141,8 @@ namespace SelvaNex
             float thy = top + 1.6f;
             for (int i = 0; i < 7; i++, thy++)
             {
-                Cube(bx, thy, bz, 1.25f, 1f, 1.25f, i % 2 == 0 ? barnWood : barnRed, true);
-                Cube(bx, thy+0.35f, bz, 1.32f, 0.22f, 1.32f, i%2==0?barnRed:barnWood);
+                Cube(bx, thy, bz, 1.25f, 1f, 1.25f, i % 2 == 0 ? gripWood : gripDark, true);
+                Cube(bx, thy+0.35f, bz, 1.32f, 0.22f, 1.32f, i%2==0?gripDark:gripWood);
                 if (i == 0 || i == 3 || i == 6)
                     Cube(bx, thy+0.1f, bz, 1.45f, 0.3f, 1.45f, gold);
             }
@@ -217,14 +217,14 @@ namespace SelvaNex
             }
         }
 
-        // === ISLAND DECOR ===
+        // === LANDMARKS ===
         void GiantSword(float x, float g, float z, float s, bool alongX, float lean)
         {
             Color steel = C("a8b0bc"), edge = C("eef3fa"), band = C("c8741f"), tip = C("e8dcc0"), guard = C("d4a72c"), guardD = C("9c5a14"), grip = C("63e6ff");
             float tan = Mathf.Tan(16f * Mathf.Deg2Rad) * lean;
-            CgFrame(x, g, z, alongX, tan);
+            SetFrame(x, g, z, alongX, tan);
             float headW = 1f * s, headLen = 3.2f * s, tipLen = 0.9f * s;
-            int n = Mathf.RoundToInt(24f);
+            int n = 24;
             for (int i = 0; i < 7; i++)
             {
                 float a = i / 7f * Mathf.PI * 2f;
@@ -235,34 +235,34 @@ namespace SelvaNex
             {
                 float len = i < 3 ? headLen * (0.55f + i * 0.15f) : headLen;
                 Color c = i < 4 ? Color.Lerp(tip, steel, i / 4f) : steel;
-                cgu(0, pos, 0, tipLen, headW, len, c, i < 10);
-                cgu(0, pos, len / 2f - 0.12f, tipLen * 0.6f, headW, 0.25f, edge, false);
-                cgu(0, pos, -len / 2f + 0.12f, tipLen * 0.6f, headW, 0.25f, edge, false);
-                if (i > 2) cgu(0, pos, 0, tipLen + 0.08f, headW, 0.35f * s, band, false);
-                if (i > 4 && i % 5 == 0) cgu(0, pos + 0.3f, 0, tipLen + 0.12f, 0.35f, 0.5f * s, grip, false, true);
+                LeanCube(0, pos, 0, tipLen, headW, len, c, i < 10);
+                LeanCube(0, pos, len / 2f - 0.12f, tipLen * 0.6f, headW, 0.25f, edge, false);
+                LeanCube(0, pos, -len / 2f + 0.12f, tipLen * 0.6f, headW, 0.25f, edge, false);
+                if (i > 2) LeanCube(0, pos, 0, tipLen + 0.08f, headW, 0.35f * s, band, false);
+                if (i > 4 && i % 5 == 0) LeanCube(0, pos + 0.3f, 0, tipLen + 0.12f, 0.35f, 0.5f * s, grip, false, true);
                 pos += headW;
             }
-            cgu(0, pos, 0, 1.6f * s, 1.3f * s, 11f * s, guard, true);
-            cgu(0, pos + 0.2f, 5.6f * s, 1.8f * s, 1.8f * s, 1.2f * s, guard);
-            cgu(0, pos + 0.2f, -5.6f * s, 1.8f * s, 1.8f * s, 1.2f * s, guard);
-            cgu(0, pos + 0.3f, 0, 1.7f * s, 0.7f * s, 0.8f * s, grip, false, true);
+            LeanCube(0, pos, 0, 1.6f * s, 1.3f * s, 11f * s, guard, true);
+            LeanCube(0, pos + 0.2f, 5.6f * s, 1.8f * s, 1.8f * s, 1.2f * s, guard);
+            LeanCube(0, pos + 0.2f, -5.6f * s, 1.8f * s, 1.8f * s, 1.2f * s, guard);
+            LeanCube(0, pos + 0.3f, 0, 1.7f * s, 0.7f * s, 0.8f * s, grip, false, true);
             pos += 1.3f * s;
-            for (int i = 0; i < 5; i++) { cgu(0, pos, 0, 1.1f * s, headW, 1.1f * s, i % 2 == 0 ? guardD : C("7a5236"), false); pos += headW; }
-            cgu(0, pos, 0, 2f * s, 1.8f * s, 2f * s, guard);
-            cgu(0, pos + 0.5f * s, 0, 2.1f * s, 0.8f * s, 0.8f * s, grip, false, true);
+            for (int i = 0; i < 5; i++) { LeanCube(0, pos, 0, 1.1f * s, headW, 1.1f * s, i % 2 == 0 ? guardD : C("7a5236"), false); pos += headW; }
+            LeanCube(0, pos, 0, 2f * s, 1.8f * s, 2f * s, guard);
+            LeanCube(0, pos + 0.5f * s, 0, 2.1f * s, 0.8f * s, 0.8f * s, grip, false, true);
         }
 
         void GiantSkeleton(float x, float g, float z, float s, bool alongX, bool desert)
         {
             Color bone = C("efe6cf"), boneD = C("d4c8ab"), dark = C("2a2228");
-            CgFrame(x, g, z, alongX, 0f);
+            SetFrame(x, g, z, alongX, 0f);
             int ribCount = 15; float spine = 2.3f * s;
             float startX = -ribCount * spine / 2f;
             for (int i = 0; i < ribCount; i++)
             {
                 float px = startX + i * spine, py = g + 0.6f + Mathf.Sin(i / (float)(ribCount - 1) * Mathf.PI) * 1.4f * s;
-                cgv(px, py, 0, 1.6f * s, 1.3f * s, 1.3f * s, i % 2 == 0 ? bone : boneD, true);
-                cgv(px, py + 1.2f * s, 0, 0.5f * s, 1f * s, 0.5f * s, boneD);
+                FrameCube(px, py, 0, 1.6f * s, 1.3f * s, 1.3f * s, i % 2 == 0 ? bone : boneD, true);
+                FrameCube(px, py + 1.2f * s, 0, 0.5f * s, 1f * s, 0.5f * s, boneD);
                 if (i >= 3 && i <= 10)
                 {
                     float h = (5.2f - Mathf.Abs(i - 6.5f) * 0.45f) * s;
@@ -271,29 +271,29 @@ namespace SelvaNex
                         {
                             float tt = q / 6f; float yo = sd * (0.9f + Mathf.Sin(tt * Mathf.PI * 0.6f) * h);
                             float zo = py + 0.6f + Mathf.Sin(tt * Mathf.PI * 0.85f) * 4.2f * s - tt * tt * 5.5f * s;
-                            cgv(px, Mathf.Max(g - 0.3f, zo), yo, 0.55f * s, 0.9f * s, 0.75f * s, q % 2 == 0 ? bone : boneD, q < 2);
+                            FrameCube(px, Mathf.Max(g - 0.3f, zo), yo, 0.55f * s, 0.9f * s, 0.75f * s, q % 2 == 0 ? bone : boneD, q < 2);
                         }
                 }
             }
             float hipX = startX + ribCount * spine + 3.2f * s;
-            cgv(hipX, g, 0, 6f * s, 4.2f * s, 5f * s, bone, true);
-            cgv(hipX + 3.6f * s, g, 0, 3.4f * s, 2.4f * s, 3.6f * s, boneD, true);
-            cgv(hipX + 3.2f * s, g - 0.2f, 0, 4f * s, 0.9f * s, 3.4f * s, boneD, true);
+            FrameCube(hipX, g, 0, 6f * s, 4.2f * s, 5f * s, bone, true);
+            FrameCube(hipX + 3.6f * s, g, 0, 3.4f * s, 2.4f * s, 3.6f * s, boneD, true);
+            FrameCube(hipX + 3.2f * s, g - 0.2f, 0, 4f * s, 0.9f * s, 3.4f * s, boneD, true);
             foreach (float sd in new[] { -1f, 1f })
             {
-                cgv(hipX + 1.6f * s, g + 2.2f * s, sd * 1.4f * s, 1.3f * s, 1.3f * s, 1.2f * s, dark);
-                cgv(hipX + 4.6f * s, g + 1.7f * s, sd * 0.8f * s, 0.6f * s, 0.6f * s, 0.6f * s, dark);
-                for (int q = 0; q < 4; q++) cgv(hipX + 4.4f * s - q * 0.9f * s, g + 0.7f * s, sd * 1.5f * s, 0.4f * s, 0.7f * s, 0.4f * s, Color.white);
-                for (int q = 0; q < 6; q++) cgv(hipX - 1.6f * s - q * 0.9f * s, g + 4f * s + q * 0.9f * s - q * q * 0.12f * s, sd * (2f + q * 0.5f) * s, 0.9f * s, 0.9f * s, 0.9f * s, q % 2 == 0 ? boneD : bone);
+                FrameCube(hipX + 1.6f * s, g + 2.2f * s, sd * 1.4f * s, 1.3f * s, 1.3f * s, 1.2f * s, dark);
+                FrameCube(hipX + 4.6f * s, g + 1.7f * s, sd * 0.8f * s, 0.6f * s, 0.6f * s, 0.6f * s, dark);
+                for (int q = 0; q < 4; q++) FrameCube(hipX + 4.4f * s - q * 0.9f * s, g + 0.7f * s, sd * 1.5f * s, 0.4f * s, 0.7f * s, 0.4f * s, Color.white);
+                for (int q = 0; q < 6; q++) FrameCube(hipX - 1.6f * s - q * 0.9f * s, g + 4f * s + q * 0.9f * s - q * q * 0.12f * s, sd * (2f + q * 0.5f) * s, 0.9f * s, 0.9f * s, 0.9f * s, q % 2 == 0 ? boneD : bone);
             }
             for (int q = 0; q < 9; q++)
             {
                 float bx = startX - (q + 1) * 1.9f * s, by = Mathf.Sin(q * 0.6f) * 1.6f * s;
-                cgv(bx, g + 0.1f, by, (1.3f - q * 0.1f) * s, (1.1f - q * 0.08f) * s, (1.1f - q * 0.08f) * s, q % 2 == 0 ? bone : boneD, q < 3);
+                FrameCube(bx, g + 0.1f, by, (1.3f - q * 0.1f) * s, (1.1f - q * 0.08f) * s, (1.1f - q * 0.08f) * s, q % 2 == 0 ? bone : boneD, q < 3);
             }
-            cgv(startX + 4f * s, g, 7.5f * s, 7f * s, 1f * s, 1.1f * s, boneD, true);
-            cgv(startX + 12f * s, g, -7f * s, 1.1f * s, 1f * s, 6.5f * s, boneD, true);
-            if (desert) for (int q = 0; q < 6; q++) cgv(startX + q * 5f * s, g, (q % 2 == 0 ? 2.5f : -2.8f) * s, 3f * s, 0.6f, 2.4f * s, C("e2c08f"));
+            FrameCube(startX + 4f * s, g, 7.5f * s, 7f * s, 1f * s, 1.1f * s, boneD, true);
+            FrameCube(startX + 12f * s, g, -7f * s, 1.1f * s, 1f * s, 6.5f * s, boneD, true);
+            if (desert) for (int q = 0; q < 6; q++) FrameCube(startX + q * 5f * s, g, (q % 2 == 0 ? 2.5f : -2.8f) * s, 3f * s, 0.6f, 2.4f * s, C("e2c08f"));
         }
 
         // === ISLAND DECOR ===
@@ -377,9 +377,9 @@ namespace SelvaNex
             Color trnk = C("a07a4a"), trnkd = C("8a6438");
             float trunkLen = 4.6f * s;
             int segs = 8; float slen = trunkLen / segs;
-            float curD = 0.16f + (float)(s % 0.3f);
+            float curD = 0.16f + s % 0.3f;
             float cxx = x, cyy = g, czz = z;
-            float phase = (float)((x * 0.37f + z * 0.73f) % 6.283f);
+            float phase = (x * 0.37f + z * 0.73f) % 6.283f;
             float cd = Mathf.Cos(phase), sd = Mathf.Sin(phase);
             for (int i = 0; i < segs; i++)
             {
@@ -390,8 +390,8 @@ namespace SelvaNex
                 cyy += slen;
             }
             float topX = cxx, topY = cyy, topZ = czz;
-            Color cDark = C("3fa84a"), cText = C("8a6b2a"), cHost = C("5cc25a");
-            Cube(topX, topY - 0.1f, topZ, 1f * s*0.8f, 0.5f, 1f * s*0.8f, Sw(cText, 0.5f));
+            Color cDark = C("3fa84a"), cCrown = C("8a6b2a"), cLight = C("5cc25a");
+            Cube(topX, topY - 0.1f, topZ, 1f * s*0.8f, 0.5f, 1f * s*0.8f, Sw(cCrown, 0.5f));
             for (int f = 0; f < 8; f++)
             {
                 float a = f * 45f * Mathf.Deg2Rad + phase;
@@ -401,9 +401,9 @@ namespace SelvaNex
                     float len = (0.5f + i * 0.62f) * s;
                     float fy = topY + 0.25f + i * 0.05f * s - i * i * 0.085f * s;
                     float w = (0.72f - i * 0.09f) * s;
-                    Cube(topX + fcd * len, fy, topZ + fsd * len, w, 0.16f, w, Sw(i == 0 ? cText : (i % 2 == 0 ? cDark : cHost), 0.55f + i * 0.09f));
+                    Cube(topX + fcd * len, fy, topZ + fsd * len, w, 0.16f, w, Sw(i == 0 ? cCrown : (i % 2 == 0 ? cDark : cLight), 0.55f + i * 0.09f));
                     if (i > 0 && i < 5)
-                        Cube(topX + fcd * len - fsd * w * 0.6f, fy - 0.1f, topZ + fsd * len + fcd * w * 0.6f, w * 0.5f, 0.1f, w * 0.5f, Sw(cHost, 0.6f + i * 0.09f));
+                        Cube(topX + fcd * len - fsd * w * 0.6f, fy - 0.1f, topZ + fsd * len + fcd * w * 0.6f, w * 0.5f, 0.1f, w * 0.5f, Sw(cLight, 0.6f + i * 0.09f));
                 }
             }
             // Coconuts
@@ -424,10 +424,10 @@ namespace SelvaNex
         {
             s *= 1.4f;
             float h = 4.2f * s;
-            Color bark = C("ece8e0"), y = C("3a3434");
+            Color bark = C("ece8e0"), mark = C("3a3434");
             Cube(x, g, z, 0.45f * s, h, 0.45f * s, bark, true);
-            for (int k = 0; k < 4; k++) Cube(x + 0.23f * s, g + 0.7f + k * h / 4.5f, z, 0.02f, 0.18f, 0.24f * s, y);
-            for (int k = 0; k < 3; k++) Cube(x, g + 1.2f + k * h / 3.5f, z - 0.23f * s, 0.2f * s, 0.15f, 0.02f, y);
+            for (int k = 0; k < 4; k++) Cube(x + 0.23f * s, g + 0.7f + k * h / 4.5f, z, 0.02f, 0.18f, 0.24f * s, mark);
+            for (int k = 0; k < 3; k++) Cube(x, g + 1.2f + k * h / 3.5f, z - 0.23f * s, 0.2f * s, 0.15f, 0.02f, mark);
             Color hiA = Color.Lerp(leaf, Color.white, 0.12f), lo = leaf;
             Cube(x, g + h - 1.2f * s, z, 2.4f * s, 1.6f * s, 2.4f * s, Sw(lo, 0.5f));
             Cube(x + 0.3f * s, g + h + 0.3f * s, z + 0.2f * s, 1.9f * s, 1.5f * s, 1.9f * s, Sw(hiA, 0.6f));

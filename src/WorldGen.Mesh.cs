@@ -50,25 +50,25 @@ namespace SelvaNex
         /// <summary>Wind sway weight 0..1 carried in the colour's alpha (1 = still).</summary>
         static Color Sw(Color c, float k) { c.a = 1f - Mathf.Clamp01(k); return c; }
 
-        // The frame of the current landmark for cgu/cgv: base point, orientation and lean.
-        [System.ThreadStatic] static Vector3 cgBase;
-        [System.ThreadStatic] static bool cgAlongX;
-        [System.ThreadStatic] static float cgTan;
-        static void CgFrame(float x, float g, float z, bool alongX, float tan) { cgBase = new Vector3(x, g, z); cgAlongX = alongX; cgTan = tan; }
+        // The frame of the current landmark for LeanCube/FrameCube: base point, orientation and lean.
+        [System.ThreadStatic] static Vector3 frameBase;
+        [System.ThreadStatic] static bool frameAlongX;
+        [System.ThreadStatic] static float frameTan;
+        static void SetFrame(float x, float g, float z, bool alongX, float tan) { frameBase = new Vector3(x, g, z); frameAlongX = alongX; frameTan = tan; }
 
         /// <summary>A box in the landmark frame with lean: u across the blade, v along it.</summary>
-        void cgu(float u, float y, float v, float su, float sy, float sv, Color col, bool solid = false, bool lit = false)
+        void LeanCube(float u, float y, float v, float su, float sy, float sv, Color col, bool solid = false, bool lit = false)
         {
-            float du = (y - cgBase.y) * cgTan;
-            if (cgAlongX) Cube(cgBase.x + v, y, cgBase.z + u + du, sv, sy, su, col, solid, lit);
-            else Cube(cgBase.x + u + du, y, cgBase.z + v, su, sy, sv, col, solid, lit);
+            float du = (y - frameBase.y) * frameTan;
+            if (frameAlongX) Cube(frameBase.x + v, y, frameBase.z + u + du, sv, sy, su, col, solid, lit);
+            else Cube(frameBase.x + u + du, y, frameBase.z + v, su, sy, sv, col, solid, lit);
         }
 
         /// <summary>A box in the landmark frame: u along the body, v across it.</summary>
-        void cgv(float u, float y, float v, float su, float sy, float sv, Color col, bool solid = false, bool lit = false)
+        void FrameCube(float u, float y, float v, float su, float sy, float sv, Color col, bool solid = false, bool lit = false)
         {
-            if (cgAlongX) Cube(cgBase.x + u, y, cgBase.z + v, su, sy, sv, col, solid, lit);
-            else Cube(cgBase.x + v, y, cgBase.z + u, sv, sy, su, col, solid, lit);
+            if (frameAlongX) Cube(frameBase.x + u, y, frameBase.z + v, su, sy, sv, col, solid, lit);
+            else Cube(frameBase.x + v, y, frameBase.z + u, sv, sy, su, col, solid, lit);
         }
 
         /// <summary>

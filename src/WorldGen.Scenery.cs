@@ -9,16 +9,16 @@ namespace SelvaNex
         {
             // trunk + root buttresses + lobe ring + canopy, shaped per kind.
             var tC = kind == 6 ? C("4a4040") : kind == 4 ? C("") : kind == 3 ? C("") : kind == 7 ? C("") : kind == 1 ? C("") : C("5e4030");
-            var jC = Color.Lerp(tC, Color.black, 0.15f);
-            float Hc = (kind == 5 ? 2.2f : kind == 2 ? 2.6f : 3.2f) * s;
+            var rootC = Color.Lerp(tC, Color.black, 0.15f);
+            float trunkW = (kind == 5 ? 2.2f : kind == 2 ? 2.6f : 3.2f) * s;
             float Th = (kind == 6 ? 16f : kind == 5 ? 26f : kind == 2 ? 30f : 20f) * s;
-            Cube(x, g, z, Hc, Th, Hc, tC, true);
-            Cube(x, g, z, Hc + 0.4f, 2.5f * s, Hc * 0.6f, jC, true); Cube(x, g, z, Hc * 0.6f, 2.5f * s, Hc + 0.4f, jC, true);
+            Cube(x, g, z, trunkW, Th, trunkW, tC, true);
+            Cube(x, g, z, trunkW + 0.4f, 2.5f * s, trunkW * 0.6f, rootC, true); Cube(x, g, z, trunkW * 0.6f, 2.5f * s, trunkW + 0.4f, rootC, true);
             for (int i = 0; i < 6; i++) // root buttresses
             {
-                float th = i / 6f * Mathf.PI * 2f + s, rr = Hc * 0.75f;
-                Cube(x + Mathf.Cos(th) * rr, g, z + Mathf.Sin(th) * rr, 1.4f * s, 1.6f * s, 1.4f * s, jC, true);
-                Cube(x + Mathf.Cos(th) * rr * 1.6f, g, z + Mathf.Sin(th) * rr * 1.6f, 1f * s, 0.8f * s, 1f * s, jC);
+                float th = i / 6f * Mathf.PI * 2f + s, rr = trunkW * 0.75f;
+                Cube(x + Mathf.Cos(th) * rr, g, z + Mathf.Sin(th) * rr, 1.4f * s, 1.6f * s, 1.4f * s, rootC, true);
+                Cube(x + Mathf.Cos(th) * rr * 1.6f, g, z + Mathf.Sin(th) * rr * 1.6f, 1f * s, 0.8f * s, 1f * s, rootC);
                 if (kind == 1) // root collar + a tendril with an emissive droplet on every other root
                 {
                     Cube(x + Mathf.Cos(th) * rr, g + 1.6f * s, z + Mathf.Sin(th) * rr, 1.5f * s, 0.18f, 1.5f * s, C("8a8690"));
@@ -32,14 +32,14 @@ namespace SelvaNex
             }
             if (kind == 1) // trunk cuff rings + stone lanterns
             {
-                Cube(x, g + Th * 0.30f, z, Hc + 0.12f, Th * 0.08f, Hc * 0.5f, C("8a8690")); // spiral cuff rings
-                Cube(x, g + Th * 0.62f, z, Hc * 0.5f, Th * 0.06f, Hc + 0.12f, C("c4c2cc"));
+                Cube(x, g + Th * 0.30f, z, trunkW + 0.12f, Th * 0.08f, trunkW * 0.5f, C("8a8690")); // spiral cuff rings
+                Cube(x, g + Th * 0.62f, z, trunkW * 0.5f, Th * 0.06f, trunkW + 0.12f, C("c4c2cc"));
                 Color lanC = C("8a8690");
                 for (int q = 0; q < 4; q++) // stone lantern column system
                 {
                     float an = q * Mathf.PI * 0.5f + 0.4f,
                         lx = Mathf.Cos(an), lz = Mathf.Sin(an), ly = g + 2.6f * s + q * 0.9f * s;
-                    Cube(x + lx * (Hc * 0.5f + 0.03f), ly, z + lz * (Hc * 0.5f + 0.03f), 0.18f + Mathf.Abs(lz) * 0.5f, 0.7f * 1f,
+                    Cube(x + lx * (trunkW * 0.5f + 0.03f), ly, z + lz * (trunkW * 0.5f + 0.03f), 0.18f + Mathf.Abs(lz) * 0.5f, 0.7f * 1f,
                         0.18f + Mathf.Abs(lx) * 0.5f, lanC, false, true);
                 }
             }
@@ -55,7 +55,7 @@ namespace SelvaNex
                             1f * s, 1f * s, 1f * s, tC);
                     }
                 }
-                Cube(x, g + Th, z, Hc * 0.7f, 1.2f, Hc * 0.7f, C("8fb878"));
+                Cube(x, g + Th, z, trunkW * 0.7f, 1.2f, trunkW * 0.7f, C("8fb878"));
                 return; // willow has no lobe ring
             }
             if (kind == 5) // baobab: stacked tiers
@@ -91,7 +91,7 @@ namespace SelvaNex
                 for (int q = 1; q <= 3; q++) Cube(x + Mathf.Cos(th) * q * 2.4f * s,
                     bh + q * 0.8f * s, z + Mathf.Sin(th) * q * 2.4f * s, 1.4f * s, 1.2f * s, 1.4f * s, tC);
                 Cube(x + Mathf.Cos(th) * 9f * s, bh + 2.6f * s, z + Mathf.Sin(th) * 9f * s, 6f * s, 3.2f * s, 6f * s, Sw(i % 2 == 0 ? o : i2, 0.45f));
-                if (kind == 1 && i % 2 == 1) // every other lobe hangs a silver 垂剑
+                if (kind == 1 && i % 2 == 1) // every other lobe hangs a silver blade
                     Cube(x + Mathf.Cos(th) * 9f * s, bh + 2.6f * s - 4f * s, z + Mathf.Sin(th) * 9f * s, 0.22f, 4f * s, 0.22f, Sw(C("e8f0ff"), 0.7f));
             }
             float lcY = g + Th;
@@ -117,16 +117,16 @@ namespace SelvaNex
             Cube(x, lcY + 3.5f * s, z, 10f * s, 4f * s, 10f * s, Sw(i2, 0.3f));
             if (kind == 7) // hanging strands with emissive droplets + deadfall sticks
             {
-                for (int i = 0; i < 10; i++) // 阴影 overhang strands
+                for (int i = 0; i < 10; i++) // shadow overhang strands
                 {
                     float th = i / 10f * Mathf.PI * 2f + 0.3f, rr = (4f + (i % 3) * 2f) * s, len = (1.2f + (i % 4) * 0.8f) * s;
                     Cube(x + Mathf.Cos(th) * rr, lcY - 1.5f * s - len, z + Mathf.Sin(th) * rr, 0.12f, len, 0.12f, Sw(o, 0.7f));
                     Cube(x + Mathf.Cos(th) * rr, lcY - 1.5f * s - len - 0.6f * s, z + Mathf.Sin(th) * rr, 0.6f * s, 0.6f * s, 0.6f * s, a2, false, true); // emissive droplet
                 }
-                for (int i = 0; i < 6; i++) // 枯枝 deadfall sticks
+                for (int i = 0; i < 6; i++) // deadfall sticks (dead branches)
                 {
                     float th = i / 6f * Mathf.PI * 2f + s;
-                    Cube(x + Mathf.Cos(th) * Hc * 1.25f, g + 1.7f * s, z + Mathf.Sin(th) * Hc * 1.25f, 0.25f, 0.12f, 0.6f * s, i2, false, true);
+                    Cube(x + Mathf.Cos(th) * trunkW * 1.25f, g + 1.7f * s, z + Mathf.Sin(th) * trunkW * 1.25f, 0.25f, 0.12f, 0.6f * s, i2, false, true);
                 }
             }
             if (kind == 3) // small dangling lights on a few branch tips
@@ -137,7 +137,7 @@ namespace SelvaNex
                 }
             }
         }
-        // Palm — crown pads + block trunk with ridge ribs
+        // Jungle tree — crown pads + block trunk with ridge ribs
         private void JungleTree(float x, float g, float z, float s)
         {
             float th = 4.5f + s * 2.5f;
@@ -175,15 +175,15 @@ namespace SelvaNex
             Cube(x, g + 7f * s, z, 10f * s, 2f * s, 2.4f * s, sa, true); // overhang lintel (no sag)
         }
 
-        int SGN => Size / SG;
+        int SpecialSide => Size / SpecialCell;
         void RebuildSpecialGrid()
         {
-            int k = SGN; const int SGsub = SG;
+            int k = SpecialSide;
             void Mark(float px, float pz, float rad)
             {
-                rad += (float)SGsub; // outer halo = one grid cell beyond the radius
-                int x0 = Mathf.Max(0, Mathf.FloorToInt((px - rad + Half) / SGsub)), x1 = Mathf.Min(k - 1, Mathf.FloorToInt((px + rad + Half) / SGsub));
-                int z0 = Mathf.Max(0, Mathf.FloorToInt((pz - rad + Half) / SGsub)), z1 = Mathf.Min(k - 1, Mathf.FloorToInt((pz + rad + Half) / SGsub));
+                rad += SpecialCell; // outer halo = one grid cell beyond the radius
+                int x0 = Mathf.Max(0, Mathf.FloorToInt((px - rad + Half) / SpecialCell)), x1 = Mathf.Min(k - 1, Mathf.FloorToInt((px + rad + Half) / SpecialCell));
+                int z0 = Mathf.Max(0, Mathf.FloorToInt((pz - rad + Half) / SpecialCell)), z1 = Mathf.Min(k - 1, Mathf.FloorToInt((pz + rad + Half) / SpecialCell));
                 for (int zz = z0; zz <= z1; zz++) for (int xx = x0; xx <= x1; xx++) specialGrid[zz * k + xx] = true;
             }
             specialGrid = new bool[k * k];
@@ -200,8 +200,7 @@ namespace SelvaNex
         bool NearSpecial(int x, int z)
         {
             if (specialGrid == null) FreezeSpecials(); // lazy first-use freeze
-            const int SGsub = SG;
-            int gx = (x + Half) / SGsub, gy = (z + Half) / SGsub, k = SGN;
+            int gx = (x + Half) / SpecialCell, gy = (z + Half) / SpecialCell, k = SpecialSide;
             if (gx < 0 || gy < 0 || gx >= k || gy >= k || !specialGrid[gy * k + gx]) return false;
             var cell = new Vector2(x + 0.5f, z + 0.5f);
             foreach (var s in shrineList) if (Vector2.Distance(cell, new Vector2(s.x, s.z)) < 14) return true;
@@ -217,14 +216,14 @@ namespace SelvaNex
         private void TallOak(float x, float g, float z, float s, Color leaf, Color leaf2)
         {
             // single trunk + tiered lobes around it:
-            float TrH = 0.6f + 0.35f * s, LoH = Mathf.Max(3.2f, 2.6f * s); var trY = C("2fb4e8");
-            Cube(x, g, z, TrH, LoH, TrH, trY, true);                  // trunk column
-            Cube(x, g, z, TrH + 0.5f, 0.5f, TrH + 0.5f, C("089cca")); // base root flare
-            Cube(x, g + LoH - 0.4f, z, 3.8f * s, 1.6f * s, 3.8f * s, Sw(leaf, 0.45f)); // lobe 1 (lower tier)
-            Cube(x + 0.4f * s, g + LoH + 1.2f * s, z - 0.3f * s, 3.0f * s, 1.4f * s, 3.0f * s, Sw(leaf2, 0.55f)); // lobe 2
-            Cube(x - 0.2f * s, g + LoH + 2.4f * s, z + 0.2f * s, 1.9f * s, 1.1f * s, 1.9f * s, Sw(leaf, 0.65f)); // lobe 3 (tip)
-            Cube(x - 1.3f * s, g + LoH + 0.2f * s, z + 1.0f * s, 1.6f * s, 1.2f * s, 1.6f * s, Sw(leaf2, 0.55f));
-            Cube(x + 1.4f * s, g + LoH + 0.5f * s, z + 0.9f * s, 1.3f * s, 1.0f * s, 1.3f * s, Sw(leaf, 0.55f));
+            float trunkW = 0.6f + 0.35f * s, trunkH = Mathf.Max(3.2f, 2.6f * s); var trunkC = C("2fb4e8");
+            Cube(x, g, z, trunkW, trunkH, trunkW, trunkC, true);                  // trunk column
+            Cube(x, g, z, trunkW + 0.5f, 0.5f, trunkW + 0.5f, C("089cca")); // base root flare
+            Cube(x, g + trunkH - 0.4f, z, 3.8f * s, 1.6f * s, 3.8f * s, Sw(leaf, 0.45f)); // lobe 1 (lower tier)
+            Cube(x + 0.4f * s, g + trunkH + 1.2f * s, z - 0.3f * s, 3.0f * s, 1.4f * s, 3.0f * s, Sw(leaf2, 0.55f)); // lobe 2
+            Cube(x - 0.2f * s, g + trunkH + 2.4f * s, z + 0.2f * s, 1.9f * s, 1.1f * s, 1.9f * s, Sw(leaf, 0.65f)); // lobe 3 (tip)
+            Cube(x - 1.3f * s, g + trunkH + 0.2f * s, z + 1.0f * s, 1.6f * s, 1.2f * s, 1.6f * s, Sw(leaf2, 0.55f));
+            Cube(x + 1.4f * s, g + trunkH + 0.5f * s, z + 0.9f * s, 1.3f * s, 1.0f * s, 1.3f * s, Sw(leaf, 0.55f));
         }
 
         // roadside saguaro cactus: 1 trunk + 2 small arms

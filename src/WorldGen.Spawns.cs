@@ -6,13 +6,13 @@ using UnityEngine;
 
 namespace SelvaNex
 {
-    // 결정적 월드 생성 — 스폰 슬롯별 시드(전역 Random 금지): 같은 슬롯은 같은 종·레벨.
+    // Deterministic world generation — a seed per spawn slot (no global Random): the same slot gives the same kind and level.
     public partial class WorldGen
     {
-        // 스폰 스팟 — 격자 칸(26×26)마다 결정적으로 하나(존 맞으면)
+        // Spawn spots — one per grid cell (26×26), deterministic (if the zone fits)
         private void PlaceSpotsChestsVeins()
         {
-            bool island = realm == 0;
+            bool midgard = realm == 0;
             int limit = Half - 8, grid = SpotGrid;
             int rows = -2 * FloorDiv(-limit, grid); // as many rows as the column loop has cells
             var rowSpots = new List<SpawnSpot>[rows];
@@ -26,7 +26,7 @@ namespace SelvaNex
                     int x = i * grid + 3 + (int)(Mix(i, j, 1) % 20);
                     int z = j * grid + 3 + (int)(Mix(i, j, 2) % 20);
                     if (!InWorld(x, z)) continue;
-                    if (island && OpenSea(x + 0.5f, z + 0.5f)) continue;
+                    if (midgard && OpenSea(x + 0.5f, z + 0.5f)) continue;
                     uint seed = Mix(i, j, 3);
                     if (!GoodSpot(x, z, out float hy, out Zone bz)) continue;
                     float thr = bz == Zone.Ocean ? 0.40f : bz == Zone.Volcano ? 0.6f : bz == Zone.Crystal ? 0.6f : (bz == Zone.Swamp || bz == Zone.Ice || bz == Zone.Pirate) ? 0.7f : (bz == Zone.Forest || bz == Zone.Meadow) ? 0.96f : 0.82f;
@@ -43,18 +43,18 @@ namespace SelvaNex
                     if (hi < lo) hi = lo;
                     uint ls = Mix(i, j, 5);
                     int level = lo + (int)(ls % (uint)(hi - lo + 1));
-                    if (island && bz != Zone.Ocean)
+                    if (midgard && bz != Zone.Ocean)
                     {
-                        float border = LayoutRadius(Mathf.Sqrt((float)(x * x + z * z))) / S;
+                        float border = LayoutRadius(Mathf.Sqrt(x * x + z * z)) / S;
                         float borderLvl = Mathf.Clamp01(Mathf.InverseLerp(56f, 200f, border));
-                        float waterLevel = 1f + Mathf.Pow(borderLvl, 1.15f) * 29f + ((ls >> 12) % 3);
-                        float waterBlend = Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(0.35f, 0.85f, borderLvl));
-                        level = Mathf.Max(1, Mathf.RoundToInt(Mathf.Lerp(waterLevel, level, waterBlend)) + (d.elite ? 2 : 0));
+                        float ringLevel = 1f + Mathf.Pow(borderLvl, 1.15f) * 29f + ((ls >> 12) % 3);
+                        float ringBlend = Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(0.35f, 0.85f, borderLvl));
+                        level = Mathf.Max(1, Mathf.RoundToInt(Mathf.Lerp(ringLevel, level, ringBlend)) + (d.elite ? 2 : 0));
                     }
 
                     var spot = new SpawnSpot { pos = new Vector3(x + 0.5f, hy, z + 0.5f), zone = bz, def = d.id, level = level };
                     int cnt = d.packMin + (int)((ls >> 8) % (uint)(d.packMax - d.packMin + 1));
-                    if ((bz == Zone.Meadow || bz == Zone.Forest) && !d.elite) cnt += 1; // 메도우/포레스트 일반 필드 +1 마리
+                    if ((bz == Zone.Meadow || bz == Zone.Forest) && !d.elite) cnt += 1; // Meadow/Forest normal field: +1 monster
                     spot.count = cnt;
                     local.Add(spot);
                 }
@@ -73,7 +73,7 @@ namespace SelvaNex
                     int x = i * ChestGrid + 10 + (int)(Mix(i, j, 11) % 130);
                     int z = j * ChestGrid + 10 + (int)(Mix(i, j, 12) % 130);
                     if (!InWorld(x, z)) continue;
-                    if (island && OpenSea(x + 0.5f, z + 0.5f)) continue;
+                    if (midgard && OpenSea(x + 0.5f, z + 0.5f)) continue;
                     if ((Mix(i, j, 13) & 0xFFFFu) / 65536f > 0.5f) continue;
                     if (!GoodSpot(x, z, out float hy, out Zone bz)) continue;
                     if ((Mix(i, j, 13) & 0xFFFFu) / 65536f > (bz == Zone.Ocean ? 0.50f : 0.33f)) continue;
@@ -89,16 +89,16 @@ namespace SelvaNex
                     int x = i * VeinGrid + 6 + (int)(Mix(i, j, 21) % 44);
                     int z = j * VeinGrid + 6 + (int)(Mix(i, j, 22) % 44);
                     if (!InWorld(x, z)) continue;
-                    if (island && OpenSea(x + 0.5f, z + 0.5f)) continue;
+                    if (midgard && OpenSea(x + 0.5f, z + 0.5f)) continue;
                     if ((Mix(i, j, 23) & 0xFFFFu) / 65536f > 0.55f) continue;
                     if (!GoodSpot(x, z, out float hy, out Zone bz)) continue;
                     if (bz == Zone.Ocean) continue;
-                    bool clear = false;
+                    bool nearChest = false;
                     var nb = new List<int>();
                     Near(chestBuckets, new Vector3(x, 0, z), 4f, nb);
                     foreach (int ci in nb)
-                        if (Mathf.Abs(chests[ci].x - x) < 3f && Mathf.Abs(chests[ci].z - z) < 3f) clear = true;
-                    if (clear) continue;
+                        if (Mathf.Abs(chests[ci].x - x) < 3f && Mathf.Abs(chests[ci].z - z) < 3f) nearChest = true;
+                    if (nearChest) continue;
                     var r = new System.Random((int)Mix(i, j, 24));
                     AddBucket(veinBuckets, new Vector3(x, 0, z), veins.Count);
                     veins.Add(new Vein { pos = new Vector3(x + 0.5f, hy, z + 0.5f), mat = OreFor(bz, r), zone = bz });
@@ -128,8 +128,8 @@ namespace SelvaNex
         private void PlaceDungeonEntrances()
         {
             var zones = new[] { Zone.Forest, Zone.Desert, Zone.Swamp, Zone.Ice, Zone.Ruins, Zone.Volcano, Zone.Crystal };
-            bool island = realm == 0;
-            float reach = island ? Mathf.Min(Half - 20f, WorldRadius(coastIn)) : coastIn;
+            bool midgard = realm == 0;
+            float reach = midgard ? Mathf.Min(Half - 20f, WorldRadius(coastIn)) : coastIn;
             foreach (var wanted in zones)
             {
                 for (int tries = 0; tries < 400000; tries++)
@@ -148,7 +148,7 @@ namespace SelvaNex
                     break;
                 }
             }
-            if (island) foreach (var isl in isles)
+            if (midgard) foreach (var isl in isles)
             {
                 if (!isl.big) continue;
                 if (Array.IndexOf(zones, isl.zone) < 0) continue;
@@ -169,11 +169,11 @@ namespace SelvaNex
                     break;
                 }
             }
-            if (island) PlaceRaidEntrance(reach);
+            if (midgard) PlaceRaidEntrance(reach);
             FreezeSpecials();
         }
 
-        // 레이드 포털(데저트 한정) — 보스 거점에서 266 이상, 던전 입구에서 150 이상 떨어진 평지에 배치
+        // Raid portal (desert only) — placed on flat ground at least 266 from the boss base and at least 150 from dungeon entrances
         private void PlaceRaidEntrance(float reach)
         {
             for (int tries = 0; tries < 600000; tries++)
@@ -194,7 +194,7 @@ namespace SelvaNex
                 hasRaid = true;
                 BuildRaidPortal(raidEntrance);
                 BuildRaidEntrance(raidEntrance + new Vector3(0, 0, 10f));
-                return; // 첫 유효 좌표에서 확정
+                return; // fixed at the first valid spot
             }
         }
 
@@ -202,7 +202,7 @@ namespace SelvaNex
         {
             float b2 = p.y;
             Color deep = C("4a4652"), mc = C("5c5866"), dv = C("2c2834");
-            Color lampg = C(""), lampc = C(""), neg = C("7affc8"), lampgly = C("");
+            Color lampg = C(""), lampc = C(""), glowC = C("7affc8"), lampgly = C("");
             Cube(p.x, b2 - 0.3f, p.z + 3.4f, 15f, 0.8f, 13f, dv, solid: true);
             Cube(p.x - 3f, b2 + 0.5f, p.z - 1.5f, 3f, 0.03f, 2f, lampg);
             for (int i = 0; i < 3; i++)
@@ -210,7 +210,7 @@ namespace SelvaNex
             Cube(p.x, b2 + 0.5f, p.z + 5.2f, 11f, 7f, 7f, deep, solid: true);
             for (int i = 0; i < 6; i++) Cube(p.x, b2 + 0.5f + i * 1.2f, p.z + 1.66f, 11.02f, 0.08f, 0.02f, dv);
             Cube(p.x, b2 + 0.5f, p.z + 1.6f, 3.4f, 4.6f, 0.1f, lampc);
-            Cube(p.x, b2 + 0.55f, p.z + 1.52f, 2.8f, 4f, 0.04f, neg, lit: true);
+            Cube(p.x, b2 + 0.55f, p.z + 1.52f, 2.8f, 4f, 0.04f, glowC, lit: true);
             Cube(p.x, b2 + 5.1f, p.z + 1.5f, 3.8f, 0.4f, 0.3f, mc);
             foreach (float s in new[] { -1.85f, 1.85f }) Cube(p.x + s, b2 + 0.5f, p.z + 1.5f, 0.3f, 4.6f, 0.3f, mc);
             foreach (float s in new[] { -1.5f, -0.9f, 0.9f, 1.5f }) Cube(p.x + s, b2 + 0.5f, p.z + 1.3f, 0.08f, 4f, 0.08f, C(""));
@@ -223,26 +223,26 @@ namespace SelvaNex
             Cube(p.x, b2 + 6.65f, p.z + 0.6f, 11.6f, 0.8f, 3.4f, mc);
             for (int i = 0; i < 4; i++) Cube(p.x, b2 + 7.45f + i * 0.5f, p.z + 0.6f, 11f - i * 2.7f, 0.5f, 3.2f, (i % 2 == 0 ? deep : mc));
             Cube(p.x, b2 + 7.6f, p.z - 1.02f, 1.1f, 1f, 0.12f, lampgly);
-            foreach (float s in new[] { -0.25f, 0.25f }) { Cube(p.x + s, b2 + 8f, p.z - 1.1f, 0.3f, 0.28f, 0.04f, lampc); Cube(p.x + s, b2 + 8.07f, p.z - 1.13f, 0.12f, 0.12f, 0.02f, neg, lit: true); }
+            foreach (float s in new[] { -0.25f, 0.25f }) { Cube(p.x + s, b2 + 8f, p.z - 1.1f, 0.3f, 0.28f, 0.04f, lampc); Cube(p.x + s, b2 + 8.07f, p.z - 1.13f, 0.12f, 0.12f, 0.02f, glowC, lit: true); }
             Cube(p.x, b2 + 7.68f, p.z - 1.1f, 0.6f, 0.12f, 0.04f, lampc);
             Cube(p.x, b2 + 7.5f, p.z + 5.2f, 11.6f, 0.6f, 7.6f, dv);
             Cube(p.x, b2 + 8.1f, p.z + 5.2f, 7.4f, 1.1f, 5.4f, deep);
             Cube(p.x, b2 + 9.2f, p.z + 5.2f, 4.6f, 1f, 3.4f, mc);
             Cube(p.x, b2 + 10.2f, p.z + 5.2f, 1.2f, 3.6f, 1.2f, dv);
-            Cube(p.x, b2 + 13.8f, p.z + 5.2f, 0.6f, 0.6f, 0.6f, neg, lit: true);
+            Cube(p.x, b2 + 13.8f, p.z + 5.2f, 0.6f, 0.6f, 0.6f, glowC, lit: true);
             foreach (float s in new[] { -6.2f, 6.2f })
             {
                 Cube(p.x + s, b2 + 0.5f, p.z - 1.6f, 1.4f, 1.4f, 1.4f, deep, solid: true);
                 Cube(p.x + s, b2 + 1.9f, p.z - 1.6f, 0.9f, 0.9f, 1f, dv);
                 Cube(p.x + s, b2 + 2.6f, p.z - 1.9f, 0.6f, 0.6f, 0.7f, dv);
-                Cube(p.x + s - 0.15f, b2 + 2.85f, p.z - 2.26f, 0.1f, 0.1f, 0.04f, neg, lit: true);
-                Cube(p.x + s + 0.15f, b2 + 2.85f, p.z - 2.26f, 0.1f, 0.1f, 0.04f, neg, lit: true);
+                Cube(p.x + s - 0.15f, b2 + 2.85f, p.z - 2.26f, 0.1f, 0.1f, 0.04f, glowC, lit: true);
+                Cube(p.x + s + 0.15f, b2 + 2.85f, p.z - 2.26f, 0.1f, 0.1f, 0.04f, glowC, lit: true);
                 Cube(p.x + s - 0.25f, b2 + 3.2f, p.z - 1.8f, 0.1f, 0.4f, 0.1f, lampgly);
                 Cube(p.x + s + 0.25f, b2 + 3.2f, p.z - 1.8f, 0.1f, 0.4f, 0.1f, lampgly);
                 Cube(p.x + s + Mathf.Sign(s) * 0.7f, b2 + 2.2f, p.z - 1.4f, 0.9f, 0.9f, 0.12f, dv);
             }
             foreach (float s in new[] { -3.8f, 3.8f })
-            { Cube(p.x + s, b2, p.z - 4.4f, 0.25f, 1.6f, 0.25f, C("3a3440"), solid: true); Cube(p.x + s, b2 + 1.6f, p.z - 4.4f, 0.8f, 0.3f, 0.8f, C("3a3440"), solid: true); Cube(p.x + s, b2 + 1.9f, p.z - 4.4f, 0.5f, 0.6f, 0.5f, neg, lit: true); }
+            { Cube(p.x + s, b2, p.z - 4.4f, 0.25f, 1.6f, 0.25f, C("3a3440"), solid: true); Cube(p.x + s, b2 + 1.6f, p.z - 4.4f, 0.8f, 0.3f, 0.8f, C("3a3440"), solid: true); Cube(p.x + s, b2 + 1.9f, p.z - 4.4f, 0.5f, 0.6f, 0.5f, glowC, lit: true); }
             for (int i = 0; i < 12; i++)
             {
                 uint hk = Mix(i, 31, 97);
@@ -256,19 +256,19 @@ namespace SelvaNex
             }
         }
 
-        // 레이드 포털 — 기단 위 빛나는 원형 포탈 + 양옆 탑
+        // Raid portal — glowing ring portal on a plinth + towers on both sides
         private void BuildRaidPortal(Vector3 p)
         {
             float b2 = p.y;
             Color deep = C("3c3846"), mc = C("4c4858"), dv = C("24202c");
-            Color neg = C("7affc8"), lampgly = C("");
-            // 기단 + 계단
+            Color glowC = C("7affc8"), lampgly = C("");
+            // plinth + steps
             Cube(p.x, b2 - 0.3f, p.z, 13f, 0.6f, 7f, dv, solid: true);
             Cube(p.x, b2 + 0.3f, p.z, 11f, 0.3f, 5f, deep, solid: true);
             Cube(p.x, b2 + 0.6f, p.z + 0.2f, 9f, 0.25f, 3.4f, mc, solid: true);
             for (int i = 0; i < 3; i++)
                 Cube(p.x, b2 - 0.3f, p.z - 4.2f + i * 0.45f, 6f, 0.45f + i * 0.3f, 0.45f, (i % 2 == 0 ? mc : deep), solid: true);
-            // 포탈 원환
+            // portal ring
             const int SEG = 30; const float R = 4.4f;
             for (int k = 0; k < SEG; k++)
             {
@@ -277,12 +277,12 @@ namespace SelvaNex
                 if (5.4f + ly < 0.9f) continue;
                 bool glow = (k % 3 == 0);
                 Cube(p.x + lx, b2 + 5.4f + ly - 0.55f, p.z + 0.2f, 1.1f, 1.1f, 1.5f, k % 2 == 0 ? deep : mc, solid: true);
-                if (glow) Cube(p.x + lx, b2 + 5.4f + ly - 0.2f, p.z - 0.58f, 0.42f, 0.42f, 0.08f, neg, solid: false, lit: true);
+                if (glow) Cube(p.x + lx, b2 + 5.4f + ly - 0.2f, p.z - 0.58f, 0.42f, 0.42f, 0.08f, glowC, solid: false, lit: true);
             }
             Cube(p.x, b2 + 5.4f + R + 0.3f, p.z + 0.2f, 1.8f, 1.6f, 1.8f, mc, solid: true);
-            Cube(p.x, b2 + 5.4f + R + 0.6f, p.z - 0.72f, 1.0f, 0.9f, 0.1f, lampgly); Cube(p.x - 0.25f, b2 + 5.4f + R + 0.95f, p.z - 0.78f, 0.26f, 0.24f, 0.04f, C(""), solid: false); Cube(p.x + 0.25f, b2 + 5.4f + R + 0.95f, p.z - 0.78f, 0.26f, 0.24f, 0.04f, C(""), solid: false); Cube(p.x - 0.25f, b2 + 5.4f + R + 1f, p.z - 0.8f, 0.1f, 0.1f, 0.02f, neg, lit: true); Cube(p.x + 0.25f, b2 + 5.4f + R + 1f, p.z - 0.8f, 0.1f, 0.1f, 0.02f, neg, lit: true);
-            foreach (float s in new[] { -1f, 1f }) { Cube(p.x + s * 1.1f, b2 + 5.4f + R + 1.4f, p.z + 0.2f, 0.3f, 1.2f, 0.3f, lampgly); float tm = p.x + s * 6.3f; Cube(tm, b2 + 0.3f, p.z + 0.2f, 1.6f, 0.6f, 1.6f, mc, solid: true); Cube(tm, b2 + 0.9f, p.z + 0.2f, 1.1f, 4.6f, 1.1f, deep, solid: true); Cube(tm, b2 + 5.5f, p.z + 0.2f, 1.5f, 0.4f, 1.5f, mc); Cube(tm, b2 + 5.9f, p.z + 0.2f, 0.7f, 0.6f, 0.7f, lampgly); Cube(tm, b2 + 6.5f, p.z + 0.2f, 0.5f, 0.7f, 0.5f, neg, lit: true); for (int i = 0; i < 3; i++) Cube(tm, b2 + 1.6f + i * 1.2f, p.z - 0.37f, 0.5f, 0.12f, 0.04f, neg, solid: false, lit: true); for (int i = 0; i < 5; i++) Cube(tm - s * (0.8f + i * 0.42f), b2 + 5.2f - i * 0.18f - i * i * 0.04f, p.z - 0.4f, 0.16f, 0.16f, 0.16f, C(""), solid: false); }
-            for (int i = 0; i < 10; i++) { float a2 = i / 10f * Mathf.PI; Cube(p.x + Mathf.Cos(a2) * 3.2f, b2 + 0.61f, p.z - 0.4f - Mathf.Sin(a2) * 1.4f, 0.3f, 0.03f, 0.3f, neg, solid: false, lit: true); }
+            Cube(p.x, b2 + 5.4f + R + 0.6f, p.z - 0.72f, 1.0f, 0.9f, 0.1f, lampgly); Cube(p.x - 0.25f, b2 + 5.4f + R + 0.95f, p.z - 0.78f, 0.26f, 0.24f, 0.04f, C(""), solid: false); Cube(p.x + 0.25f, b2 + 5.4f + R + 0.95f, p.z - 0.78f, 0.26f, 0.24f, 0.04f, C(""), solid: false); Cube(p.x - 0.25f, b2 + 5.4f + R + 1f, p.z - 0.8f, 0.1f, 0.1f, 0.02f, glowC, lit: true); Cube(p.x + 0.25f, b2 + 5.4f + R + 1f, p.z - 0.8f, 0.1f, 0.1f, 0.02f, glowC, lit: true);
+            foreach (float s in new[] { -1f, 1f }) { Cube(p.x + s * 1.1f, b2 + 5.4f + R + 1.4f, p.z + 0.2f, 0.3f, 1.2f, 0.3f, lampgly); float tm = p.x + s * 6.3f; Cube(tm, b2 + 0.3f, p.z + 0.2f, 1.6f, 0.6f, 1.6f, mc, solid: true); Cube(tm, b2 + 0.9f, p.z + 0.2f, 1.1f, 4.6f, 1.1f, deep, solid: true); Cube(tm, b2 + 5.5f, p.z + 0.2f, 1.5f, 0.4f, 1.5f, mc); Cube(tm, b2 + 5.9f, p.z + 0.2f, 0.7f, 0.6f, 0.7f, lampgly); Cube(tm, b2 + 6.5f, p.z + 0.2f, 0.5f, 0.7f, 0.5f, glowC, lit: true); for (int i = 0; i < 3; i++) Cube(tm, b2 + 1.6f + i * 1.2f, p.z - 0.37f, 0.5f, 0.12f, 0.04f, glowC, solid: false, lit: true); for (int i = 0; i < 5; i++) Cube(tm - s * (0.8f + i * 0.42f), b2 + 5.2f - i * 0.18f - i * i * 0.04f, p.z - 0.4f, 0.16f, 0.16f, 0.16f, C(""), solid: false); }
+            for (int i = 0; i < 10; i++) { float a2 = i / 10f * Mathf.PI; Cube(p.x + Mathf.Cos(a2) * 3.2f, b2 + 0.61f, p.z - 0.4f - Mathf.Sin(a2) * 1.4f, 0.3f, 0.03f, 0.3f, glowC, solid: false, lit: true); }
         }
 
         private bool FlatAround(int x, int z, int r)
@@ -313,7 +313,7 @@ namespace SelvaNex
             }
         }
 
-        // 던전 입구 시설물 — 기단·계단·입구 프레임·검은 입구면(콜라이더 없음) + 양옆 횃불
+        // Dungeon entrance structure — plinth, steps, entrance frame, black entrance face (no collider) + torches on both sides
         private void BuildDungeonEntrance(Vector3 p, Zone zn)
         {
             float b = p.y;

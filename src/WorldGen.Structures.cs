@@ -7,7 +7,7 @@ namespace SelvaNex
         void BuildYggdrasil()
         {
             // Ten stacked rings of bark around the trunk; the lowest ring leaves an opening over the doorway.
-            float h0 = 2f; string[] light = { "6b4a35", "5e4030", "7a5640" };
+            float h0 = 2f; string[] bark = { "6b4a35", "5e4030", "7a5640" };
             for (int lv = 0; lv < 10; lv++)
             {
                 float yl = h0 + lv * 7.4f;
@@ -21,7 +21,7 @@ namespace SelvaNex
                     float x = Mathf.Cos(ra) * rr + 0.5f, z = Mathf.Sin(ra) * rr + 0.5f;
                     float yy = yl, hh = 7.5f;
                     if (window && lv == 0) { yy = h0 + 7f; hh = 0.5f; }        // lintel over the doorway
-                    Cube(x, yy, z, 3.6f, hh, 3.6f, C(light[(i + lv) % 3]), true);
+                    Cube(x, yy, z, 3.6f, hh, 3.6f, C(bark[(i + lv) % 3]), true);
                     if ((i + lv * 3) % 7 == 0) Cube(Mathf.Cos(ra) * (rr + 1.85f) + 0.5f, yl + 1f, Mathf.Sin(ra) * (rr + 1.85f) + 0.5f, 0.35f, 5.5f, 0.35f, C("63e6ff"), false, true);
                 }
             }
@@ -47,7 +47,7 @@ namespace SelvaNex
                 for (int h = 0; h < 7; h++)
                 {
                     float y = 13f + h * 2.6f; float s = Mathf.Max(0.5f, 3.6f - h * 0.5f);
-                    Cube(Mathf.Cos(a0) * y + 0.5f, h0, Mathf.Sin(a0) * y + 0.5f, 3f - h * 0.2f, s, 3f - h * 0.2f, C(light[h % 3]), true);
+                    Cube(Mathf.Cos(a0) * y + 0.5f, h0, Mathf.Sin(a0) * y + 0.5f, 3f - h * 0.2f, s, 3f - h * 0.2f, C(bark[h % 3]), true);
                 }
             }
             for (int k = 0; k < 8; k++)                                    // branches, rising and thinning outward
@@ -57,27 +57,27 @@ namespace SelvaNex
                 for (int s = 0; s < 9; s++)
                 {
                     float r = 9f + s * 4.2f;
-                    Cube(Mathf.Cos(a0) * r + 0.5f, by + s * 2.2f, Mathf.Sin(a0) * r + 0.5f, 3.2f - s * 0.2f, 2.6f, 3.2f - s * 0.2f, C(light[s % 3]), false);
+                    Cube(Mathf.Cos(a0) * r + 0.5f, by + s * 2.2f, Mathf.Sin(a0) * r + 0.5f, 3.2f - s * 0.2f, 2.6f, 3.2f - s * 0.2f, C(bark[s % 3]), false);
                 }
             }
-            string[] tri = { "5fae52", "4f9a45", "7cc45f", "6ab858" };
+            string[] leaves = { "5fae52", "4f9a45", "7cc45f", "6ab858" };
             for (int i = 0; i < 150; i++)                                // canopy blocks scattered across the crown
             {
                 float th = (float)rng.NextDouble() * Mathf.PI * 2f;
                 float rad = Mathf.Sqrt((float)rng.NextDouble()) * 58f;          // area-uniform
                 float y = yt - 14f + (float)rng.NextDouble() * 26f - rad * 0.25f;
                 float sw = 8f + (float)rng.NextDouble() * 8f;
-                Cube(Mathf.Cos(th) * rad, y, Mathf.Sin(th) * rad, sw, sw * 0.6f, sw, C(tri[i % tri.Length]), false, false);
+                Cube(Mathf.Cos(th) * rad, y, Mathf.Sin(th) * rad, sw, sw * 0.6f, sw, C(leaves[i % leaves.Length]), false, false);
                 if (i % 4 == 0) Cube(Mathf.Cos(th) * rad + 1f, y - 0.8f, Mathf.Sin(th) * rad, 0.8f, 0.8f, 0.8f, i % 8 == 0 ? C("ffe080") : C("9affb0"), false, true);
             }
             // Houses around the tree, facing it.
-            string[] tiles = { "efe6d2", "e6d6b8", "f2ece0", "d9c6a5" };
+            string[] walls = { "efe6d2", "e6d6b8", "f2ece0", "d9c6a5" };
             string[] roofs = { "2f8a7a", "3d6fb5", "c0453c", "8a4fb0" };
             for (int i = 0; i < 8; i++)
             {
                 float dir = (22.5f + 45 * i) * Mathf.Deg2Rad;
                 float px = Mathf.Cos(dir) * 40f, pz = Mathf.Sin(dir) * 40f;
-                House(px, h0, pz, C(tiles[i % 4]), C(roofs[i % 4]), -new Vector2(px, pz).normalized);
+                House(px, h0, pz, C(walls[i % 4]), C(roofs[i % 4]), -new Vector2(px, pz).normalized);
             }
             // A ring of lamps around the tree.
             for (int i = 0; i < 16; i++)
@@ -113,7 +113,7 @@ namespace SelvaNex
             // Three rings of houses and gardens, leaving the cardinal avenues clear.
             bool NearAxis(Vector2 p, float half) => Mathf.Abs(p.x) < half || Mathf.Abs(p.y) < half;
             float h0 = 2f;
-            string[] tiles = { "efe6d2", "e6d6b8", "f2ece0", "d9c6a5", "f0e0d0" };
+            string[] walls = { "efe6d2", "e6d6b8", "f2ece0", "d9c6a5", "f0e0d0" };
             string[] roofs = { "2f8a7a", "3d6fb5", "c0453c", "8a4fb0", "d08a2a" };
             float[] rr = { 92f, 118f, 142f };
             for (int ring = 0; ring < rr.Length; ring++)
@@ -125,7 +125,7 @@ namespace SelvaNex
                     Vector2 p = Dir((i + 0.5f * ring) * (360f / n)) * rad;
                     if (NearAxis(p, 9f)) continue;
                     if (ring == 1 && i % 6 == 0) Garden(p.x, h0, p.y);
-                    else House(p.x, h0, p.y, C(tiles[(i + ring) % tiles.Length]), C(roofs[(i * 3 + ring) % roofs.Length]), -p.normalized);
+                    else House(p.x, h0, p.y, C(walls[(i + ring) % walls.Length]), C(roofs[(i * 3 + ring) % roofs.Length]), -p.normalized);
                 }
             }
             // 4 market lanes (off the avenues), five stalls each.

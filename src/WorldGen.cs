@@ -61,11 +61,11 @@ namespace SelvaNex
         public static Vector3 ToWorld3(Vector2 p) { Vector2 q = ToWorld(p); return new Vector3(q.x, 0, q.y); }
 
         bool buildingStatic;
-        public UnityEngine.Material LitMat { get { return litMat; } }
-        public UnityEngine.Material GlowMat { get { return glowMat; } }
-        UnityEngine.Transform parent;
+        public Material LitMat { get { return litMat; } }
+        public Material GlowMat { get { return glowMat; } }
+        Transform parent;
         Vector3 heroC;
-        public UnityEngine.Texture2D minimap;
+        public Texture2D minimap;
         System.Random rng;
         Material litMat, glowMat;
         public readonly int realm;
@@ -81,12 +81,12 @@ namespace SelvaNex
 
         public readonly List<SpawnSpot> spawns = new List<SpawnSpot>();
         bool[] specialGrid;
-        const int SG = 64;
+        const int SpecialCell = 64;
         public Vector3 HeroSword;
         public bool hasHeroSword;
 
-        public readonly System.Collections.Generic.List<Zone> shrineZoneList = new System.Collections.Generic.List<Zone>();
-        public readonly System.Collections.Generic.List<Vector3> shrineList = new System.Collections.Generic.List<Vector3>();
+        public readonly List<Zone> shrineZoneList = new List<Zone>();
+        public readonly List<Vector3> shrineList = new List<Vector3>();
         volatile float spotProgress, mapProgress;
         const int SpotGrid = 26;
         public readonly List<Vector3> chests = new List<Vector3>();
@@ -103,11 +103,11 @@ namespace SelvaNex
         public Vector2 localMapOrigin;
         int builtCount;
 
-        public readonly System.Collections.Generic.List<Dock> docks = new System.Collections.Generic.List<Dock>();
-        public readonly System.Collections.Generic.List<Vein> veins = new System.Collections.Generic.List<Vein>();
+        public readonly List<Dock> docks = new List<Dock>();
+        public readonly List<Vein> veins = new List<Vein>();
 
-        readonly System.Collections.Generic.Dictionary<long, System.Collections.Generic.List<int>> chestBuckets = new System.Collections.Generic.Dictionary<long, System.Collections.Generic.List<int>>();
-        readonly System.Collections.Generic.Dictionary<long, System.Collections.Generic.List<int>> veinBuckets = new System.Collections.Generic.Dictionary<long, System.Collections.Generic.List<int>>();
+        readonly Dictionary<long, List<int>> chestBuckets = new Dictionary<long, List<int>>();
+        readonly Dictionary<long, List<int>> veinBuckets = new Dictionary<long, List<int>>();
 
         public float detailStep = 999f;
         public Texture2D detailMap;
@@ -122,33 +122,33 @@ namespace SelvaNex
         public Rect detailPrevRect;
         public float detailShownAt = -99f, detailPrevStep = 999f;
 
-        readonly System.Collections.Generic.Dictionary<long, GameObject> built = new System.Collections.Generic.Dictionary<long, GameObject>();
-        readonly System.Collections.Generic.HashSet<long> emptyChunks = new System.Collections.Generic.HashSet<long>();
-        readonly System.Collections.Generic.List<long> streamQueue = new System.Collections.Generic.List<long>();
-        readonly System.Collections.Generic.List<long> killList = new System.Collections.Generic.List<long>();
+        readonly Dictionary<long, GameObject> built = new Dictionary<long, GameObject>();
+        readonly HashSet<long> emptyChunks = new HashSet<long>();
+        readonly List<long> streamQueue = new List<long>();
+        readonly List<long> killList = new List<long>();
 
-        public readonly System.Collections.Generic.List<Vector3> dungeonEntrances = new System.Collections.Generic.List<Vector3>();
-        public readonly System.Collections.Generic.List<Zone> dungeonZones = new System.Collections.Generic.List<Zone>();
+        public readonly List<Vector3> dungeonEntrances = new List<Vector3>();
+        public readonly List<Zone> dungeonZones = new List<Zone>();
         /// <summary>
         /// This initializer runs before the constructor sets WarpK and Half. The constructor
         /// assigns bossPos again once those are set.
         /// </summary>
         public Vector3 bossPos = ToWorld3(new Vector2(-819, 0));
-        public readonly System.Collections.Generic.List<Vector3> lots = new System.Collections.Generic.List<Vector3>();
+        public readonly List<Vector3> lots = new List<Vector3>();
 
         // Cache of raw surface data, built once per tile and then read by every query.
-        readonly System.Collections.Generic.Dictionary<long, Tile> tiles = new System.Collections.Generic.Dictionary<long, Tile>();
+        readonly Dictionary<long, Tile> tiles = new Dictionary<long, Tile>();
         // Ready-only mirror read from worker threads.
-        readonly System.Collections.Concurrent.ConcurrentDictionary<long, Tile> readyTiles = new System.Collections.Concurrent.ConcurrentDictionary<long, Tile>();
-        readonly System.Collections.Generic.List<Stamp> stamps = new System.Collections.Generic.List<Stamp>();
-        readonly System.Collections.Generic.Dictionary<long, System.Collections.Generic.List<int>> stampGrid = new System.Collections.Generic.Dictionary<long, System.Collections.Generic.List<int>>();
-        public readonly System.Collections.Generic.List<WorldBoss> worldBosses = new System.Collections.Generic.List<WorldBoss>();
-        readonly System.Collections.Generic.Dictionary<long, System.Collections.Generic.List<Box>> staticBoxes = new System.Collections.Generic.Dictionary<long, System.Collections.Generic.List<Box>>();
+        readonly ConcurrentDictionary<long, Tile> readyTiles = new ConcurrentDictionary<long, Tile>();
+        readonly List<Stamp> stamps = new List<Stamp>();
+        readonly Dictionary<long, List<int>> stampGrid = new Dictionary<long, List<int>>();
+        public readonly List<WorldBoss> worldBosses = new List<WorldBoss>();
+        readonly Dictionary<long, List<Box>> staticBoxes = new Dictionary<long, List<Box>>();
         float heroK = 1f;
-        public readonly System.Collections.Generic.List<Vector3> lampSpots = new System.Collections.Generic.List<Vector3>();
+        public readonly List<Vector3> lampSpots = new List<Vector3>();
         int specialVersion = -1;
 
-        readonly System.Collections.Generic.Dictionary<long, System.Collections.Generic.List<int>> spotBuckets = new System.Collections.Generic.Dictionary<long, System.Collections.Generic.List<int>>();
+        readonly Dictionary<long, List<int>> spotBuckets = new Dictionary<long, List<int>>();
 
         static Vector2 Polar(float deg, float r)
         {
