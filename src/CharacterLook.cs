@@ -173,21 +173,21 @@ namespace SelvaNex
         /// <summary>A random look whose styles are unlocked (Cosmetics), fit its gender and are not retired.</summary>
         public static CharacterLook Random()
         {
-            var l = new CharacterLook();
-            l.gender = UnityEngine.Random.Range(0, 2);
-            l.hairStyle = Cosmetics.RandomUnlocked(CosmeticKind.Hair, l.gender);
-            l.outfitStyle = Cosmetics.RandomUnlocked(CosmeticKind.Outfit, l.gender);
-            l.eyeStyle = Cosmetics.RandomUnlocked(CosmeticKind.Eyes, l.gender);
-            l.mouthStyle = Cosmetics.RandomUnlocked(CosmeticKind.Mouth, l.gender);
-            l.makeup = l.gender == 1 ? Cosmetics.RandomUnlocked(CosmeticKind.Makeup, l.gender) : 0;
-            l.accessory = Cosmetics.RandomUnlocked(CosmeticKind.Accessory, l.gender);
-            l.hairColor = UnityEngine.Random.Range(0, HairColors.Length);
-            l.skin = UnityEngine.Random.Range(0, SkinColors.Length);
-            l.eyeColor = UnityEngine.Random.Range(0, EyeColors.Length);
-            l.outfit = UnityEngine.Random.Range(0, OutfitColors.Length);
-            l.accent = UnityEngine.Random.Range(0, AccentColors.Length);
-            FixRetired(l);
-            return l;
+            var look = new CharacterLook();
+            look.gender = UnityEngine.Random.Range(0, 2);
+            look.hairStyle = Cosmetics.RandomUnlocked(CosmeticKind.Hair, look.gender);
+            look.outfitStyle = Cosmetics.RandomUnlocked(CosmeticKind.Outfit, look.gender);
+            look.eyeStyle = Cosmetics.RandomUnlocked(CosmeticKind.Eyes, look.gender);
+            look.mouthStyle = Cosmetics.RandomUnlocked(CosmeticKind.Mouth, look.gender);
+            look.makeup = look.gender == 1 ? Cosmetics.RandomUnlocked(CosmeticKind.Makeup, look.gender) : 0;
+            look.accessory = Cosmetics.RandomUnlocked(CosmeticKind.Accessory, look.gender);
+            look.hairColor = UnityEngine.Random.Range(0, HairColors.Length);
+            look.skin = UnityEngine.Random.Range(0, SkinColors.Length);
+            look.eyeColor = UnityEngine.Random.Range(0, EyeColors.Length);
+            look.outfit = UnityEngine.Random.Range(0, OutfitColors.Length);
+            look.accent = UnityEngine.Random.Range(0, AccentColors.Length);
+            FixRetired(look);
+            return look;
         }
 
         // The colours BuildCharacter paints with: the override when set, else the palette entry.

@@ -75,7 +75,7 @@ namespace SelvaNex
 
         static void BuildQuad(Rig rig, PetDef d, float len, float wid, float hgt, float legLen)
         {
-            bool pug = d.kind == PetKind.Dog && d.variant == 0;
+            bool spitz = d.kind == PetKind.Dog && d.variant == 0;
             bool capy = d.kind == PetKind.Capybara;
             bool cat = d.kind == PetKind.Cat;
             rig.legLen = legLen;
@@ -85,12 +85,12 @@ namespace SelvaNex
             B(rig.body, new Vector3(0, -hgt * 0.32f, 0.02f), new Vector3(wid * 0.8f, hgt * 0.4f, len * 0.7f), d.belly);
             if (cat && d.variant == 0)
                 for (int i = 0; i < 3; i++) B(rig.body, new Vector3(0, hgt * 0.5f, -len * 0.25f + i * len * 0.22f), new Vector3(wid * 1.02f, 0.03f, 0.05f), d.body2);
-            if (pug)
+            if (spitz)
             {
                 B(rig.body, new Vector3(0, hgt * 0.08f, -0.01f), new Vector3(wid * 1.24f, hgt * 1.14f, len * 0.94f), d.body);
-                for (int side = 0; side < 3; side++)
+                for (int row = 0; row < 3; row++)
                     foreach (float sgn in new float[] { -1f, 1f })
-                        B(rig.body, new Vector3(sgn * wid * 0.62f, hgt * (0.12f - side * 0.14f), -len * 0.24f + side * len * 0.2f), new Vector3(0.07f, 0.1f, 0.12f), side % 2 == 0 ? d.body : d.belly);
+                        B(rig.body, new Vector3(sgn * wid * 0.62f, hgt * (0.12f - row * 0.14f), -len * 0.24f + row * len * 0.2f), new Vector3(0.07f, 0.1f, 0.12f), row % 2 == 0 ? d.body : d.belly);
                 for (int r = 0; r < 3; r++)
                     B(rig.body, new Vector3((r - 1) * wid * 0.25f, hgt * 0.66f, -len * 0.15f + r * len * 0.12f), new Vector3(0.1f, 0.06f, 0.12f), d.body);
                 B(rig.body, new Vector3(0, hgt * 0.22f, len * 0.4f), new Vector3(wid * 1.7f, hgt * 1.4f, 0.17f), d.belly);
@@ -113,7 +113,7 @@ namespace SelvaNex
                 var leg = P(rig.body, new Vector3(lp.x, -hgt * 0.35f, lp.y), "Leg");
                 B(leg, new Vector3(0, -legLen * 0.5f, 0), new Vector3(wid * 0.26f, legLen + 0.02f, wid * 0.26f), cat ? (d.variant == 1 ? d.belly : d.body) : d.body);
                 B(leg, new Vector3(0, -legLen, 0.01f), new Vector3(wid * 0.28f, 0.03f, wid * 0.32f), capy ? d.detail : d.belly);
-                if (pug)
+                if (spitz)
                 {
                     B(leg, new Vector3(0, -legLen * 0.25f, li >= 2 ? -0.02f : 0.01f), new Vector3(wid * 0.4f, legLen * 0.7f, wid * 0.42f), li >= 2 ? d.body : d.belly);
                     B(leg, new Vector3(0, -legLen * 0.92f, 0.015f), new Vector3(wid * 0.36f, 0.05f, wid * 0.4f), d.belly);
@@ -121,7 +121,7 @@ namespace SelvaNex
                 rig.legs.Add(leg);
                 li++;
             }
-            float h = capy ? 0.3f : (pug ? 0.26f : 0.24f);
+            float h = capy ? 0.3f : (spitz ? 0.26f : 0.24f);
             rig.head = P(rig.body, new Vector3(0, hgt * 0.45f, len * 0.5f), "Head");
             B(rig.head, new Vector3(0, h * 0.3f, h * 0.2f), new Vector3(h, h * 0.9f, h * 0.9f), d.body);
             switch (d.kind)
@@ -141,10 +141,10 @@ namespace SelvaNex
                     }
                     break;
                 case PetKind.Dog:
-                    float snoutLen = pug ? 0.07f : 0.13f;
-                    B(rig.head, new Vector3(0, h * 0.1f, h * 0.55f + snoutLen * 0.5f), new Vector3(h * 0.5f, h * 0.4f, snoutLen + 0.04f), (d.variant == 1 || pug) ? d.belly : d.body2);
+                    float snoutLen = spitz ? 0.07f : 0.13f;
+                    B(rig.head, new Vector3(0, h * 0.1f, h * 0.55f + snoutLen * 0.5f), new Vector3(h * 0.5f, h * 0.4f, snoutLen + 0.04f), (d.variant == 1 || spitz) ? d.belly : d.body2);
                     B(rig.head, new Vector3(0, h * 0.22f, h * 0.6f + snoutLen), new Vector3(0.05f, 0.04f, 0.03f), d.detail);
-                    if (pug)
+                    if (spitz)
                     {
                         foreach (float sgn in new float[] { -1f, 1f })
                             B(rig.head, new Vector3(sgn * h * 0.5f, h * 0.12f, h * 0.22f), new Vector3(0.08f, h * 0.55f, h * 0.55f), d.belly);
@@ -179,8 +179,8 @@ namespace SelvaNex
                     B(rig.tongue, new Vector3(0, -0.01f, 0.02f), new Vector3(0.06f, 0.02f, 0.05f), C("e8433f"));
                     break;
                 default:
-                    Color capy2 = Color.Lerp(d.body2, d.body, 0.35f);
-                    B(rig.head, new Vector3(0, h * 0.2f, h * 0.78f), new Vector3(h * 0.86f, h * 0.58f, h * 0.36f), capy2);
+                    Color muzzle = Color.Lerp(d.body2, d.body, 0.35f);
+                    B(rig.head, new Vector3(0, h * 0.2f, h * 0.78f), new Vector3(h * 0.86f, h * 0.58f, h * 0.36f), muzzle);
                     B(rig.head, new Vector3(0, h * 0.47f, h * 0.72f), new Vector3(h * 0.72f, h * 0.08f, h * 0.3f), d.body);
                     foreach (float sgn in new float[] { -1f, 1f })
                     {
@@ -222,7 +222,7 @@ namespace SelvaNex
                 B(rig.tail, new Vector3(0, 0.12f, -0.04f), new Vector3(0.05f, 0.26f, 0.05f), d.body);
                 B(rig.tail, new Vector3(0, 0.26f, 0), new Vector3(0.05f, 0.06f, 0.05f), d.variant == 1 ? d.belly : d.body2);
             }
-            else if (d.kind == PetKind.Dog && pug)
+            else if (d.kind == PetKind.Dog && spitz)
             {
                 B(rig.tail, new Vector3(0, 0.08f, -0.01f), new Vector3(0.15f, 0.14f, 0.14f), d.belly);
                 B(rig.tail, new Vector3(0, 0.18f, 0.06f), new Vector3(0.19f, 0.13f, 0.18f), d.body);
@@ -236,10 +236,10 @@ namespace SelvaNex
 
         static void BuildBird(Rig rig, PetDef d)
         {
-            bool toucan = d.variant == 2;
+            bool crow = d.variant == 2;
             rig.bodyY = 0f;
             rig.body = P(rig.root, Vector3.zero, "Body");
-            if (toucan)
+            if (crow)
             {
                 B(rig.body, new Vector3(0, 0f, -0.01f), new Vector3(0.19f, 0.2f, 0.3f), d.body);
                 B(rig.body, new Vector3(0, 0.07f, 0f), new Vector3(0.17f, 0.06f, 0.24f), d.body2);
@@ -251,8 +251,8 @@ namespace SelvaNex
                 B(rig.body, new Vector3(0, -0.04f, 0.06f), new Vector3(0.15f, 0.12f, 0.12f), d.belly);
                 if (d.variant == 1) B(rig.body, new Vector3(0, -0.015f, 0.065f), new Vector3(0.185f, 0.17f, 0.15f), d.belly);
             }
-            rig.head = P(rig.body, new Vector3(0, 0.12f, toucan ? 0.13f : 0.1f), "Head");
-            if (toucan)
+            rig.head = P(rig.body, new Vector3(0, 0.12f, crow ? 0.13f : 0.1f), "Head");
+            if (crow)
             {
                 B(rig.head, new Vector3(0, 0.045f, 0.03f), new Vector3(0.14f, 0.13f, 0.16f), d.body);
                 B(rig.head, new Vector3(0, 0.1f, 0.02f), new Vector3(0.12f, 0.03f, 0.13f), d.body2);
@@ -269,8 +269,8 @@ namespace SelvaNex
                 B(rig.head, new Vector3(0, -0.02f, 0.07f), new Vector3(0.1f, 0.04f, 0.04f), d.detail);
                 B(rig.head, new Vector3(0, 0.143f, 0.04f), new Vector3(0.05f, 0.012f, 0.05f), d.belly);
             }
-            Color bk = d.variant == 0 ? C("1a1420") : (toucan ? C("17151c") : C("1a1420"));
-            if (toucan)
+            Color bk = d.variant == 0 ? C("1a1420") : (crow ? C("17151c") : C("1a1420"));
+            if (crow)
             {
                 B(rig.head, new Vector3(0, 0.055f, 0.15f), new Vector3(0.06f, 0.045f, 0.12f), bk);
                 B(rig.head, new Vector3(0, 0.04f, 0.215f), new Vector3(0.035f, 0.035f, 0.03f), bk);
@@ -288,7 +288,7 @@ namespace SelvaNex
             }
             foreach (float sgn in new float[] { -1f, 1f })
             {
-                if (toucan)
+                if (crow)
                 {
                     B(rig.head, new Vector3(sgn * 0.071f, 0.07f, 0.07f), new Vector3(0.01f, 0.03f, 0.03f), C("e8433f"));
                     B(rig.head, new Vector3(sgn * 0.073f, 0.08f, 0.078f), new Vector3(0.008f, 0.01f, 0.01f), Color.white, true);
@@ -306,7 +306,7 @@ namespace SelvaNex
             foreach (var w in new Transform[] { rig.wingL, rig.wingR })
             {
                 float s = w == rig.wingL ? -1f : 1f;
-                if (toucan)
+                if (crow)
                 {
                     B(w, new Vector3(s * 0.13f, 0, -0.03f), new Vector3(0.26f, 0.03f, 0.2f), d.body);
                     B(w, new Vector3(s * 0.12f, 0.012f, -0.03f), new Vector3(0.2f, 0.012f, 0.14f), d.body2);
@@ -320,7 +320,7 @@ namespace SelvaNex
                 }
             }
             rig.tail = P(rig.body, new Vector3(0, 0.02f, -0.15f), "Tail");
-            if (toucan)
+            if (crow)
             {
                 for (int i = -1; i <= 1; i++)
                     B(rig.tail, new Vector3(i * 0.035f, -0.02f, -0.1f), new Vector3(0.05f, 0.025f, 0.2f), i == 0 ? d.body : d.body2).transform.localRotation = Quaternion.Euler(0, i * 14f, 0);
@@ -330,8 +330,8 @@ namespace SelvaNex
             foreach (float lx in new float[] { -0.04f, 0.04f })
             {
                 var leg = P(rig.body, new Vector3(lx, -0.1f, 0.02f), "Leg");
-                B(leg, new Vector3(0, -0.04f, 0), new Vector3(0.02f, 0.08f, 0.02f), toucan ? C("1a1820") : C("e8a040"));
-                B(leg, new Vector3(0, -0.08f, 0.02f), new Vector3(0.03f, 0.012f, 0.05f), toucan ? C("1a1820") : C("e8a040"));
+                B(leg, new Vector3(0, -0.04f, 0), new Vector3(0.02f, 0.08f, 0.02f), crow ? C("1a1820") : C("e8a040"));
+                B(leg, new Vector3(0, -0.08f, 0.02f), new Vector3(0.03f, 0.012f, 0.05f), crow ? C("1a1820") : C("e8a040"));
                 rig.legs.Add(leg);
             }
         }
@@ -673,8 +673,8 @@ namespace SelvaNex
             rig.legLen = 1.4f;
             var neck = P(rig.body, new Vector3(0, 0.5f, 1.45f), "Neck");
             B(neck, new Vector3(0, 0.3f, 0.15f), new Vector3(0.85f, 0.9f, 0.70f), feath);
-            rig.neck.Add(neck); Transform prevN = neck;
-            rig.head = P(prevN, new Vector3(0, 0.75f, 0.3f), "Head");
+            rig.neck.Add(neck);
+            rig.head = P(neck, new Vector3(0, 0.75f, 0.3f), "Head");
             B(rig.head, new Vector3(0, 0.15f, 0.15f), new Vector3(0.80f, 0.75f, 0.85f), feath);
             B(rig.head, new Vector3(0, 0.05f, 0.72f), new Vector3(0.32f, 0.30f, 0.40f), goldM);
             B(rig.head, new Vector3(0, -0.12f, 0.88f), new Vector3(0.18f, 0.20f, 0.14f), goldM);

@@ -135,16 +135,16 @@ namespace SelvaNex
         {
             var bark = new[] { "6b4a35", "5e4030", "7a5640" };
             const int rings = 10;
-            for (int y = 0; y < rings; y++)
+            for (int ring = 0; ring < rings; ring++)
             {
-                float ry = (y * 7.4f) * s;
-                float r = (11.8f - y * 0.45f) * s;
+                float ry = (ring * 7.4f) * s;
+                float r = (11.8f - ring * 0.45f) * s;
                 for (int i = 0; i < 28; i++)
                 {
                     float a = i * Mathf.PI * 2f / 28f;
                     Cube(p + new Vector3(Mathf.Cos(a) * r, ry + 3.75f * s, Mathf.Sin(a) * r),
-                        new Vector3(4.2f * s, 7.5f * s, 4.2f * s), C(bark[(i + y) % 3]), false, true);
-                    if ((i + y * 3) % 5 == 0)
+                        new Vector3(4.2f * s, 7.5f * s, 4.2f * s), C(bark[(i + ring) % 3]), false, true);
+                    if ((i + ring * 3) % 5 == 0)
                         Cube(p + new Vector3(Mathf.Cos(a) * (r + 2.15f * s), ry + 3.75f * s, Mathf.Sin(a) * (r + 2.15f * s)),
                             new Vector3(0.6f * s, 5.5f * s, 0.6f * s), C("63e6ff"), true, false);
                 }
@@ -161,10 +161,10 @@ namespace SelvaNex
                         new Vector3((3f - seg * 0.2f) * s, h + 0.6f, (3f - seg * 0.2f) * s), C(bark[seg % 3]), false, true);
                 }
             }
-            for (int seg = 0; seg < 8; seg++)
+            for (int branch = 0; branch < 8; branch++)
             {
-                float a = (seg * 45f + 22.5f) * Mathf.Deg2Rad;
-                float baseY = (48f + (seg % 3) * 6f) * s;
+                float a = (branch * 45f + 22.5f) * Mathf.Deg2Rad;
+                float baseY = (48f + (branch % 3) * 6f) * s;
                 for (int k = 0; k < 9; k++)
                 {
                     float dist = (9f + k * 4.2f) * s;
@@ -202,9 +202,9 @@ namespace SelvaNex
             var dark = C("2f4a52");
             Cube(p + new Vector3(0f, 7f, 0f), new Vector3(4f, 14f, 4f), dark, false, true);
             Cube(p + new Vector3(0f, 1f, 0f), new Vector3(7f, 2f, 7f), C("223b45"), false, true);
-            for (int a = 0; a < 6; a++)
+            for (int i = 0; i < 6; i++)
             {
-                float ang = a / 6f * Mathf.PI * 2f;
+                float ang = i / 6f * Mathf.PI * 2f;
                 Cube(p + new Vector3(Mathf.Cos(ang) * 4f, 0.5f, Mathf.Sin(ang) * 4f), new Vector3(2.2f, 1f, 2.2f), C("385a63"), false, true);
             }
             for (int i = 0; i < 14; i++)

@@ -650,12 +650,12 @@ namespace SelvaNex
         }
 
         // A gold ring of width w with four points and a glowing gem at the front.
-        static void Crown(Transform a, float y, float w, Color gold, Color gem)
+        static void Crown(Transform parent, float y, float w, Color gold, Color gem)
         {
-            Cube(a, new Vector3(0f, y, 0f), new Vector3(w, 0.08f, w), gold);
+            Cube(parent, new Vector3(0f, y, 0f), new Vector3(w, 0.08f, w), gold);
             for (int i = 0; i < 4; i++)
-                Cube(a, new Vector3((i % 2 == 0 ? -1f : 1f) * w * 0.4f, y + 0.08f, (i < 2 ? -1f : 1f) * w * 0.4f), new Vector3(0.06f, 0.1f, 0.06f), gold);
-            Cube(a, new Vector3(0f, y + 0.01f, w * 0.5f + 0.01f), new Vector3(0.06f, 0.06f, 0.02f), gem, true);
+                Cube(parent, new Vector3((i % 2 == 0 ? -1f : 1f) * w * 0.4f, y + 0.08f, (i < 2 ? -1f : 1f) * w * 0.4f), new Vector3(0.06f, 0.1f, 0.06f), gold);
+            Cube(parent, new Vector3(0f, y + 0.01f, w * 0.5f + 0.01f), new Vector3(0.06f, 0.06f, 0.02f), gem, true);
         }
     }
 }

@@ -404,8 +404,8 @@ namespace SelvaNex
                             // Each of the five twist pieces is 0.02 narrower than the one above,
                             // going from 0.20 down to 0.12. Each is also turned 30° further around
                             // y.
-                            float step = 0.20f - i * 0.02f;
-                            Cube(head, new Vector3(side * 0.38f, 0.32f - i * 0.16f, -0.08f), new Vector3(step, 0.15f, step), i % 2 == 0 ? hair : shine).transform.localRotation = Quaternion.Euler(0, i * 30, 0);
+                            float width = 0.20f - i * 0.02f;
+                            Cube(head, new Vector3(side * 0.38f, 0.32f - i * 0.16f, -0.08f), new Vector3(width, 0.15f, width), i % 2 == 0 ? hair : shine).transform.localRotation = Quaternion.Euler(0, i * 30, 0);
                         }
                     }
                     Cube(head, new Vector3(0f, 0.22f, -0.29f), new Vector3(0.56f, 0.34f, 0.08f), hair);
@@ -724,20 +724,20 @@ namespace SelvaNex
                 { // Coiled side tails with a red jewel at each root
                     for (int i = 0; i < 4; i++) // forehead nubs
                         Cube(head, new Vector3(-0.18f+i*0.120f,0.450f,0.260f), new Vector3(0.13f,0.16f,0.06f), i % 2 == 0 ? hair : shine).transform.localRotation=Quaternion.Euler(0, 0, (i-1.5f)*8);
-                    foreach (float issb in new[] { -1f, 1f })
+                    foreach (float side in new[] { -1f, 1f })
                     {
-                        Cube(head, new Vector3(issb*0.270f,0.26f,0.160f), new Vector3(0.070f,0.30f,0.100f), hair); // stem up the head
-                        Cube(head, new Vector3(issb*0.31f, 0.46f, -0.08f), new Vector3(0.10f, 0.10f, 0.12f), Hex("d9334f")); // red jewel at the root
+                        Cube(head, new Vector3(side*0.270f,0.26f,0.160f), new Vector3(0.070f,0.30f,0.100f), hair); // stem up the head
+                        Cube(head, new Vector3(side*0.31f, 0.46f, -0.08f), new Vector3(0.10f, 0.10f, 0.12f), Hex("d9334f")); // red jewel at the root
                         for (int i = 0; i < 7; i++) // coil: tapered so it reads as a twist, not a ball
                         {
                             // t = i / 6 runs 0 to 1 over seven coil pieces. Width goes from 0.30
                             // at the root down to 0.10 at the end.
-                            float t = i / 6f; float step = 0.30f - t * 0.20f; // biggest at the head, tapering outward
-                            // The yaw grows by 25° per piece and is mirrored by issb, so the two
+                            float t = i / 6f; float width = 0.30f - t * 0.20f; // biggest at the head, tapering outward
+                            // The yaw grows by 25° per piece and is mirrored by side, so the two
                             // coils twist in opposite directions.
-                            Cube(head, new Vector3(issb*(0.44f + t*0.03f),0.34f-i*0.130f,-0.10f), new Vector3(step, 0.14f, step), i%2==0?hair:shine).transform.localRotation=Quaternion.Euler(0, issb*i*25, 0);
+                            Cube(head, new Vector3(side*(0.44f + t*0.03f),0.34f-i*0.130f,-0.10f), new Vector3(width, 0.14f, width), i%2==0?hair:shine).transform.localRotation=Quaternion.Euler(0, side*i*25, 0);
                         }
-                        Cube(head, new Vector3(issb*0.47f,-0.53f,-0.10f), new Vector3(0.06f,0.08f,0.06f), shine);
+                        Cube(head, new Vector3(side*0.47f,-0.53f,-0.10f), new Vector3(0.06f,0.08f,0.06f), shine);
                     }
                     Cube(head, new Vector3(0f, 0.22f, -0.290f), new Vector3(0.50f, 0.360f, 0.080f), hair); // back fill - one unified outline
                     break;
@@ -798,11 +798,11 @@ namespace SelvaNex
                     Color hi = Color.Lerp(hair, Color.white, 0.08f);
                     Cube(head, new Vector3(0f, 0.625f, 0f), new Vector3(0.54f, 0.070f, 0.50f), hair); // clean flat top cap
                     for (int i = 0; i < 4; i++) // top locks, brighter every other one
-                        Cube(head, new Vector3(-0.18f+i*0.12f, 0.640f, 0.04f), new Vector3(0.13f,0.040f,0.40f), i % 2 == 0 ? Color.Lerp(hair,Color.white,0.08f):hair).transform.localRotation=Quaternion.Euler(-6, 0, (i-1.5f)*4);
+                        Cube(head, new Vector3(-0.18f+i*0.12f, 0.640f, 0.04f), new Vector3(0.13f,0.040f,0.40f), i % 2 == 0 ? hi:hair).transform.localRotation=Quaternion.Euler(-6, 0, (i-1.5f)*4);
                     foreach (float side in new[] { -1f, 1f }) // sides frame the face
                     {
                         Cube(head, new Vector3(side * 0.295f, 0.36f, 0f), new Vector3(0.070f, 0.34f, 0.46f), hair);
-                        Cube(head, new Vector3(side * 0.30f, 0.22f, 0.08f), new Vector3(0.060f,0.14f,0.2f), Color.Lerp(hair,Color.white,0.08f)).transform.localRotation=Quaternion.Euler(0,0,side*-6); // temple flick
+                        Cube(head, new Vector3(side * 0.30f, 0.22f, 0.08f), new Vector3(0.060f,0.14f,0.2f), hi).transform.localRotation=Quaternion.Euler(0,0,side*-6); // temple flick
                     }
                     Cube(head, new Vector3(0f, 0.30f, -0.315f), new Vector3(0.60f, 0.56f, 0.090f), hair).transform.localRotation = Quaternion.Euler(6,0,0); // back layer
                     Cube(head, new Vector3(0f, -0.02f, -0.34f), new Vector3(0.50f, 0.30f, 0.07f), hi).transform.localRotation = Quaternion.Euler(10, 0, 0); // lower back layer
@@ -829,8 +829,7 @@ namespace SelvaNex
                     break;
                 }
             }
-            bool feminine = fem;
-            if (feminine)
+            if (fem)
             {
                 // Only these three styles get the extra side strands on feminine looks. Every
                 // other style ignores the fem flag.
