@@ -15,7 +15,7 @@ namespace SelvaNex
 
         /// <summary>Back to the slot list (from the menu, or from the match's results).</summary>
         public System.Action onBack;
-        int mode = 1, weapon, weapon2 = 1, difficulty = 1;
+        int modeIndex = 1, weapon, weapon2 = 1, difficulty = 1;
 
         public static ArenaMenu Open(System.Action onBack)
         {
@@ -36,14 +36,14 @@ namespace SelvaNex
 
             Gui.Text(new Rect(x, y, w, 24), "Modo", 16, Gui.GlassSub);
             for (int i = 0; i < Modes.Length; i++)
-                if (Gui.Button(new Rect(x, y + 28 + i * 56, w, 48), ModeNames[i], i == mode ? Gui.Accent * 0.8f : Gui.PanelLight, 20, i == mode)) mode = i;
+                if (Gui.Button(new Rect(x, y + 28 + i * 56, w, 48), ModeNames[i], i == modeIndex ? Gui.Accent * 0.8f : Gui.PanelLight, 20, i == modeIndex)) modeIndex = i;
 
             y += 210;
             Gui.Text(new Rect(x, y, w, 24), WorldMode.MyName, 16, Gui.GlassSub);
             Gui.Text(new Rect(x, y, w, 24), "WASD, mouse, Q / E / R, Shift, Espaço", 14, Gui.GlassSub, TextAnchor.MiddleRight);
             weapon = WeaponRow(x, y + 28, w, weapon, true);
             y += 96;
-            if (new MatchConfig { mode = Modes[mode] }.HasP2)
+            if (new MatchConfig { mode = Modes[modeIndex] }.HasP2)
             {
                 Gui.Text(new Rect(x, y, w, 24), "Jogador 2", 16, Gui.GlassSub);
                 Gui.Text(new Rect(x, y, w, 24), "setas, Ctrl dir., vírgula / ponto / barra, Shift dir., Enter", 14, Gui.GlassSub, TextAnchor.MiddleRight);
@@ -60,7 +60,7 @@ namespace SelvaNex
             {
                 Profile.Current.favoriteWeapon = weapon;
                 Profile.Save();
-                MatchManager.Begin(new MatchConfig { mode = Modes[mode], p1Weapon = weapon, p2Weapon = weapon2, botDifficulty = difficulty }, onBack);
+                MatchManager.Begin(new MatchConfig { mode = Modes[modeIndex], p1Weapon = weapon, p2Weapon = weapon2, botDifficulty = difficulty }, onBack);
                 Destroy(gameObject);
             }
             if (Gui.Button(new Rect(x, p.yMax - 76, w, 48), "Voltar", Gui.PanelLight, 18))

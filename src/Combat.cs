@@ -49,11 +49,11 @@ namespace SelvaNex
         {
             Fighter best = null;
             // Compared as squared flat distance to skip square roots; height is ignored.
-            float bd = maxDist * maxDist;
+            float bestSq = maxDist * maxDist;
             foreach (var f in Enemies(self))
             {
                 float d = Flat(f.transform.position - self.transform.position).sqrMagnitude;
-                if (d < bd) { bd = d; best = f; }
+                if (d < bestSq) { bestSq = d; best = f; }
             }
             return best;
         }
@@ -162,10 +162,8 @@ namespace SelvaNex
                     inside = true;
                 }
                 if (!inside) continue;
-                {
-                    var h = hit; h.attacker = self; h.knockback = dir * kbForce;
-                    if (f.TakeHit(h)) n++;
-                }
+                var h = hit; h.attacker = self; h.knockback = dir * kbForce;
+                if (f.TakeHit(h)) n++;
             }
             return n;
         }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace SelvaNex
@@ -156,9 +157,9 @@ namespace SelvaNex
         }
 
         /// <summary>Living fighters of the same team within radius, self included.</summary>
-        System.Collections.Generic.List<Fighter> Allies(float radius)
+        List<Fighter> Allies(float radius)
         {
-            var l = new System.Collections.Generic.List<Fighter>();
+            var l = new List<Fighter>();
             foreach (var f in Combat.All)
                 if (f != null && f.IsAlive && f.team == team && f.group == group
                     && Combat.Flat(f.transform.position - transform.position).magnitude <= radius) l.Add(f);

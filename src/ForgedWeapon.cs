@@ -27,13 +27,13 @@ namespace SelvaNex
         public static int[,] Parse(string data)
         {
             if (string.IsNullOrEmpty(data)) return null;
-            int c = data.IndexOf(':'), x0 = data.IndexOf('x');
-            if (c < 0 || x0 < 0 || x0 > c) return null;
-            int w = int.Parse(data.Substring(0, x0)), h = int.Parse(data.Substring(x0 + 1, c - x0 - 1));
-            string[] v = data.Substring(c + 1).Split(',');
-            if (v.Length != w * h) return null;
+            int colon = data.IndexOf(':'), x0 = data.IndexOf('x');
+            if (colon < 0 || x0 < 0 || x0 > colon) return null;
+            int w = int.Parse(data.Substring(0, x0)), h = int.Parse(data.Substring(x0 + 1, colon - x0 - 1));
+            string[] cells = data.Substring(colon + 1).Split(',');
+            if (cells.Length != w * h) return null;
             var g = new int[w, h];
-            for (int i = 0; i < v.Length; i++) g[i % w, i / w] = int.Parse(v[i]);
+            for (int i = 0; i < cells.Length; i++) g[i % w, i / w] = int.Parse(cells[i]);
             return g;
         }
 

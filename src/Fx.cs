@@ -188,8 +188,8 @@ namespace SelvaNex
             for (int i = 0; i < n; i++)
             {
                 Vector3 dir = (Vector3.up + Random.insideUnitSphere * spread * 1.5f).normalized;
-                Color a = c2.HasValue && i % 2 == 1 ? c2.Value : c;
-                I.Spawn(pos, dir * speed * Random.Range(0.5f, 1f), a, fade, size * Random.Range(0.7f, 1.2f), life * Random.Range(0.7f, 1.1f), grav);
+                Color col = c2.HasValue && i % 2 == 1 ? c2.Value : c;
+                I.Spawn(pos, dir * speed * Random.Range(0.5f, 1f), col, fade, size * Random.Range(0.7f, 1.2f), life * Random.Range(0.7f, 1.1f), grav);
             }
         }
 
@@ -459,21 +459,21 @@ namespace SelvaNex
                     Quaternion q = Quaternion.Euler(0f, a, 0f);
                     Box(s, q * new Vector3(0f, 0.02f, rad * 0.5f), new Vector3(0.1f, 0.03f, rad), c).localRotation = q;
                 }
-            s.tick = (sh, k) => sh.go.transform.localScale = new Vector3(1f, 1f, 1f) * (k < 0.1f ? 0.6f + k * 4f : 1f - Mathf.Max(0f, k - 0.8f) * 5f);
+            s.tick = (sh, k) => sh.go.transform.localScale = Vector3.one * (k < 0.1f ? 0.6f + k * 4f : 1f - Mathf.Max(0f, k - 0.8f) * 5f);
         }
 
-        /// <summary>A hit landing at p, sparks along the normal n; res 0 light, 1 heavy, 2 and up critical.</summary>
-        public static void Impact(Vector3 p, Vector3 n, Color c, float scale, int res)
+        /// <summary>A hit landing at p, sparks along the normal n; severity 0 light, 1 heavy, 2 and up critical.</summary>
+        public static void Impact(Vector3 p, Vector3 n, Color c, float scale, int severity)
         {
             if (NetSync.Recording)
             {
                 var w = NetSync.Ev(EvOp.Impact);
-                w.Write(p); w.Write(n); w.Write(c); w.Write(scale); w.Write((byte)res);
+                w.Write(p); w.Write(n); w.Write(c); w.Write(scale); w.Write((byte)severity);
             }
             if (I == null) return;
             using (NetSync.Local())
             {
-                int lvl = Mathf.Clamp(res, 0, 2);
+                int lvl = Mathf.Clamp(severity, 0, 2);
                 Sparks(p, n, c, 6 + lvl * 6, 8f * scale, 0.5f, 0.25f + lvl * 0.08f);
                 Burst(p, Color.Lerp(c, Color.white, 0.5f), 4 + lvl * 4, 3f * scale, 0.08f * scale, 0.3f, 4f, 1.2f);
                 if (lvl >= 1) Ring(p, 0.2f * scale, c, 20, 5f * scale * lvl, 0.1f, 0.06f, 0.3f);

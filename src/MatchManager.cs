@@ -137,11 +137,11 @@ namespace SelvaNex
             {
                 var f = fighters[i];
                 float lost = lastHp[i] - Mathf.Max(0f, f.hp);
-                int a = f.lastAttacker != null ? fighters.IndexOf(f.lastAttacker) : -1;
-                if (a >= 0 && lost > 0f)
+                int attacker = f.lastAttacker != null ? fighters.IndexOf(f.lastAttacker) : -1;
+                if (attacker >= 0 && lost > 0f)
                 {
-                    results[a].damage += lost;
-                    if (lastHp[i] > 0f && !f.IsAlive) results[a].kills++;
+                    results[attacker].damage += lost;
+                    if (lastHp[i] > 0f && !f.IsAlive) results[attacker].kills++;
                 }
                 lastHp[i] = Mathf.Max(0f, f.hp);
             }

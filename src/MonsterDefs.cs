@@ -16,7 +16,7 @@ namespace SelvaNex
 
         public static List<MonsterDef> ElitesFor(Zone z)
         {
-            List<MonsterDef> l; return eliteByZone.TryGetValue(z, out l) ? l : null;
+            return eliteByZone.TryGetValue(z, out var l) ? l : null;
         }
         static readonly Dictionary<Zone, int> regionBoss = new Dictionary<Zone, int>();
         static Color C(string h) { return VoxelFactory.Hex(h); }
@@ -207,7 +207,7 @@ namespace SelvaNex
             };
             dummy.id = All.Count; All.Add(dummy); DummyId = dummy.id;
 
-            // ===== Fase 6: monstros das novas zonas =====
+            // ===== Mais um monstro por zona =====
             // Ar Aberto
             Add(new MonsterDef { name = "Goro", drop = 0, zone = Zone.Meadow, lvMin = 1, lvMax = 4,
                 model = MModel.Goro, color2 = C("e8a81f"), hp = 50, dmg = 7, speed = 3.4f, range = 1.5f,
@@ -236,7 +236,7 @@ namespace SelvaNex
             // Rei Gosma: usa o modelo do Goro, em vermelho.
             foreach (var d in All) if (d.name == "Rei Gosma") { d.model = MModel.Goro; d.color = C("e8402a"); d.color2 = C("a8201a"); d.fx = Color.white; }
 
-            // ===== Fase 7: Elite Boss em toda zona principal (5X HP) =====
+            // ===== Elite Boss em toda zona principal (5X HP) =====
             Elite("Goro", "Goro Dourado", Zone.Meadow, 1.7f);
             Elite("Javali", "Javali Chifre-de-Ferro", Zone.Meadow);
             Elite("Arvoredo", "Arvoredo Ancião", Zone.Forest);
@@ -260,7 +260,7 @@ namespace SelvaNex
                 aggro = 95f, leash = 170f, scale = 1f, radius = 8f, knockResist = 1f, xpMult = 42f, boss = true, sea = true };
             Add(davy); DavyId = davy.id;
 
-            // ===== Fase 8: novos monstros =====
+            // ===== Mais monstros por zona =====
             // Ar Aberto
             Add(new MonsterDef { name = "Orvalho", drop = 0, zone = Zone.Meadow, lvMin = 2, lvMax = 5,
                 model = MModel.Dew, hp = 55f, dmg = 7f, speed = 3.6f, range = 9f,
@@ -300,7 +300,7 @@ namespace SelvaNex
             Elite("Corrompido Voraz", "Corrompido Primordial", Zone.Ruins, 1.4f);
             Elite("Orvalho", "Orvalho Cristalino", Zone.Meadow, 1.6f);
 
-            // ===== Fase 9: monstros do Zoológico =====
+            // ===== Monstros com especiais (explosão, teia, cura, toca, teleporte) =====
             // Ar Aberto — slime explosivo
             Add(new MonsterDef { name = "Gosma Explosiva", drop = 0, zone = Zone.Meadow, lvMin = 2, lvMax = 5,
                 model = MModel.Blob, color = C("d98a3a"), color2 = C("c0451a"), hp = 38f, dmg = 16, speed = 4.6f, range = 1.6f,
@@ -467,7 +467,7 @@ namespace SelvaNex
             g.id = All.Count; All.Add(g);
             regionBoss[zone] = g.id;
         }
-        public static int RegionBoss(Zone z) { int v; return regionBoss.TryGetValue(z, out v) ? v : -1; }
+        public static int RegionBoss(Zone z) { return regionBoss.TryGetValue(z, out var v) ? v : -1; }
 
         static void Add(MonsterDef d)
         {
@@ -478,23 +478,23 @@ namespace SelvaNex
             if (d.boss) return;
             if (d.elite)
             {
-                List<MonsterDef> el; if (!eliteByZone.TryGetValue(d.zone, out el)) eliteByZone[d.zone] = el = new List<MonsterDef>(); el.Add(d); return;
+                if (!eliteByZone.TryGetValue(d.zone, out var el)) eliteByZone[d.zone] = el = new List<MonsterDef>(); el.Add(d); return;
             }
-            List<MonsterDef> l; if (!byZone.TryGetValue(d.zone, out l)) byZone[d.zone] = l = new List<MonsterDef>(); l.Add(d);
+            if (!byZone.TryGetValue(d.zone, out var l)) byZone[d.zone] = l = new List<MonsterDef>(); l.Add(d);
         }
-        public static List<MonsterDef> ForZone(Zone z) { List<MonsterDef> l; return byZone.TryGetValue(z, out l) ? l : byZone[Zone.Meadow]; }
+        public static List<MonsterDef> ForZone(Zone z) { return byZone.TryGetValue(z, out var l) ? l : byZone[Zone.Meadow]; }
         public static MonsterDef Get(int id) { return All[Mathf.Clamp(id, 0, All.Count - 1)]; }
         public static int Xp(MonsterDef d, int level) { return Mathf.RoundToInt((12 + 9 * level) * d.xpMult); }
         public static int Gold(MonsterDef d, int level, System.Random r) { return Mathf.RoundToInt((2 + level * 1.5f) * Mathf.Max(1, d.xpMult * 0.6f)) + r.Next(0, 4); }
         static readonly Dictionary<int, int> eliteOf = new Dictionary<int, int>();
         public static int DungeonElite(int baseId)
         {
-            int v; return eliteOf.TryGetValue(baseId, out v) ? v : baseId;
+            return eliteOf.TryGetValue(baseId, out var v) ? v : baseId;
         }
         static readonly Dictionary<Zone, int> dungeonBossOf = new Dictionary<Zone, int>();
         public static int DungeonBoss(Zone z)
         {
-            int v; return dungeonBossOf.TryGetValue(z, out v) ? v : -1;
+            return dungeonBossOf.TryGetValue(z, out var v) ? v : -1;
         }
 
         static void AddDungeonElites()
@@ -531,35 +531,35 @@ namespace SelvaNex
 
         static void AddRaidMonsters()
         {
-            MonsterDef V(MonsterDef d){ d.raid = true; d.zone = Zone.Ruins; Add(d); return d; }
-            CryptGuardId = V(new MonsterDef{ name="Sentinela da Cripta", drop=6, lvMin=19, lvMax=21, model=MModel.CryptBones,
+            MonsterDef Raid(MonsterDef d){ d.raid = true; d.zone = Zone.Ruins; Add(d); return d; }
+            CryptGuardId = Raid(new MonsterDef{ name="Sentinela da Cripta", drop=6, lvMin=19, lvMax=21, model=MModel.CryptBones,
                 color=C("e6dfca"), fx=C("7affc8"), hp=300, dmg=24, speed=4.3f, range=2.2f, aggro=14f,
                 basic=MAttack.Slash, special=MSpecial.Charge, specialCd=7f, scale=1.05f, radius=0.5f, knockResist=0.3f, xpMult=1.4f, attackRate=1.5f }).id;
-            CryptArcherId = V(new MonsterDef{ name="Arqueiro Ossudo", drop=6, lvMin=19, lvMax=21, model=MModel.CryptArcher,
+            CryptArcherId = Raid(new MonsterDef{ name="Arqueiro Ossudo", drop=6, lvMin=19, lvMax=21, model=MModel.CryptArcher,
                 fx=C("c07aff"), hp=190, dmg=22, speed=4.0f, range=12f, aggro=16f,
                 basic=MAttack.Spit, special=MSpecial.Volley, specialCd=6f, scale=1.0f, radius=0.45f, xpMult=1.3f, attackRate=1.6f, projSpeed=21f }).id;
-            GhoulId = V(new MonsterDef{ name="Carniçal", drop=4, lvMin=19, lvMax=21, model=MModel.Ghoul,
+            GhoulId = Raid(new MonsterDef{ name="Carniçal", drop=4, lvMin=19, lvMax=21, model=MModel.Ghoul,
                 hp=220, dmg=20, speed=6.2f, range=1.9f, aggro=15f,
                 basic=MAttack.Bite, special=MSpecial.Leap, specialCd=5f, scale=1.0f, radius=0.5f, xpMult=1.3f, attackRate=1.1f }).id;
-            RotterId = V(new MonsterDef{ name="Zumbi Pútrido", drop=4, lvMin=19, lvMax=21, model=MModel.Rotter,
+            RotterId = Raid(new MonsterDef{ name="Zumbi Pútrido", drop=4, lvMin=19, lvMax=21, model=MModel.Rotter,
                 color2=C("c8bfa0"), fx=C("8aff3a"), hp=420, dmg=26, speed=2.8f, range=2.0f,
                 basic=MAttack.Smash, special=MSpecial.SporeRing, specialCd=8f, special2=MSpecial.Explode, special2Cd=16f, scale=1.1f, radius=0.6f, knockResist=0.4f, xpMult=1.5f, attackRate=1.9f, projSpeed=10f }).id;
-            AbominationId = V(new MonsterDef{ name="Abominação Costurada", drop=4, lvMin=21, lvMax=21, model=MModel.Abomination,
+            AbominationId = Raid(new MonsterDef{ name="Abominação Costurada", drop=4, lvMin=21, lvMax=21, model=MModel.Abomination,
                 color=C("c9a89a"), color2=C("2c2a2a"), fx=C("8aff3a"), hp=1400, dmg=36, speed=3.4f, range=2.8f, aggro=15f,
                 basic=MAttack.Smash, special=MSpecial.Charge, specialCd=8f, special2=MSpecial.Slam, special2Cd=10f, scale=1.35f, radius=0.95f, knockResist=0.85f, xpMult=6f, attackRate=2f }).id;
-            WraithId = V(new MonsterDef{ name="Espectro Lamentoso", drop=6, lvMin=19, lvMax=21, model=MModel.Wraith,
+            WraithId = Raid(new MonsterDef{ name="Espectro Lamentoso", drop=6, lvMin=19, lvMax=21, model=MModel.Wraith,
                 color=C("1c2433"), color2=C("a37be7"), fx=C("8affc0"), hp=260, dmg=25, speed=4.8f, range=11f, aggro=16f,
                 basic=MAttack.Spit, special=MSpecial.Blink, specialCd=7f, special2=MSpecial.Volley, special2Cd=9f, scale=1.05f, radius=0.5f, xpMult=1.5f, attackRate=1.5f, projSpeed=16f }).id;
-            BoneWardenId = V(new MonsterDef{ name="Carcereiro dos Ossos", drop=6, lvMin=22, lvMax=22, model=MModel.CryptBones,
+            BoneWardenId = Raid(new MonsterDef{ name="Carcereiro dos Ossos", drop=6, lvMin=22, lvMax=22, model=MModel.CryptBones,
                 color=C("f2f2ea"), fx=C("63e6ff"), hp=3200, dmg=40, speed=4.0f, range=2.6f, aggro=20f, leash=50f,
                 basic=MAttack.Smash, special=MSpecial.Slam, specialCd=9f, special2=MSpecial.Charge, special2Cd=8f, scale=2.2f, radius=1.2f, knockResist=1f, xpMult=14f, attackRate=1.8f }).id;
-            AbominationBossId = V(new MonsterDef{ name="Gorgoth, a Carne Costurada", drop=4, lvMin=22, lvMax=22, model=MModel.Abomination,
+            AbominationBossId = Raid(new MonsterDef{ name="Gorgoth, a Carne Costurada", drop=4, lvMin=22, lvMax=22, model=MModel.Abomination,
                 color=C("b89080"), color2=C("2c2a2a"), fx=C("aaff3a"), hp=3600, dmg=44, speed=3.6f, range=3.0f, aggro=20f, leash=50f,
                 basic=MAttack.Smash, special=MSpecial.Charge, specialCd=7f, special2=MSpecial.SporeRing, special2Cd=9f, scale=2f, radius=1.4f, knockResist=1f, xpMult=15f, attackRate=2f, projSpeed=11f }).id;
-            WailQueenId = V(new MonsterDef{ name="Rainha dos Lamentos", drop=6, lvMin=22, lvMax=22, model=MModel.Wraith,
+            WailQueenId = Raid(new MonsterDef{ name="Rainha dos Lamentos", drop=6, lvMin=22, lvMax=22, model=MModel.Wraith,
                 color=C("201a33"), color2=C("a37be7"), fx=C("c07aff"), hp=3000, dmg=40, speed=4.6f, range=12f, aggro=22f, leash=50f,
                 basic=MAttack.Spit, special=MSpecial.Blink, specialCd=6f, special2=MSpecial.SporeRing, special2Cd=8f, scale=2f, radius=1f, knockResist=1f, xpMult=14f, attackRate=1.4f, projSpeed=17f }).id;
-            NecroId = V(new MonsterDef{ name="Morthak, o Necromante", drop=7, lvMin=23, lvMax=23, model=MModel.Necromancer,
+            NecroId = Raid(new MonsterDef{ name="Morthak, o Necromante", drop=7, lvMin=23, lvMax=23, model=MModel.Necromancer,
                 color=C("2b1d5a"), color2=C("c9a24a"), fx=C("8affc0"), hp=14000, dmg=52, speed=3.6f, range=2.8f, aggro=40f, leash=90f,
                 basic=MAttack.Slash, special=MSpecial.Summon, specialCd=18f, special2=MSpecial.Reap, special2Cd=9f, scale=2.2f, radius=1.3f, knockResist=1f, xpMult=120f, attackRate=1.6f, projSpeed=16f, boss=true }).id;
         }

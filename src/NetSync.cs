@@ -12,7 +12,7 @@ namespace SelvaNex
 
         public static System.Func<long, IFighterBrain> MakeRemoteBrain;
 
-        // 適用中の呼び出しが更に派生イベントを掘らないようにする（中身を一本化する）。
+        // Above zero while received events are applied, so the calls made then record no further events.
         static int suppress;
 
         public static bool WorldOn;
@@ -23,7 +23,7 @@ namespace SelvaNex
         /// </summary>
         public static bool Recording => (Online && IsHost || (WorldOn && worldRec > 0)) && suppress == 0;
 
-        public static System.IO.BinaryWriter Ev(EvOp op)
+        public static BinaryWriter Ev(EvOp op)
         {
             writer.Write((byte)op);
             return writer;
@@ -45,7 +45,7 @@ namespace SelvaNex
 
         static int nextId;
 
-        static public int NewId() { return ++nextId; }
+        public static int NewId() { return ++nextId; }
         /// <summary>
         /// Use as "using (NetSync.Local())" while applying received events so that the calls made
         /// during that work write nothing. Scopes nest because suppress is a counter.
@@ -57,7 +57,7 @@ namespace SelvaNex
             Online = false; IsHost = false; LocalId = 0; suppress = 0; ClearEvents();
         }
 
-        // イベントに乗せる識別子。
+        // The index that names a fighter in events.
         public static int FighterIndex(Transform t)
         {
             var mm = MatchManager.I;
@@ -73,7 +73,7 @@ namespace SelvaNex
             var mm = MatchManager.I;
             if (mm == null || m == null) return -1;
             for (int i = 0; i < mm.fighters.Count; i++)
-                if (mm.fighters[i] != null && (object)mm.fighters[i].model == (object)m) return i;
+                if (mm.fighters[i] != null && mm.fighters[i].model == m) return i;
             return -1;
         }
     }

@@ -16,7 +16,7 @@ namespace SelvaNex
         public Transform target;
         public Companions.Rig rig;
         public PetDef def;
-        public int index, acc;
+        public int index, accessory;
         public string petName = "";
         public bool moving;
         float phase;
@@ -30,7 +30,7 @@ namespace SelvaNex
             go.transform.SetParent(parent, false);
             var p = go.AddComponent<PetFollower>();
             p.index = Mathf.Clamp(idx, 0, Companions.PetCount - 1);
-            p.acc = accessory;
+            p.accessory = accessory;
             p.def = Companions.Pet(p.index);
             p.rig = Companions.BuildPet(go.transform, p.def, accessory);
             p.target = target;

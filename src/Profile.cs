@@ -57,7 +57,7 @@ namespace SelvaNex
             }
             if (current.look == null)
                 current.look = new CharacterLook();
-            current.unlocks ??= new System.Collections.Generic.List<string>();
+            current.unlocks ??= new List<string>();
         }
 
         public static void Save()

@@ -74,11 +74,11 @@ namespace SelvaNex
                 foreach (var f in Combat.Enemies(owner))
                 {
                     // Distance from the body to the segment flown this frame, so fast shots do not skip.
-                    var hp = Combat.HitPoint(f, to) + Vector3.up * 1f;
+                    var hitPos = Combat.HitPoint(f, to) + Vector3.up;
                     var seg = to - from;
-                    float t = seg.sqrMagnitude > 0f ? Mathf.Clamp01(Vector3.Dot(hp - from, seg) / seg.sqrMagnitude) : 0f;
+                    float t = seg.sqrMagnitude > 0f ? Mathf.Clamp01(Vector3.Dot(hitPos - from, seg) / seg.sqrMagnitude) : 0f;
                     var near = from + seg * t;
-                    if (Combat.Flat(hp - near).magnitude > radius + f.bodyRadius || Mathf.Abs(hp.y - near.y) > 1.6f) continue;
+                    if (Combat.Flat(hitPos - near).magnitude > radius + f.bodyRadius || Mathf.Abs(hitPos.y - near.y) > 1.6f) continue;
                     var h = hit; h.attacker = owner; h.knockback = Combat.Flat(velocity).normalized * kb;
                     f.TakeHit(h);
                     End(true);

@@ -3,15 +3,15 @@ using UnityEngine;
 namespace SelvaNex
 {
     /// <summary>
-    /// Peer의 입력을 받아 자기 시뮬레이션에서 FighterCommand를 만든다.
-    /// buttons는 기본공격/스킬1/스킬2/궁극기/회피/점프 비트. 버튼 상태는 상승 시각을 기록해 '0.35초 안에 들어왔으면 발사'로 해석
-    /// (Tick 간 입력 누락 방지).
+    /// Turns a peer's input into a FighterCommand for this client's simulation.
+    /// buttons holds bits for basic attack, skill 1, skill 2, ultimate, dodge and jump. Each press is stamped
+    /// with its time and fires if it arrived under 0.35 s ago (so a press between Ticks is not lost).
     /// </summary>
     public class RemoteBrain : IFighterBrain
     {
         public Vector3 move, aim;
         public bool basicHeld;
-        float s1, s2, ultT, dodgeT, jumpT;
+        float skill1T, skill2T, ultT, dodgeT, jumpT;
 
         public void Receive(Vector3 move, Vector3 aim, byte buttons)
         {
@@ -21,8 +21,8 @@ namespace SelvaNex
             // The basic attack is held state, not latched, so it follows the latest packet.
             basicHeld = (buttons & 1) != 0;
             float now = Time.unscaledTime;
-            if ((buttons & 2) != 0) s1 = now;
-            if ((buttons & 4) != 0) s2 = now;
+            if ((buttons & 2) != 0) skill1T = now;
+            if ((buttons & 4) != 0) skill2T = now;
             if ((buttons & 8) != 0) ultT = now;
             if ((buttons & 16) != 0) dodgeT = now;
             if ((buttons & 32) != 0) jumpT = now;
@@ -44,7 +44,7 @@ namespace SelvaNex
             return new FighterCommand
             {
                 move = move, aim = aim, basic = basicHeld,
-                skill1 = Take(ref s1), skill2 = Take(ref s2), ult = Take(ref ultT),
+                skill1 = Take(ref skill1T), skill2 = Take(ref skill2T), ult = Take(ref ultT),
                 dodge = Take(ref dodgeT), jump = Take(ref jumpT),
             };
         }

@@ -28,9 +28,7 @@ namespace SelvaNex
             // passes the size and time checks.
             if (share) OnSpawn?.Invoke(s, p, dir, a, b, seconds, c, src);
             var go = new GameObject("Telegraph");
-
-            var t = go.AddComponent<TelegraphFx>();
-            t.Init(s, p, dir, a, b, seconds, c);
+            go.AddComponent<TelegraphFx>().Init(s, p, dir, a, b, seconds, c);
         }
         // without a ground lookup, or when the ground is far from the fallback height, the fallback is used
         internal static float Ground(float x, float z, float fallback)

@@ -66,9 +66,9 @@ namespace SelvaNex
             micPos = pos;
             while (pending.Count >= Frame)
             {
-                float[] f = pending.GetRange(0, Frame).ToArray();
+                float[] chunk = pending.GetRange(0, Frame).ToArray();
                 pending.RemoveRange(0, Frame);
-                WorldNet.I.SendVoice(seq++, Encode(f), Listeners());
+                WorldNet.I.SendVoice(seq++, Encode(chunk), Listeners());
             }
         }
 
@@ -170,13 +170,13 @@ namespace SelvaNex
             return o;
         }
 
-        public static float[] Decode(byte[] a)
+        public static float[] Decode(byte[] adpcm)
         {
-            int pred = (short)(a[0] | (a[1] << 8)), idx = Mathf.Clamp(a[2], 0, 88);
-            var o = new float[(a.Length - 3) * 2];
+            int pred = (short)(adpcm[0] | (adpcm[1] << 8)), idx = Mathf.Clamp(adpcm[2], 0, 88);
+            var o = new float[(adpcm.Length - 3) * 2];
             for (int i = 0; i < o.Length; i++)
             {
-                int code = (a[3 + i / 2] >> ((i & 1) * 4)) & 15;
+                int code = (adpcm[3 + i / 2] >> ((i & 1) * 4)) & 15;
                 Step(code, ref pred, ref idx);
                 o[i] = pred / 32768f;
             }

@@ -142,7 +142,7 @@ namespace SelvaNex
             var k = s switch
             {
                 MSpecial.Leap => S("Salto", Kind.Slam, dm * 1.4f, cd, 9, 2.2f * sc, "", 0.4f),
-                MSpecial.Charge => S("Investida", Kind.Dash, dm * 1.3f, cd, 10, 1f * sc, "", 0.5f),
+                MSpecial.Charge => S("Investida", Kind.Dash, dm * 1.3f, cd, 10, sc, "", 0.5f),
                 MSpecial.Volley or MSpecial.Summon => S("Rajada", Kind.Volley, dm * 0.8f, cd, 11, 0.35f, "", 0, 5),
                 MSpecial.Slam => S("Pisão", Kind.Spin, dm * 1.6f, cd, 2.8f * sc, 0, "", 0.6f),
                 MSpecial.SporeRing => S("Esporos", Kind.Spin, dm, cd, 4f * sc, 0, "", 1f),

@@ -122,7 +122,7 @@ namespace SelvaNex
             else if (myMount != null && (onBoat || inDungeon || player.swimming || Riding)) Dismount();
             // The pet: rebuilt when the choice or accessory changes or the player is new.
             bool wantPet = Save.pet >= 0 && player != null && !inDungeon;
-            if (myPet != null && (!wantPet || myPet.index != Save.pet || myPet.acc != Save.petAcc || myPet.target != player.transform))
+            if (myPet != null && (!wantPet || myPet.index != Save.pet || myPet.accessory != Save.petAcc || myPet.target != player.transform))
             { Destroy(myPet.gameObject); myPet = null; }
             if (myPet == null && wantPet) myPet = PetFollower.Spawn(root, Save.pet, Save.petAcc, player.transform);
             if (myPet != null)

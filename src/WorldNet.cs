@@ -29,8 +29,8 @@ namespace SelvaNex
                 if (!string.IsNullOrEmpty(s)) return s;
                 try
                 {
-                    string f = System.IO.Path.Combine(Application.dataPath, "..", "servidor.txt");
-                    if (System.IO.File.Exists(f)) return System.IO.File.ReadAllText(f).Trim();
+                    string f = Path.Combine(Application.dataPath, "..", "servidor.txt");
+                    if (File.Exists(f)) return File.ReadAllText(f).Trim();
                 }
                 catch { }
                 return OfficialServer;
@@ -40,7 +40,7 @@ namespace SelvaNex
 
         TcpPeer peer;
         readonly ConcurrentQueue<NetPacket> inbox = new ConcurrentQueue<NetPacket>();
-        readonly ConcurrentQueue<System.Action> main = new ConcurrentQueue<System.Action>();
+        readonly ConcurrentQueue<Action> main = new ConcurrentQueue<Action>();
         public uint MyId { get; private set; }
         public bool Connecting { get; private set; }
         bool loggedIn;
@@ -91,7 +91,7 @@ namespace SelvaNex
         }
 
         /// <summary>Quando o servidor cai, Background deixa de ouvir o clima dele.</summary>
-        public static event System.Action<string> Disconnected;
+        public static event Action<string> Disconnected;
 
         void Awake()
         {
@@ -116,7 +116,7 @@ namespace SelvaNex
             }
         }
 
-        public void Connect(string address, string user, string pass, bool register, System.Action<string> done)
+        public void Connect(string address, string user, string pass, bool register, Action<string> done)
         {
             if (Connecting) return;
             Disconnect(null);
@@ -151,7 +151,7 @@ namespace SelvaNex
             t.Start();
         }
 
-        System.Action<string> loginDone;
+        Action<string> loginDone;
 
         void FinishLogin(string err)
         {
@@ -258,7 +258,7 @@ namespace SelvaNex
                         int len = r.ReadInt32();
                         byte[] blob = r.ReadBytes(len);
                         if (id == MyId) continue;
-                        var rem = Get(id);
+                        var rem = GetOrAddRemote(id);
                         rem.state = blob; rem.stateTime = Time.realtimeSinceStartup;
                     }
                     break;
@@ -269,7 +269,7 @@ namespace SelvaNex
                     int len = r.ReadInt32();
                     byte[] blob = r.ReadBytes(len);
                     if (id == MyId) break;
-                    var rem = Get(id);
+                    var rem = GetOrAddRemote(id);
                     rem.app = blob;
                     using (var br = new BinaryReader(new MemoryStream(blob)))
                     {
@@ -408,7 +408,7 @@ namespace SelvaNex
             }
         }
 
-        Remote Get(uint id)
+        Remote GetOrAddRemote(uint id)
         {
             if (!remotes.TryGetValue(id, out var r))
             {
@@ -464,7 +464,7 @@ namespace SelvaNex
 
         // ---------- social: guilda, amigos, convites ----------
         /// <summary>Envia um pedido social com subtipo; o servidor responde com SocialOf.</summary>
-        public void SendSocial(byte sub, System.Action<BinaryWriter> write)
+        public void SendSocial(byte sub, Action<BinaryWriter> write)
         {
             if (!Online) return;
             peer.Send(WorldProto.Build(WorldProto.Social, w => { w.Write(sub); write?.Invoke(w); }));

@@ -51,7 +51,7 @@ static class Player
                     case "drag":
                         var d = Array.ConvertAll(arg.Split(' ', StringSplitOptions.RemoveEmptyEntries), v => float.Parse(v, CultureInfo.InvariantCulture));
                         Device.Drag(new Vector2(d[0], d[1]), new Vector2(d[2], d[3])); Run(1); break;
-                    case "screen": Screen(); break;
+                    case "screen": PrintScreen(); break;
                     case "quit": Application.Quit(); break;
                     default: Console.WriteLine($"? unknown command: {cmd}"); break;
                 }
@@ -84,7 +84,7 @@ static class Player
         Run(1);
     }
 
-    static void Screen()
+    static void PrintScreen()
     {
         Console.WriteLine($"--- frame {Time.frameCount}, {Time.time:F1} s ---");
         var texts = new System.Collections.Generic.List<(string text, Rect rect)>(Device.Texts);

@@ -81,7 +81,7 @@ namespace UnityEngine
     public static class Application
     {
         public static event Func<bool> wantsToQuit;
-        internal static bool quitting;
+        internal static bool quitRequested;
         /// <summary>The data folder: SELVANEX_DATA, else a folder in the user's home.</summary>
         public static string persistentDataPath
         {
@@ -100,7 +100,7 @@ namespace UnityEngine
             if (wantsToQuit != null)
                 foreach (Func<bool> f in wantsToQuit.GetInvocationList())
                     if (!f()) return;
-            quitting = true;
+            quitRequested = true;
         }
     }
 
@@ -121,7 +121,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<(Object o, float at)> doomed = new List<(Object, float)>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
-        public static bool QuitRequested => Application.quitting;
+        public static bool QuitRequested => Application.quitRequested;
 
         static MethodInfo Method(Type t, string name)
         {

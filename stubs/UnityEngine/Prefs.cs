@@ -14,13 +14,13 @@ namespace UnityEngine
     public static class PlayerPrefs
     {
         static Dictionary<string, string> data;
-        static string Path => System.IO.Path.Combine(Application.persistentDataPath, "playerprefs.json");
+        static string FilePath => System.IO.Path.Combine(Application.persistentDataPath, "playerprefs.json");
         static Dictionary<string, string> Data
         {
             get
             {
                 if (data != null) return data;
-                data = File.Exists(Path) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(Path)) : new Dictionary<string, string>();
+                data = File.Exists(FilePath) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FilePath)) : new Dictionary<string, string>();
                 return data;
             }
         }
@@ -30,7 +30,7 @@ namespace UnityEngine
         public static void SetInt(string k, int v) => Data[k] = v.ToString(CultureInfo.InvariantCulture);
         public static float GetFloat(string k, float def = 0f) => Data.TryGetValue(k, out var v) && float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : def;
         public static void SetFloat(string k, float v) => Data[k] = v.ToString("R", CultureInfo.InvariantCulture);
-        public static void Save() => File.WriteAllText(Path, JsonSerializer.Serialize(Data));
+        public static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(Data));
         /// <summary>Forgets what is loaded, so the next read comes from the file (a new run).</summary>
         public static void Reload() { data = null; }
     }

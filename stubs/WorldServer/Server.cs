@@ -421,11 +421,11 @@ namespace SelvaNexServer
                 case SoGuildCreate:
                 {
                     string name = r.ReadString().Trim(), tag = r.ReadString().Trim().ToUpperInvariant();
-                    int a = r.ReadInt32(), b = r.ReadInt32(), em = r.ReadByte();
+                    int colA = r.ReadInt32(), colB = r.ReadInt32(), em = r.ReadByte();
                     if (g != null) { GuildError(c, "Você já está numa guilda."); break; }
                     if (store.GuildNamed(name) != null) { GuildError(c, "Já existe uma guilda com esse nome."); break; }
                     if (store.Guilds.Exists(x => x.Tag == tag)) { GuildError(c, "Essa sigla já está em uso."); break; }
-                    g = new GuildRec { Name = name, Tag = tag, ColA = a, ColB = b, Emblem = em };
+                    g = new GuildRec { Name = name, Tag = tag, ColA = colA, ColB = colB, Emblem = em };
                     g.Members.Add(new MemberRec { Name = c.charName, Role = 2 });
                     store.Guilds.Add(g);
                     store.Save();

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Reflection;
 using SelvaNex;
@@ -9,7 +8,6 @@ using Xunit;
 public class CompanionsTests
 {
     const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
-
 
     static object Call(WorldMode w, string name, params object[] args) => typeof(WorldMode).GetMethod(name, Any).Invoke(w, args);
     static void Set(WorldMode w, string name, object v) => typeof(WorldMode).GetField(name, Any).SetValue(w, v);

@@ -16,7 +16,7 @@ public class OnlineTests
 
     static object Call(object self, string name, params object[] args) => typeof(WorldMode).GetMethod(name, Any).Invoke(self, args);
     static object Get(object self, string name) =>
-        (object)typeof(WorldMode).GetField(name, Any)?.GetValue(self) ?? typeof(WorldMode).GetProperty(name, Any).GetValue(self);
+        typeof(WorldMode).GetField(name, Any)?.GetValue(self) ?? typeof(WorldMode).GetProperty(name, Any).GetValue(self);
 
     static byte[] Bytes(Action<BinaryWriter> write)
     {
@@ -167,9 +167,9 @@ public class OnlineTests
         var pcm = new float[1600];
         clip.GetData(pcm, 0);
         Microphone.End(null);
-        byte[] a = VoiceChat.Encode(pcm);
-        Assert.Equal(3 + 800, a.Length);
-        float[] back = VoiceChat.Decode(a);
+        byte[] encoded = VoiceChat.Encode(pcm);
+        Assert.Equal(3 + 800, encoded.Length);
+        float[] back = VoiceChat.Decode(encoded);
         float err = 0f;
         for (int i = 64; i < pcm.Length; i++)   // after the step size has adapted err = Mathf.Max(err, Mathf.Abs(back[i] - pcm[i]));
         Assert.True(err < 0.05f, "max error " + err);

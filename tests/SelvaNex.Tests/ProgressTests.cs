@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using SelvaNex;
 using UnityEngine;
@@ -10,7 +9,6 @@ using Xunit;
 public class ProgressTests
 {
     const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
-
 
     static void Call(WorldMode w, string name, params object[] args) => typeof(WorldMode).GetMethod(name, Any).Invoke(w, args);
 
@@ -23,7 +21,7 @@ public class ProgressTests
         return (new GameObject("wm").AddComponent<WorldMode>(), s);
     }
 
-    // The player's fighter with weapon w, as the world holds it.
+    // The player's fighter with the given weapon, as the world holds it.
     static Fighter PlayerOf(WorldMode w, int weapon)
     {
         var f = new GameObject("p").AddComponent<Fighter>();

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using SelvaNex;
 using UnityEngine;
 using Xunit;
@@ -7,7 +5,6 @@ using Xunit;
 [Collection("Saves")]
 public class SavesTests
 {
-
     [Fact]
     public void SlotIsSavedAndLoadedBackInANewRun()
     {

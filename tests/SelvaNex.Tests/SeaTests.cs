@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Reflection;
 using SelvaNex;
 using UnityEngine;
@@ -9,7 +7,6 @@ using Xunit;
 public class SeaTests
 {
     const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance;
-
 
     static object Call(object self, string name, params object[] args) =>
         typeof(WorldMode).GetMethod(name, Any).Invoke(self, args);

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
-using SelvaNex;
 using Xunit;
 
 namespace SelvaNex.Tests
@@ -74,13 +73,13 @@ namespace SelvaNex.Tests
 
             var again = new SelvaNexServer.Server(0, folder);      // a new server reads the same file
             again.Start();
-            var l = new Conn(again.Port).Login("ANA", "segredo", false);
+            var login = new Conn(again.Port).Login("ANA", "segredo", false);
             again.Stop();
-            Assert.True(l.ok, l.msg);
-            Assert.Equal("{perfil}", l.prof);
-            Assert.Equal(1, l.n);
-            Assert.Equal(2, l.r.ReadByte());
-            Assert.Equal("{mundo}", l.r.ReadString());
+            Assert.True(login.ok, login.msg);
+            Assert.Equal("{perfil}", login.prof);
+            Assert.Equal(1, login.n);
+            Assert.Equal(2, login.r.ReadByte());
+            Assert.Equal("{mundo}", login.r.ReadString());
         }
 
         [Fact]

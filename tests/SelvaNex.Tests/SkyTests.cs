@@ -11,7 +11,7 @@ public class SkyTests
     const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance;
 
     static object Get(object self, string name) =>
-        (object)typeof(WorldMode).GetField(name, Any)?.GetValue(self) ?? typeof(WorldMode).GetProperty(name, Any).GetValue(self);
+        typeof(WorldMode).GetField(name, Any)?.GetValue(self) ?? typeof(WorldMode).GetProperty(name, Any).GetValue(self);
 
     // Each house project, built by BuildHouse from its HouseSize, stays inside a lot's build
     // area (±9.7 m, WorldMode.UpdateBuild), and a bigger house costs more.
