@@ -69,7 +69,7 @@ namespace SelvaNex
         public bool Busy => dashTimer > 0f || pending != null || busyTimer > 0f || stunTimer > 0f;
         public bool UltReady => weapon != null && weapon.skills[3] != null && weapon.ultCharge >= 1f;
         /// <summary>Multiplier on experience earned, from Exp buffs.</summary>
-        public float ExpOut => 1f + Stat(BuffStat.Exp);
+        public float ExpMult => 1f + Stat(BuffStat.Exp);
 
         // ---- setup --------------------------------------------------------------------
 

@@ -57,7 +57,7 @@ namespace SelvaNex
             {
                 if (Companions.IsFlying(i)) continue;
                 var md = Companions.Mount(i); int id = i;
-                d.Add(md.name + (Save.mount == i ? "  (equipada)" : "  •  equipar"), delegate
+                d.Add(md.name + (Save.mount == i ? "  (equipada)" : "  •  equipar"), () =>
                 {
                     if (Save.level < Companions.MountLevel) { Toast("Ainda não", "montarias liberam no nível " + Companions.MountLevel, new Color(1f, .55f, .5f)); return; }
                     if (player != null && player.mounted && mySword == null) Dismount();
@@ -71,7 +71,7 @@ namespace SelvaNex
         void UpdateFootsteps(Vector3 pp)
         {
             if (gen == null || inDungeon || diving) return;
-            float now = Time.time, idt = Mathf.Max(Time.deltaTime, 1e-4f);
+            float now = Time.time, dt = Mathf.Max(Time.deltaTime, 1e-4f);
             foreach (Fighter f in fighters)
             {
                 if (f == null || !f.IsAlive || f.isMonster) continue;
@@ -80,7 +80,7 @@ namespace SelvaNex
                 if ((pos - pp).sqrMagnitude > 900f) continue;                            // > ~30m: sem áudio/partículas (o nó segue)
                 stepLast.TryGetValue(f, out var prev); stepLast[f] = pos;
                 if (prev == Vector3.zero) continue;
-                float spd = Combat.Flat(pos - prev).magnitude / idt;
+                float spd = Combat.Flat(pos - prev).magnitude / dt;
                 if (spd < 1.2f || spd > 30f || f.swimming) continue;                     // parado ou na água: passo à parte
                 if (f == player && (onBoat || Riding || OnSomeDeck(pos))) continue;      // convés e cavalgada
                 float ground = inSky ? SkyY : gen.Ground(pos.x, pos.z);
@@ -90,7 +90,7 @@ namespace SelvaNex
                 stepNext[f] = now + Mathf.Lerp(0.34f, 0.17f, Mathf.Clamp01((spd - 2f) / 8f)) * (f.mounted ? 0.7f : 1f);
                 StepFx(new Vector3(pos.x, pos.y + 0.05f, pos.z), spd, f.mounted);
             }
-            stepClean -= idt;
+            stepClean -= dt;
             if (stepClean <= 0f)
             {
                 stepClean = 6f;
@@ -140,7 +140,7 @@ namespace SelvaNex
                         default: c = VoxelFactory.Hex("6ab858"); c2 = VoxelFactory.Hex("8fd070"); break;
                     }
             }
-            using (NetSync.Scope _ = NetSync.Local())
+            using (NetSync.Local())
             {
                 for (int i = 0; i < n; i++)
                 {
@@ -182,9 +182,9 @@ namespace SelvaNex
         {
             var d = new Dialog { title = "Ferreira Hana", color = VoxelFactory.Hex("ff9a3c"),
                 text = "Aqui você cria a SUA arma, voxel por voxel!\nCada bloco gasta um material e um pouco de ouro. Minérios de lugares perigosos e metais de chefes rendem armas mais raras.\n<color=#8af0ff>Celestium</color> (dos chefes) forja itens <color=#8af0ff>CELESTIAIS</color>." };
-            d.Add("Forjar do zero", delegate { dialog = null; OpenForge(); });
-            d.Add("Picaretas (" + PickaxeName(Save.pickaxe) + ")", delegate { OpenPickaxeDialog(); });
-            d.Add("Ver meus minérios", delegate { dialog = null; showInv = true; invTab = 0; });
+            d.Add("Forjar do zero", () => { dialog = null; OpenForge(); });
+            d.Add("Picaretas (" + PickaxeName(Save.pickaxe) + ")", () => { OpenPickaxeDialog(); });
+            d.Add("Ver meus minérios", () => { dialog = null; showInv = true; invTab = 0; });
             d.Add("Fechar", Close);
             dialog = d;
         }
@@ -210,42 +210,42 @@ namespace SelvaNex
             int w = 7, h = 20;
             var g = new int[w, h];
             for (int x = 0; x < w; x++) for (int y = 0; y < h; y++) g[x, y] = -1;
-            int C = 3, L = 1, M = 11;
+            int mid = 3, leather = 1, gold = 11;
             switch (type)
             {
                 case 1:    // espada larga
-                    for (int y = 0; y < 12; y++) g[C, y] = L;
+                    for (int y = 0; y < 12; y++) g[mid, y] = leather;
                     for (int y = 12; y < 18; y++) for (int x = 0; x < w; x++) g[x, y] = metal;
-                    g[C, 18] = metal; break;
+                    g[mid, 18] = metal; break;
                 case 2:    // martelo de guerra
-                    for (int y = 0; y < 15; y++) g[C, y] = L;
-                    g[2, 15] = M; g[4, 15] = M;
+                    for (int y = 0; y < 15; y++) g[mid, y] = leather;
+                    g[2, 15] = gold; g[4, 15] = gold;
                     for (int y = 16; y < 19; y++) for (int x = 2; x <= 4; x++) g[x, y] = 6;
-                    g[C, 19] = 6; break;
+                    g[mid, 19] = 6; break;
                 case 3:    // lança (ponta fina lá em cima)
                     var lw = new[] { 5, 4, 4, 3, 3, 3, 3, 2, 2, 2, 2, 2, 2, 3, 3, 3, 3, 4, 4, 5 };
                     for (int y = 0; y < h; y++) g[lw[y], y] = metal;
-                    for (int y = 8; y < 12; y++) g[2, y] = L; break;
+                    for (int y = 8; y < 12; y++) g[2, y] = leather; break;
                 case 4:    // machado de batalha
-                    for (int y = 0; y < 11; y++) { g[C, y] = metal; g[4, y] = metal; }
-                    for (int x = 0; x < 3; x++) for (int y = 1; y < 4; y++) g[x, y] = L;
-                    g[5, 9] = M; break;
+                    for (int y = 0; y < 11; y++) { g[mid, y] = metal; g[4, y] = metal; }
+                    for (int x = 0; x < 3; x++) for (int y = 1; y < 4; y++) g[x, y] = leather;
+                    g[5, 9] = gold; break;
                 case 5:    // claymore (pesada e longa)
-                    for (int y = 0; y < 16; y++) g[C, y] = L;
-                    g[2, 16] = metal; g[4, 16] = metal; g[2, 17] = metal; g[4, 17] = metal; g[C, 17] = 8; g[C, 18] = 6; g[C, 19] = 5; break;
+                    for (int y = 0; y < 16; y++) g[mid, y] = leather;
+                    g[2, 16] = metal; g[4, 16] = metal; g[2, 17] = metal; g[4, 17] = metal; g[mid, 17] = 8; g[mid, 18] = 6; g[mid, 19] = 5; break;
                 case 6:    // escudo
-                    for (int x = 1; x < 6; x++) for (int y = 1; y < 8; y++) g[x, y] = y < 3 ? L : metal;
+                    for (int x = 1; x < 6; x++) for (int y = 1; y < 8; y++) g[x, y] = y < 3 ? leather : metal;
                     for (int x = 1; x < 6; x += 2) g[x, 8] = metal;
-                    g[C, 5] = M; break;
+                    g[mid, 5] = gold; break;
                 case 7:    // manopla de artilheiro
-                    for (int x = 1; x < 6; x++) g[x, 0] = L; g[1, 1] = L; g[5, 1] = L;   // base + parafusos
-                    for (int y = 2; y < 14; y++) { g[C, y] = metal; if (y < 11) { g[2, y] = metal; g[4, y] = metal; } }
-                    g[C, 14] = metal; break;                                       // braço + cano
+                    for (int x = 1; x < 6; x++) g[x, 0] = leather; g[1, 1] = leather; g[5, 1] = leather;   // base + parafusos
+                    for (int y = 2; y < 14; y++) { g[mid, y] = metal; if (y < 11) { g[2, y] = metal; g[4, y] = metal; } }
+                    g[mid, 14] = metal; break;                                       // braço + cano
                 default:   // espada
-                    for (int y = 0; y < 5; y++) g[C, y] = L;
-                    for (int x = 1; x <= 5; x++) g[x, 5] = M;
-                    for (int y = 6; y < 18; y++) { g[C, y] = metal; if (y < 17) g[4, y] = metal; }
-                    g[C, 18] = metal; break;
+                    for (int y = 0; y < 5; y++) g[mid, y] = leather;
+                    for (int x = 1; x <= 5; x++) g[x, 5] = gold;
+                    for (int y = 6; y < 18; y++) { g[mid, y] = metal; if (y < 17) g[4, y] = metal; }
+                    g[mid, 18] = metal; break;
             }
             return g;
         }

@@ -21,7 +21,6 @@ namespace SelvaNex
             Color glass = C("b8d8ff");
             Color carpet = C("a8322f");
 
-            float skyY = SelvaNex.WorldMode.SkyY;
             K(0, 0, 0, 80f, 0.05f, 41.2f, off, true); // base de pedra
             // Lajes do térreo (xadrez)
             for (float x = -39f; x < 38f; x += 2f)
@@ -83,36 +82,36 @@ namespace SelvaNex
                 K(x, hy, 0, 3f, 0.5f, sz + 0.6f, gem);
             }
             // Fachada oeste
-            float towerZ = -40.6f;
-            K(towerZ, 0, -7.5f, 2.0f, 30, 7f, cream, true);
-            K(towerZ, 0, 7.5f, 2, 30, 7, cream, true);
-            K(towerZ, 9.5f, 0, 2, 20.5f, 8f, cream, true);
+            float facadeX = -40.6f;
+            K(facadeX, 0, -7.5f, 2.0f, 30, 7f, cream, true);
+            K(facadeX, 0, 7.5f, 2, 30, 7, cream, true);
+            K(facadeX, 9.5f, 0, 2, 20.5f, 8f, cream, true);
             for (int step = 0; step < 4; step++) // 4 arquivoltas do portal
             {
-                float hw = 8f + step * 1.2f, ox = towerZ - 1.1f - step * 0.5f;
+                float hw = 8f + step * 1.2f, ox = facadeX - 1.1f - step * 0.5f;
                 K(ox, 0, -hw / 2, 0.6f, 9.5f + step * 0.6f, 0.6f, step % 2 == 0 ? off : stone);
                 K(ox, 0, hw / 2, 0.6f, 9.5f + step * 0.6f, 0.6f, step % 2 == 0 ? off : stone);
                 K(ox, 9.5f + step * 0.6f, 0, 0.6f, 0.6f, hw + 0.6f, step % 2 == 0 ? off : stone);
             }
             // Tímpano do portal
-            K(towerZ - 1.4f, 9.6f, 0, 0.3f, 2.4f, 6f, gem, false, true);
-            for (int gemI = -2; gemI <= 2; gemI++) K(towerZ - 1.6f, 10.6f + Mathf.Abs(gemI) * -0.3f, gemI * 1.1f, 0.1f, 0.4f, 0.4f, gold, false, true);
-            K(towerZ + 2.4f, 0.1f, -3.7f, 2.2f, 8.8f, 0.25f, glass);
-            K(towerZ + 2.4f, 0.1f, 3.7f, 2.2f, 8.8f, 0.25f, glass);
+            K(facadeX - 1.4f, 9.6f, 0, 0.3f, 2.4f, 6f, gem, false, true);
+            for (int gemI = -2; gemI <= 2; gemI++) K(facadeX - 1.6f, 10.6f + Mathf.Abs(gemI) * -0.3f, gemI * 1.1f, 0.1f, 0.4f, 0.4f, gold, false, true);
+            K(facadeX + 2.4f, 0.1f, -3.7f, 2.2f, 8.8f, 0.25f, glass);
+            K(facadeX + 2.4f, 0.1f, 3.7f, 2.2f, 8.8f, 0.25f, glass);
             // Galeria de arcos da fachada
-            K(towerZ - 1.1f, 13f, 0, 0.6f, 0.4f, 21f, stone);
+            K(facadeX - 1.1f, 13f, 0, 0.6f, 0.4f, 21f, stone);
             for (int rx = -4; rx <= 4; rx++)
             {
-                K(towerZ - 1.15f, 13.4f, rx * 2.2f, 0.5f, 2.4f, 0.3f, off);
-                K(towerZ - 1.25f, 13.4f, rx * 2.2f + 1.1f, 0.6f, 1.6f, 0.7f, C("aab0c0"));
-                K(towerZ - 1.25f, 15.0f, rx * 2.2f + 1.1f, 0.5f, 0.5f, 0.5f, C("6aaad0"));
-                K(towerZ - 1.3f, 15.5f, rx * 2.2f + 1.1f, 0.5f, 0.15f, 0.5f, gold);
+                K(facadeX - 1.15f, 13.4f, rx * 2.2f, 0.5f, 2.4f, 0.3f, off);
+                K(facadeX - 1.25f, 13.4f, rx * 2.2f + 1.1f, 0.6f, 1.6f, 0.7f, C("aab0c0"));
+                K(facadeX - 1.25f, 15.0f, rx * 2.2f + 1.1f, 0.5f, 0.5f, 0.5f, C("6aaad0"));
+                K(facadeX - 1.3f, 15.5f, rx * 2.2f + 1.1f, 0.5f, 0.15f, 0.5f, gold);
             }
-            K(towerZ - 1.1f, 15.9f, 0, 0.7f, 0.4f, 21f, stone); // moldura do peitoril
-            RoseWindow(towerZ, 21.5f, 0, true, 9, 0.5f, 2f);
-            K(towerZ - 1.1f, 26.5f, 0, 0.8f, 0.5f, 21f, stone);
-            for (int t = -9; t <= 9; t++) K(towerZ - 1.1f, 27f, t * 1.1f, 0.4f, 1.6f, 0.4f, off);
-            K(towerZ - 1.1f, 28.6f, 0f, 0.8f, 0.4f, 21f, stone);
+            K(facadeX - 1.1f, 15.9f, 0, 0.7f, 0.4f, 21f, stone); // moldura do peitoril
+            RoseWindow(facadeX, 21.5f, 0, true, 9, 0.5f, 2f);
+            K(facadeX - 1.1f, 26.5f, 0, 0.8f, 0.5f, 21f, stone);
+            for (int t = -9; t <= 9; t++) K(facadeX - 1.1f, 27f, t * 1.1f, 0.4f, 1.6f, 0.4f, off);
+            K(facadeX - 1.1f, 28.6f, 0f, 0.8f, 0.4f, 21f, stone);
             // Torres da fachada (norte/sul)
             for (int side = -1; side <= 1; side += 2)
             {
@@ -129,8 +128,8 @@ namespace SelvaNex
                 K(wallX, 44f, wallZ, 12.8f, 0.6f, 11.8f, stone);
                 for (int fz = -5; fz <= 5; fz++) { K(wallX + fz * 1.15f, 44.6f, wallZ - 5.6f, 0.35f, 1.1f, 0.35f, off); K(wallX + fz * 1.15f, 44.6f, wallZ + 5.6f, 0.35f, 1.1f, 0.35f, off); K(wallX - 6.1f, 44.6f, wallZ + fz * 1, 0.35f, 1.1f, 0.35f, off); K(wallX + 6.1f, 44.6f, wallZ + fz * 1, 0.35f, 1.1f, 0.35f, off); }
                 K(wallX, 45.7f, wallZ, 12.8f, 0.3f, 11.8f, stone);
-                foreach (int dz in new[] { -1, 1 }) foreach (int dy in new[] { -1, 1 }) { K(wallX + dz * 5.8f, 46f, wallZ + dy * 5.3f, 0.9f, 2.6f, 0.9f, off); K(wallX + dz * 5.8f, 48.6f, wallZ + dy * 5.3f, 0.3f, 0.7f, 0.3f, gold); }
-                AddNightLight(new Vector3(CathedralPos.x + wallX - 7f, skyY + 8f, CathedralPos.z + wallZ), C("ffe0a0"), 14f, 1.1f);
+                foreach (int sx in new[] { -1, 1 }) foreach (int sz in new[] { -1, 1 }) { K(wallX + sx * 5.8f, 46f, wallZ + sz * 5.3f, 0.9f, 2.6f, 0.9f, off); K(wallX + sx * 5.8f, 48.6f, wallZ + sz * 5.3f, 0.3f, 0.7f, 0.3f, gold); }
+                AddNightLight(new Vector3(CathedralPos.x + wallX - 7f, SkyY + 8f, CathedralPos.z + wallZ), C("ffe0a0"), 14f, 1.1f);
             }
 
             // ==================== DOSSEL SUPERIOR DA CATEDRAL ====================
@@ -147,7 +146,7 @@ namespace SelvaNex
 
             // Agulha central sobre o cruzeiro
             float spireX = 10f;
-            kSun = new Vector3(CathedralPos.x + spireX, SkyY, CathedralPos.z);
+            cathSunPos = new Vector3(CathedralPos.x + spireX, SkyY, CathedralPos.z);
             foreach (int s in new[] { -1, 1 })
             {
                 K(spireX + s * 2.5f, 33.5f, 0, 0.12f, 2.2f, 3.4f, C("ffe8a0"), false, true);
@@ -227,9 +226,9 @@ namespace SelvaNex
                     float ang = c / 8f * Mathf.PI * 2f;
                     K(lx + Mathf.Cos(ang) * 1.6f, 15.4f, Mathf.Sin(ang) * 1.6f, 0.12f, 0.35f, 0.12f, C(""), false, true);
                 }
-                AddNightLight(new Vector3(CathedralPos.x + lx, skyY + 14.5f, CathedralPos.z), C("ffe0a0"), 18f, 1.3f);
+                AddNightLight(new Vector3(CathedralPos.x + lx, SkyY + 14.5f, CathedralPos.z), C("ffe0a0"), 18f, 1.3f);
             }
-            AddNightLight(new Vector3(CathedralPos.x + altarX, skyY + 3.5f, CathedralPos.z), C("ffe0a0"), 12f, 1.4f);
+            AddNightLight(new Vector3(CathedralPos.x + altarX, SkyY + 3.5f, CathedralPos.z), C("ffe0a0"), 12f, 1.4f);
             // Coro alto sobre a entrada
             K(-37.5f, 11f, 0, 4f, 0.5f, 24f, glass);
             for (int p = -8; p <= 8; p++)
@@ -263,15 +262,15 @@ namespace SelvaNex
                 {
                     K(x, 0, z, 0.35f, 3.4f, 0.35f, gold, true);
                     K(x, 3.4f, z, 0.6f, 0.6f, 0.6f, C("ffe8a0"), false, true);
-                    AddNightLight(new Vector3(CathedralPos.x + x, skyY + 3.6f, CathedralPos.z + z), C("ffe0a0"), 10f, 1.1f);
+                    AddNightLight(new Vector3(CathedralPos.x + x, SkyY + 3.6f, CathedralPos.z + z), C("ffe0a0"), 10f, 1.1f);
                 }
             }
             // Árvores ao redor (fora do templo, longe das fontes)
             int placed = 0;
             for (int i = 0; i < 400 && placed < 46; i++)
             {
-                float ang = SkyH(i, 501) * Mathf.PI * 2f;
-                float rad = 33f + SkyH(i, 502) * 14f;
+                float ang = SkyHash(i, 501) * Mathf.PI * 2f;
+                float rad = 33f + SkyHash(i, 502) * 14f;
                 float x = Mathf.Cos(ang) * rad, z = Mathf.Sin(ang) * rad;
                 if (x > -50f && x < 52f && Mathf.Abs(z) < 31f) continue;
                 if (Mathf.Abs(z) < 5f || Mathf.Abs(x - 10f) < 5f) continue;
@@ -280,14 +279,14 @@ namespace SelvaNex
                 foreach (Vector3 f in cathFountains)
                     if (Vector2.Distance(new Vector2(f.x, f.z), new Vector2(CathedralPos.x + x, CathedralPos.z + z)) < 7f) nearFountain = true;
                 if (nearFountain) continue;
-                ElvenTree(CathedralPos.x + x, CathedralPos.z + z, 0.8f + SkyH(i, 503) * 0.9f, i * 13 + 5, false);
+                ElvenTree(CathedralPos.x + x, CathedralPos.z + z, 0.8f + SkyHash(i, 503) * 0.9f, i * 13 + 5, false);
                 placed++;
             }
             // Canteiros de flores
             for (int i = 0; i < 40; i++)
             {
-                float ang = SkyH(i, 601) * Mathf.PI * 2f;
-                float rad = 31f + SkyH(i, 602) * 16f;
+                float ang = SkyHash(i, 601) * Mathf.PI * 2f;
+                float rad = 31f + SkyHash(i, 602) * 16f;
                 float x = Mathf.Cos(ang) * rad, z = Mathf.Sin(ang) * rad;
                 if (x > -50f && x < 52f && Mathf.Abs(z) < 31f) continue;
                 if (Mathf.Abs(z) < 4f || Mathf.Abs(x - 10f) < 4f) continue;
@@ -334,16 +333,16 @@ namespace SelvaNex
                 for (int i = 0; i < 3; i++)
                 {
                     var go = new GameObject("Feixe");
-                    go.transform.SetParent(cathSunRoot.transform, false); go.transform.position = kSun + new Vector3(0, 0.1f, 0);
+                    go.transform.SetParent(cathSunRoot.transform, false); go.transform.position = cathSunPos + new Vector3(0, 0.1f, 0);
                     go.transform.rotation = Quaternion.Euler(0, i * 60f, 0) * Quaternion.Euler(0, 0, 8f); go.transform.localScale = new Vector3(1f, 2.95f, 1f);
                     var s = go.AddComponent<SpriteRenderer>(); s.sprite = beamBase; s.sharedMaterial = mat; s.color = new Color(1f, 0.86f, 0.55f, 0.16f);
                 }
                 var halo = new GameObject("SolNoChao");
-                halo.transform.SetParent(cathSunRoot.transform, false); halo.transform.position = kSun + new Vector3(0.8f, 0.09f, 0);
+                halo.transform.SetParent(cathSunRoot.transform, false); halo.transform.position = cathSunPos + new Vector3(0.8f, 0.09f, 0);
                 halo.transform.rotation = Quaternion.Euler(90, 0, 0); halo.transform.localScale = Vector3.one * 9f;
                 var hr = halo.AddComponent<SpriteRenderer>(); hr.sprite = HaloSprite(); hr.sharedMaterial = mat; hr.color = new Color(1f, 0.85f, 0.55f, 0.35f);
             }
-            Vector3[] at = { kSun + Vector3.up * 14f, CathedralPos + new Vector3(-24, 9, 0), CathedralPos + new Vector3(26, 9, 0) };
+            Vector3[] at = { cathSunPos + Vector3.up * 14f, CathedralPos + new Vector3(-24, 9, 0), CathedralPos + new Vector3(26, 9, 0) };
             cathLights = new Light[at.Length];
             for (int i = 0; i < at.Length; i++)
             {

@@ -86,7 +86,7 @@ namespace SelvaNex
                     Save.ascSpent[j]++; Save.ascPoints--;
                     ApplyStats(false);
                     if (player != null)
-                        using (NetSync.Scope _ = NetSync.Local())
+                        using (NetSync.Local())
                             Fx.Burst(player.transform.position + Vector3.up, AscCol, 14, 4, 0.12f, 0.6f);
                     Sfx.Play(Snd.Coin, 0.6f, 1.3f);
                     WorldSave.Save();

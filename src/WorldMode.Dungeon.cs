@@ -61,14 +61,14 @@ namespace SelvaNex
                 Vector3 s = k < 2 ? new Vector3(1f, RockH, DungeonHalf * 2f) : new Vector3(DungeonHalf * 2f, RockH, 1f);
                 VoxelFactory.Cube(dungeonRoot, o, s, wall, false);
             }
-            ArriveInstance(dOrigin + new Vector3(0f, 0.2f, -DungeonHalf + 4f), "Sair da masmorra",
+            ArriveInstance(dungeonOrigin + new Vector3(0f, 0.2f, -DungeonHalf + 4f), "Sair da masmorra",
                 "MASMORRA  -  " + Zones.Name(dungeonZone).ToUpperInvariant(), "derrote os guardiões para despertar o chefe");
             // três grupos, cada um com um elite
             var pool = MonsterDefs.ForZone(dungeonZone);
             int lv = Zones.Max(dungeonZone);
             for (int g = 0; g < 3; g++)
             {
-                Vector3 c = dOrigin + new Vector3((g - 1) * 16f, 0.15f, -4f + (g == 1 ? 10f : 0f));
+                Vector3 c = dungeonOrigin + new Vector3((g - 1) * 16f, 0.15f, -4f + (g == 1 ? 10f : 0f));
                 for (int k = 0; k < 4; k++)
                 {
                     MonsterDef d = pool[rng.Next(pool.Count)];
@@ -84,7 +84,7 @@ namespace SelvaNex
             dialog = null;
             dungeonZone = zone;
             dungeonExitReturn = player.transform.position;
-            dOrigin = origin;
+            dungeonOrigin = origin;
             dungeonFloorY = origin.y;
             dungeonCleared = false; dungeonChestOpen = false; dungeonBoss = null; bossAnnounced = false;
             dungeonBossLvl = bossLvl;
@@ -121,7 +121,7 @@ namespace SelvaNex
         {
             int id = MonsterDefs.DungeonBoss(dungeonZone);
             if (id < 0) { ClearDungeon(); return; }
-            WakeBoss(SpawnDungeonMob(MonsterDefs.Get(id), dungeonBossLvl, dOrigin + new Vector3(0f, 0.15f, DungeonHalf - 8f)), "o chefe da masmorra despertou!", true);
+            WakeBoss(SpawnDungeonMob(MonsterDefs.Get(id), dungeonBossLvl, dungeonOrigin + new Vector3(0f, 0.15f, DungeonHalf - 8f)), "o chefe da masmorra despertou!", true);
         }
 
         /// <summary>Announces a boss that rose; the chief's fall clears the instance.</summary>
@@ -136,7 +136,7 @@ namespace SelvaNex
         void ClearDungeon()
         {
             dungeonCleared = true;
-            Vector3 p = dungeonBossRoom == Vector3.zero ? dOrigin : dungeonBossRoom;
+            Vector3 p = dungeonBossRoom == Vector3.zero ? dungeonOrigin : dungeonBossRoom;
             Fx.Banner(inRaid ? "RAID CONCLUÍDA" : "MASMORRA CONCLUÍDA", "abra o baú do chefe", Gui.Accent, 3f);
             Sfx.Play(Snd.Victory, 0.9f, 1f);
             MonsterDef d = dungeonBoss != null ? dungeonBoss.monsterDef : MonsterDefs.ForZone(dungeonZone)[0];
@@ -152,7 +152,7 @@ namespace SelvaNex
                 Sfx.Play(Snd.Loot, 0.9f, 1f);
                 WorldSave.Save();
             };
-            VoxelFactory.Cube(dungeonRoot, p - dOrigin + new Vector3(0f, 0.3f, 0f), new Vector3(1.2f, 0.7f, 0.8f), Gui.Accent, true);
+            VoxelFactory.Cube(dungeonRoot, p - dungeonOrigin + new Vector3(0f, 0.3f, 0f), new Vector3(1.2f, 0.7f, 0.8f), Gui.Accent, true);
             dungeonInteract.Add(chest); interactables.Add(chest);
         }
 

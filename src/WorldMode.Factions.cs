@@ -13,7 +13,7 @@ namespace SelvaNex
         void BuildFactionLife()
         {
             soldierSlots.Clear();
-            var heraldName = new[] { "Arauto Solenne", "Arauta Brasa", "Arauto Noctis" };
+            var heraldNames = new[] { "Arauto Solenne", "Arauta Brasa", "Arauto Noctis" };
             for (int f = 0; f < WorldGen.Capitals.Length; f++)
             {
                 int fi = f;
@@ -22,7 +22,7 @@ namespace SelvaNex
                 Vector2 outward = -capC.normalized;
                 Vector2 side = new Vector2(-outward.y, outward.x);
                 Vector2 hp = capC + outward * 10f + side * 4f;
-                MakeNpc(heraldName[f], WorldGen.FactionNames[f],
+                MakeNpc(heraldNames[f], WorldGen.FactionNames[f],
                     new Vector3(hp.x, gen.Ground(hp.x, hp.y), hp.y),
                     new CharacterLook
                     {
@@ -37,35 +37,35 @@ namespace SelvaNex
                 {
                     float a = (baseDeg + g * 90f) * Mathf.Deg2Rad;
                     Vector2 r = new Vector2(Mathf.Cos(a), Mathf.Sin(a));
-                    for (int side2 = -1; side2 <= 1; side2 += 2)
+                    for (int sign = -1; sign <= 1; sign += 2)
                     {
-                        if (g != 0 && side2 > 0) continue;
-                        Vector2 gp = capC + r * 64f + new Vector2(-r.y, r.x) * 3.2f * side2;
+                        if (g != 0 && sign > 0) continue;
+                        Vector2 gp = capC + r * 64f + new Vector2(-r.y, r.x) * 3.2f * sign;
                         soldierSlots.Add(new SoldierSlot { faction = f, guard = true, route = new[] { V3(gp) } });
                     }
                 }
                 // patrulheiros: uma perna saindo da capital até a fronteira e voltando
-                var frontierGate = capC + outward * 66f;          // logo atrás da porta principal
+                var capitalGate = capC + outward * 66f;           // logo atrás da porta principal
                 Vector2 outer = capC.normalized * 180f * WorldGen.S;
-                Vector2 far = WorldGen.Capitals[(f + 1) % 3];
-                Vector2 outerFar = far.normalized * 180f * WorldGen.S;
+                Vector2 nextCap = WorldGen.Capitals[(f + 1) % 3];
+                Vector2 nextOuter = nextCap.normalized * 180f * WorldGen.S;
                 for (int lane = 0; lane < 2; lane++)
                 {
                     Vector2 off = new Vector2(-outward.y, outward.x) * (lane == 0 ? -2f : 2f);
                     var route = new List<Vector3>();
                     if (lane == 0)
                     {
-                        route.Add(V3(frontierGate + off));                                       // dentro da porta
-                        route.Add(V3(Vector2.Lerp(frontierGate, outer, 0.5f) + off));            // meio da perna
+                        route.Add(V3(capitalGate + off));                                        // dentro da porta
+                        route.Add(V3(Vector2.Lerp(capitalGate, outer, 0.5f) + off));             // meio da perna
                         route.Add(V3(outer + off));                                              // território da própria facção
-                        route.Add(V3((outer + outerFar).normalized * 185f * WorldGen.S));              // cruza até a fronteira com a facção vizinha
+                        route.Add(V3((outer + nextOuter).normalized * 185f * WorldGen.S));             // cruza até a fronteira com a facção vizinha
                         route.Add(V3(outer + off));                                              // volta pra casa
                     }
                     else
                     {
-                        route.Add(V3(frontierGate + off));
-                        route.Add(V3(Vector2.Lerp(frontierGate, outer, 0.35f) + off));
-                        route.Add(V3(Vector2.Lerp(frontierGate, outer, 0.7f) + off)); // descanso no meio da perna
+                        route.Add(V3(capitalGate + off));
+                        route.Add(V3(Vector2.Lerp(capitalGate, outer, 0.35f) + off));
+                        route.Add(V3(Vector2.Lerp(capitalGate, outer, 0.7f) + off)); // descanso no meio da perna
                     }
                     soldierSlots.Add(new SoldierSlot { faction = f, guard = false, route = route.ToArray() });
                 }
@@ -135,8 +135,8 @@ namespace SelvaNex
             float sc = 1f + 0.07f * (lvl - 1);
             f.level = lvl; f.maxHp = f.weapon.MaxHp * 0.55f * sc * (s.guard ? 1.4f : 1f); f.hp = f.maxHp;
             f.damageMult = sc * (s.guard ? 0.95f : 0.8f);
-            Vector3 toNorth = Combat.Flat(-p).normalized;
-            f.facing = toNorth.sqrMagnitude > 0.01f ? toNorth : Vector3.forward;
+            Vector3 toCenter = Combat.Flat(-p).normalized;
+            f.facing = toCenter.sqrMagnitude > 0.01f ? toCenter : Vector3.forward;
             fighters.Add(f);
             return f;
         }
@@ -384,7 +384,7 @@ namespace SelvaNex
             {
                 for (int b = -R; b <= R; b++)
                 {
-                    float rr = Mathf.Sqrt((float)(a * a + b * b)) / R;
+                    float rr = Mathf.Sqrt(a * a + b * b) / R;
                     if (rr > 1.02f) continue;
                     Color c; bool glow = true;
                     float ang = Mathf.Atan2(b, a) / (2f * Mathf.PI) + 0.5f;

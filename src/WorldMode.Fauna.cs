@@ -25,9 +25,9 @@ namespace SelvaNex
         {
             if (!AmbientSpot(pp, 40f, 70f, out Vector3 at)) return;
             Flock fl = new Flock();
-            fl.height = UnityEngine.Random.Range(28f, 40f);
+            fl.height = Random.Range(28f, 40f);
             fl.center = at + Vector3.up * fl.height;
-            fl.dir = Quaternion.Euler(0f, UnityEngine.Random.value * 360f, 0f) * Vector3.forward;
+            fl.dir = Quaternion.Euler(0f, Random.value * 360f, 0f) * Vector3.forward;
             int slot = FlockSlot(fl);
             Color brown = z == Zone.Ice ? VoxelFactory.Hex("e8ecf2") : VoxelFactory.Hex("5a3a22");
             Color white = VoxelFactory.Hex("f4f0e6"), beak = VoxelFactory.Hex("ffb020");
@@ -44,7 +44,7 @@ namespace SelvaNex
             critters.Add(new Critter
             {
                 kind = CritterKind.Bird, t = t, body = body, parts = new[] { wl, wr }, flock = slot,
-                phase = UnityEngine.Random.value * 10f, style = 1,
+                phase = Random.value * 10f, style = 1,
             });
         }
 
@@ -55,7 +55,7 @@ namespace SelvaNex
             bool deer = kind == CritterKind.Deer;
             Color fur = deer ? VoxelFactory.Hex("a0683a")
                 : z == Zone.Ice ? VoxelFactory.Hex("f4f6fa")
-                : (UnityEngine.Random.value < 0.5f ? VoxelFactory.Hex("9a8070") : VoxelFactory.Hex("c8b8a0"));
+                : (Random.value < 0.5f ? VoxelFactory.Hex("9a8070") : VoxelFactory.Hex("c8b8a0"));
             Color light = VoxelFactory.Hex("f0e8dc"), dark = VoxelFactory.Hex("1a1420");
             Transform t = CritterPivot(at, deer ? "Cervo" : "Coelho");
             float s = deer ? 1f : 0.35f;
@@ -83,7 +83,7 @@ namespace SelvaNex
             critters.Add(new Critter
             {
                 kind = kind, t = t, body = body, parts = legs, target = at,
-                phase = UnityEngine.Random.value * 10f, timer = UnityEngine.Random.Range(1f, 4f),
+                phase = Random.value * 10f, timer = Random.Range(1f, 4f),
                 speed = deer ? 3f : 2.5f,
             });
         }
@@ -94,7 +94,7 @@ namespace SelvaNex
             if (!AmbientSpot(pp, 6f, 28f, out Vector3 at)) return;
             bool night = Background.I != null && Background.I.Night > 0.5f;
             string[] cols = { "ffd54a", "ff8a3a", "7ac8ff", "ff9ad8", "f4f4f4" };
-            Color col = night ? VoxelFactory.Hex("d8ff7a") : VoxelFactory.Hex(cols[UnityEngine.Random.Range(0, cols.Length)]);
+            Color col = night ? VoxelFactory.Hex("d8ff7a") : VoxelFactory.Hex(cols[Random.Range(0, cols.Length)]);
             Transform t = CritterPivot(at + Vector3.up * 1.2f, "Borboleta");
             Transform body = VoxelFactory.Pivot(t, Vector3.zero, "Body");
             VoxelFactory.Cube(body, Vector3.zero, new Vector3(0.03f, 0.03f, 0.14f), VoxelFactory.Hex("2a2020"), false, false, false, "v");
@@ -105,7 +105,7 @@ namespace SelvaNex
             critters.Add(new Critter
             {
                 kind = CritterKind.Butterfly, t = t, body = body, parts = new[] { wl, wr }, target = at,
-                phase = UnityEngine.Random.value * 10f, speed = UnityEngine.Random.Range(0.6f, 1.2f),
+                phase = Random.value * 10f, speed = Random.Range(0.6f, 1.2f),
             });
         }
 
@@ -137,8 +137,8 @@ namespace SelvaNex
             if (c.timer <= 0f)
             {
                 // Pick a new spot within 8, then graze 2 to 6 seconds there.
-                c.timer = UnityEngine.Random.Range(2f, 6f);
-                c.target = pos + new Vector3(UnityEngine.Random.Range(-8f, 8f), 0f, UnityEngine.Random.Range(-8f, 8f));
+                c.timer = Random.Range(2f, 6f);
+                c.target = pos + new Vector3(Random.Range(-8f, 8f), 0f, Random.Range(-8f, 8f));
             }
             Vector3 to = Combat.Flat(c.target - pos);
             bool moving = to.magnitude > 0.3f;

@@ -7,12 +7,12 @@ namespace SelvaNex
         // ---------- o galeão (construído em código, voxels) --------------------
         void BuildGalleon()
         {
-            BoatMax = 40f; shipHalfLen = 9.2f; shipHalfW = 3.4f; shipSink = 1.1f; shipTurn = 18f;
+            boatMax = 40f; shipHalfLen = 9.2f; shipHalfW = 3.4f; shipSink = 1.1f; shipTurn = 18f;
             helmLocal = new Vector3(0f, 3.42f, -6.2f);
             boat = new GameObject("Galeao").transform; boat.SetParent(root, false);
             int[] lk = CurLook(1);
             Color hull = PalC(HullPal, lk[0], "6b3f24"), deep = Color.Lerp(hull, Color.black, 0.3f), wood = C("b08050"), gold = C("d9b75a"), trim = PalC(TrimPal, lk[2], "a8322f");
-            Color sail = PalC(SailPal, lk[1], "f2ece0"), jTrim = PalC(TrimPal, lk[3], "a8322f"), skin = C("c8a070"),
+            Color sail = PalC(SailPal, lk[1], "f2ece0"), flag = PalC(TrimPal, lk[3], "a8322f"), rigging = C("c8a070"),
                   rope = C(""), metal = C("");
 
             // quilha e casco (bojo flutua sob o convés)
@@ -83,22 +83,22 @@ namespace SelvaNex
                 Transform ys = VoxelFactory.Pivot(boat, new Vector3(0, 2 + mh[mast] * .6f, mx[mast] + .25f), "Sail" + mast);
                 SailCloth(ys, 6f, mh[mast] * .5f, .15f, sail, lk[4], trim, 5);
                 extraSails[mast] = ys;
-                Transform ty2 = VoxelFactory.Pivot(boat, new Vector3(0, 2 + mh[mast] * .86f, mx[mast] + .22f), "SailTop" + mast);
-                SailCloth(ty2, 4.4f, mh[mast] * .2f, .12f, sail, 0, sail, 2);
-                MastFlag(boat, new Vector3(0, 2.4f + mh[mast], mx[mast]), mast == 1 ? 2.2f : 1.4f, mast == 1 ? 1.1f : 0.8f, jTrim, Color.Lerp(jTrim, Color.white, .45f));
+                Transform topSail = VoxelFactory.Pivot(boat, new Vector3(0, 2 + mh[mast] * .86f, mx[mast] + .22f), "SailTop" + mast);
+                SailCloth(topSail, 4.4f, mh[mast] * .2f, .12f, sail, 0, sail, 2);
+                MastFlag(boat, new Vector3(0, 2.4f + mh[mast], mx[mast]), mast == 1 ? 2.2f : 1.4f, mast == 1 ? 1.1f : 0.8f, flag, Color.Lerp(flag, Color.white, .45f));
                 float gav = 2 + mh[mast] * .82f;
                 for (int side = -1; side <= 1; side += 2)
                 {
-                    for (int ri = -1; ri <= 1; ri++) Rope(boat, new Vector3(0, gav, mx[mast] + ri * .2f), new Vector3(side * 3.25f, 2.85f, mx[mast] + ri * 0.7f), .05f, skin);
+                    for (int ri = -1; ri <= 1; ri++) Rope(boat, new Vector3(0, gav, mx[mast] + ri * .2f), new Vector3(side * 3.25f, 2.85f, mx[mast] + ri * 0.7f), .05f, rigging);
                     for (int t = 1; t < 6; t++)
                     {
                         float f = t / 6f;
                         Vector3 p = Vector3.Lerp(new Vector3(0, gav, mx[mast] - .2f), new Vector3(side * 3.25f, 2.85f, mx[mast] - 0.7f), f);
                         Vector3 q = Vector3.Lerp(new Vector3(0, gav, mx[mast] + .2f), new Vector3(side * 3.25f, 2.85f, mx[mast] + 0.7f), f);
-                        Rope(boat, p, q, .035f, skin);
+                        Rope(boat, p, q, .035f, rigging);
                     }
                 }
-                if (mast < 2) Rope(boat, new Vector3(0, 2 + mh[mast] * .95f, mx[mast]), new Vector3(0, 2 + mh[mast + 1] * 0.7f, mx[mast + 1]), .04f, skin);
+                if (mast < 2) Rope(boat, new Vector3(0, 2 + mh[mast] * .95f, mx[mast]), new Vector3(0, 2 + mh[mast + 1] * 0.7f, mx[mast + 1]), .04f, rigging);
                 VoxelFactory.Cube(boat, new Vector3(0, 2 + mh[mast] * .3f, mx[mast] + .3f), new Vector3(.25f, .35f, .25f), metal, true, false, true, "v");
             }
             boatSail = extraSails[1];
@@ -109,7 +109,7 @@ namespace SelvaNex
                 VoxelFactory.Cube(boat, new Vector3(side * .75f, top + .35f, mx[1]), new Vector3(.1f, .6f, 1.6f), hull, false, false, true, "v");
                 VoxelFactory.Cube(boat, new Vector3(0, top + .35f, mx[1] + side * .75f), new Vector3(1.6f, .6f, .1f), hull, false, false, true, "v");
             }
-            Rope(boat, new Vector3(0, 2.1f, 12.7f), new Vector3(0, 2 + mh[0] * .9f, mx[0]), .05f, skin);
+            Rope(boat, new Vector3(0, 2.1f, 12.7f), new Vector3(0, 2 + mh[0] * .9f, mx[0]), .05f, rigging);
             Transform jib = VoxelFactory.Pivot(boat, new Vector3(0, 6.6f, 9f), "SailJib");
             jib.localRotation = Quaternion.Euler(-28, 0, 0);
             for (int f = 0; f < 4; f++) VoxelFactory.Cube(VoxelFactory.Pivot(jib, new Vector3(0, 1.6f - f * 0.9f, -f * .15f), "Strip"), new Vector3(0, -.45f, 0), new Vector3(.12f, .92f, .6f + f * .75f), sail, false, false, true, "v");
@@ -126,7 +126,7 @@ namespace SelvaNex
             VoxelFactory.Cube(boat, new Vector3(2.1f, 2.45f, 6.4f), new Vector3(1f, .75f, 1f), C("a87a50"), false, false, true, "v"); VoxelFactory.Cube(boat, new Vector3(2.1f, 3f, 6.4f), new Vector3(0.7f, .4f, 0.7f), C("8a6040"), false, false, true, "v");
             for (int i = 0; i < 3; i++) VoxelFactory.Cube(boat, new Vector3(-2.3f + i * .28f, 2.25f, -2), Vector3.one * .26f, rope, false, false, true, "v");
             VoxelFactory.Cube(boat, new Vector3(-2.02f, 2.48f, -2), Vector3.one * .26f, rope, false, false, true, "v");
-            VoxelFactory.Cube(boat, new Vector3(1, 2.17f, 1.6f), new Vector3(.9f, .14f, .9f), skin, false, false, true, "v");
+            VoxelFactory.Cube(boat, new Vector3(1, 2.17f, 1.6f), new Vector3(.9f, .14f, .9f), rigging, false, false, true, "v");
             // ferragem na proa + figura de proa
             VoxelFactory.Cube(boat, new Vector3(0, 3.2f, 9.6f), new Vector3(.45f, .5f, .45f), metal, true, false, true, "v");
             Figurehead(boat, lk[5], gold, hull);

@@ -248,7 +248,7 @@ namespace SelvaNex
             if (wrap == null)
             {
                 wrap = new GUIStyle(GUI.skin.label) { wordWrap = true, richText = true, fontSize = 22 };
-                wrap.normal.textColor = UnityEngine.Color.white;
+                wrap.normal.textColor = Color.white;
                 wrapSmall = new GUIStyle(wrap) { fontSize = 16 };
             }
             if (loading) { DrawLoading(); return; }

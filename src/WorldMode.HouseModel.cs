@@ -93,11 +93,11 @@ namespace SelvaNex
                 HC(p, new Vector3((l % 2 == 0 ? .6f : -.6f) * (l < 2 ? 1 : 0), hh - .3f,
                     (l % 2 == 0 ? .6f : -.6f) * (l >= 2 ? 1 : 0)), new Vector3(.18f, .25f, .18f), C("ffe8a0"), true, false);
             // LUZ INTERIOR
-            GameObject inL = new GameObject("Luz"); inL.transform.SetParent(p, false);
-            inL.transform.localPosition = new Vector3(0, hh - .6f, 0);
-            Light inn = inL.AddComponent<Light>(); inn.type = LightType.Point;
-            inn.color = C("ffe0a8"); inn.range = Mathf.Max(hs.x, hs.y);
-            inn.intensity = 1.2f; inn.shadows = LightShadows.None; // sem sombras (barato)
+            GameObject lightGo = new GameObject("Luz"); lightGo.transform.SetParent(p, false);
+            lightGo.transform.localPosition = new Vector3(0, hh - .6f, 0);
+            Light light = lightGo.AddComponent<Light>(); light.type = LightType.Point;
+            light.color = C("ffe0a8"); light.range = Mathf.Max(hs.x, hs.y);
+            light.intensity = 1.2f; light.shadows = LightShadows.None; // sem sombras (barato)
             // TELHADO: subpivô próprio — camadas afunilando, cumeeira e chaminé
             Transform rf = VoxelFactory.Pivot(p, Vector3.zero, "Telhado");
             if (buildRec != null) buildRec[rf] = new List<WorldGen.Box>();

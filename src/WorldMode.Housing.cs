@@ -26,9 +26,9 @@ namespace SelvaNex
             {
                 if (it == null || it.kind < 0 || it.kind >= BuildItems.Length) continue;
                 // móveis e decoração de interior ficam apoiados no PISO da casa (y alto)
-                var it2 = VoxelFactory.Pivot(lv.content, new Vector3(it.x, IsInterior(it.kind) ? HouseFloorY : 0, it.z), BuildItems[it.kind].name);
-                it2.localRotation = Quaternion.Euler(0, it.rot, 0);
-                BuildItemModel(it2, it.kind, true);
+                var pivot = VoxelFactory.Pivot(lv.content, new Vector3(it.x, IsInterior(it.kind) ? HouseFloorY : 0, it.z), BuildItems[it.kind].name);
+                pivot.localRotation = Quaternion.Euler(0, it.rot, 0);
+                BuildItemModel(pivot, it.kind, true);
             }
         }
 
@@ -252,7 +252,7 @@ namespace SelvaNex
                 if (kind < 0) BuildHouse(buildGhost, -1 - kind);
                 else BuildItemModel(buildGhost, kind, false);
                 foreach (var col in buildGhost.GetComponentsInChildren<Collider>()) Destroy(col);
-                foreach (var L in buildGhost.GetComponentsInChildren<Light>()) Destroy(L);
+                foreach (var light in buildGhost.GetComponentsInChildren<Light>()) Destroy(light);
                 ghostKind = kind;
             }
             if (ghostMatOk == null)
@@ -345,13 +345,13 @@ namespace SelvaNex
         {
             if (buildLot == null) return;
             var d = buildLot.Data; if (d == null) return;
-            float wpW = Mathf.Min(1300f, Gui.W - 40), wpH = 170f;
-            var r = new Rect(Gui.W / 2 - wpW / 2, Gui.H - wpH - 120, wpW, wpH);
+            float barW = Mathf.Min(1300f, Gui.W - 40), barH = 170f;
+            var r = new Rect(Gui.W / 2 - barW / 2, Gui.H - barH - 120, barW, barH);
             buildUi = r;
             Gui.RoundRect(r, new Color(0.05f, 0.05f, 0.09f, 0.93f), 14);
             Gui.RoundFrame(r, new Color(1f, 0.83f, 0.3f, 0.6f), 1.5f, 14);
             Gui.Text(new Rect(r.x + 18, r.y + 8, 400, 26), "MODO CONSTRUÇÃO", 20, C(""), TextAnchor.UpperLeft, FontStyle.Bold);
-            Gui.Text(new Rect(r.x + 240, r.y + 11, wpW - 420, 22), "clique: colocar  •  botão direito: remover  •  Q/E: girar  •  G ou Esc: sair", 13, new Color(1, 1, 1, 0.6f), TextAnchor.UpperLeft);
+            Gui.Text(new Rect(r.x + 240, r.y + 11, barW - 420, 22), "clique: colocar  •  botão direito: remover  •  Q/E: girar  •  G ou Esc: sair", 13, new Color(1, 1, 1, 0.6f), TextAnchor.UpperLeft);
             Gui.Gold(new Rect(r.xMax - 180, r.y + 6, 170, 30), Save.gold, 18, TextAnchor.UpperLeft);
             var e = Event.current;
             // abas de categoria
@@ -373,10 +373,10 @@ namespace SelvaNex
                 Gui.Text(new Rect(x0 + 3 * (cw + 8) + 10, y0 + 10, 520, 50), d.house >= 0 ? "Este terreno já tem: " + HouseNames[d.house] + ".  Botão direito na casa para remover." : "Projetos de casa: Arquiteta Celina, em Himmelstor.", 14, new Color(1, 1, 1, 0.7f), TextAnchor.UpperLeft);
                 return;
             }
-            var idx = CatItems(buildCat);
-            for (int k = 0; k < idx.Count; k++)
+            var items = CatItems(buildCat);
+            for (int k = 0; k < items.Count; k++)
             {
-                var bi = BuildItems[idx[k]];
+                var bi = BuildItems[items[k]];
                 var rr = new Rect(x0 + k * (cw + 8), y0, cw, ch);
                 if (rr.xMax > r.xMax - 10) break;
                 bool sel = buildSel == k, hv = rr.Contains(e.mousePosition);

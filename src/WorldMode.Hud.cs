@@ -102,7 +102,7 @@ namespace SelvaNex
             Gui.RoundRect(new Rect(r.x - 4, r.y - 4, r.width + 8, r.height + 8), new Color(0f, 0f, 0f, 0.5f), 12);
             Vector3 pp = player.transform.position;
             Texture2D tex; Vector2 origin; float size;
-            if (inDungeon) { tex = dungeonMap; origin = new Vector2(dOrigin.x, dOrigin.z); size = GridN * Cell; }
+            if (inDungeon) { tex = dungeonMap; origin = new Vector2(dungeonOrigin.x, dungeonOrigin.z); size = GridN * Cell; }
             else if (inSky) { tex = skyMinimap; origin = new Vector2(-SkyMapSize / 2f, -SkyMapSize / 2f); size = SkyMapSize; }
             else { tex = gen.localMap; origin = gen.localMapOrigin; size = WorldGen.LocalMapSize; }
             if (tex != null) GUI.DrawTexture(r, tex);

@@ -224,7 +224,6 @@ namespace SelvaNex
 
         void BuildChest(int i)
         {
-            int idx = i;
             Vector3 p = gen.chests[i];
             p.y = gen.Ground(p.x, p.z); gen.chests[i] = p; // assenta no terreno atual
             var rootGO = new GameObject("Chest"); rootGO.transform.SetParent(root, false); rootGO.transform.position = p;
@@ -236,8 +235,8 @@ namespace SelvaNex
             if (Save.chests.Contains(gen.ChestBase + i)) lidPiv.localRotation = Quaternion.Euler(-110f, 0, 0);
             chestLids[i] = lidPiv;
             chestObjs[i] = rootGO;
-            var it = new Interactable { pos = p, prompt = "Abrir baú", radius = 2.6f, use = () => OpenChest(idx),
-                available = () => !Save.chests.Contains(gen.ChestBase + idx) };
+            var it = new Interactable { pos = p, prompt = "Abrir baú", radius = 2.6f, use = () => OpenChest(i),
+                available = () => !Save.chests.Contains(gen.ChestBase + i) };
             interactables.Add(it);
             chestInter[i] = it;
             builtChests.Add(i);

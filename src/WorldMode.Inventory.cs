@@ -118,12 +118,12 @@ namespace SelvaNex
             }
         }
 
-        void SocketRune(int rune, int target)
+        void SocketRune(int runeIndex, int itemIndex)
         {
-            Item r = Save.items[rune], it = Save.items[target];
+            Item rune = Save.items[runeIndex], it = Save.items[itemIndex];
             if (it.runes.Count >= it.sockets) { Toast("Sem encaixe livre", it.name + " tem " + it.sockets + " encaixes", C("ff8a5c")); return; }
-            it.runes.Add(r);
-            Save.items.RemoveAt(rune);
+            it.runes.Add(rune);
+            Save.items.RemoveAt(runeIndex);
             invSel = -1;
             ApplyStats(false);
             Sfx.Play(Snd.Rune, 0.7f, 1.1f);
@@ -139,19 +139,19 @@ namespace SelvaNex
             if (Gui.Button(new Rect(p.xMax - 170, p.y + 16, 150, 44), "FECHAR", Gui.PanelLight, 18)) { showStorage = false; return; }
             Gui.Text(new Rect(p.x + 26, p.y + 70, 500, 30), "Mochila (clique para guardar)", 16, Gui.GlassSub, TextAnchor.UpperLeft, 1);
             Gui.Text(new Rect(p.x + 580, p.y + 70, 500, 30), "Armazém (clique para pegar)", 16, Gui.GlassSub, TextAnchor.UpperLeft, 1);
-            int a = ItemColumn(new Rect(p.x + 26, p.y + 104, 520, p.height - 130), Save.items, ref storageScrollL, -1, it => true);
-            int b = ItemColumn(new Rect(p.x + 580, p.y + 104, 520, p.height - 130), Save.storage, ref storageScrollR, -1, it => true);
-            if (a >= 0)
+            int bagClick = ItemColumn(new Rect(p.x + 26, p.y + 104, 520, p.height - 130), Save.items, ref storageScrollL, -1, it => true);
+            int storeClick = ItemColumn(new Rect(p.x + 580, p.y + 104, 520, p.height - 130), Save.storage, ref storageScrollR, -1, it => true);
+            if (bagClick >= 0)
             {
-                Item it = Save.items[a];
+                Item it = Save.items[bagClick];
                 if (!it.rune && Save.weaponEquip[it.weapon] == it.uid) Toast("Item equipado", "desequipe antes de guardar", C("ff8a5c"));
                 else if (Save.storage.Count >= Save.storageSize) Toast("Armazém cheio", "até " + Save.storageSize + " itens", C("ff8a5c"));
-                else { Save.items.RemoveAt(a); Save.storage.Add(it); Sfx.Play(Snd.Click, 0.5f, 1f); WorldSave.Save(); }
+                else { Save.items.RemoveAt(bagClick); Save.storage.Add(it); Sfx.Play(Snd.Click, 0.5f, 1f); WorldSave.Save(); }
             }
-            if (b >= 0)
+            if (storeClick >= 0)
             {
                 if (BagFull) Toast("Mochila cheia", "libere espaço no inventário", C("ff8a5c"));
-                else { Item it = Save.storage[b]; Save.storage.RemoveAt(b); Save.items.Add(it); Sfx.Play(Snd.Click, 0.5f, 1f); WorldSave.Save(); }
+                else { Item it = Save.storage[storeClick]; Save.storage.RemoveAt(storeClick); Save.items.Add(it); Sfx.Play(Snd.Click, 0.5f, 1f); WorldSave.Save(); }
             }
         }
 

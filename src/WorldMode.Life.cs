@@ -155,8 +155,8 @@ namespace SelvaNex
             float Bonus(PStat s)
             {
                 float v = TreeStat(s, Save.passives, Save.weapon);
-                int a = System.Array.IndexOf(BranchStat, s);
-                if (a >= 0 && Save.ascSpent != null && a < Save.ascSpent.Length) v += AscStatVal[a] * Save.ascSpent[a];
+                int slot = System.Array.IndexOf(BranchStat, s);
+                if (slot >= 0 && Save.ascSpent != null && slot < Save.ascSpent.Length) v += AscStatVal[slot] * Save.ascSpent[slot];
                 if (eq == null) return v;
                 if (eq.stat == s) v += eq.value;
                 foreach (Item r in eq.runes) if (r.stat == s) v += r.value;

@@ -14,9 +14,9 @@ namespace SelvaNex
         void GainXp(int amount)
         {
             if (amount <= 0) return;
-            // XP scales by the XP buff and the player's ExpOut multiplier; e.g. 100 base with a
-            // 0.2 buff and ExpOut 1.5 gives round(100*1.2*1.5) = 180.
-            amount = Mathf.RoundToInt(amount * (1f + BuffVal(BuffKind.Xp)) * (player != null ? player.ExpOut : 1f));
+            // XP scales by the XP buff and the player's ExpMult; e.g. 100 base with a
+            // 0.2 buff and ExpMult 1.5 gives round(100*1.2*1.5) = 180.
+            amount = Mathf.RoundToInt(amount * (1f + BuffVal(BuffKind.Xp)) * (player != null ? player.ExpMult : 1f));
             // At the level 50 cap all XP goes to the ascension track instead of Save.xp.
             if (Save.level >= 50) { GainAscXp(amount); return; }
             Save.xp += amount;
@@ -73,10 +73,10 @@ namespace SelvaNex
                 loss = Save.gold / 10; Save.gold -= loss;
                 // lastShrine is stored offset by ShrineBase; an index outside the shrine array
                 // falls back to the sky spawn.
-                int sp = Save.lastShrine - gen.ShrineBase;
+                int shrine = Save.lastShrine - gen.ShrineBase;
                 if (gen.realm == 1) { inSky = false; spawn = RealmSpawn(); }
-                else if (sp >= 0 && sp < gen.shrines.Length)
-                { inSky = false; spawn = SafeSpot(gen.shrines[sp] + new Vector3(0f, 0.6f, -3.5f)); }
+                else if (shrine >= 0 && shrine < gen.shrines.Length)
+                { inSky = false; spawn = SafeSpot(gen.shrines[shrine] + new Vector3(0f, 0.6f, -3.5f)); }
                 else { inSky = true; spawn = SkySpawn + Vector3.up * 0.2f; }
             }
             SpawnPlayer(spawn);
@@ -418,7 +418,7 @@ namespace SelvaNex
                 // Pitch rises from 11 to 24 degrees as distance goes from 10 to 40.
                 rig.followPitch = Mathf.Lerp(11f, 24f, Mathf.InverseLerp(10f, 40f, rig.followDist));
                 rig.followHeight = IsGalleon ? 5.5f : 3.2f;
-                float spd01 = Mathf.Clamp01(Mathf.Abs(boatSpeed) / BoatMax);
+                float spd01 = Mathf.Clamp01(Mathf.Abs(boatSpeed) / boatMax);
                 rig.fovBoost = spd01 * 14f;
                 return;
             }
@@ -560,10 +560,10 @@ namespace SelvaNex
                     // Groups scatter within ±2.5 units; unwalkable offsets fall back to the spot
                     // center.
                     Vector3 o = s.count == 1 ? Vector3.zero : new Vector3((float)rng.NextDouble() * 5f - 2.5f, 0f, (float)rng.NextDouble() * 5f - 2.5f);
-                    Vector3 ww = s.pos + o;
-                    if (!gen.Walkable(Mathf.FloorToInt(ww.x), Mathf.FloorToInt(ww.z))) ww = s.pos;
-                    if (s.dragon) ww += Vector3.up * 30f;
-                    Fighter m = SpawnMonster(def, s.level, ww, s.pos);
+                    Vector3 at = s.pos + o;
+                    if (!gen.Walkable(Mathf.FloorToInt(at.x), Mathf.FloorToInt(at.z))) at = s.pos;
+                    if (s.dragon) at += Vector3.up * 30f;
+                    Fighter m = SpawnMonster(def, s.level, at, s.pos);
                     RegisterOwnedMob(m, idx);
                     s.alive.Add(m);
                     if (s.boss) boss = m;

@@ -73,11 +73,11 @@ namespace SelvaNex
                 // face the direction of travel.
                 Vector3 fwd = new Vector3(-Mathf.Sin(s.phase), 0f, Mathf.Cos(s.phase)) * Mathf.Sign(s.speed);
                 Vector3 p = s.center + dir * s.radius;
-                var SwimWaveH = WorldGen.WaterLevel + WaveH(p.x, p.z, t);
+                var surfaceY = WorldGen.WaterLevel + WaveH(p.x, p.z, t);
                 if (s.kind == 0)
                 {
                     // nada logo abaixo da superfície, na profundidade dele
-                    p.y = SwimWaveH - s.depth - 0.4f;
+                    p.y = surfaceY - s.depth - 0.4f;
                     s.t.position = p;
                     s.t.rotation = Quaternion.LookRotation(fwd) * Quaternion.Euler(0f, Mathf.Sin(t * 12f + s.radius) * 12f, 0f);
                 }
@@ -100,7 +100,7 @@ namespace SelvaNex
                             s.depth = up ? 1f : 0f;
                         }
                     }
-                    p.y = SwimWaveH - 0.6f + jump;
+                    p.y = surfaceY - 0.6f + jump;
                     s.t.position = p;
                     var axis = fwd * (s.radius * Mathf.Abs(s.speed))
                         + Vector3.up * (s.timer < 0f ? Mathf.Cos(-s.timer / 1.1f * Mathf.PI) * 4f : 0f);
@@ -109,7 +109,7 @@ namespace SelvaNex
                 else if (s.kind == 2)
                 {   // baleia: muito profunda, muito devagar, e sopra de vez em quando
                     s.timer -= dt;
-                    p.y = SwimWaveH - 1.4f + Mathf.Sin(t * 0.4f + s.radius) * 0.5f;
+                    p.y = surfaceY - 1.4f + Mathf.Sin(t * 0.4f + s.radius) * 0.5f;
                     s.t.position = p;
                     s.t.rotation = Quaternion.LookRotation(fwd);
                     if (s.timer <= 0f)
@@ -219,8 +219,8 @@ namespace SelvaNex
             int g = (fb.rich ? 120 : 40) + lvl * (fb.rich ? 12 : 5);
             Save.gold += g;
             Fx.Text("+" + g + " ouro", p + Vector3.up * 2.2f, Gui.Accent, 1.0f, 1.8f);
-            int[] OceanMats = { 11, 9, 10, 14, 15, 5, 6 };
-            int mat = OceanMats[rng.Next(OceanMats.Length)];
+            int[] oceanMats = { 11, 9, 10, 14, 15, 5, 6 };
+            int mat = oceanMats[rng.Next(oceanMats.Length)];
             int mn = 2 + rng.Next(fb.rich ? 5 : 3);
             Save.mats[mat] += mn;
             Fx.Text("+" + mn + " " + Materials.Names[mat], p + Vector3.up * 2.9f, Materials.Colors[mat], 0.9f, 1.8f);
@@ -229,7 +229,7 @@ namespace SelvaNex
             {
                 var rar = ItemGen.RollRarity(rng, lvl + 2, fb.rich, true);
                 // A rich chest always yields an item of at least Rare.
-                if (fb.rich && (int)rar < (int)Rarity.Rare) rar = Rarity.Rare;
+                if (fb.rich && rar < Rarity.Rare) rar = Rarity.Rare;
                 Item it = rng.NextDouble() < 0.7 ? ItemGen.Equipment(rng, lvl, rar) : ItemGen.Rune(rng, lvl, rar);
                 DropItem(it, p);
             }
@@ -470,7 +470,7 @@ namespace SelvaNex
             var pos = new Vector3(r.ReadSingle(), r.ReadSingle(), r.ReadSingle());
             float yaw = r.ReadSingle();
             var vel = new Vector3(r.ReadSingle(), r.ReadSingle(), r.ReadSingle());
-            byte b = r.ReadByte();
+            byte flags = r.ReadByte();
             var rArm = new Vector3(r.ReadSingle(), r.ReadSingle(), r.ReadSingle());
             var lArm = new Vector3(r.ReadSingle(), r.ReadSingle(), r.ReadSingle());
             var tors = new Vector3(r.ReadSingle(), r.ReadSingle(), r.ReadSingle());
@@ -493,17 +493,17 @@ namespace SelvaNex
                     if (rg != null) { rg.boost = (tf & 4) != 0; rg.netTilt = true; }
                 }
             }
-            bool alive = (b & 16) == 0;
+            bool alive = (flags & 16) == 0;
             // The puppet is revived before ApplyNet, so the alive state it receives already
             // matches.
             if (alive && !f.IsAlive) f.PuppetRevive();      // ressuscitou: acorda o fantoche
-            f.sitting = (b & 4) != 0;
+            f.sitting = (flags & 4) != 0;
             f.sitHeight = sit;
-            f.swimming = (b & 8) != 0;
+            f.swimming = (flags & 8) != 0;
             // Horizontal and vertical velocity are passed separately. Health arrives as a fraction
             // and is rescaled to this puppet's own maxHp.
             f.ApplyNet(pos, yaw, new Vector3(vel.x, 0f, vel.z), vel.y,
-                (b & 1) != 0, (b & 32) != 0, (b & 2) != 0, rArm, lArm, tors,
+                (flags & 1) != 0, (flags & 32) != 0, (flags & 2) != 0, rArm, lArm, tors,
                 hpFrac * f.maxHp, 0f, 0f, 0f, 0f, alive);
         }
 

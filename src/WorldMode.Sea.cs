@@ -180,15 +180,15 @@ namespace SelvaNex
             // Swimming where the water is deeper than the body; Space dives, letting go floats up.
             if (player != null && gen != null && !inSky && !inDungeon)
             {
-                float surf = WorldGen.WaterLevel - 1.1f;
+                float swimTop = WorldGen.WaterLevel - 1.1f;
                 bool water = !onBoat && !OnSomeDeck(pp) && gen.IsWater(pp.x, pp.z)
-                    && gen.Ground(pp.x, pp.z) < surf - 0.1f && pp.y <= surf + 0.3f;
+                    && gen.Ground(pp.x, pp.z) < swimTop - 0.1f && pp.y <= swimTop + 0.3f;
                 bool hold = water && !InputLocked && InputUtil.KeyHeld(KeyCode.Space);
                 player.swimming = water;
                 player.diveInput = hold ? Mathf.MoveTowards(player.diveInput, 1f, Time.deltaTime * 2f) : 0f;
-                player.diving = water && (hold || pp.y < surf - 0.2f);
-                if (water && !hold && pp.y < surf)
-                    player.transform.position = new Vector3(pp.x, Mathf.Min(surf, pp.y + 3f * Time.deltaTime), pp.z);
+                player.diving = water && (hold || pp.y < swimTop - 0.2f);
+                if (water && !hold && pp.y < swimTop)
+                    player.transform.position = new Vector3(pp.x, Mathf.Min(swimTop, pp.y + 3f * Time.deltaTime), pp.z);
             }
             bool want = player != null && player.IsAlive && player.diving && !onBoat && !inSky && !inDungeon;
             if (want && !diving)

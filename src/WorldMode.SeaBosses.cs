@@ -113,11 +113,10 @@ namespace SelvaNex
                 if (sb.atkCd <= 0f && Combat.Flat(target - pos).magnitude < sb.def.range + 20f)
                 {
                     sb.atkCd = sb.kraken ? 4f : 3.2f;
-                    Vector3 aim = target + new Vector3(UnityEngine.Random.Range(-2f, 2f), 0f, UnityEngine.Random.Range(-2f, 2f));
+                    Vector3 aim = target + new Vector3(Random.Range(-2f, 2f), 0f, Random.Range(-2f, 2f));
                     aim.y = WorldGen.WaterLevel;
                     Fx.Ring(aim, 0.1f, sb.def.color, 32, shipHalfLen + 3f, 0.2f, 1.2f, 0.6f);
-                    var at = sb; var spot = aim;
-                    seaEvts.Add(new SeaEvt { at = t + 1.3f, sb = sb, a = () => SeaStrike(at, spot) });
+                    seaEvts.Add(new SeaEvt { at = t + 1.3f, sb = sb, strike = () => SeaStrike(sb, aim) });
                 }
             }
             for (int i = seaEvts.Count - 1; i >= 0; i--)
@@ -125,7 +124,7 @@ namespace SelvaNex
                 var e = seaEvts[i];
                 if (t < e.at) continue;
                 seaEvts.RemoveAt(i);
-                if (e.sb.f != null && e.sb.f.IsAlive) e.a();
+                if (e.sb.f != null && e.sb.f.IsAlive) e.strike();
             }
         }
 

@@ -96,11 +96,11 @@ namespace SelvaNex
             }
             if (emblem > 0 && emblem < ShipEmblems.Length)
             {
-                string[] tok = ShipEmblems[emblem];
+                string[] rows = ShipEmblems[emblem];
                 float cell = Mathf.Min(w, h) * 0.09f;
                 for (int r = 0; r < 7; r++) for (int c = 0; c < 7; c++)
                     {
-                        if (tok[r][c] != '#') continue;
+                        if (rows[r][c] != '#') continue;
                         float y = (3 - r) * cell;
                         int si = Mathf.Clamp(Mathf.FloorToInt((h / 2f - y) / sh), 0, strips - 1);
                         float sy = h / 2f - (si + 0.5f) * sh;
@@ -195,18 +195,18 @@ namespace SelvaNex
             {
                 Vector2 wd = InputUtil.WASD();
                 steer = wd.x;
-                if (wd.y > 0.1f) boatSpeed = Mathf.MoveTowards(boatSpeed, BoatMax, BoatMax * 0.35f * dt);
-                else if (wd.y < -0.1f) boatSpeed = Mathf.MoveTowards(boatSpeed, -BoatMax * 0.25f, BoatMax * 0.6f * dt);
-                else boatSpeed = Mathf.MoveTowards(boatSpeed, 0f, BoatMax * 0.05f * dt);
+                if (wd.y > 0.1f) boatSpeed = Mathf.MoveTowards(boatSpeed, boatMax, boatMax * 0.35f * dt);
+                else if (wd.y < -0.1f) boatSpeed = Mathf.MoveTowards(boatSpeed, -boatMax * 0.25f, boatMax * 0.6f * dt);
+                else boatSpeed = Mathf.MoveTowards(boatSpeed, 0f, boatMax * 0.05f * dt);
                 if (IsGalleon)
                 {
                     if (InputUtil.KeyDown(KeyCode.Q)) FireCannons(-1);
                     if (InputUtil.KeyDown(KeyCode.E)) FireCannons(1);
                 }
             }
-            else boatSpeed = Mathf.MoveTowards(boatSpeed, 0f, BoatMax * 0.4f * dt);
+            else boatSpeed = Mathf.MoveTowards(boatSpeed, 0f, boatMax * 0.4f * dt);
             // Turning needs way on; in reverse the rudder works the other way round.
-            float way = Mathf.Clamp01(0.3f + Mathf.Abs(boatSpeed) / BoatMax);
+            float way = Mathf.Clamp01(0.3f + Mathf.Abs(boatSpeed) / boatMax);
             boatYaw += steer * shipTurn * way * (boatSpeed < 0f ? -1f : 1f) * dt;
             Vector3 fwd = Quaternion.Euler(0f, boatYaw, 0f) * Vector3.forward;
             Vector3 p = boat.position;
@@ -217,7 +217,7 @@ namespace SelvaNex
                 if (gen.IsWater(bow.x, bow.z) && gen.IsWater(next.x, next.z)) p = next;
                 else
                 {   // encalhou: tranco e volta um pouco
-                    if (Mathf.Abs(boatSpeed) > BoatMax * 0.3f)
+                    if (Mathf.Abs(boatSpeed) > boatMax * 0.3f)
                     {
                         WaterSplash(bow, 0.8f, true);
                         Sfx.Play(Snd.Creak, 0.8f, 0.8f, 0.06f);
@@ -232,15 +232,15 @@ namespace SelvaNex
             float accel = (boatSpeed - lastBoatSpeed) / Mathf.Max(dt, 1e-4f);
             lastBoatSpeed = boatSpeed;
             boatAccelPitch = Mathf.Lerp(boatAccelPitch, Mathf.Clamp(-accel * 0.15f, -3f, 3f), dt * 3f);
-            boatHeel = Mathf.Lerp(boatHeel, -steer * (Mathf.Abs(boatSpeed) / BoatMax) * 7f, dt * 2f);
+            boatHeel = Mathf.Lerp(boatHeel, -steer * (Mathf.Abs(boatSpeed) / boatMax) * 7f, dt * 2f);
             p.y = WorldGen.WaterLevel - shipSink + WaveH(p.x, p.z, t);
             boat.position = p;
             boat.rotation = Quaternion.Euler(pitch + boatAccelPitch, boatYaw, boatHeel + Mathf.Sin(t * 0.9f) * 1.2f);
             if (boatWheel != null) boatWheel.localRotation = Quaternion.Euler(0f, 0f, -boatHeel * 25f);
-            AnimateCloth(t, Mathf.Abs(boatSpeed) / BoatMax);
+            AnimateCloth(t, Mathf.Abs(boatSpeed) / boatMax);
             // espuma na proa
             wakeTimer -= dt;
-            if (Mathf.Abs(boatSpeed) > BoatMax * 0.3f && wakeTimer <= 0f)
+            if (Mathf.Abs(boatSpeed) > boatMax * 0.3f && wakeTimer <= 0f)
             {
                 wakeTimer = 0.3f;
                 WaterSplash(bowP, 0.35f, false);
@@ -330,7 +330,7 @@ namespace SelvaNex
                 p.y -= dt * 2f;
                 boat.position = p;
                 boat.rotation *= Quaternion.Euler(dt * 6f, 0f, dt * 9f);
-                if (p.y < WorldGen.WaterLevel - shipSink - ShipSink)
+                if (p.y < WorldGen.WaterLevel - shipSink - SinkDepth)
                 {
                     boatSinking = false;
                     boat.gameObject.SetActive(false);
@@ -356,7 +356,7 @@ namespace SelvaNex
             int dir = Mathf.RoundToInt(Mathf.Repeat(boatYaw, 360f) / 45f) % 8;
             Gui.Text(new Rect(r.x + 16, r.y + 8, 220, 24), (IsGalleon ? "GALEÃO" : "VELEIRO") + "  •  rumo " + Heading[dir], 16, Color.white);
             Gui.Text(new Rect(r.xMax - 150, r.y + 8, 134, 24), Mathf.RoundToInt(Mathf.Abs(boatSpeed) * 0.6f) + " nós" + (boatSpeed < -0.1f ? " (ré)" : ""), 16, Color.white, TextAnchor.UpperRight);
-            Gui.Bar(new Rect(r.x + 16, r.y + 38, r.width - 32, 10), Mathf.Clamp01(Mathf.Abs(boatSpeed) / BoatMax), VoxelFactory.Hex("63b0ff"), new Color(1, 1, 1, 0.12f));
+            Gui.Bar(new Rect(r.x + 16, r.y + 38, r.width - 32, 10), Mathf.Clamp01(Mathf.Abs(boatSpeed) / boatMax), VoxelFactory.Hex("63b0ff"), new Color(1, 1, 1, 0.12f));
             if (IsGalleon)
                 Gui.Text(new Rect(r.x + 16, r.y + 52, r.width - 32, 20), cannonCd > 0f ? "Canhões recarregando..." : "Canhões prontos  (Q / E)", 13,
                     cannonCd > 0f ? new Color(1, 1, 1, 0.5f) : VoxelFactory.Hex("ffd37a"));

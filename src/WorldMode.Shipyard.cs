@@ -17,7 +17,7 @@ namespace SelvaNex
                 new Vector2(11, 9), new Vector2(11, -10), new Vector2(15, 8), new Vector2(15, -8),
                 new Vector2(8, 11), new Vector2(8, -12), new Vector2(19, 3), new Vector2(19, -4), new Vector2(23, 8),
             };
-            Vector3 ownerPos = dock.land + tangent * 11 + inl * 9; float best2 = float.MaxValue;
+            Vector3 ownerPos = dock.land + tangent * 11 + inl * 9; float bestDiff = float.MaxValue;
             foreach (var s in spots)
             {
                 Vector3 ppos = dock.land + tangent * s.x + inl * s.y;
@@ -29,8 +29,8 @@ namespace SelvaNex
                     if (!gen.Walkable(Mathf.FloorToInt(check.x), Mathf.FloorToInt(check.z))) { clear = false; break; }
                     diff += Mathf.Abs(gen.Ground(check.x, check.z) - bg);
                 }
-                if (!clear || diff >= best2) continue;
-                best2 = diff; ownerPos = ppos;
+                if (!clear || diff >= bestDiff) continue;
+                bestDiff = diff; ownerPos = ppos;
             }
             ownerPos.y = gen.Ground(ownerPos.x, ownerPos.z);
             yardPos = ownerPos;
@@ -50,20 +50,20 @@ namespace SelvaNex
             // placa da entrada com o emblema da ancora
             var plaque = VoxelFactory.Pivot(holder, new Vector3(0, 4.45f, -3.25f), "Placa");
             VoxelFactory.Cube(plaque, Vector3.zero, new Vector3(2.6f, 0.9f, 0.12f), dark);
-            string[] ytok = ShipEmblems[3];
-            for (int by = 0; by < 7; by++) for (int t = 0; t < 7; t++) if (ytok[by][t] == '#')
+            string[] anchorEmblem = ShipEmblems[3];
+            for (int by = 0; by < 7; by++) for (int t = 0; t < 7; t++) if (anchorEmblem[by][t] == '#')
                         VoxelFactory.Cube(plaque, new Vector3((t - 3) * 0.1f, (3 - by) * 0.1f, -0.08f), new Vector3(0.1f, 0.1f, 0.04f), C(""), true, false);
             // casco de navio no estaleiro: trilhos, quilha, convés, tábuas e faixa vermelha
-            var stern = VoxelFactory.Pivot(holder, new Vector3(-0.6f, 0.25f, 0.6f), "Casco");
-            stern.localRotation = Quaternion.Euler(0, 90f, 0);
+            var hull = VoxelFactory.Pivot(holder, new Vector3(-0.6f, 0.25f, 0.6f), "Casco");
+            hull.localRotation = Quaternion.Euler(0, 90f, 0);
             foreach (float lx in new[] { -1.4f, 1.4f })
-                VoxelFactory.Cube(stern, new Vector3(0, 0.30f, lx), new Vector3(1.8f, 0.6f, 0.3f), lit, false, true);
-            VoxelFactory.Cube(stern, new Vector3(0f, 0.8f, 0), new Vector3(1.2f, 0.4f, 3.6f), C(""), false, false);
-            VoxelFactory.Cube(stern, new Vector3(0f, 1.2f, 0), new Vector3(1.8f, 0.45f, 4.2f), C(""), false, false);
-            VoxelFactory.Cube(stern, new Vector3(0f, 1.2f, 2.3f), new Vector3(1.0f, 0.45f, 0.6f), C(""), false, false);
+                VoxelFactory.Cube(hull, new Vector3(0, 0.30f, lx), new Vector3(1.8f, 0.6f, 0.3f), lit, false, true);
+            VoxelFactory.Cube(hull, new Vector3(0f, 0.8f, 0), new Vector3(1.2f, 0.4f, 3.6f), C(""), false, false);
+            VoxelFactory.Cube(hull, new Vector3(0f, 1.2f, 0), new Vector3(1.8f, 0.45f, 4.2f), C(""), false, false);
+            VoxelFactory.Cube(hull, new Vector3(0f, 1.2f, 2.3f), new Vector3(1.0f, 0.45f, 0.6f), C(""), false, false);
             for (int tr = 0; tr < 5; tr++)
-                VoxelFactory.Cube(stern, new Vector3(0f, 1.48f, -1.6f + tr * 0.8f), new Vector3(1.9f, 0.08f, 0.12f), lit, false, false);
-            VoxelFactory.Cube(stern, new Vector3(0.92f, 1.15f, 0.4f), new Vector3(0.04f, 0.2f, 2.2f), C("b8322f"), false, false);
+                VoxelFactory.Cube(hull, new Vector3(0f, 1.48f, -1.6f + tr * 0.8f), new Vector3(1.9f, 0.08f, 0.12f), lit, false, false);
+            VoxelFactory.Cube(hull, new Vector3(0.92f, 1.15f, 0.4f), new Vector3(0.04f, 0.2f, 2.2f), C("b8322f"), false, false);
             // balcão com os potes de tinta
             VoxelFactory.Cube(holder, new Vector3(2.6f, 0.75f, 1.6f), new Vector3(1.8f, 0.1f, 1f), dark, false, true);
             foreach (float kx in new[] { 1.85f, 3.35f }) VoxelFactory.Cube(holder, new Vector3(kx, 0.45f, 1.6f), new Vector3(0.12f, 0.5f, 0.8f), lit, false, false);
@@ -78,7 +78,7 @@ namespace SelvaNex
             VoxelFactory.Cube(holder, new Vector3(2.8f, 0.58f, -1.6f), new Vector3(0.4f, 0.06f, 0.4f), dark);
             VoxelFactory.Cube(holder, new Vector3(1.6f, 0.4f, -2.1f), new Vector3(1.4f, 0.3f, 0.8f), C("f2ece0"), false, false); // banco
             VoxelFactory.Cube(holder, new Vector3(1.6f, 0.62f, -2.1f), new Vector3(1.3f, 0.14f, 0.7f), C("e8402a"), false, false);
-            foreach (float sx in new[] { -2.2f, -1.2f }) VoxelFactory.Cube(holder, new Vector3(-3.1f, 0.75f, sx), new Vector3(0.75f, 1f, 0.75f), C(""), false, true); // barris
+            foreach (float sz in new[] { -2.2f, -1.2f }) VoxelFactory.Cube(holder, new Vector3(-3.1f, 0.75f, sz), new Vector3(0.75f, 1f, 0.75f), C(""), false, true); // barris
             AddNightLight(holder.TransformPoint(new Vector3(0, 3.2f, -2.0f)), C("ffe0a0"), 10f, 1.1f);
             VoxelFactory.Cube(holder, new Vector3(3.7f, 3, -2.95f), new Vector3(0.35f, 0.4f, 0.35f), C(""), true, false);
             VoxelFactory.Cube(holder, new Vector3(-3.7f, 3, -2.95f), new Vector3(0.35f, 0.4f, 0.35f), C(""), true, false);
@@ -147,8 +147,8 @@ namespace SelvaNex
             Gui.Text(new Rect(bar.x + 20, bar.y + 88, 120, 22), "Seu ouro:", 14, new Color(1, 1, 1, 0.5f));
             Gui.Text(new Rect(bar.x + 120, bar.y + 88, 300, 22), Save.gold.ToString("N0"), 14, new Color(1, 1, 1, 0.5f));
             if (Gui.Button(new Rect(bar.xMax - 560, bar.y + 30, 240, 60), "DESFAZER", Gui.PanelLight, 20)) yardPending = ShipLook(yardType);
-            bool canP = diffs > 0 && Save.gold >= cost;
-            if (Gui.Button(new Rect(bar.xMax - 300, bar.y + 30, 280, 60), canP ? "PINTAR O NAVIO" : diffs == 0 ? "PINTAR O NAVIO" : "OURO INSUFICIENTE", canP ? new Color(0.20f, 0.60f, 0.35f) : new Color(0.3f, 0.3f, 0.35f), 20) && canP)
+            bool canPaint = diffs > 0 && Save.gold >= cost;
+            if (Gui.Button(new Rect(bar.xMax - 300, bar.y + 30, 280, 60), canPaint ? "PINTAR O NAVIO" : diffs == 0 ? "PINTAR O NAVIO" : "OURO INSUFICIENTE", canPaint ? new Color(0.20f, 0.60f, 0.35f) : new Color(0.3f, 0.3f, 0.35f), 20) && canPaint)
             {
                 Save.gold -= cost;
                 SetShipLook(yardType, (int[])yardPending.Clone());

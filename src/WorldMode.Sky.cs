@@ -72,7 +72,7 @@ namespace SelvaNex
                 c.cur = n;
             }
             // Citizens sitting on some of the seats
-            int sitted = 0;
+            int seatedCount = 0;
             foreach (var sp in seats)
             {
                 bool inTavern = false;
@@ -82,16 +82,15 @@ namespace SelvaNex
                 if (sp.pos.y > SkyY + 2f) continue;
                 double chance = inTavern ? 0.4 : (sp.label.Contains("arquibancada") ? 0.3 : 0.18);
                 if (srng.NextDouble() > chance) continue;
-                if (sitted > 26) continue;
+                if (seatedCount > 26) continue;
                 sp.taken = true;
                 SpawnCitizen(sp.pos, sp.yaw, true, inTavern && srng.NextDouble() < 0.7,
                     inTavern ? PatronLines : CitizenLines).sitHeight = sp.height;
-                sitted++;
+                seatedCount++;
             }
-            foreach (var s0 in seats)
+            foreach (var s in seats)
             {
-                var s = s0;
-                interactables.Add(new Interactable { pos = s0.pos, radius = 1.4f, prompt = s0.label,
+                interactables.Add(new Interactable { pos = s.pos, radius = 1.4f, prompt = s.label,
                     use = () => SitDown(s),
                     available = () => !s.taken && player != null && !player.sitting &&
                         Mathf.Abs(player.transform.position.y - s.pos.y) < 2.2f });
@@ -142,7 +141,7 @@ namespace SelvaNex
                 foreach (var b in list)
                 {
                     if (b.min.y > SkyY + 9f || b.max.y < SkyY + 0.2f) continue;
-                    var col32 = (Color32)((Color)b.col * 0.85f);
+                    var col32 = (Color32)(b.col * 0.85f);
                     for (int z = Mathf.FloorToInt(b.min.z); z < Mathf.CeilToInt(b.max.z); z++)
                         for (int x = Mathf.FloorToInt(b.min.x); x < Mathf.CeilToInt(b.max.x); x++)
                         {
@@ -246,7 +245,7 @@ namespace SelvaNex
                 if (barrierFx <= 0f)
                 {
                     barrierFx = 0.4f;
-                    using (NetSync.Scope __mp = NetSync.Local())
+                    using (NetSync.Local())
                     {
                         var pt = new Vector3(f.x / d * SkyRadius, SkyY + 1.2f, f.y / d * SkyRadius);
                         Fx.Burst(pt, Color.white, 14, 3f, 0.12f, 0.5f, -1f, 0.6f);
@@ -276,7 +275,7 @@ namespace SelvaNex
             if (celestialT <= 0f)
             {
                 celestialT = 0.07f;
-                using (NetSync.Scope __mp = NetSync.Local())
+                using (NetSync.Local())
                 {
                 var off = Random.insideUnitCircle * 24f;
                 Fx.Mote(pp + new Vector3(off.x, Random.Range(0.4f, 7f), off.y),
@@ -295,7 +294,7 @@ namespace SelvaNex
             if (fountainTimer <= 0f && (pp - fountainTop).sqrMagnitude < 70f * 70f)
             {
                 fountainTimer = 0.05f;
-                using (NetSync.Scope __mp = NetSync.Local())
+                using (NetSync.Local())
                 {
                 float fa = Random.value * Mathf.PI * 2f;
                 Fx.Mote(fountainTop,
@@ -333,7 +332,7 @@ namespace SelvaNex
             UpdateTavernFloors(pp);
             if (curTavern != null && Random.value < 0.25f)
             {
-                using (NetSync.Scope __mp = NetSync.Local())
+                using (NetSync.Local())
                 Fx.Mote(curTavern.firePos + new Vector3(Random.Range(-0.3f, 0.3f), 0f, Random.Range(-0.6f, 0.6f)),
                     Vector3.up * 1.4f, Gui.Danger, Gui.Accent, 0.12f, 0.9f, -0.5f);
             }

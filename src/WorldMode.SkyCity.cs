@@ -216,8 +216,8 @@ namespace SelvaNex
                 if (g.t >= 1f || !near) { g.sr.gameObject.SetActive(false); continue; }
                 Vector3 p = Vector3.Lerp(g.from, g.to, g.t) + Vector3.up * Mathf.Sin(g.t * Mathf.PI) * g.arc;
                 g.sr.transform.position = p;
-                var cam = Camera.main;
-                if (cam != null) g.sr.transform.rotation = cam.transform.rotation;
+                var mainCam = Camera.main;
+                if (mainCam != null) g.sr.transform.rotation = mainCam.transform.rotation;
                 g.sr.color = new Color(g.c.r, g.c.g, g.c.b, Mathf.Sin(g.t * Mathf.PI));
             }
         }

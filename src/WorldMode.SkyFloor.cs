@@ -127,8 +127,8 @@ namespace SelvaNex {
       ReserveSkyLots();
       BuildSkyFloor(); BuildSkyUnderside(); BuildRail();
       BuildFountain(); BuildPlazaRing(); BuildColosseum();
-      TavernInfo gold = BuildGrandTavern("Taverna do Dragão Dourado", new Vector2(-84, 0), C("ffc94a"));
-      TavernInfo t2 = BuildTavern("Taverna da Folha de Prata", new Vector2(60f, -60f), 16, 14, 3, C("ffc94a"), 3.8f);
+      TavernInfo grandTavern = BuildGrandTavern("Taverna do Dragão Dourado", new Vector2(-84, 0), C("ffc94a"));
+      TavernInfo silverTavern = BuildTavern("Taverna da Folha de Prata", new Vector2(60f, -60f), 16, 14, 3, C("ffc94a"), 3.8f);
       BuildMarket(); BuildDescentCircle(); BuildTrainingYard(); BuildLibrary(); BuildSkyTreesAndHouses(); BuildFloatingIslets(); BuildWarehouse(); BuildOuterDistricts();
       BuildStage();
       BuildCathedral();
@@ -142,7 +142,7 @@ namespace SelvaNex {
       foreach (List<WorldGen.Box> boxes in canopyLists)
         canopies.Add(WorldGen.BuildBoxMesh(skyRoot, "Canopy", boxes, gen.LitMat, gen.GlowMat, false).GetComponent<MeshRenderer>());
       canopyLists.Clear();
-      BuildSkyNav(); BuildSkyPeople(gold, t2); BuildSkyMinimap();
+      BuildSkyNav(); BuildSkyPeople(grandTavern, silverTavern); BuildSkyMinimap();
     }
     void Reserve(float x, float z, float r) { reserved.Add(new KeyValuePair<Vector2, float>(new Vector2(x, z), r)); }
     bool IsReserved(float x, float z, float pad) {

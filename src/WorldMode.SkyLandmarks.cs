@@ -123,7 +123,7 @@ namespace SelvaNex
             portalFxT -= Time.deltaTime;
             if (portalFxT > 0f || (pp - SkyDescend).sqrMagnitude > 60f * 60f) return;
             portalFxT = 0.06f;
-            using (NetSync.Scope scope = NetSync.Local())
+            using (NetSync.Local())
             {
                 float ang = UnityEngine.Random.value * Mathf.PI * 2f;
                 Vector3 spawn = SkyDescend + new Vector3(Mathf.Cos(ang) * 4.4f, 0.7f, Mathf.Sin(ang) * 4.4f);
@@ -156,7 +156,7 @@ namespace SelvaNex
             SBList(ladd, lx, 15.0f, lz, 3f, 1f, 3f, C("765684"), false, true);
             SBList(ladd, lx, 16f, lz, 0.6f, 3f, 0.6f, C("d9b75a"), false, true);
             SBList(ladd, lx, 19f, lz, 1f, 1f, 1f, C("63e6ff"), true, true);
-            this.taverns.Add(new TavernInfo { name = "Torre do Sábio", tavern = false, area = new Rect(lx - 3.3f, lz - 3.3f, 6.6f, 6.6f),
+            taverns.Add(new TavernInfo { name = "Torre do Sábio", tavern = false, area = new Rect(lx - 3.3f, lz - 3.3f, 6.6f, 6.6f),
                 roof = WorldGen.BuildBoxMesh(skyRoot, "Roof_Torre", ladd, gen.LitMat, gen.GlowMat, false, false) });
             for (int i = 0; i < 4; i++)
                 SB(lx + (i - 1.5f) * 2f, 4f + i * 2f, lz + 3.85f, 0.7f, 1.2f, 0.2f, C("e8d8ff"), false, true);

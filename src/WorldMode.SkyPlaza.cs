@@ -92,7 +92,7 @@ foreach(var card in new[]{new Vector2(1,0),new Vector2(-1,0),new Vector2(0,1),ne
  SB(center.x,7.5f,center.y,alongX?0.8f:6f,0.8f,alongX?6f:0.8f,C("d9b75a"),false,false);
  SB(center.x,8.3f,center.y,0.6f,0.6f,0.6f,C(""),false,true);
 }}
-private static float SkyH(int seed,int k){int h=seed*73856093^k*19349663^unchecked((int)0x9E3779B9);h=(h^(int)((uint)h>>13))*1540483477;return(((h^(int)((uint)h>>15))&0xFFFFFF))/(float)0x1000000;}
+private static float SkyHash(int seed,int k){int h=seed*73856093^k*19349663^unchecked((int)0x9E3779B9);h=(h^(int)((uint)h>>13))*1540483477;return(((h^(int)((uint)h>>15))&0xFFFFFF))/(float)0x1000000;}
 private static Color Leafy(Color c){c.a=0.42f;return c;}
 private void ElvenTree(float x,float z,float s,int seed,bool fade=true)
 {
@@ -101,12 +101,12 @@ string[][] pal={new[]{"6fc49a","8fd6b0","c8f0d8"},new[]{"e0b850","f0d880","fff0b
 new[]{"3f8a4a","5aa85a","8fd070"},new[]{"c86a3a","e89a4a","f6c870"},new[]{"9a7ad0","b8a0e8","e0d0ff"},new[]{"d8d8e8","f0f0f8","ffffff"},new[]{"4a9a8a","6ac0a8","a8e8d0"}};
 // Each tree samples its own palette plus a hue/value jitter,
 // so the groves aren't uniform.
-var ca=pal[(int)(SkyH(seed,77)*pal.Length)%pal.Length];
-float hueJ=SkyH(seed,78)-0.5f;
-float valJ=0.88f+SkyH(seed,79)*0.2f;
-Color Tw(string b,int i){Color c=C(b)*(valJ+(SkyH(seed,90+i)-0.5f)*0.12f);c.r+=hueJ*0.08f;c.b-=hueJ*0.06f;c.a=1f;return c;}
+var ca=pal[(int)(SkyHash(seed,77)*pal.Length)%pal.Length];
+float hueJ=SkyHash(seed,78)-0.5f;
+float valJ=0.88f+SkyHash(seed,79)*0.2f;
+Color Tw(string b,int i){Color c=C(b)*(valJ+(SkyHash(seed,90+i)-0.5f)*0.12f);c.r+=hueJ*0.08f;c.b-=hueJ*0.06f;c.a=1f;return c;}
 Color a=Tw(ca[0],0),bb=Tw(ca[1],1),c=Tw(ca[2],2);
-float trunkH=(4.2f+SkyH(seed,1)*1.6f)*s;
+float trunkH=(4.2f+SkyHash(seed,1)*1.6f)*s;
 foreach(var card in new[]{new Vector2(1,0),new Vector2(-1,0),new Vector2(0,1),new Vector2(0,-1)})
  SB(x+card.x*0.7f*s,0,z+card.y*0.7f*s,(card.x!=0?0.9f*s:0.5f*s),0.45f*s,(card.y!=0?0.9f*s:0.5f*s),trunkS,false,false);
 SB(x,0,z,1.2f*s,trunkH*0.35f,1.2f*s,trunk,true,false);
@@ -114,11 +114,11 @@ SB(x,trunkH*0.35f,z,1.0f*s,trunkH*0.35f,1.0f*s,trunk,true,false);
 SB(x,trunkH*0.7f,z,0.8f*s,trunkH*0.32f,0.8f*s,trunk,true,false);
 SB(x,trunkH*0.33f,z,1.26f*s,0.18f*s,1.26f*s,brass,false,false);// brass girdle band (detail)
 var instances=new System.Collections.Generic.List<Vector3>();
-int arms=3+(int)(SkyH(seed,2)*2);
+int arms=3+(int)(SkyHash(seed,2)*2);
 for(int k=0;k<arms;k++){
- float ang=((k/(float)arms)+SkyH(seed,10+k)*0.2f)*Mathf.PI*2;
+ float ang=((k/(float)arms)+SkyHash(seed,10+k)*0.2f)*Mathf.PI*2;
  var dir=new Vector2(Mathf.Cos(ang),Mathf.Sin(ang));
- float y0=trunkH*(0.6f+SkyH(seed,20+k)*0.3f);
+ float y0=trunkH*(0.6f+SkyHash(seed,20+k)*0.3f);
  for(int i=1;i<=3;i++){var p=new Vector2(x,z)+dir*i*0.75f*s;SB(p.x,y0+i*0.35f*s,p.y,0.45f*s,0.45f*s,0.45f*s,trunkS,false,false);}
  var tip=new Vector2(x,z)+dir*2.6f*s;
  float armTipY=y0+1.2f*s;
@@ -131,10 +131,10 @@ SB(x,trunkH+0.7f*s,z,5.4f*s,1.3f*s,5.4f*s,Leafy(a));
 SB(x+0.3f*s,trunkH+2.0f*s,z-0.2f*s,4.2f*s,1.2f*s,4.2f*s,Leafy(bb));
 SB(x-0.2f*s,trunkH+3.2f*s,z+0.2f*s,2.8f*s,1.0f*s,2.8f*s,Leafy(bb));
 SB(x,trunkH+4.2f*s,z,1.6f*s,0.8f*s,1.6f*s,Leafy(c));
-for(int k=0;k<instances.Count;k++){var p=instances[k];float r=(1.4f+SkyH(seed,30+k)*1.2f)*s;var leaf2=Color.Lerp(a,bb,SkyH(seed,50+k));
+for(int k=0;k<instances.Count;k++){var p=instances[k];float r=(1.4f+SkyHash(seed,30+k)*1.2f)*s;var leaf2=Color.Lerp(a,bb,SkyHash(seed,50+k));
  SB(p.x,p.y-0.3f*s,p.z,r,r*0.55f,r,Leafy(Color.Lerp(leaf2,Color.black,0.10f))); // darker base
- SB(p.x,p.y+r*0.25f,p.z,r*0.8f,r*0.5f,r*0.8f,Leafy(Color.Lerp(bb,c,SkyH(seed,60+k))));
- if(SkyH(seed,40+k)<0.55f){SB(p.x,p.y-0.9f*s,p.z,0.06f,0.6f*s,0.06f,brass,false,false);
+ SB(p.x,p.y+r*0.25f,p.z,r*0.8f,r*0.5f,r*0.8f,Leafy(Color.Lerp(bb,c,SkyHash(seed,60+k))));
+ if(SkyHash(seed,40+k)<0.55f){SB(p.x,p.y-0.9f*s,p.z,0.06f,0.6f*s,0.06f,brass,false,false);
  var lc=C(k%2==0?"ffe8a0":"bff6ff");
  SB(p.x,p.y-1.25f*s,p.z,0.32f,0.38f,0.32f,lc,false,true);
  var lp=new Vector3(p.x,SkyY+p.y-1.25f*s+0.19f,p.z);

@@ -154,8 +154,8 @@ namespace SelvaNex
             if (!WorldNet.Online) { GuildError("Guildas só existem online."); return; }
             Save.gold -= GuildCost;
             guildPending = true;
-            int a = ToRGB(GuildPalette[gColA]), b = ToRGB(GuildPalette[gColB]), em = gEmblem;
-            WorldNet.I.SendSocial(WorldProto.SoGuildCreate, w => { w.Write(name); w.Write(tag); w.Write(a); w.Write(b); w.Write((byte)em); });
+            int colA = ToRGB(GuildPalette[gColA]), colB = ToRGB(GuildPalette[gColB]), em = gEmblem;
+            WorldNet.I.SendSocial(WorldProto.SoGuildCreate, w => { w.Write(name); w.Write(tag); w.Write(colA); w.Write(colB); w.Write((byte)em); });
         }
 
         void LeaveGuild()

@@ -142,12 +142,12 @@ namespace SelvaNex
                 return;
             }
             Color mine = RGB(myGuild.colA);
-            DrawEmblem(new Rect(b.x, y, MiniView, MiniView), myGuild.emblem, mine, RGB(myGuild.colB));
+            DrawEmblem(new Rect(b.x, y, EmblemSize, EmblemSize), myGuild.emblem, mine, RGB(myGuild.colB));
             Gui.TextFit(new Rect(b.x + 130, y + 6, b.width - 140, 44), "[" + myGuild.tag + "] " + myGuild.name, 34, mine, TextAnchor.UpperLeft, 2);
             int on = 0;
             foreach (GuildMember g in myGuild.members) if (g.online) on++;
             Gui.TextFit(new Rect(b.x + 132, y + 54, b.width - 142, 26), "Líder: " + myGuild.leader + "   •   " + myGuild.members.Count + " membros, " + on + " online   •   chat da guilda: /g mensagem", 17, new Color(1, 1, 1, 0.75f));
-            y += MiniView + 20;
+            y += EmblemSize + 20;
             int role = MyGuildRole();
             if (role >= 1 && WorldNet.Online)
             {

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using SelvaNex;
 
 namespace SelvaNex
 {
@@ -29,84 +28,84 @@ namespace SelvaNex
             using var rd = new System.IO.BinaryReader(ms);
             while (ms.Position < ms.Length)
             {
-                var op = (SelvaNex.EvOp)rd.ReadByte();
+                var op = (EvOp)rd.ReadByte();
                 switch (op)
                 {
-                    case SelvaNex.EvOp.HitStop: rd.ReadSingle(); rd.ReadSingle(); break;
-                    case SelvaNex.EvOp.SlowMo: rd.ReadSingle(); break;
-                    case SelvaNex.EvOp.Shake: rd.ReadSingle(); rd.ReadSingle(); break;
-                    case SelvaNex.EvOp.Flash: SelvaNex.BinExt.Col(rd); rd.ReadSingle(); break;
-                    case SelvaNex.EvOp.SpeedLines: rd.ReadSingle(); SelvaNex.BinExt.Col(rd); break;
-                    case SelvaNex.EvOp.Banner: rd.ReadString(); rd.ReadString(); SelvaNex.BinExt.Col(rd); rd.ReadSingle(); break;
-                    case SelvaNex.EvOp.Text: rd.ReadString(); SelvaNex.BinExt.V3(rd); SelvaNex.BinExt.Col(rd); rd.ReadSingle(); rd.ReadSingle(); break;
-                    case SelvaNex.EvOp.Burst:
+                    case EvOp.HitStop: rd.ReadSingle(); rd.ReadSingle(); break;
+                    case EvOp.SlowMo: rd.ReadSingle(); break;
+                    case EvOp.Shake: rd.ReadSingle(); rd.ReadSingle(); break;
+                    case EvOp.Flash: BinExt.Col(rd); rd.ReadSingle(); break;
+                    case EvOp.SpeedLines: rd.ReadSingle(); BinExt.Col(rd); break;
+                    case EvOp.Banner: rd.ReadString(); rd.ReadString(); BinExt.Col(rd); rd.ReadSingle(); break;
+                    case EvOp.Text: rd.ReadString(); BinExt.V3(rd); BinExt.Col(rd); rd.ReadSingle(); rd.ReadSingle(); break;
+                    case EvOp.Burst:
                         {
-                            Vector3 bp = SelvaNex.BinExt.V3(rd); Color c = SelvaNex.BinExt.Col(rd);
-                            int n = rd.ReadInt32(); float sMin = rd.ReadSingle(), sMax = rd.ReadSingle(), med = rd.ReadSingle(), gv = rd.ReadSingle(), spread = rd.ReadSingle();
-                            Color? c2 = rd.ReadBoolean() ? (Color?)SelvaNex.BinExt.Col(rd) : null;
-                            SelvaNex.Fx.Burst(bp, c, n, sMin, sMax, med, gv, spread, c2);
+                            Vector3 bp = BinExt.V3(rd); Color c = BinExt.Col(rd);
+                            int n = rd.ReadInt32(); float speed = rd.ReadSingle(), size = rd.ReadSingle(), life = rd.ReadSingle(), grav = rd.ReadSingle(), spread = rd.ReadSingle();
+                            Color? c2 = rd.ReadBoolean() ? (Color?)BinExt.Col(rd) : null;
+                            Fx.Burst(bp, c, n, speed, size, life, grav, spread, c2);
                             break;
                         }
-                    case SelvaNex.EvOp.Sparks: SelvaNex.Fx.Sparks(SelvaNex.BinExt.V3(rd), SelvaNex.BinExt.V3(rd), SelvaNex.BinExt.Col(rd), rd.ReadInt32(), rd.ReadSingle(), rd.ReadSingle(), rd.ReadSingle()); break;
-                    case SelvaNex.EvOp.SlashArc: SelvaNex.Fx.SlashArc(SelvaNex.BinExt.V3(rd), SelvaNex.BinExt.V3(rd), rd.ReadSingle(), rd.ReadSingle(), SelvaNex.BinExt.Col(rd), rd.ReadSingle(), rd.ReadBoolean(), rd.ReadSingle(), rd.ReadSingle()); break;
-                    case SelvaNex.EvOp.Ring: SelvaNex.Fx.Ring(SelvaNex.BinExt.V3(rd), rd.ReadSingle(), SelvaNex.BinExt.Col(rd), rd.ReadInt32(), rd.ReadSingle(), rd.ReadSingle(), rd.ReadSingle(), rd.ReadSingle()); break;
-                    case SelvaNex.EvOp.Pillar: SelvaNex.Fx.Pillar(SelvaNex.BinExt.V3(rd), SelvaNex.BinExt.Col(rd), rd.ReadSingle(), rd.ReadSingle(), rd.ReadSingle()); break;
-                    case SelvaNex.EvOp.Lightning: SelvaNex.Fx.Lightning(SelvaNex.BinExt.V3(rd), SelvaNex.BinExt.V3(rd), SelvaNex.BinExt.Col(rd), rd.ReadSingle(), rd.ReadInt32(), rd.ReadSingle()); break;
-                    case SelvaNex.EvOp.Afterimage: rd.ReadInt32(); SelvaNex.BinExt.Col(rd); rd.ReadSingle(); break;
-                    case SelvaNex.EvOp.Shatter: rd.ReadInt32(); SelvaNex.BinExt.V3(rd); break;
-                    case SelvaNex.EvOp.Mote: SelvaNex.Fx.Mote(SelvaNex.BinExt.V3(rd), SelvaNex.BinExt.V3(rd), SelvaNex.BinExt.Col(rd), SelvaNex.BinExt.Col(rd), rd.ReadSingle(), rd.ReadSingle(), rd.ReadSingle()); break;
-                    case SelvaNex.EvOp.Sound:
+                    case EvOp.Sparks: Fx.Sparks(BinExt.V3(rd), BinExt.V3(rd), BinExt.Col(rd), rd.ReadInt32(), rd.ReadSingle(), rd.ReadSingle(), rd.ReadSingle()); break;
+                    case EvOp.SlashArc: Fx.SlashArc(BinExt.V3(rd), BinExt.V3(rd), rd.ReadSingle(), rd.ReadSingle(), BinExt.Col(rd), rd.ReadSingle(), rd.ReadBoolean(), rd.ReadSingle(), rd.ReadSingle()); break;
+                    case EvOp.Ring: Fx.Ring(BinExt.V3(rd), rd.ReadSingle(), BinExt.Col(rd), rd.ReadInt32(), rd.ReadSingle(), rd.ReadSingle(), rd.ReadSingle(), rd.ReadSingle()); break;
+                    case EvOp.Pillar: Fx.Pillar(BinExt.V3(rd), BinExt.Col(rd), rd.ReadSingle(), rd.ReadSingle(), rd.ReadSingle()); break;
+                    case EvOp.Lightning: Fx.Lightning(BinExt.V3(rd), BinExt.V3(rd), BinExt.Col(rd), rd.ReadSingle(), rd.ReadInt32(), rd.ReadSingle()); break;
+                    case EvOp.Afterimage: rd.ReadInt32(); BinExt.Col(rd); rd.ReadSingle(); break;
+                    case EvOp.Shatter: rd.ReadInt32(); BinExt.V3(rd); break;
+                    case EvOp.Mote: Fx.Mote(BinExt.V3(rd), BinExt.V3(rd), BinExt.Col(rd), BinExt.Col(rd), rd.ReadSingle(), rd.ReadSingle(), rd.ReadSingle()); break;
+                    case EvOp.Sound:
                         {
-                            SelvaNex.Snd s = (SelvaNex.Snd)rd.ReadByte();
-                            float baseVol = rd.ReadSingle(), pitch = rd.ReadSingle(), pos = rd.ReadSingle();
-                            if (vol > 0.05f) SelvaNex.Sfx.Play(s, baseVol * vol * 0.8f, pitch, pos);
+                            Snd s = (Snd)rd.ReadByte();
+                            float baseVol = rd.ReadSingle(), pitch = rd.ReadSingle(), vary = rd.ReadSingle();
+                            if (vol > 0.05f) Sfx.Play(s, baseVol * vol * 0.8f, pitch, vary);
                             break;
                         }
-                    case SelvaNex.EvOp.Focus: rd.ReadInt32(); rd.ReadSingle(); rd.ReadSingle(); break;
-                    case SelvaNex.EvOp.Ripple: SelvaNex.BinExt.V3(rd); rd.ReadSingle(); rd.ReadSingle(); break;
-                    case SelvaNex.EvOp.SpawnProj:
+                    case EvOp.Focus: rd.ReadInt32(); rd.ReadSingle(); rd.ReadSingle(); break;
+                    case EvOp.Ripple: BinExt.V3(rd); rd.ReadSingle(); rd.ReadSingle(); break;
+                    case EvOp.SpawnProj:
                         {
                             int id = rd.ReadInt32();
-                            Vector3 p = SelvaNex.BinExt.V3(rd), fwd = SelvaNex.BinExt.V3(rd);
-                            Color c = SelvaNex.BinExt.Col(rd);
+                            Vector3 p = BinExt.V3(rd), fwd = BinExt.V3(rd);
+                            Color c = BinExt.Col(rd);
                             float sp = rd.ReadSingle(), life = rd.ReadSingle();
-                            SelvaNex.Projectile.SpawnVisual(Map(id), p, fwd, c, sp, life);
+                            Projectile.SpawnVisual(Map(id), p, fwd, c, sp, life);
                             break;
                         }
-                    case SelvaNex.EvOp.SpawnRune: SelvaNex.RuneMine.Create(null, SelvaNex.BinExt.V3(rd), SelvaNex.BinExt.Col(rd), true); break;
-                    case SelvaNex.EvOp.SpawnHole: SelvaNex.BlackHole.Create(null, SelvaNex.BinExt.V3(rd), SelvaNex.BinExt.Col(rd), true); break;
-                    case SelvaNex.EvOp.Despawn: SelvaNex.Projectile.Despawn(Map(rd.ReadInt32())); break;
-                    case SelvaNex.EvOp.Card:
+                    case EvOp.SpawnRune: RuneMine.Create(null, BinExt.V3(rd), BinExt.Col(rd), true); break;
+                    case EvOp.SpawnHole: BlackHole.Create(null, BinExt.V3(rd), BinExt.Col(rd), true); break;
+                    case EvOp.Despawn: Projectile.Despawn(Map(rd.ReadInt32())); break;
+                    case EvOp.Card:
                         {
-                            Vector3 p = SelvaNex.BinExt.V3(rd); int kind = rd.ReadInt32(); float face = rd.ReadSingle();
-                            SelvaNex.Fx.ArcanaCard(p, kind, face); break;
+                            Vector3 p = BinExt.V3(rd); int kind = rd.ReadInt32(); float face = rd.ReadSingle();
+                            Fx.ArcanaCard(p, kind, face); break;
                         }
-                    case SelvaNex.EvOp.Ground:
+                    case EvOp.Ground:
                         {
-                            Vector3 p = SelvaNex.BinExt.V3(rd); float rad = rd.ReadSingle(); Color c = SelvaNex.BinExt.Col(rd); float life = rd.ReadSingle(); int kind = rd.ReadByte();
-                            SelvaNex.Fx.Ground(p, rad, c, life, kind); break;
+                            Vector3 p = BinExt.V3(rd); float rad = rd.ReadSingle(); Color c = BinExt.Col(rd); float life = rd.ReadSingle(); int kind = rd.ReadByte();
+                            Fx.Ground(p, rad, c, life, kind); break;
                         }
-                    case SelvaNex.EvOp.Angel:
+                    case EvOp.Angel:
                         {
-                            Vector3 p = SelvaNex.BinExt.V3(rd); float span = rd.ReadSingle(), life = rd.ReadSingle();
-                            SelvaNex.Fx.Angel(p, span, life); break;
+                            Vector3 p = BinExt.V3(rd); float span = rd.ReadSingle(), life = rd.ReadSingle();
+                            Fx.Angel(p, span, life); break;
                         }
-                    case SelvaNex.EvOp.Warp:
+                    case EvOp.Warp:
                         {
-                            Vector3 p = SelvaNex.BinExt.V3(rd); Color c = SelvaNex.BinExt.Col(rd); bool into = rd.ReadBoolean();
-                            SelvaNex.Fx.Warp(p, c, into); break;
+                            Vector3 p = BinExt.V3(rd); Color c = BinExt.Col(rd); bool into = rd.ReadBoolean();
+                            Fx.Warp(p, c, into); break;
                         }
-                    case SelvaNex.EvOp.Impact:
+                    case EvOp.Impact:
                         {
-                            Vector3 p = SelvaNex.BinExt.V3(rd); Vector3 n = SelvaNex.BinExt.V3(rd); Color c = SelvaNex.BinExt.Col(rd);
+                            Vector3 p = BinExt.V3(rd); Vector3 n = BinExt.V3(rd); Color c = BinExt.Col(rd);
                             float sc = rd.ReadSingle(); int res = rd.ReadByte();
-                            SelvaNex.Fx.Impact(p, n, c, sc, res); break;
+                            Fx.Impact(p, n, c, sc, res); break;
                         }
-                    case SelvaNex.EvOp.Spell:
+                    case EvOp.Spell:
                         {
-                            byte kind = rd.ReadByte(); Vector3 from2 = SelvaNex.BinExt.V3(rd);
-                            float scale = rd.ReadSingle(), life = rd.ReadSingle(); Color c = SelvaNex.BinExt.Col(rd);
-                            SelvaNex.Fx.Spell(kind, from2, scale, life, c); break;
+                            byte kind = rd.ReadByte(); Vector3 from2 = BinExt.V3(rd);
+                            float scale = rd.ReadSingle(), life = rd.ReadSingle(); Color c = BinExt.Col(rd);
+                            Fx.Spell(kind, from2, scale, life, c); break;
                         }
                     default: return;
                 }
@@ -158,8 +157,7 @@ namespace SelvaNex
                             if ((pp - new Vector2(StageCenter.x, StageCenter.z + 16f)).magnitude > 52f && pp.magnitude < 365f)
                             {
                                 SB(pp.x, 0f, pp.y, 1.6f, 0.4f, 1.6f, C(""), true, false);
-                                float th = 0.8f;
-                                ElvenTree(pp.x, pp.y, th, (int)off + side, false);
+                                ElvenTree(pp.x, pp.y, 0.8f, (int)off + side, false);
                             }
                     }
             }
@@ -182,14 +180,14 @@ namespace SelvaNex
                 Reserve(Mathf.Cos(gang) * 200f, Mathf.Sin(gang) * 200f, 12f);
             }
             // mansões do anel externo (poucas, intercaladas com árvores)
-            string[] hC = {"2f8a7a", "3d8fb5", "4aa88a", "d9b75a", "7a6ab8", "b85a7a"};
+            string[] mansionRoofs = {"2f8a7a", "3d8fb5", "4aa88a", "d9b75a", "7a6ab8", "b85a7a"};
             for (int h = 0, tries = 0; h < 52 && tries < 2500; tries++)
             {
                 float ang = (float)srng.NextDouble() * Mathf.PI * 2f, rr = 132f + (float)srng.NextDouble() * 225f;
                 float hx = Mathf.Cos(ang) * rr, hz = Mathf.Sin(ang) * rr;
                 if (IsReserved(hx, hz, 7f)) continue;
                 float hs = 0.95f + (float)srng.NextDouble() * 0.45f;
-                ElvenHouse(hx, hz, hs, C(hC[h % hC.Length]));
+                ElvenHouse(hx, hz, hs, C(mansionRoofs[h % mansionRoofs.Length]));
                 Reserve(hx, hz, 7.5f * hs); h++;
             }
             // ---- parques e jardins: até 300 árvores soltas ----
@@ -208,7 +206,7 @@ namespace SelvaNex
             }
             // canteiros com flores de várias cores
             {
-                string[] wave = { "ff8fc0", "ffd23f", "ffffff", "b88aff", "ff5a6a" };
+                string[] flowerCols = { "ff8fc0", "ffd23f", "ffffff", "b88aff", "ff5a6a" };
                 for (int i = 0, tries = 0; i < 90 && tries < 3000; tries++)
                 {
                     float ang = (float)srng.NextDouble() * Mathf.PI * 2f, rr = 128f + (float)srng.NextDouble() * 235f;
@@ -217,7 +215,7 @@ namespace SelvaNex
                     SB(qx, 0f, qz, 2.4f, 0.4f, 2.4f, C(""), true, false);
                     SB(qx, 0.4f, qz, 2f, 0.3f, 2f, C("7cc45f"), false, false); // ervas no topo
                     for (int k = 0; k < 4; k++)
-                        SB(qx - 0.6f + (k % 2) * 1.2f, 0.7f, qz - 0.5f + (k / 2) * 1f, 0.3f, 0.3f, 0.3f, C(wave[(i + k) % wave.Length]), false, false);
+                        SB(qx - 0.6f + (k % 2) * 1.2f, 0.7f, qz - 0.5f + (k / 2) * 1f, 0.3f, 0.3f, 0.3f, C(flowerCols[(i + k) % flowerCols.Length]), false, false);
                     Reserve(qx, qz, 2f); i++;
                 }
             }
@@ -307,8 +305,8 @@ namespace SelvaNex
             var stageGo = new GameObject("PalcoCeleste");
             stageGo.transform.SetParent(skyRoot, false);
             stageGo.transform.position = origin;
-            var zudio = stageGo.AddComponent<StageShow>();
-            zudio.center = origin;
+            var show = stageGo.AddComponent<StageShow>();
+            show.center = origin;
             {
                 int pc = 14, pr = 6;
                 Renderer[] panels = new Renderer[pc * pr];
@@ -324,7 +322,7 @@ namespace SelvaNex
                         pg.transform.position = pPos;
                         panels[c * pr + r] = pg.GetComponent<Renderer>();
                     }
-                zudio.panels = panels; zudio.panelCols = pc; zudio.panelRows = pr;
+                show.panels = panels; show.panelCols = pc; show.panelRows = pr;
             }
             // refletores
             var spLights = new Light[4];
@@ -342,8 +340,8 @@ namespace SelvaNex
                 pv.localRotation = Quaternion.Euler(70f, 0f, 0f); // apontados para a pista
                 spLights[i] = lt; spPivots[i] = pv;
             }
-            zudio.spots = spLights; zudio.spotPivots = spPivots;
-            zudio.sparkAt = new Vector3[] {
+            show.spots = spLights; show.spotPivots = spPivots;
+            show.sparkAt = new Vector3[] {
                 new Vector3(origin.x - w / 2f + 1f, origin.y + StageH + 0.3f, faceZ - 0.5f),
                 new Vector3(origin.x + w / 2f - 1f, origin.y + StageH + 0.3f, faceZ - 0.5f) };
             AddNightLight(new Vector3(origin.x, origin.y + 6f, faceZ + 6f), C("ff6a80"), 18f, 1.4f);
@@ -369,7 +367,7 @@ namespace SelvaNex
             ssrc.loop = true; ssrc.playOnAwake = false; ssrc.spatialBlend = 1f;
             ssrc.rolloffMode = AudioRolloffMode.Linear; ssrc.minDistance = 30f; ssrc.maxDistance = 100f;
             ssrc.dopplerLevel = 0f;
-            zudio.src = ssrc;
+            show.src = ssrc;
             // ---- plateia contemplando: elfinhos walk-idle nos corredores do show ----
             var crowd = new System.Random(77);
             for (int f = 0; f < 14; f++)

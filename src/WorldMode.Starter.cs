@@ -5,8 +5,8 @@ public partial class WorldMode : MonoBehaviour {
 
     void IdolDance(Npc n, float phase){
         CharacterModel m=n.model;
-        StageShow l=StageShow.I;
-        bool playing=l!=null && l.Playing;
+        StageShow show=StageShow.I;
+        bool playing=show!=null && show.Playing;
         float t=Time.time;
         if(!playing){
             float breathe=Mathf.Sin(phase*2.0f);
@@ -18,34 +18,34 @@ public partial class WorldMode : MonoBehaviour {
             m.root.localRotation=Quaternion.Slerp(m.root.localRotation,Quaternion.Euler(0,0f,0),Time.deltaTime*4f);
             return;
         }
-        float pulse=l.Pulse;
-        float bを=l.BeatPhase;
-        int section=(l.Beat/8)%4;
-        int inBar=l.Beat%8;
-        float bob=(1-pulse)*0.0f+Mathf.Sin(bを*Mathf.PI)*0.06f;
+        float pulse=show.Pulse;
+        float beatPhase=show.BeatPhase;
+        int section=(show.Beat/8)%4;
+        int inBar=show.Beat%8;
+        float bob=(1-pulse)*0.0f+Mathf.Sin(beatPhase*Mathf.PI)*0.06f;
         Vector3 hip=new Vector3(0,0.78f+bob,0);
         Quaternion armLpose=Quaternion.Euler(-118,0,30);
-        float armRy=0;
+        float spinYaw=0;
         switch(section){
         case 0:
             m.armR.localRotation=Quaternion.Euler(-165+pulse*35f,0,12);
             m.torso.localRotation=Quaternion.Euler(4,Mathf.Sin(t*2.4f)*12f,Mathf.Sin(t*2.4f)*5f);
             m.legL.localRotation=Quaternion.Euler(-pulse*10f,0,-4);
             m.legR.localRotation=Quaternion.Euler(0,0,4);
-            armRy+=Mathf.Sin(t*1.2f)*15f;
+            spinYaw+=Mathf.Sin(t*1.2f)*15f;
             break;
         case 1:{
             float s=(inBar%2==0)?1:-1;
-            hip.x=Mathf.Lerp(-s,s,Mathf.SmoothStep(0,1,bを))*0.18f;
-            m.legL.localRotation=Quaternion.Euler(s>0?-28f*Mathf.Sin(bを*Mathf.PI):0,0,-6);
-            m.legR.localRotation=Quaternion.Euler(s<0?-28f*Mathf.Sin(bを*Mathf.PI):0,0,6);
+            hip.x=Mathf.Lerp(-s,s,Mathf.SmoothStep(0,1,beatPhase))*0.18f;
+            m.legL.localRotation=Quaternion.Euler(s>0?-28f*Mathf.Sin(beatPhase*Mathf.PI):0,0,-6);
+            m.legR.localRotation=Quaternion.Euler(s<0?-28f*Mathf.Sin(beatPhase*Mathf.PI):0,0,6);
             m.armR.localRotation=Quaternion.Euler(-170,0,25+Mathf.Sin(t*5f)*30f);
-            m.torso.localRotation=Quaternion.Euler(2,0,-s*6f*Mathf.Sin(bを*Mathf.PI));
+            m.torso.localRotation=Quaternion.Euler(2,0,-s*6f*Mathf.Sin(beatPhase*Mathf.PI));
             break;
         }
         case 2:{
-            float turn=(inBar<2)?(inBar+bを)/2f:1f;
-            armRy+=Mathf.SmoothStep(0,1,turn)*360f;
+            float turn=(inBar<2)?(inBar+beatPhase)/2f:1f;
+            spinYaw+=Mathf.SmoothStep(0,1,turn)*360f;
             m.armR.localRotation=Quaternion.Euler(-90,0,75-pulse*15f);
             m.torso.localRotation=Quaternion.Euler(-4,0,Mathf.Sin(t*3f)*4f);
             m.legL.localRotation=Quaternion.Euler(0,0,-8);
@@ -53,16 +53,16 @@ public partial class WorldMode : MonoBehaviour {
             break;
         }
         default:
-            hip.y+=Mathf.Sin(bを*Mathf.PI)*0.22f;
+            hip.y+=Mathf.Sin(beatPhase*Mathf.PI)*0.22f;
             m.armR.localRotation=Quaternion.Euler(-100+pulse*10f,0,8);
-            m.legL.localRotation=Quaternion.Euler(-20*Mathf.Sin(bを*Mathf.PI),0,-5);
-            m.legR.localRotation=Quaternion.Euler(-20*Mathf.Sin(bを*Mathf.PI),0,5);
+            m.legL.localRotation=Quaternion.Euler(-20*Mathf.Sin(beatPhase*Mathf.PI),0,-5);
+            m.legR.localRotation=Quaternion.Euler(-20*Mathf.Sin(beatPhase*Mathf.PI),0,5);
             m.torso.localRotation=Quaternion.Euler(-6,0,0);
             break;
         }
         m.armL.localRotation=armLpose;
         m.hips.localPosition=hip;
-        m.root.localRotation=Quaternion.Euler(0,armRy,0);
+        m.root.localRotation=Quaternion.Euler(0,spinYaw,0);
     }
 
     void OpenArtistDialog(){
@@ -217,9 +217,9 @@ public partial class WorldMode : MonoBehaviour {
             for(int k=0;k<12;k++){
                 GUI.matrix=m;
                 GUIUtility.RotateAroundPivot(k*30f+t*40f,ctr*Gui.Scale);
-                float rays=520f;
+                float rayLen=520f;
                 float rw=(k%2==0)?10:5;
-                Gui.Rect(new Rect(ctr.x-rw/2,ctr.y-rays,rw,rays),new Color(fx.r,fx.g,fx.b,0.22f*burst));
+                Gui.Rect(new Rect(ctr.x-rw/2,ctr.y-rayLen,rw,rayLen),new Color(fx.r,fx.g,fx.b,0.22f*burst));
             }
             GUI.matrix=m;
         }

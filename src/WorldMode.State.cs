@@ -237,10 +237,9 @@ namespace SelvaNex
         private readonly List<RaidRoom> linkFrom = new List<RaidRoom>();
         private readonly Dictionary<uint, Tomb> tombs = new Dictionary<uint, Tomb>();
         /// <summary>
-        /// Named like a constant but it is a mutable field. Its value stays whatever was last
-        /// assigned to it.
+        /// Top speed of the current ship; BuildSailboat and BuildGalleon set it.
         /// </summary>
-        private float BoatMax = 46f;
+        private float boatMax = 46f;
         private float shipHalfLen = 4.4f;
         private float shipHalfW = 1.8f;
         private float shipSink = 0.55f;

@@ -8,7 +8,7 @@ namespace SelvaNex
         TavernInfo BuildTavern(string name, Vector2 o, float w, float d, int side, Color roofCol, float door = 3.8f)
         {
             var info = new TavernInfo { name = name };
-            var wood = C("8a6040"); var woodD = C("5a3a22"); var wall = C("f2ece0"); var roofC = roofCol;
+            var wood = C("8a6040"); var woodD = C("5a3a22"); var wall = C("f2ece0");
             float h = 5.6f;
             // floor boards
             for (float bx = -d / 2 + 1f; bx < d / 2; bx += 2f)
@@ -140,7 +140,7 @@ namespace SelvaNex
             {
                 float sd = d + slabs[i];
                 if (sd < 1.2f) break;
-                TB(o, side, 0, h + i * 0.7f, 0, w + 1.6f - (i == 0 ? 0 : 0.6f), 0.7f, sd, i % 2 == 0 ? roofC : Color.Lerp(roofC, Color.white, 0.12f), false, false, roofBoxes);
+                TB(o, side, 0, h + i * 0.7f, 0, w + 1.6f - (i == 0 ? 0 : 0.6f), 0.7f, sd, i % 2 == 0 ? roofCol : Color.Lerp(roofCol, Color.white, 0.12f), false, false, roofBoxes);
             }
             TB(o, side, hsx, h, hsz, 1.2f, 6f, 1.2f, C("8a8478"), false, false, roofBoxes); // chimney stack
             TB(o, side, hsx, h + 6f, hsz, 1.5f, 0.3f, 1.5f, C("5a5450"), false, false, roofBoxes);  // cowl
@@ -150,7 +150,6 @@ namespace SelvaNex
             var c1 = TP(o, side, -w / 2 + 0.4f, -d / 2 + 0.4f);
             var c2 = TP(o, side, w / 2 - 0.4f, d / 2 - 0.4f);
             info.area = Rect.MinMaxRect(Mathf.Min(c1.x, c2.x), Mathf.Min(c1.z, c2.z), Mathf.Max(c1.x, c2.x), Mathf.Max(c1.z, c2.z));
-            info.name = name;
             taverns.Add(info);
             Vector3 behindCounter = TP(o, side, 0, -d / 2 + 2.15f);
             Vector3 byDoor = TP(o, side, w / 2 - 2.2f, d / 2 - 2.6f);
@@ -229,15 +228,14 @@ namespace SelvaNex
         void BuildSkyNav()
         {
             navNodes.Clear();
-            var nodes = navNodes;
             var edges = new List<List<int>>();
-            int W(Vector3 p)
+            int AddNode(Vector3 p)
             {
-                nodes.Add(p);
+                navNodes.Add(p);
                 edges.Add(new List<int>());
-                return nodes.Count - 1;
+                return navNodes.Count - 1;
             }
-            void EdgeIdx(int a, int b)
+            void Link(int a, int b)
             {
                 edges[a].Add(b);
                 edges[b].Add(a);
@@ -248,40 +246,39 @@ namespace SelvaNex
             for (int i = 0; i < n; i++)
             {
                 float a = (float)i / n * Mathf.PI * 2;
-                int w = W(new Vector3(Mathf.Cos(a) * 17.5f, SkyY, Mathf.Sin(a) * 17.5f));
-                ringIdx[i] = w;
+                ringIdx[i] = AddNode(new Vector3(Mathf.Cos(a) * 17.5f, SkyY, Mathf.Sin(a) * 17.5f));
             }
-            for (int i = 0; i < n; i++) EdgeIdx(ringIdx[i], ringIdx[(i + 1) % n]);
+            for (int i = 0; i < n; i++) Link(ringIdx[i], ringIdx[(i + 1) % n]);
             // outer ring of 32 at radius 60
-            int inner = 32;
-            var wellIdx = new int[inner];
-            for (int i = 0; i < inner; i++)
+            int outer = 32;
+            var outerIdx = new int[outer];
+            for (int i = 0; i < outer; i++)
             {
-                float a = i * 360f / inner * Mathf.Deg2Rad;
+                float a = i * 360f / outer * Mathf.Deg2Rad;
                 // leave a gap between 55 and 125 degrees
-                if (i * 360f / inner > 55 && i * 360f / inner < 125)
+                if (i * 360f / outer > 55 && i * 360f / outer < 125)
                 {
-                    wellIdx[i] = -1; continue;
+                    outerIdx[i] = -1; continue;
                 }
-                wellIdx[i] = W(new Vector3(Mathf.Cos(a) * 60f, SkyY, Mathf.Sin(a) * 60f));
+                outerIdx[i] = AddNode(new Vector3(Mathf.Cos(a) * 60f, SkyY, Mathf.Sin(a) * 60f));
             }
-            for (int i = 0; i < inner; i++)
+            for (int i = 0; i < outer; i++)
             {
-                int a = wellIdx[i], b = wellIdx[(i + 1) % inner];
-                if (a >= 0 && b >= 0) EdgeIdx(a, b);
+                int a = outerIdx[i], b = outerIdx[(i + 1) % outer];
+                if (a >= 0 && b >= 0) Link(a, b);
             }
             // four spokes out from the pillar ring, joined to the outer ring where they cross it
-            var bridgePoses = new[] { 108f, 44f, 64, 108 };
+            var spokeEnds = new[] { 108f, 44f, 64, 108 };
             var bridgeDirs = new[] { new Vector2(1, 0), new Vector2(0, 1), new Vector2(-1, 0), new Vector2(0, -1) };
             for (int q = 0; q < 4; q++)
             {
                 int prev = ringIdx[q * 4];
-                for (float t = 30; t <= bridgePoses[q]; t += 10f)
+                for (float t = 30; t <= spokeEnds[q]; t += 10f)
                 {
                     var pt = bridgeDirs[q] * t;
-                    int cur = W(new Vector3(pt.x + 1.5f, SkyY, pt.y + 1.5f));
-                    EdgeIdx(prev, cur); prev = cur;
-                    if (Mathf.Abs(t - 60) < 0.1f && wellIdx[q * 8] >= 0) EdgeIdx(cur, wellIdx[q * 8]);
+                    int cur = AddNode(new Vector3(pt.x + 1.5f, SkyY, pt.y + 1.5f));
+                    Link(prev, cur); prev = cur;
+                    if (Mathf.Abs(t - 60) < 0.1f && outerIdx[q * 8] >= 0) Link(cur, outerIdx[q * 8]);
                 }
             }
             navEdges = edges.ToArray();

@@ -62,10 +62,10 @@ namespace SelvaNex
             for (int w = 0; w < 18; w++)
             {
                 Vector2 o = new Vector2(0f, 1100f);
-                var root = AddNode(l, PNodeKind.Weapon, "Arma " + (w + 1), o, -1);
-                root.weapon = w; root.weaponRoot = true; root.group = 6 + w;
+                var rootNode = AddNode(l, PNodeKind.Weapon, "Arma " + (w + 1), o, -1);
+                rootNode.weapon = w; rootNode.weaponRoot = true; rootNode.group = 6 + w;
                 int[] req = { 5, 10, 15, 20 };
-                int prev = root.id;
+                int prev = rootNode.id;
                 for (int k = 0; k < 4; k++)
                 {
                     bool skill = k == 2;   // Q, E and R come with the weapon: its one skill node is the ascension's

@@ -306,7 +306,7 @@ namespace SelvaNex
         class SeaEvt
         {
             public float at;
-            public Action a;
+            public Action strike;
             public SeaBoss sb;
         }
 

@@ -100,7 +100,7 @@ namespace SelvaNex
         private Vector3 dungeonBossRoom;
         private bool[] dFloor;
         private uint dungeonOwner;
-        private Vector3 dOrigin;
+        private Vector3 dungeonOrigin;
         private const byte SDungeonCall = 73;
         private bool pendingBySea;
         private bool arriveBySea;
@@ -117,7 +117,7 @@ namespace SelvaNex
         private uint proposalFrom;
         private const float CathGarden = 58f;
         private float cathFxT;
-        private Vector3 kSun;
+        private Vector3 cathSunPos;
         private GameObject cathSunRoot;
         private Light[] cathLights;
         private Vector3 kOrigin;
@@ -192,7 +192,7 @@ namespace SelvaNex
         private float hpHitFlash;
         private float xpGlow;
         private Fighter bossChipOf;
-        private const float MiniView = 110f;
+        private const float EmblemSize = 110f;
         private GUIStyle chatField;
         private GUIStyle bubbleStyle;
         private GUIStyle chatLine;
@@ -379,7 +379,7 @@ namespace SelvaNex
         private float seaSpin;
         private Vector3 seaPull;
         private const float KrakenSink = 8f;
-        private const float ShipSink = 9f;
+        private const float SinkDepth = 9f;
         private Transform surfRoot;
         private float surfScan;
         public const int ShipSlots = 4;
@@ -601,7 +601,7 @@ namespace SelvaNex
 
             // Without a Background instance, night reads as 0, so the daytime caps apply.
             float night = Background.I != null ? Background.I.Night : 0f;
-            int birds = 0, rabbits = 0, deer = 0, bees = 0;
+            int birds = 0, rabbits = 0, deer = 0, butterflies = 0;
             // Anything that is not a bird, rabbit or deer counts as a butterfly. A new CritterKind
             // would be counted against the butterfly cap unless it gets its own branch here.
             foreach (Critter c in critters)
@@ -609,7 +609,7 @@ namespace SelvaNex
                 if (c.kind == CritterKind.Bird) birds++;
                 else if (c.kind == CritterKind.Rabbit) rabbits++;
                 else if (c.kind == CritterKind.Deer) deer++;
-                else bees++;   // butterflies
+                else butterflies++;
             }
 
             // The bird cap is 14 in the few-bird zones, 14 in the butterfly zones and 4 elsewhere.
@@ -622,10 +622,10 @@ namespace SelvaNex
             if (birds < birdCap && z != Zone.Ocean) SpawnFlock(pp, z, Mathf.Min(6, birdCap - birds));
 
             // Occasionally a gliding eagle over open land, never in the sky or at night.
-            int glide = 0; foreach (Critter c in critters) if (c.kind == CritterKind.Bird && c.style == 1) glide++;
+            int eagles = 0; foreach (Critter c in critters) if (c.kind == CritterKind.Bird && c.style == 1) eagles++;
             // Each pass has a 30% chance of an eagle while fewer than two are alive and night is
             // below 0.5. They are limited to open-land zones plus ocean.
-            if (!inSky && night < 0.5f && glide < 2
+            if (!inSky && night < 0.5f && eagles < 2
                 && (z == Zone.Meadow || z == Zone.Forest || z == Zone.Jungle || z == Zone.Swamp || z == Zone.Ocean || z == Zone.Ice)
                 && UnityEngine.Random.value < 0.30f)
                 SpawnEagle(pp, z);
@@ -638,12 +638,12 @@ namespace SelvaNex
             int deerCap = z == Zone.Meadow || z == Zone.Forest ? 3 : (z == Zone.Hub ? 1 : 0);
             // Jungle allows 12 butterflies and swamp or forest 14. The fewBirds zones allow 8 by
             // day and 12 once night reaches 0.5. Any other zone gets 0.
-            int beeCap = z == Zone.Jungle ? 12 : (z == Zone.Swamp || z == Zone.Forest ? 14 : (fewBirds ? (night < 0.5f ? 8 : 12) : 0));
+            int butterflyCap = z == Zone.Jungle ? 12 : (z == Zone.Swamp || z == Zone.Forest ? 14 : (fewBirds ? (night < 0.5f ? 8 : 12) : 0));
             // At most one rabbit, one deer and one butterfly are added per pass. They therefore
             // fill toward their caps one at a time, at the one-second pass interval.
             if (rabbits < rabbitCap) SpawnGround(pp, CritterKind.Rabbit, z);
             if (deer < deerCap) SpawnGround(pp, CritterKind.Deer, z);
-            if (bees < beeCap) SpawnButterfly(pp);
+            if (butterflies < butterflyCap) SpawnButterfly(pp);
         }
 
         /// <summary>
