@@ -19,7 +19,7 @@ namespace SelvaNex
             if (!hasAsc)
             {
                 d.text = "Bem-vindo à Torre Celestial, jovem. Este livro guarda o caminho da Ascensão: quando sua alma "
-                    + "alcançar o nível " + 50 + ", toda experiência passará a fortalecê-la além dos "
+                    + "alcançar o nível 50, toda experiência passará a fortalecê-la além dos "
                     + "limites mortais. Volte quando chegar lá.";
             }
             else
@@ -41,7 +41,7 @@ namespace SelvaNex
             {
                 Dialog info = new Dialog { title = "Ascensão", color = AscCol };
                 info.text = "• Quando uma arma chega ao nível " + AscMax + " ela ASCENDE (ex.: Espadão - Ascensão). Aí eu ensino a habilidade de Ascensão dela."
-                    + "\n• Depois do nível " + 50 + " do personagem, o XP vira XP de Ascensão (até " + AscMax + ")."
+                    + "\n• Depois do nível 50 do personagem, o XP vira XP de Ascensão (até " + AscMax + ")."
                     + "\n• Cada nível de Ascensão dá 1 ponto celestial: dano, vida, crítico, velocidade de ataque, recarga e defesa (até " + AscStatCap + " em cada)."
                     + "\n• Ascender uma arma libera uma habilidade nova e poderosa dela, com borda dourada: escolha em Q ou E no painel de habilidades (K).";
                 info.Add("Voltar", OpenElderDialog);

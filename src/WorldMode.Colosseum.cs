@@ -34,7 +34,7 @@ namespace SelvaNex
                 return;
             }
             d.text = "Bem-vindo ao Coliseu de Himmelstor! Enfrente um gladiador (ninguém morre de verdade: quem cai acorda no portão)" +
-                     " ou aposte " + 100 + " de ouro numa luta entre dois campeões.";
+                     " ou aposte 100 de ouro numa luta entre dois campeões.";
             for (int i = 0; i < 3; i++)
             {
                 int k = i;

@@ -241,7 +241,7 @@ namespace SelvaNex
             int lv = Mathf.Max(1, Save.level);
             d.Add("Equipamento raro (150 honra)", () => BuyHonor(150, lv, Rarity.Rare));
             d.Add("Equipamento épico (400 honra)", () => BuyHonor(400, lv + 2, Rarity.Epic));
-            d.Add("Equipamento lendário (" + 1000 + " honra)", () => BuyHonor(1000, lv + 4, Rarity.Legendary));
+            d.Add("Equipamento lendário (1000 honra)", () => BuyHonor(1000, lv + 4, Rarity.Legendary));
             d.Add("Descansar (cura)", () => { if (player != null) player.hp = player.maxHp; Sfx.Play(Snd.Blink, 0.7f, 1.2f, 0.06f); Close(); });
             d.Add("Fechar", Close);
             dialog = d;
@@ -282,9 +282,9 @@ namespace SelvaNex
             Gui.Text(new Rect(bar.x - 60, bar.yMax + 2, bar.width + 120, 22), tag, 15, Save.faction > 0 ? WorldGen.FactionColors[Save.faction - 1] : Color.white, TextAnchor.UpperCenter, 2);
         }
 
-        // cores de cada bloco da Catedral Cristalina (null = fora do jardim)
         void ReserveCathedral() { Reserve(CathedralPos.x, CathedralPos.z, 62f); }
 
+        // cores de cada bloco da Catedral Cristalina (null = fora do jardim)
         Color? CathedralFloor(float x, float z)
         {
             float dx = x - CathedralPos.x, dz = z - CathedralPos.z;
@@ -319,8 +319,6 @@ namespace SelvaNex
             SB(kOrigin.x + u, y, kOrigin.z + v, su, sy, sv, c, collide, glow);
         }
 
-        // uma fileira de vitrais de mosaico: bordas de chumbo, panos coloridos e emissivos.
-        // alongU: a fileira corre em U a partir de (u,v); senão em V.
         static Color GlassCol(char ch, int r = 0, int c = 0)
         {
             switch (ch)
@@ -338,6 +336,8 @@ namespace SelvaNex
             }
         }
 
+        // uma fileira de vitrais de mosaico: bordas de chumbo, panos coloridos e emissivos.
+        // alongU: a fileira corre em U a partir de (u,v); senão em V.
         void Vitral(float u, float y0, float v, bool alongU, string[] art, float px = 0.45f, float wallT = 0.4f)
         {
             // along: se a fileira corre no eixo U, largura está em U e espessura em V
