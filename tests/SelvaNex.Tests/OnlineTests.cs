@@ -171,7 +171,7 @@ public class OnlineTests
         Assert.Equal(3 + 800, encoded.Length);
         float[] back = VoiceChat.Decode(encoded);
         float err = 0f;
-        for (int i = 64; i < pcm.Length; i++)   // after the step size has adapted err = Mathf.Max(err, Mathf.Abs(back[i] - pcm[i]));
+        for (int i = 64; i < pcm.Length; i++) err = Mathf.Max(err, Mathf.Abs(back[i] - pcm[i]));   // after the step size has adapted
         Assert.True(err < 0.05f, "max error " + err);
     }
 
